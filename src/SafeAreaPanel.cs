@@ -1,0 +1,63 @@
+using UnityEngine;
+
+public class SafeAreaPanel : MonoBehaviour
+{
+    [SerializeField] private bool _updateTopSize = true;
+    [SerializeField] private bool _updateBottomSize = true;
+    [SerializeField] private UIWidget _widget = null;
+
+    private GameObject _uiRoot = null;
+    private UIRoot _uiRootScript = null;
+
+    void Start()
+    {
+    }
+
+    /// <summary>
+    /// Runs every physics step, so changes to the safe area or resolution are picked up. "UI Root"
+    /// is searched by name until it is found.
+    /// </summary>
+    private void FixedUpdate()
+    {
+        float topMargin = Screen.safeArea.y;
+        // Screen space outside the safe area on the far side from safeArea.y. For example, height
+        // 2436 with safeArea y 102 and height 2202 gives 2436 - 2202 - 102 = 132.
+        float bottomMargin = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
+
+        if (_uiRoot == null)
+        {
+            _uiRoot = GameObject.Find("UI Root");
+            if (_uiRoot != null)
+                _uiRootScript = _uiRoot.GetComponent<UIRoot>();
+        }
+
+        if (_uiRoot == null)
+            return;
+
+        // With no bottom margin, the widget fills the whole root and topMargin is ignored.
+        if (bottomMargin > 0f)
+        {
+            // Converts screen pixels to UIRoot units. With an adjustment of 0.5, 132 px becomes
+            // 66.
+            topMargin *= _uiRootScript.pixelSizeAdjustment;
+            bottomMargin *= _uiRootScript.pixelSizeAdjustment;
+            float rootWidth = Screen.width * _uiRootScript.pixelSizeAdjustment;
+            float rootHeight = Screen.height * _uiRootScript.pixelSizeAdjustment;
+
+            // SetRect takes the lower-left corner, then width and height, with the root centred on
+            // zero. If both flags are false, the widget is left untouched while a margin exists.
+            if (_updateTopSize && _updateBottomSize)
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + topMargin, rootWidth, rootHeight - (bottomMargin + topMargin));
+            else if (_updateTopSize)
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f, rootWidth, rootHeight - bottomMargin);
+            else if (_updateBottomSize)
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + topMargin, rootWidth, rootHeight - topMargin);
+        }
+        else
+        {
+            float rootWidth = Screen.width * _uiRootScript.pixelSizeAdjustment;
+            float rootHeight = Screen.height * _uiRootScript.pixelSizeAdjustment;
+            _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f, rootWidth, rootHeight);
+        }
+    }
+}
