@@ -1,0 +1,349 @@
+// Stand-in for the Unity engine's services: Time on a simulated clock, Application (platform
+// settable, data folder from NOVEL_DATA_DIR), PlayerPrefs kept in a file, Debug to the console,
+// Input pressed by the host, Screen, Resources giving blank assets, and the script attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float realtimeSinceStartup { get { return unscaledTime; } }
+        public static int frameCount { get; private set; }
+        public static float timeScale { get; set; } = 1f;
+
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
+        internal static void Advance()
+        {
+            int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
+            unscaledDeltaTime = 1f / fps;
+            unscaledTime += unscaledDeltaTime;
+            deltaTime = unscaledDeltaTime * timeScale;
+            time += deltaTime;
+            frameCount++;
+        }
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+    public enum SystemLanguage { Korean = 23, English = 10, Unknown = 43 }
+
+    public static class Application
+    {
+        /// <summary>The editor on Linux unless a test sets another, so Android and iOS branches can run.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxEditor;
+        public static bool isEditor { get { return platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor; } }
+        public static bool isPlaying { get { return true; } }
+        public static int targetFrameRate { get; set; } = -1;
+        public static string version { get; set; } = "1.0.0";
+        public static string identifier { get { return "com.novel.reader"; } }
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Korean;
+
+        /// <summary>The data folder: NOVEL_DATA_DIR, else a folder in the system's temp folder.</summary>
+        public static string dataFolder
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("NOVEL_DATA_DIR");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Path.GetTempPath(), "novel-data");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+        public static string persistentDataPath { get { return Folder("persistent"); } }
+        public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
+        public static string temporaryCachePath { get { return Folder("cache"); } }
+        static string Folder(string name) { var p = Path.Combine(dataFolder, name); Directory.CreateDirectory(p); return p; }
+
+        /// <summary>Every URL that the game opened, newest last.</summary>
+        public static readonly List<string> openedUrls = new List<string>();
+        public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("[Application] OpenURL " + url); }
+
+        public static bool quitRequested { get; private set; }
+        public static void Quit() { quitRequested = true; Debug.Log("[Application] Quit"); }
+
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void Log(string message, LogType type) { logMessageReceived?.Invoke(message, "", type); }
+
+        internal static void Reset() { platform = RuntimePlatform.LinuxEditor; quitRequested = false; openedUrls.Clear(); targetFrameRate = -1; }
+    }
+
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public class Logger
+    {
+        public bool logEnabled { get; set; } = true;
+    }
+
+    public static class Debug
+    {
+        public static Logger unityLogger { get; } = new Logger();
+        public static bool isDebugBuild { get { return true; } }
+        static void Write(object message, LogType type)
+        {
+            if (!unityLogger.logEnabled) return;
+            var text = message?.ToString() ?? "Null";
+            Application.Log(text, type);
+        }
+        public static void Log(object message) { Write(message, LogType.Log); }
+        public static void Log(object message, Object context) { Write(message, LogType.Log); }
+        public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
+        public static void LogWarning(object message) { Write(message, LogType.Warning); }
+        public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
+        public static void LogError(object message) { Write(message, LogType.Error); }
+        public static void LogError(object message, Object context) { Write(message, LogType.Error); }
+        public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
+        public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
+    }
+
+    /// <summary>Saved settings in one JSON file in the data folder, written on each change.</summary>
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, object> values;
+        static string FilePath { get { return Path.Combine(Application.dataFolder, "PlayerPrefs.json"); } }
+        static Dictionary<string, object> Values { get { if (values == null) Reload(); return values; } }
+
+        internal static void Reload()
+        {
+            values = File.Exists(FilePath)
+                ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) ?? new Dictionary<string, object>()
+                : new Dictionary<string, object>();
+        }
+        public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values)); }
+        static void Set(string key, object value) { Values[key] = value; Save(); }
+
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static void SetFloat(string key, float value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value); }
+        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
+        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToSingle(v) : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
+        public static void DeleteAll() { Values.Clear(); Save(); }
+    }
+
+    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Mouse0 = 323, Mouse1 = 324 }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+        static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>(), mouseHeld = new HashSet<int>();
+        static readonly HashSet<int> pendingMouse = new HashSet<int>();
+
+        /// <summary>The host presses a key: it is down during the next frame only.</summary>
+        public static void Press(KeyCode key) { pending.Add(key); }
+        /// <summary>The host clicks: the button goes down during the next frame and up the frame after.</summary>
+        public static void Click(int button) { pendingMouse.Add(button); }
+
+        internal static void Reset() { pending.Clear(); down.Clear(); mouseDown.Clear(); mouseUp.Clear(); mouseHeld.Clear(); pendingMouse.Clear(); }
+        internal static void BeginFrame()
+        {
+            down.Clear(); down.UnionWith(pending); pending.Clear();
+            mouseUp.Clear(); mouseUp.UnionWith(mouseHeld); mouseHeld.Clear();
+            mouseDown.Clear(); mouseDown.UnionWith(pendingMouse); mouseHeld.UnionWith(pendingMouse); pendingMouse.Clear();
+        }
+        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+        public static bool GetKey(KeyCode key) { return down.Contains(key); }
+        public static bool GetMouseButtonDown(int button) { return mouseDown.Contains(button); }
+        public static bool GetMouseButtonUp(int button) { return mouseUp.Contains(button); }
+        public static bool GetMouseButton(int button) { return mouseHeld.Contains(button); }
+        public static Vector3 mousePosition { get; set; }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 720;
+        public static int height { get; set; } = 1280;
+        public static Rect safeArea { get; set; } = new Rect(0, 0, 720, 1280);
+        public static int sleepTimeout { get; set; }
+    }
+
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        /// <summary>A blank asset of the asked type, the same one each time for a path.</summary>
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        public static Object Load(string path) { return Load(path, typeof(GameObject)); }
+        public static Object Load(string path, Type type)
+        {
+            var key = type.FullName + ":" + path;
+            if (!loaded.TryGetValue(key, out var asset) || asset == null)
+                loaded[key] = asset = Engine.BlankAsset(type, Path.GetFileName(path));
+            return asset;
+        }
+        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        internal int handle;
+        public string name { get; internal set; }
+        public bool IsValid() { return handle != 0; }
+        public bool isLoaded { get { var h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
+    }
+
+    internal sealed class SceneLoad
+    {
+        public string name;
+        public LoadSceneMode mode;
+        public AsyncOperation operation;
+    }
+
+    /// <summary>
+    /// Scenes are not written: a scene is one root object holding the game's component of the
+    /// scene's name (and what its RequireComponent names); its serialized fields get blank placeholders.
+    /// </summary>
+    public static class SceneManager
+    {
+        internal static readonly List<Scene> loaded = new List<Scene>();
+        static readonly List<SceneLoad> loads = new List<SceneLoad>();
+        static readonly Dictionary<int, List<GameObject>> roots = new Dictionary<int, List<GameObject>>();
+        static int nextHandle;
+        static Scene active;
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void Reset() { loaded.Clear(); loads.Clear(); roots.Clear(); active = default(Scene); }
+
+        public static Scene GetActiveScene() { return active; }
+        public static Scene GetSceneByName(string name) { return loaded.LastOrDefault(s => s.name == name); }
+        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; active = scene; return true; }
+
+        public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
+        public static void LoadScene(string name, LoadSceneMode mode) { Queue(name, mode); }
+        public static AsyncOperation LoadSceneAsync(string name) { return LoadSceneAsync(name, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode) { return Queue(name, mode).operation; }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            var op = new AsyncOperation();
+            if (roots.TryGetValue(scene.handle, out var list))
+                foreach (var go in list) Object.DestroyImmediate(go);
+            roots.Remove(scene.handle);
+            loaded.RemoveAll(s => s.handle == scene.handle);
+            if (active.handle == scene.handle) active = loaded.LastOrDefault();
+            Engine.Post(op.Complete);
+            return op;
+        }
+
+        static SceneLoad Queue(string name, LoadSceneMode mode)
+        {
+            var load = new SceneLoad { name = name, mode = mode, operation = new AsyncOperation() };
+            loads.Add(load);
+            return load;
+        }
+
+        /// <summary>Loads that are let through become the scene at the end of the frame, in order.</summary>
+        internal static void FinishLoads()
+        {
+            while (loads.Count > 0 && loads[0].operation.allowSceneActivation)
+            {
+                var load = loads[0];
+                loads.RemoveAt(0);
+                Open(load.name, load.mode);
+                load.operation.Complete();
+            }
+        }
+
+        /// <summary>Makes a scene now: the host's first scene, or a load that the frame loop lets through.</summary>
+        public static void Open(string name, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
+                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (var go in Engine.SceneObjects().Where(g => g.transform.parent == null && !g.keptOnLoad).ToList())
+                    Object.DestroyImmediate(go);
+                loaded.Clear(); roots.Clear();
+            }
+            var scene = new Scene { name = name, handle = ++nextHandle };
+            loaded.Add(scene);
+            if (mode == LoadSceneMode.Single) active = scene;
+            var root = Engine.Blank(name, null);
+            roots[scene.handle] = new List<GameObject> { root };
+            if (type != null) root.AddComponent(type);
+            else Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name");
+            sceneLoaded?.Invoke(scene, mode);
+        }
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) { listeners.Add(call); }
+        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+        public void RemoveAllListeners() { listeners.Clear(); }
+        public void Invoke() { foreach (var l in listeners.ToList()) l(); }
+    }
+}
+
+namespace UnityEngine.Video
+{
+    /// <summary>A player with a blank clip: a video that plays ends on the next frame.</summary>
+    public sealed class VideoPlayer : Behaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+        public event EventHandler loopPointReached;
+        public bool playOnAwake { get; set; } = true;
+        public bool isLooping { get; set; }
+        public bool isPlaying { get; private set; }
+        int startedFrame;
+
+        void OnEnable()
+        {
+            Engine.Ticked -= Tick; Engine.Ticked += Tick;
+            if (playOnAwake) Play();
+        }
+        void OnDisable() { Engine.Ticked -= Tick; isPlaying = false; }
+        public void Play() { isPlaying = true; startedFrame = Time.frameCount; }
+        public void Stop() { isPlaying = false; }
+        void Tick()
+        {
+            if (!isPlaying || Time.frameCount <= startedFrame) return;
+            if (!isLooping) isPlaying = false;
+            loopPointReached?.Invoke(this);
+        }
+    }
+}
