@@ -1,0 +1,79 @@
+// Stand-in for Lunar Mobile Console (LunarConsolePlugin): the console's switches (CVar) keep their
+// values, and its actions are recorded so that the host can run one as a player taps it.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+namespace LunarConsolePlugin
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CVarContainerAttribute : Attribute { }
+
+    /// <summary>A named switch, number or text that the console shows and the player can change.</summary>
+    public class CVar
+    {
+        string value;
+        public CVar(string name, bool defaultValue) : this(name, defaultValue ? "1" : "0") { }
+        public CVar(string name, int defaultValue) : this(name, defaultValue.ToString(CultureInfo.InvariantCulture)) { }
+        public CVar(string name, string defaultValue) { Name = name; value = defaultValue; }
+
+        public string Name { get; }
+        public string Value { get { return value; } set { this.value = value; } }
+        public int IntValue
+        {
+            get { return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : 0; }
+            set { this.value = value.ToString(CultureInfo.InvariantCulture); }
+        }
+        public bool BoolValue { get { return IntValue != 0; } set { IntValue = value ? 1 : 0; } }
+
+        public static implicit operator bool(CVar cvar) { return cvar.BoolValue; }
+    }
+
+    /// <summary>The console, present as in a build that ships it; its actions are kept in order of registration.</summary>
+    public sealed class LunarConsole : MonoBehaviour
+    {
+        static LunarConsole current;
+        static readonly List<(string name, Action action)> actions = new List<(string, Action)>();
+
+        static void Frame() { }
+        /// <summary>A new run of the engine starts with a new console.</summary>
+        static void DropStale()
+        {
+            if (!Engine.Hook(Frame)) return;
+            actions.Clear();
+            current = null;
+            consoleEnabled = true;
+        }
+        static List<(string name, Action action)> Actions { get { DropStale(); return actions; } }
+
+        public static LunarConsole instance
+        {
+            get
+            {
+                DropStale();
+                if (current == null)
+                {
+                    var go = new GameObject("LunarConsole");
+                    DontDestroyOnLoad(go);
+                    current = go.AddComponent<LunarConsole>();
+                }
+                return current;
+            }
+        }
+
+        public static bool consoleEnabled { get; private set; } = true;
+        public static void SetConsoleEnabled(bool enabled) { consoleEnabled = enabled; }
+
+        public static void RegisterAction(string name, Action action) { Actions.Add((name, action)); }
+        public static void UnregisterAction(Action action) { Actions.RemoveAll(a => a.action == action); }
+        /// <summary>Removes the actions whose method belongs to target.</summary>
+        public static void UnregisterAllActions(object target) { Actions.RemoveAll(a => ReferenceEquals(a.action.Target, target)); }
+
+        /// <summary>The names of the registered actions, as the console lists them.</summary>
+        public static string[] actionNames { get { return Actions.Select(a => a.name).ToArray(); } }
+        /// <summary>The player taps an action in the console.</summary>
+        public static void RunAction(string name) { Actions.First(a => a.name == name).action(); }
+    }
+}
