@@ -27,6 +27,12 @@ namespace UnityEngine
         static readonly LoopContext context = new LoopContext();
         internal static SceneLoad pendingLoad;
 
+        static int busy;
+        /// <summary>Work out on other threads (HTTP) that the host lets come back before the next frame.</summary>
+        public static int Busy { get { return busy; } }
+        public static void BeginWork() { Interlocked.Increment(ref busy); }
+        public static void EndWork() { Interlocked.Decrement(ref busy); }
+
         /// <summary>Called once per frame for engine-side components (video, audio, animators).</summary>
         public static event Action Ticked;
 

@@ -1,0 +1,135 @@
+// The start (stand-in for the Unity player): loads a scene, steps frames on the simulated clock and
+// performs the host's steps: tap (call a component's handler by name), type (set the text of a
+// component's UIInput or UILabel field), key (press a key for one frame), wait (let seconds pass).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Host
+{
+    public const int StepTimeoutFrames = 30 * 60;
+    const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+
+    /// <summary>Every log line of the game since the start.</summary>
+    public static readonly List<string> Log = new List<string>();
+    public static bool Echo;
+    static bool listening;
+
+    public static void Start(string scene = "IntroScene")
+    {
+        Assembly.Load("Game");
+        Engine.Reset();
+        Log.Clear();
+        if (!listening)
+        {
+            listening = true;
+            Application.logMessageReceived += (message, trace, type) =>
+            {
+                var line = type == LogType.Log ? message : type + ": " + message;
+                lock (Log) Log.Add(line);
+                if (Echo) Console.WriteLine(line);
+            };
+        }
+        SceneManager.Open(scene);
+    }
+
+    /// <summary>Plays one frame, then lets work that is out on other threads (HTTP) come back first.</summary>
+    public static void Frame()
+    {
+        Engine.Step();
+        var until = DateTime.UtcNow.AddSeconds(15);
+        while (Engine.Busy > 0 && DateTime.UtcNow < until) Thread.Sleep(1);
+    }
+
+    public static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
+
+    /// <summary>Plays frames until the condition holds; false if it never did.</summary>
+    public static bool Until(Func<bool> condition, int maxFrames = StepTimeoutFrames)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            if (condition()) return true;
+            Frame();
+        }
+        return condition();
+    }
+
+    public static Type ComponentType(string name)
+    {
+        return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+            .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t))
+            ?? throw new ArgumentException("no component named " + name);
+    }
+
+    /// <summary>The first active, enabled component of that type name, waiting frames until there is one.</summary>
+    public static Component Find(string typeName)
+    {
+        var type = ComponentType(typeName);
+        Component found = null;
+        if (!Until(() => (found = (Component)UnityEngine.Object.FindObjectOfType(type)) != null))
+            throw new TimeoutException(typeName + " never came on screen");
+        return found;
+    }
+
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "wait:seconds".</summary>
+    public static void Do(string step)
+    {
+        var colon = step.IndexOf(':');
+        var verb = colon < 0 ? step : step.Substring(0, colon);
+        var arg = colon < 0 ? "" : step.Substring(colon + 1);
+        switch (verb)
+        {
+            case "tap": Tap(arg); break;
+            case "type": Type(arg); break;
+            case "key":
+                Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
+                Frame();
+                break;
+            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 30)); break;
+            default: throw new ArgumentException("unknown step " + step);
+        }
+    }
+
+    static void Tap(string target)
+    {
+        var dot = target.LastIndexOf('.');
+        var component = Find(target.Substring(0, dot));
+        var name = target.Substring(dot + 1);
+        var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
+            ?? throw new ArgumentException(target + ": no such handler");
+        var result = method.Invoke(component, method.GetParameters().Select(p => p.DefaultValue).ToArray());
+        if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
+        Frame();
+    }
+
+    static void Type(string target)
+    {
+        var eq = target.IndexOf('=');
+        var path = target.Substring(0, eq);
+        var text = target.Substring(eq + 1);
+        var dot = path.LastIndexOf('.');
+        var component = Find(path.Substring(0, dot));
+        var field = component.GetType().GetField(path.Substring(dot + 1), Members)
+            ?? throw new ArgumentException(path + ": no such field");
+        var widget = field.GetValue(component);
+        var property = widget.GetType().GetProperty("value") ?? widget.GetType().GetProperty("text");
+        property.SetValue(widget, text);
+        Frame();
+    }
+
+    /// <summary>The active scene and the text of every visible label.</summary>
+    public static string Screen()
+    {
+        var lines = new List<string> { "Scene: " + SceneManager.GetActiveScene().name };
+        var labels = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("UILabel")).FirstOrDefault(t => t != null);
+        var texts = labels?.GetMethod("VisibleTexts", BindingFlags.Public | BindingFlags.Static)?.Invoke(null, null) as IEnumerable<string>;
+        if (texts != null) lines.AddRange(texts.Select(t => "Label: " + t));
+        return string.Join(Environment.NewLine, lines);
+    }
+}

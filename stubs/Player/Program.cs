@@ -1,0 +1,44 @@
+// The player's command line: Player [--scene NAME] [--platform NAME] [--frames N] [step ...]
+using System;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string scene = "IntroScene";
+        int frames = 150;
+        var platform = RuntimePlatform.LinuxEditor;
+        var steps = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--scene": scene = args[++i]; break;
+                case "--frames": frames = int.Parse(args[++i]); break;
+                case "--platform": platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i]); break;
+                default: steps.Add(args[i]); break;
+            }
+        }
+        Host.Echo = true;
+        Host.Start(scene);
+        Application.platform = platform;
+        try
+        {
+            foreach (var step in steps)
+            {
+                Console.WriteLine("> " + step);
+                Host.Do(step);
+            }
+            Host.Frames(frames);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("Step failed: " + e.Message);
+            Console.WriteLine(Host.Screen());
+            return 1;
+        }
+        Console.WriteLine(Host.Screen());
+        return 0;
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A fresh start of the game for each test: its own data folder, the statics of a new process.</summary>
+public static class Harness
+{
+    public static string DataDir { get; private set; }
+
+    public static void Fresh(string scene = null)
+    {
+        DataDir = Path.Combine(Path.GetTempPath(), "novel-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", DataDir);
+        ResetSingletons();
+        Host.Start(scene ?? "IntroScene");
+        if (scene == null) Engine.Reset();
+    }
+
+    /// <summary>Singleton&lt;T&gt;'s statics live as long as the process; a new run starts them anew.</summary>
+    static void ResetSingletons()
+    {
+        var open = typeof(Singleton<>);
+        foreach (var t in open.Assembly.GetTypes())
+            for (var b = t.BaseType; b != null; b = b.BaseType)
+                if (b.IsGenericType && b.GetGenericTypeDefinition() == open)
+                {
+                    b.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                    b.GetField("applicationIsQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+                }
+    }
+
+    public static T Private<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Video;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void IntroVideoEndLetsTheLoadingSceneThrough()
+    {
+        Harness.Fresh("IntroScene");
+        var intro = (IntroScene)Host.Find("IntroScene");
+        var video = Harness.Private<VideoPlayer>(intro, "_vid");
+        Assert.True(video.isPlaying);
+        Assert.Equal("IntroScene", SceneManager.GetActiveScene().name);
+        Host.Frames(2);
+        Assert.False(video.gameObject.activeSelf);
+        Assert.Equal("LoadingScene", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void SingletonIsFoundOrMadeKeptAcrossLoadsAndGoneForGoodOnceDestroyed()
+    {
+        Harness.Fresh();
+        var placed = new GameObject("placed").AddComponent<BuildVersionManager>();
+        Assert.Same(placed, BuildVersionManager.Instance);
+        UnityEngine.Object.DestroyImmediate(placed.gameObject);
+
+        Harness.Fresh();
+        var made = BuildVersionManager.Instance;
+        Assert.Equal("(singleton) BuildVersionManager", made.name);
+        SceneManager.Open("IntroScene");
+        Assert.True(made);
+        Assert.Same(made, BuildVersionManager.Instance);
+
+        UnityEngine.Object.DestroyImmediate(made.gameObject);
+        Assert.Null(BuildVersionManager.Instance);
+        new GameObject("again").AddComponent<BuildVersionManager>();
+        Assert.Null(BuildVersionManager.Instance);
+    }
+
+    [Fact]
+    public void OptionSwitchesAreKeptAcrossRuns()
+    {
+        Harness.Fresh();
+        var first = NewOptionData();
+        Assert.True(first.IsSoundOn);
+        Assert.True(first.IsMusicOn);
+        first.IsSoundOn = false;
+
+        Engine.Reset();
+        var next = NewOptionData();
+        Assert.False(next.IsSoundOn);
+        Assert.True(next.IsMusicOn);
+    }
+
+    /// <summary>OptionData's one instance lives as long as the process; a new run makes a new one.</summary>
+    static OptionData NewOptionData() { return (OptionData)Activator.CreateInstance(typeof(OptionData), true); }
+}
