@@ -72,7 +72,8 @@ public static class Host
     {
         var type = ComponentType(typeName);
         Component found = null;
-        if (!Until(() => (found = (Component)UnityEngine.Object.FindObjectOfType(type)) != null))
+        if (!Until(() => (found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
+                .FirstOrDefault(c => !(c is Behaviour b) || b.enabled)) != null))
             throw new TimeoutException(typeName + " never came on screen");
         return found;
     }
