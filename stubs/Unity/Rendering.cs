@@ -17,7 +17,7 @@ namespace UnityEngine
         {
             get
             {
-                var found = Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+                var found = Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
                 if (found != null) return found;
                 var go = Engine.Blank("Main Camera", null);
                 go.tag = "MainCamera";
