@@ -62,7 +62,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { values[name] = value; }
         public void SetVector(string name, Vector4 value) { values[name] = value; }
         public void SetVector(string name, Vector2 value) { values[name] = new Vector4(value.x, value.y, 0, 0); }
-        public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0f; }
     }
 
     public class Texture : Object
@@ -73,7 +72,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
         Texture2D() { }
     }
 
@@ -253,7 +251,7 @@ namespace UnityEngine
         }
     }
 
-    public struct Keyframe
+    internal struct Keyframe
     {
         public float time, value;
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
