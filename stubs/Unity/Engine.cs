@@ -50,6 +50,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Ticked = null;
+            foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); started.Clear(); awoken.Clear(); methods.Clear(); routines.Clear(); invocations.Clear(); doomed.Clear(); waits.Clear();
             while (posted.TryDequeue(out _)) { }
             pendingLoad = null;
