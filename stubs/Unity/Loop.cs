@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's frame loop: Start, Update, coroutines, Invoke, LateUpdate, the
+// Stand-in for the Unity engine's frame loop: Start, FixedUpdate (once a frame), Update, coroutines, Invoke, LateUpdate, the
 // end of frame, the continuations of awaited tasks, deferred Destroy and scene activation.
 using System;
 using System.Collections;
@@ -173,6 +173,8 @@ namespace UnityEngine
 
             foreach (var b in LiveBehaviours())
                 if (!started.Contains(b) && b.isActiveAndEnabled) { started.Add(b); Call(b, "Start"); }
+            foreach (var b in LiveBehaviours())
+                if (started.Contains(b) && b.isActiveAndEnabled) Call(b, "FixedUpdate");
             foreach (var b in LiveBehaviours())
                 if (started.Contains(b) && b.isActiveAndEnabled) Call(b, "Update");
 
