@@ -50,6 +50,24 @@ public class NguiTests
         NGUITools.soundVolume = 1f;
     }
 
+    static int Shown(GameObject root) { int n = 0; foreach (Transform t in root.transform) if (t.gameObject.activeSelf) n++; return n; }
+
+    [Fact]
+    public void J48_TouchEffectShowsOneOfItsPoolAtEachTap()
+    {
+        Harness.Fresh();
+        var effect = Make<TouchEffect>("touch");
+        var root = new GameObject("UI Root");
+        TouchEffect.SetParent(root);
+        Assert.Equal(3, root.transform.childCount);
+        Assert.Equal(0, Shown(root));
+
+        Make<ConfirmPopup>("button");
+        Host.Do("tap:ConfirmPopup.OnYes");
+        Assert.Equal(1, Shown(root));
+        UnityEngine.Object.Destroy(effect.gameObject);
+    }
+
     [Fact]
     public void J48_PanWithMouseTiltsTowardTheLastPointer()
     {

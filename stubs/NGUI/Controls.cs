@@ -105,6 +105,7 @@ public class UICamera : MonoBehaviour
 	public static OnSchemeChange onSchemeChange;
 	public static VoidDelegate onClick;
 	public static MouseOrTouch currentTouch;
+	public static Camera currentCamera;
 	public static Vector2 lastEventPosition;
 
 	static ControlScheme scheme = ControlScheme.Touch;

@@ -104,6 +104,10 @@ public static class Host
         var name = target.Substring(dot + 1);
         var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
             ?? throw new ArgumentException(target + ": no such handler");
+        // As NGUI's event camera does for a touch: the generic click goes out before the button's own.
+        UICamera.currentCamera = Camera.main;
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.onClick?.Invoke(component.gameObject);
         var result = method.Invoke(component, method.GetParameters().Select(p => p.DefaultValue).ToArray());
         if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         Frame();
