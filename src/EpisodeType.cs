@@ -1,0 +1,7 @@
+/// <summary>
+/// EpisodeData.Type of a story episode.
+/// </summary>
+public enum EpisodeType
+{
+    Episode = 1,
+}

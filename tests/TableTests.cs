@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using NovelServer;
+using UniRx.Async;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J2 (tables at start), J7 (table refresh), J41 (TableBuild), J42 (Google-sheet mode): the game's
+/// table classes against the server stand-in on a free port.
+/// </summary>
+public class TableTests : IDisposable
+{
+    static readonly int port = FreePort();
+    readonly List<string> log = new List<string>();
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int p = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return p;
+    }
+
+    public TableTests()
+    {
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", port.ToString());
+        Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", Path.Combine(Path.GetTempPath(), "novel-tests-" + Guid.NewGuid().ToString("N")));
+        NewRun();
+        Application.logMessageReceived += OnLog;
+        GameServer.Start();
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        GameServer.Stop();
+        TestVars.readFromGoogleSheet.BoolValue = false;
+        Directory.Delete(Application.dataFolder, true);
+    }
+
+    void OnLog(string message, string stack, LogType type) { lock (log) log.Add(type + " " + message); }
+
+    /// <summary>A fresh start of the player: the loop cleared and the game's statics as at launch.</summary>
+    static void NewRun()
+    {
+        Engine.Reset();
+        foreach (var type in typeof(MetaLoader).Assembly.GetTypes())
+        {
+            for (var t = type.BaseType; t != null; t = t.BaseType)
+            {
+                if (!t.IsGenericType || t.ContainsGenericParameters) continue;
+                var def = t.GetGenericTypeDefinition();
+                const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+                if (def == typeof(Singleton<>))
+                {
+                    t.GetField("_instance", flags).SetValue(null, null);
+                    t.GetField("applicationIsQuitting", flags).SetValue(null, false);
+                }
+                else if (def == typeof(Table<,,>))
+                    ((System.Collections.IDictionary)t.GetField("useLocalDic", flags).GetValue(null)).Clear();
+            }
+        }
+    }
+
+    static T Run<T>(UniTask<T> task, int maxFrames = 3000)
+    {
+        var awaiter = task.GetAwaiter();
+        for (int i = 0; i < maxFrames && !awaiter.IsCompleted; i++)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        Assert.True(awaiter.IsCompleted, "still running after " + maxFrames + " frames");
+        return awaiter.GetResult();
+    }
+
+    static void StepUntil(Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        Assert.True(done(), "not done after " + maxFrames + " frames");
+    }
+
+    /// <summary>What LoadingScene.LoadTables does: meta hashes, the doc list, then three tables together.</summary>
+    static TableResult[] LoadStartTables()
+    {
+        MetaLoader.Instance.Init();
+        Assert.Equal(TableResult.SuccessRemote, Run(MetaLoader.Instance.Load(false)));
+        Assert.Equal(TableResult.SuccessLocal, Run(DocListTable.Instance.Load()));
+        return Run(UniTask.WhenAll(new List<UniTask<TableResult>>
+        {
+            NovelListTable.Instance.LoadTable(),
+            LocaleTable.Instance.LoadTable(),
+            ConfigTable.Instance.LoadTable(),
+        }));
+    }
+
+    [Fact]
+    public void J2_TablesLoadFromServerThenFromCacheWhenHashUnchanged()
+    {
+        Assert.All(LoadStartTables(), r => Assert.Equal(TableResult.SuccessRemote, r));
+        Assert.Equal("달빛 서점", NovelListTable.Instance.Get(1).Title);
+        Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));
+        Assert.Equal("총 3화", LocaleTable.GetString("novelinfopopup_episodenumber_text", 3));
+        Assert.Equal(5, ConfigTable.MaxRechargeHeart);
+        Assert.Equal(1, ConfigTable.Instance.GetIntVal("PolicyService"));
+        Assert.Equal(TableResult.SuccessRemote, Run(EpisodeTable.Instance.LoadTableInstance(1)));
+        Assert.Equal(2, EpisodeTable.Instance.GetEpisodeCount());
+
+        // Quitting saves the hashes; the next run reads the unchanged tables from the cache.
+        MetaLoader.Instance.gameObject.SendMessage("OnApplicationQuit");
+        NewRun();
+        Assert.All(LoadStartTables(), r => Assert.Equal(TableResult.SuccessLocal, r));
+        Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));
+        Assert.Equal(3, ConfigTable.ResetAllHeart);
+        Assert.Equal(TableResult.SuccessLocal, Run(EpisodeTable.Instance.LoadTableInstance(1)));
+    }
+
+    [Fact]
+    public void J2_ServerNotAnsweringGivesNetworkErrorAfterTries()
+    {
+        GameServer.Stop();
+        MetaLoader.Instance.Init();
+        Assert.Equal(TableResult.NetworkError, Run(MetaLoader.Instance.Load(false)));
+        Assert.Equal(3, log.Count(l => l.StartsWith("Error Meta ")));
+        Assert.Equal(TableResult.NetworkError, Run(LocaleTable.Instance.LoadTable()));
+    }
+
+    [Fact]
+    public void J2_ServerNotAnsweringWaitsForOkAndTriesAgain()
+    {
+        GameServer.Stop();
+        Action ok = null;
+        MetaLoader.Instance.SetErrorHandler(onOk => ok = onOk);
+        MetaLoader.Instance.Init();
+        var load = MetaLoader.Instance.Load(false);
+        StepUntil(() => ok != null, 300);
+        for (int i = 0; i < 30; i++) Engine.Step();
+        Assert.False(load.GetAwaiter().IsCompleted);
+
+        GameServer.Start();
+        ok();
+        Assert.Equal(TableResult.SuccessRemote, Run(load));
+    }
+
+    [Fact]
+    public void J7_ChangedHashIsSeenAndOnlyThatTableReloads()
+    {
+        var data = Path.Combine(Application.dataFolder, "server");
+        Directory.CreateDirectory(data);
+        foreach (var f in Directory.GetFiles(GameServer.DataDir)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+        GameServer.Start(data);
+        LoadStartTables();
+
+        bool updated = false;
+        MetaLoader.Instance.SetTableUpdateHandler(() => updated = true);
+        var novels = Path.Combine(data, "NovelList.json");
+        File.WriteAllText(novels, File.ReadAllText(novels).Replace("달빛 서점\",\"Genre1", "달빛 서점 2부\",\"Genre1"));
+        StepUntil(() => updated, 2000);
+        Assert.True(Time.realtimeSinceStartup > 60f);
+
+        Assert.Equal(TableResult.SuccessRemote, Run(NovelListTable.Instance.RefreshTable()));
+        Assert.Equal("달빛 서점 2부", NovelListTable.Instance.Get(1).Title);
+        Assert.Equal(TableResult.SuccessLocal, Run(LocaleTable.Instance.RefreshTable()));
+    }
+
+    [Fact]
+    public void J41_TableBuildWritesEachDocListSheet()
+    {
+        var tables = Path.Combine(Application.streamingAssetsPath, "tables");
+        Directory.CreateDirectory(tables);
+        new GameObject("TableBuild").AddComponent<TableBuild>();
+        StepUntil(() => log.Any(l => l.Contains("Result ")), 3000);
+        Assert.Contains("Log Result True", log);
+        foreach (var id in new[] { "DocList", "NovelList", "Novel_1", "Episode_1", "Character_1", "Branch_1", "Item_1", "Gallery_1" })
+            Assert.True(File.Exists(Path.Combine(tables, id)), id);
+        Assert.Contains("빌린 책", File.ReadAllText(Path.Combine(tables, "Episode_1")));
+    }
+
+    [Fact]
+    public void J42_GoogleSheetModeLoadsTablesByDocId()
+    {
+        TestVars.readFromGoogleSheet.BoolValue = true;
+        MetaLoader.Instance.Init();
+        Assert.Equal(TableResult.SuccessLocal, Run(MetaLoader.Instance.Load(false)));
+        Assert.Equal(TableResult.DocListNull, Run(LocaleTable.Instance.LoadTable()));
+        Assert.Equal(TableResult.SuccessRemote, Run(DocListTable.Instance.Load()));
+        Assert.Equal("doc-Locale", DocListTable.Instance.Get("Locale").DocId);
+        Assert.Equal(TableResult.SuccessRemote, Run(LocaleTable.Instance.LoadTable()));
+        Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));
+        Assert.Equal(TableResult.SuccessRemote, Run(ItemTable.Instance.LoadTableInstance(1)));
+        Assert.Equal(new[] { 4, 3 }, ItemTable.Instance.Get(5).indexList);
+        Assert.Equal(TableResult.AlreadyLoaded, Run(ItemTable.Instance.LoadTableInstance(1)));
+        Assert.Equal(TableResult.InvalidDocId, Run(ItemTable.Instance.LoadTableInstance(2)));
+    }
+}
