@@ -15,22 +15,31 @@ public static class Harness
     {
         DataDir = Path.Combine(Path.GetTempPath(), "novel-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", DataDir);
+        Restart(scene);
+    }
+
+    /// <summary>The game started again on the same data folder, with the statics of a new process.</summary>
+    public static void Restart(string scene = null)
+    {
         ResetSingletons();
         Host.Start(scene ?? "IntroScene");
         if (scene == null) Engine.Reset();
     }
 
-    /// <summary>Singleton&lt;T&gt;'s statics live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s and Table's statics live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
         foreach (var t in open.Assembly.GetTypes())
             for (var b = t.BaseType; b != null; b = b.BaseType)
-                if (b.IsGenericType && b.GetGenericTypeDefinition() == open)
+                if (!b.IsGenericType || b.ContainsGenericParameters) continue;
+                else if (b.GetGenericTypeDefinition() == open)
                 {
                     b.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                     b.GetField("applicationIsQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
                 }
+                else if (b.GetGenericTypeDefinition() == typeof(Table<,,>))
+                    ((System.Collections.IDictionary)b.GetField("useLocalDic", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
     }
 
     public static T Private<T>(object target, string field)

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using NovelServer;
 using UniRx.Async;
 using UnityEngine;
@@ -18,7 +16,6 @@ using Xunit;
 public class TableTests : IDisposable
 {
     static readonly int port = FreePort();
-    readonly List<string> log = new List<string>();
 
     static int FreePort()
     {
@@ -32,64 +29,21 @@ public class TableTests : IDisposable
     public TableTests()
     {
         Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", port.ToString());
-        Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", Path.Combine(Path.GetTempPath(), "novel-tests-" + Guid.NewGuid().ToString("N")));
-        NewRun();
-        Application.logMessageReceived += OnLog;
+        Harness.Fresh();
         GameServer.Start();
     }
 
     public void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
         GameServer.Stop();
         TestVars.readFromGoogleSheet.BoolValue = false;
-        Directory.Delete(Application.dataFolder, true);
     }
 
-    void OnLog(string message, string stack, LogType type) { lock (log) log.Add(type + " " + message); }
-
-    /// <summary>A fresh start of the player: the loop cleared and the game's statics as at launch.</summary>
-    static void NewRun()
-    {
-        Engine.Reset();
-        foreach (var type in typeof(MetaLoader).Assembly.GetTypes())
-        {
-            for (var t = type.BaseType; t != null; t = t.BaseType)
-            {
-                if (!t.IsGenericType || t.ContainsGenericParameters) continue;
-                var def = t.GetGenericTypeDefinition();
-                const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
-                if (def == typeof(Singleton<>))
-                {
-                    t.GetField("_instance", flags).SetValue(null, null);
-                    t.GetField("applicationIsQuitting", flags).SetValue(null, false);
-                }
-                else if (def == typeof(Table<,,>))
-                    ((System.Collections.IDictionary)t.GetField("useLocalDic", flags).GetValue(null)).Clear();
-            }
-        }
-    }
-
-    static T Run<T>(UniTask<T> task, int maxFrames = 3000)
+    static T Run<T>(UniTask<T> task, int maxFrames = 300)
     {
         var awaiter = task.GetAwaiter();
-        for (int i = 0; i < maxFrames && !awaiter.IsCompleted; i++)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(awaiter.IsCompleted, "still running after " + maxFrames + " frames");
+        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
         return awaiter.GetResult();
-    }
-
-    static void StepUntil(Func<bool> done, int maxFrames)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(done(), "not done after " + maxFrames + " frames");
     }
 
     /// <summary>What LoadingScene.LoadTables does: meta hashes, the doc list, then three tables together.</summary>
@@ -120,7 +74,7 @@ public class TableTests : IDisposable
 
         // Quitting saves the hashes; the next run reads the unchanged tables from the cache.
         MetaLoader.Instance.gameObject.SendMessage("OnApplicationQuit");
-        NewRun();
+        Harness.Restart();
         Assert.All(LoadStartTables(), r => Assert.Equal(TableResult.SuccessLocal, r));
         Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));
         Assert.Equal(3, ConfigTable.ResetAllHeart);
@@ -133,7 +87,7 @@ public class TableTests : IDisposable
         GameServer.Stop();
         MetaLoader.Instance.Init();
         Assert.Equal(TableResult.NetworkError, Run(MetaLoader.Instance.Load(false)));
-        Assert.Equal(3, log.Count(l => l.StartsWith("Error Meta ")));
+        Assert.Equal(3, Host.Log.Count(l => l.StartsWith("Error: Meta ")));
         Assert.Equal(TableResult.NetworkError, Run(LocaleTable.Instance.LoadTable()));
     }
 
@@ -145,8 +99,8 @@ public class TableTests : IDisposable
         MetaLoader.Instance.SetErrorHandler(onOk => ok = onOk);
         MetaLoader.Instance.Init();
         var load = MetaLoader.Instance.Load(false);
-        StepUntil(() => ok != null, 300);
-        for (int i = 0; i < 30; i++) Engine.Step();
+        Assert.True(Host.Until(() => ok != null, 30));
+        Host.Frames(30);
         Assert.False(load.GetAwaiter().IsCompleted);
 
         GameServer.Start();
@@ -157,7 +111,7 @@ public class TableTests : IDisposable
     [Fact]
     public void J7_ChangedHashIsSeenAndOnlyThatTableReloads()
     {
-        var data = Path.Combine(Application.dataFolder, "server");
+        var data = Path.Combine(Harness.DataDir, "server");
         Directory.CreateDirectory(data);
         foreach (var f in Directory.GetFiles(GameServer.DataDir)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
         GameServer.Start(data);
@@ -167,7 +121,7 @@ public class TableTests : IDisposable
         MetaLoader.Instance.SetTableUpdateHandler(() => updated = true);
         var novels = Path.Combine(data, "NovelList.json");
         File.WriteAllText(novels, File.ReadAllText(novels).Replace("달빛 서점\",\"Genre1", "달빛 서점 2부\",\"Genre1"));
-        StepUntil(() => updated, 2000);
+        Assert.True(Host.Until(() => updated, 2000));
         Assert.True(Time.realtimeSinceStartup > 60f);
 
         Assert.Equal(TableResult.SuccessRemote, Run(NovelListTable.Instance.RefreshTable()));
@@ -181,8 +135,8 @@ public class TableTests : IDisposable
         var tables = Path.Combine(Application.streamingAssetsPath, "tables");
         Directory.CreateDirectory(tables);
         new GameObject("TableBuild").AddComponent<TableBuild>();
-        StepUntil(() => log.Any(l => l.Contains("Result ")), 3000);
-        Assert.Contains("Log Result True", log);
+        Assert.True(Host.Until(() => Host.Log.Any(l => l.StartsWith("Result ")), 300));
+        Assert.Contains("Result True", Host.Log);
         foreach (var id in new[] { "DocList", "NovelList", "Novel_1", "Episode_1", "Character_1", "Branch_1", "Item_1", "Gallery_1" })
             Assert.True(File.Exists(Path.Combine(tables, id)), id);
         Assert.Contains("빌린 책", File.ReadAllText(Path.Combine(tables, "Episode_1")));

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using NovelServer;
+using UnityEngine;
 
 namespace BestHTTP
 {
@@ -34,7 +35,11 @@ namespace BestHTTP
         public Task Send()
         {
             State = HTTPRequestStates.Processing;
-            return Run();
+            Engine.BeginWork();
+            var done = new TaskCompletionSource<bool>();
+            // The caller's continuation is queued on the frame loop before the host is told the work is back.
+            Run().ContinueWith(_ => { done.SetResult(true); Engine.EndWork(); });
+            return done.Task;
         }
 
         async Task Run()

@@ -21,6 +21,7 @@ public static class Program
             }
         }
         Host.Echo = true;
+        NovelServer.GameServer.Start();
         Host.Start(scene);
         Application.platform = platform;
         try

@@ -85,7 +85,8 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
-            Run().ContinueWith(_ => Engine.Post(op.Complete));
+            Engine.BeginWork();
+            Run().ContinueWith(_ => { Engine.Post(op.Complete); Engine.EndWork(); });
             return op;
         }
 
