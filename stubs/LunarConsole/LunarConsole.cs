@@ -70,10 +70,5 @@ namespace LunarConsolePlugin
         public static void UnregisterAction(Action action) { Actions.RemoveAll(a => a.action == action); }
         /// <summary>Removes the actions whose method belongs to target.</summary>
         public static void UnregisterAllActions(object target) { Actions.RemoveAll(a => ReferenceEquals(a.action.Target, target)); }
-
-        /// <summary>The names of the registered actions, as the console lists them.</summary>
-        public static string[] actionNames { get { return Actions.Select(a => a.name).ToArray(); } }
-        /// <summary>The player taps an action in the console.</summary>
-        public static void RunAction(string name) { Actions.First(a => a.name == name).action(); }
     }
 }

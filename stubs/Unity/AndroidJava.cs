@@ -1,20 +1,17 @@
 // Stand-in for Unity's Java bridge (AndroidJavaClass, AndroidJavaObject, AndroidJavaProxy): there is
 // no Java VM here, so a call reaches nothing and gives the type's default value.
-using System;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args) { ClassName = className; }
-        public string ClassName { get; }
+        public AndroidJavaObject(string className, params object[] args) { }
         public T Get<T>(string fieldName) { return default(T); }
         public T Call<T>(string methodName, params object[] args) { return default(T); }
         public void Call(string methodName, params object[] args) { }
         public T GetStatic<T>(string fieldName) { return default(T); }
         public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
         public void CallStatic(string methodName, params object[] args) { }
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -24,7 +21,6 @@ namespace UnityEngine
 
     public class AndroidJavaProxy
     {
-        public readonly string javaInterface;
-        public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
+        public AndroidJavaProxy(string javaInterface) { }
     }
 }

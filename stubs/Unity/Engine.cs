@@ -156,8 +156,7 @@ namespace UnityEngine
             c.gameObject = go;
             go.components.Add(c);
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.components.All(x => !t.IsInstanceOfType(x))) AddComponent(go, t, depth);
+                if (go.components.All(x => !req.m_Type0.IsInstanceOfType(x))) AddComponent(go, req.m_Type0, depth);
             FillPlaceholders(c, depth);
             if (!go.asset && go.activeInHierarchy)
             {

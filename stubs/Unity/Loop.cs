@@ -21,15 +21,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -111,7 +103,6 @@ namespace UnityEngine
                 if (which is Coroutine c && c.routine == r || which is IEnumerator e && r.stack.Contains(e) || which is string s && r.method == s)
                     r.done = true;
         }
-        internal static void StopAllCoroutines(MonoBehaviour owner) { foreach (var r in routines.Where(r => r.owner == owner)) r.done = true; }
         static void StopRoutinesOf(Behaviour b) { foreach (var r in routines.Where(r => r.owner == b)) r.done = true; }
 
         static bool Ready(Routine r)
@@ -156,8 +147,6 @@ namespace UnityEngine
         {
             invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour owner, string method) { invocations.RemoveAll(i => i.owner == owner && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) { return invocations.Any(i => i.owner == owner && i.method == method); }
 
         static List<Behaviour> LiveBehaviours()
         {

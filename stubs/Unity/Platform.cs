@@ -32,7 +32,6 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum SystemLanguage { Korean = 23, English = 10, Unknown = 43 }
 
     public static class Application
     {
@@ -42,8 +41,6 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
         public static string version { get; set; } = "1.0.0";
-        public static string identifier { get { return "com.novel.reader"; } }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Korean;
 
         /// <summary>The data folder: NOVEL_DATA_DIR, else a folder in the system's temp folder.</summary>
         public static string dataFolder
@@ -58,7 +55,6 @@ namespace UnityEngine
         }
         public static string persistentDataPath { get { return Folder("persistent"); } }
         public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
-        public static string temporaryCachePath { get { return Folder("cache"); } }
         static string Folder(string name) { var p = Path.Combine(dataFolder, name); Directory.CreateDirectory(p); return p; }
 
         /// <summary>Every URL that the game opened, newest last.</summary>
@@ -85,7 +81,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static Logger unityLogger { get; } = new Logger();
-        public static bool isDebugBuild { get { return true; } }
         static void Write(object message, LogType type)
         {
             if (!unityLogger.logEnabled) return;
@@ -94,12 +89,10 @@ namespace UnityEngine
         }
         public static void Log(object message) { Write(message, LogType.Log); }
         public static void Log(object message, Object context) { Write(message, LogType.Log); }
-        public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
         public static void LogWarning(object message) { Write(message, LogType.Warning); }
         public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
         public static void LogError(object message) { Write(message, LogType.Error); }
         public static void LogError(object message, Object context) { Write(message, LogType.Error); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
         public static void LogException(Exception exception) { Write(exception, LogType.Exception); }
     }
 
@@ -123,9 +116,7 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToSingle(v) : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
     }
@@ -152,10 +143,8 @@ namespace UnityEngine
             mouseDown.Clear(); mouseDown.UnionWith(pendingMouse); mouseHeld.UnionWith(pendingMouse); pendingMouse.Clear();
         }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return down.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return mouseDown.Contains(button); }
         public static bool GetMouseButtonUp(int button) { return mouseUp.Contains(button); }
-        public static bool GetMouseButton(int button) { return mouseHeld.Contains(button); }
         public static Vector3 mousePosition { get; set; }
     }
 
@@ -164,10 +153,7 @@ namespace UnityEngine
         public static int width { get; set; } = 720;
         public static int height { get; set; } = 1280;
         public static Rect safeArea { get; set; } = new Rect(0, 0, 720, 1280);
-        public static int sleepTimeout { get; set; }
     }
-
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class Resources
     {
@@ -199,9 +185,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 }
 
@@ -213,7 +199,6 @@ namespace UnityEngine.SceneManagement
     {
         internal int handle;
         public string name { get; internal set; }
-        public bool IsValid() { return handle != 0; }
         public bool isLoaded { get { var h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
     }
 
@@ -235,8 +220,6 @@ namespace UnityEngine.SceneManagement
         static readonly Dictionary<int, List<GameObject>> roots = new Dictionary<int, List<GameObject>>();
         static int nextHandle;
         static Scene active;
-
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         internal static void Reset() { loaded.Clear(); loads.Clear(); roots.Clear(); active = default(Scene); }
 
@@ -299,7 +282,6 @@ namespace UnityEngine.SceneManagement
             roots[scene.handle] = new List<GameObject> { root };
             if (type != null) root.AddComponent(type);
             else Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name");
-            sceneLoaded?.Invoke(scene, mode);
         }
     }
 }
@@ -314,7 +296,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToList()) l(); }
     }
 }
