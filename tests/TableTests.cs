@@ -132,9 +132,8 @@ public class TableTests : IDisposable
     [Fact]
     public void J41_TableBuildWritesEachDocListSheet()
     {
+        Harness.Fresh("TableBuild");
         var tables = Path.Combine(Application.streamingAssetsPath, "tables");
-        Directory.CreateDirectory(tables);
-        new GameObject("TableBuild").AddComponent<TableBuild>();
         Assert.True(Host.Until(() => Host.Log.Any(l => l.StartsWith("Result ")), 300));
         Assert.Contains("Result True", Host.Log);
         foreach (var id in new[] { "DocList", "NovelList", "Novel_1", "Episode_1", "Character_1", "Branch_1", "Item_1", "Gallery_1" })

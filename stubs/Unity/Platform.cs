@@ -54,7 +54,8 @@ namespace UnityEngine
             }
         }
         public static string persistentDataPath { get { return Folder("persistent"); } }
-        public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
+        /// <summary>The project's StreamingAssets, which holds the folder of table files that TableBuild fills.</summary>
+        public static string streamingAssetsPath { get { var p = Folder("StreamingAssets"); Directory.CreateDirectory(Path.Combine(p, "tables")); return p; } }
         static string Folder(string name) { var p = Path.Combine(dataFolder, name); Directory.CreateDirectory(p); return p; }
 
         /// <summary>Every URL that the game opened, newest last.</summary>
