@@ -73,7 +73,7 @@ public class TableTests : IDisposable
         Assert.Equal(2, EpisodeTable.Instance.GetEpisodeCount());
 
         // Quitting saves the hashes; the next run reads the unchanged tables from the cache.
-        MetaLoader.Instance.gameObject.SendMessage("OnApplicationQuit");
+        Application.Quit();
         Harness.Restart();
         Assert.All(LoadStartTables(), r => Assert.Equal(TableResult.SuccessLocal, r));
         Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));

@@ -46,7 +46,8 @@ public static class Host
         while (Engine.Busy > 0 && DateTime.UtcNow < until) Thread.Sleep(1);
     }
 
-    public static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
+    /// <summary>Plays frames, fewer if the game quits.</summary>
+    public static void Frames(int count) { for (int i = 0; i < count && !Application.quitRequested; i++) Frame(); }
 
     /// <summary>Plays frames until the condition holds; false if it never did.</summary>
     public static bool Until(Func<bool> condition, int maxFrames = StepTimeoutFrames)

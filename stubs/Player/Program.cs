@@ -40,6 +40,7 @@ public static class Program
             return 1;
         }
         Console.WriteLine(Host.Screen());
+        if (!Application.quitRequested) Engine.Quit();
         return 0;
     }
 }

@@ -195,6 +195,12 @@ namespace UnityEngine
             RunPosted();
         }
 
+        /// <summary>What Unity does as the player closes: OnApplicationQuit to every active behaviour.</summary>
+        public static void Quit()
+        {
+            foreach (var b in LiveBehaviours()) Call(b, "OnApplicationQuit");
+        }
+
         static void RunWaits()
         {
             foreach (var w in waits.ToList())

@@ -63,7 +63,8 @@ namespace UnityEngine
         public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("[Application] OpenURL " + url); }
 
         public static bool quitRequested { get; private set; }
-        public static void Quit() { quitRequested = true; Debug.Log("[Application] Quit"); }
+        /// <summary>The player closes once this frame is played; every behaviour hears OnApplicationQuit first.</summary>
+        public static void Quit() { quitRequested = true; Debug.Log("[Application] Quit"); Engine.Quit(); }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
