@@ -1,5 +1,5 @@
 // Stand-in for Lunar Mobile Console (LunarConsolePlugin): the console's switches (CVar) keep their
-// values, and its actions are recorded so that the host can run one as a player taps it.
+// values, and the actions that the game registers are kept.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

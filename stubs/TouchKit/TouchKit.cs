@@ -45,6 +45,11 @@ public static class TouchKit
     public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer) { Current.Add(recognizer); }
     public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer) { Current.Remove(recognizer); }
 
+    /// <summary>The host swipes a finger across the screen.</summary>
+    public static void Swipe(TKSwipeDirection direction)
+    {
+        foreach (var r in Current.OfType<TKSwipeRecognizer>().ToList()) r.Recognize(direction);
+    }
     /// <summary>The host pinches: scale above 1 spreads the fingers, below 1 brings them together.</summary>
     public static void Pinch(float scale)
     {
