@@ -335,7 +335,7 @@ namespace UnityEngine
             foreach (var c in src.components)
             {
                 if (c is Transform) continue;
-                var copy = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(c.GetType());
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.gameObject = go;
                 go.components.Add(copy);
                 map[c] = copy;
@@ -344,12 +344,18 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>
+        /// As Unity's serializer does, a game script's copy gets its serialized fields and keeps the
+        /// others as its constructor left them; the stand-ins' own components copy all their state.
+        /// </summary>
         static void CopyInto(object src, object dst, Dictionary<object, object> map)
         {
+            var serialized = new HashSet<FieldInfo>(SerializedFields(src.GetType()));
             for (var t = src.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsStatic || f.Name == "<gameObject>k__BackingField" || f.DeclaringType == typeof(Component) && f.Name == "owner") continue;
+                    if (f.IsStatic || f.DeclaringType == typeof(Component) && f.Name == "owner") continue;
+                    if (t.Assembly != typeof(Engine).Assembly && !serialized.Contains(f)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map));
                 }
             ((Object)dst).name = ((Object)src).name;
