@@ -22,8 +22,7 @@ public static class Harness
     public static void Restart(string scene = null)
     {
         ResetSingletons();
-        Host.Start(scene ?? "IntroScene");
-        if (scene == null) Engine.Reset();
+        Host.Start(scene);
     }
 
     /// <summary>Singleton&lt;T&gt;'s and Table's statics live as long as the process; a new run starts them anew.</summary>

@@ -20,6 +20,7 @@ public static class Host
     public static bool Echo;
     static bool listening;
 
+    /// <summary>A new start of the player on the scene; with none, an empty world.</summary>
     public static void Start(string scene = "IntroScene")
     {
         Assembly.Load("Game");
@@ -35,7 +36,7 @@ public static class Host
                 if (Echo) Console.WriteLine(line);
             };
         }
-        SceneManager.Open(scene);
+        if (scene != null) SceneManager.Open(scene);
     }
 
     /// <summary>Plays one frame, then lets work that is out on other threads (HTTP) come back first.</summary>
