@@ -1313,7 +1313,7 @@ public class UserManager : Singleton<UserManager>
         {
             JSONObject param = new JSONObject();
             param["eventID"] = eventID;
-            var result = await CallApi( "requestEventReward ", param );
+            var result = await CallApi( "requestEventReward", param );
             return result;
         }
         else
@@ -1459,7 +1459,7 @@ public class UserManager : Singleton<UserManager>
             if ( string.IsNullOrEmpty( code ) ) return ErrorCode.Fail;
             JSONObject param = new JSONObject();
             param["couponId"] = code;
-            return await CallApi( "useCoupon ", param, true );
+            return await CallApi( "useCoupon", param, true );
         }
         else
         {
