@@ -100,7 +100,7 @@ public class NovelListPanel : MonoBehaviour
     }
 
     float scrollY = 0f;
-    public void CheckScrollUpdate(bool force, bool tween)
+    public void CheckScrollUpdate(bool force = false, bool tween = true)
     {
         if(topPanel == null) {
             return;

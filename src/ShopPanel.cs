@@ -484,7 +484,7 @@ public class ShopPanel : MonoBehaviour, IPanel
         PopupManager.Instance.ShowNoticePopup(uiRoot, LocaleTable.GetString("shop_notice_full", new object[] { }));
     }
 
-    public void CheckScrollUpdate(bool force)
+    public void CheckScrollUpdate(bool force = false)
     {
         if (topPanel == null || scrollView == null)
         {

@@ -10,6 +10,17 @@ using UnityEngine;
 /// </summary>
 public class TopPanel : MonoBehaviour
 {
+    /// <summary>
+    /// The bar's looks, indexes of its colour arrays: Default the scene's own, Simple over a
+    /// picture or colour band, Heart for the shop.
+    /// </summary>
+    public static class Type
+    {
+        public const int Default = 0;
+        public const int Simple = 1;
+        public const int Heart = 2;
+    }
+
     [SerializeField]
     private UIWidget rightWidget = null;
     [SerializeField]
@@ -211,7 +222,7 @@ public class TopPanel : MonoBehaviour
     /// A negative type is ignored. Repeating the current type is skipped unless force is set.
     /// ClearType makes the next call apply again.
     /// </summary>
-    public void SetType(int type, bool tween, bool bgOnly, bool force = false)
+    public void SetType(int type, bool tween = true, bool bgOnly = false, bool force = false)
     {
         if (type < 0)
             return;

@@ -137,7 +137,7 @@ namespace UnityEngine
         /// <summary>The host clicks: the button goes down during the next frame and up the frame after.</summary>
         public static void Click(int button) { pendingMouse.Add(button); }
 
-        internal static void Reset() { pending.Clear(); down.Clear(); mouseDown.Clear(); mouseUp.Clear(); mouseHeld.Clear(); pendingMouse.Clear(); }
+        internal static void Reset() { pending.Clear(); down.Clear(); mouseDown.Clear(); mouseUp.Clear(); mouseHeld.Clear(); pendingMouse.Clear(); gyro = new Gyroscope(); }
         internal static void BeginFrame()
         {
             down.Clear(); down.UnionWith(pending); pending.Clear();
@@ -148,6 +148,14 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return mouseDown.Contains(button); }
         public static bool GetMouseButtonUp(int button) { return mouseUp.Contains(button); }
         public static Vector3 mousePosition { get; set; }
+        /// <summary>The device's gyroscope: still unless the host turns it.</summary>
+        public static Gyroscope gyro { get; private set; } = new Gyroscope();
+    }
+
+    public class Gyroscope
+    {
+        public bool enabled { get; set; }
+        public Vector3 rotationRateUnbiased { get; set; }
     }
 
     public static class Screen
