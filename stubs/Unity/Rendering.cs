@@ -291,6 +291,7 @@ namespace UnityEngine.Playables
 namespace UnityEngine.Timeline { internal static class NamespaceMarker { } }
 namespace UnityEngine.Rendering { internal static class NamespaceMarker { } }
 namespace UnityEngine.UI { internal static class NamespaceMarker { } }
+namespace UnityEngine.Assertions { internal static class NamespaceMarker { } }
 
 namespace UnityEngine
 {
