@@ -72,6 +72,7 @@ namespace NovelServer
             Stop();
             DataDir = dataDir ?? Path.Combine(AppContext.BaseDirectory, "Server", "data");
             Port = Settings.Port;
+            LoadUsers();
             listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
             listener.Start();

@@ -1,11 +1,13 @@
 // Part of the stand-in for the game's server: the user commands (POST /api/<command>, JSON body).
-// One account's state per uid in memory; prices and rewards from the data tables; each answer is
-// {result:true, data} with the whole account in the shape that the client's User and UserNovel
-// read, or {result:false, code[, data]} with the client's error codes (src/ErrorCode.cs).
+// One account's state per uid in memory, kept in the data folder between runs; prices and rewards
+// from the data tables; each answer is {result:true, data} with the whole account in the shape
+// that the client's User and UserNovel read, or {result:false, code[, data]} with the client's
+// error codes (src/ErrorCode.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace NovelServer
@@ -35,20 +37,35 @@ namespace NovelServer
             public int Heart, Diamond;
             public DateTime? NextHeart;
             public DateTime LastLogin;
-            public readonly Dictionary<string, string> Links = new Dictionary<string, string>();
-            public readonly HashSet<string> Coupons = new HashSet<string>();
+            public Dictionary<string, string> Links = new Dictionary<string, string>();
+            public HashSet<string> Coupons = new HashSet<string>();
             public JObject Policies = new JObject { ["PolicyService"] = 0, ["PolicyPrivacy"] = 0, ["PolicyPrivacyConsignment"] = 0, ["PolicyNightPush"] = 0 };
-            public readonly JObject RewardHistory = new JObject(), EventPurchases = new JObject(), Novels = new JObject();
+            public JObject RewardHistory = new JObject(), EventPurchases = new JObject(), Novels = new JObject();
+        }
+
+        /// <summary>Every account, with the sessions, the social tokens and device ids that lead to
+        /// them, and the purchase tokens confirmed.</summary>
+        sealed class Users
+        {
+            public Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+            public Dictionary<string, string> Sessions = new Dictionary<string, string>(), Socials = new Dictionary<string, string>(), Guests = new Dictionary<string, string>();
+            public HashSet<string> Confirmed = new HashSet<string>();
+            public int LastUid = 1000;
         }
 
         /// <summary>Added to the server's clock, so that a test can move the heart timer.</summary>
         public static TimeSpan ClockShift;
         static DateTime Now => DateTime.Now + ClockShift;
 
-        static readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
-        static readonly Dictionary<string, string> sessions = new Dictionary<string, string>(), socials = new Dictionary<string, string>(), guests = new Dictionary<string, string>();
-        static readonly HashSet<string> confirmed = new HashSet<string>();
-        static int lastUid = 1000;
+        static Users users = new Users();
+        /// <summary>The users outlive a run in the data folder, so that a second run finds its account.</summary>
+        static string UsersPath => Path.Combine(UnityEngine.Application.dataFolder, "server-users.json");
+
+        static void LoadUsers()
+        {
+            ClockShift = TimeSpan.Zero;
+            users = File.Exists(UsersPath) ? JsonConvert.DeserializeObject<Users>(File.ReadAllText(UsersPath)) : new Users();
+        }
 
         static partial void AddUserCommands(Dictionary<string, Func<Call, JToken>> commands)
         {
@@ -82,11 +99,13 @@ namespace NovelServer
                 var p = JObject.Parse(call.Body);
                 Account user = null;
                 var session = (string)p["sessionToken"];
-                if (session != null && !(sessions.TryGetValue(session, out var uid) && accounts.TryGetValue(uid, out user)))
+                if (session != null && !(users.Sessions.TryGetValue(session, out var uid) && users.Accounts.TryGetValue(uid, out user)))
                     throw new Refused(Code.InvalidToken);
                 if (user == null && !login) throw new Refused(Code.Unauthorized);
                 if (user != null) Recharge(user);
-                return new JObject { ["result"] = true, ["data"] = handler(user, p) };
+                var data = handler(user, p);
+                File.WriteAllText(UsersPath, JsonConvert.SerializeObject(users));
+                return new JObject { ["result"] = true, ["data"] = data };
             }
             catch (Refused refused)
             {
@@ -156,15 +175,15 @@ namespace NovelServer
 
         static Account NewAccount(string duid)
         {
-            var u = new Account { Uid = "u" + ++lastUid, Duid = duid, Heart = Config("MaxRechargeHeart") };
-            accounts[u.Uid] = u;
+            var u = new Account { Uid = "u" + ++users.LastUid, Duid = duid, Heart = Config("MaxRechargeHeart") };
+            users.Accounts[u.Uid] = u;
             return u;
         }
 
         static JObject Login(Account u)
         {
             var token = Guid.NewGuid().ToString("N");
-            sessions[token] = u.Uid;
+            users.Sessions[token] = u.Uid;
             u.LastLogin = Now;
             var state = State(u);
             state["sessionToken"] = token;
@@ -175,10 +194,10 @@ namespace NovelServer
         static JObject LoginWithGuest(Account current, JObject p)
         {
             var duid = (string)p["duid"] ?? throw new Refused(Code.Fail);
-            if (!(guests.TryGetValue(duid, out var uid) && accounts.TryGetValue(uid, out var u) && u.Links.Count == 0))
+            if (!(users.Guests.TryGetValue(duid, out var uid) && users.Accounts.TryGetValue(uid, out var u) && u.Links.Count == 0))
             {
                 u = NewAccount(duid);
-                guests[duid] = u.Uid;
+                users.Guests[duid] = u.Uid;
             }
             return Login(u);
         }
@@ -192,7 +211,7 @@ namespace NovelServer
             var token = (string)p["authToken"];
             if (string.IsNullOrEmpty(token) || !new[] { "Facebook", "Google", "Naver" }.Contains(platform)) throw new Refused(Code.InvalidToken);
             var key = platform + ":" + token;
-            accounts.TryGetValue(socials.GetValueOrDefault(key) ?? "", out var owner);
+            users.Accounts.TryGetValue(users.Socials.GetValueOrDefault(key) ?? "", out var owner);
             var setLink = (string)p["setLink"];
             if (setLink == null)
             {
@@ -213,19 +232,19 @@ namespace NovelServer
         {
             Unlink(u, platform);
             u.Links[platform] = token;
-            socials[platform + ":" + token] = u.Uid;
+            users.Socials[platform + ":" + token] = u.Uid;
         }
 
         static void Unlink(Account u, string platform)
         {
-            if (platform != null && u.Links.Remove(platform, out var token)) socials.Remove(platform + ":" + token);
+            if (platform != null && u.Links.Remove(platform, out var token)) users.Socials.Remove(platform + ":" + token);
         }
 
         static JObject Withdraw(Account u, JObject p)
         {
             foreach (var platform in u.Links.Keys.ToList()) Unlink(u, platform);
-            foreach (var session in sessions.Where(s => s.Value == u.Uid).Select(s => s.Key).ToList()) sessions.Remove(session);
-            accounts.Remove(u.Uid);
+            foreach (var session in users.Sessions.Where(s => s.Value == u.Uid).Select(s => s.Key).ToList()) users.Sessions.Remove(session);
+            users.Accounts.Remove(u.Uid);
             return new JObject();
         }
 
@@ -541,7 +560,7 @@ namespace NovelServer
             var shop = Rows("Shop").OfType<JObject>().FirstOrDefault(r => (string)r[productField] == productId) ?? throw new Refused(Code.InvalidProduct);
             var token = (string)p[tokenField];
             if (string.IsNullOrEmpty(token)) throw new Refused(Code.InvalidPurchaseToken);
-            if (confirmed.Contains(token)) throw new Refused(Code.AlreadyConfirmed);
+            if (users.Confirmed.Contains(token)) throw new Refused(Code.AlreadyConfirmed);
             var shopIndex = (int)shop["Index"];
             if ((int)shop["ItemType"] == 3)
             {
@@ -554,7 +573,7 @@ namespace NovelServer
                 bought.Add(shopIndex);
                 u.EventPurchases[(string)group["Index"]] = bought;
             }
-            confirmed.Add(token);
+            users.Confirmed.Add(token);
             u.Diamond += (int)shop["PaidDiamond"] + (int)shop["FreeDiamond"];
             u.Heart += (int)shop["PaidHeart"] + (int)shop["FreeHeart"];
             return State(u);
