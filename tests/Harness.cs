@@ -11,6 +11,18 @@ public static class Harness
 {
     public static string DataDir { get; private set; }
 
+    /// <summary>One free port for the server stand-in in every test: GameConfig reads the port once a run of the tests.</summary>
+    public static readonly int ServerPort = FreePort();
+
+    static int FreePort()
+    {
+        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return p;
+    }
+
     public static void Fresh(string scene = null)
     {
         DataDir = Path.Combine(Path.GetTempPath(), "novel-test-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +37,7 @@ public static class Harness
         Host.Start(scene);
     }
 
-    /// <summary>Singleton&lt;T&gt;'s and Table's statics live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's and ResourceLoader's statics live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
@@ -39,6 +51,11 @@ public static class Harness
                 }
                 else if (b.GetGenericTypeDefinition() == typeof(Table<,,>))
                     ((System.Collections.IDictionary)b.GetField("useLocalDic", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.NonPublic;
+        typeof(SoundManager).GetField("_instance", statics).SetValue(null, null);
+        typeof(SoundManager).GetField("applicationIsQuitting", statics).SetValue(null, false);
+        typeof(ResourceLoader).GetField("manifest", statics).SetValue(null, null);
+        ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
     }
 
     public static T Private<T>(object target, string field)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using NovelServer;
 using UniRx.Async;
 using UnityEngine;
@@ -15,20 +13,9 @@ using Xunit;
 /// </summary>
 public class TableTests : IDisposable
 {
-    static readonly int port = FreePort();
-
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int p = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return p;
-    }
-
     public TableTests()
     {
-        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", port.ToString());
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
         Harness.Fresh();
         GameServer.Start();
     }

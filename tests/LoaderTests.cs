@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using NovelServer;
+using UniRx.Async;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// NovelLoader and ResourceLoader: the novel's tables for the lobby (J23) and the viewer (J30), from
+/// the server stand-in and then from the cache; asset bundles kept until unloaded.
+/// </summary>
+public class LoaderTests : IDisposable
+{
+    public LoaderTests()
+    {
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
+        Harness.Fresh();
+        GameServer.Start();
+    }
+
+    public void Dispose() { GameServer.Stop(); }
+
+    static T Run<T>(UniTask<T> task, int maxFrames = 300)
+    {
+        var awaiter = task.GetAwaiter();
+        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
+        return awaiter.GetResult();
+    }
+
+    /// <summary>The meta hashes that LoadingScene loads first, then the lobby's and the viewer's loads of novel 1.</summary>
+    static void LoadNovel()
+    {
+        MetaLoader.Instance.Init();
+        Assert.True(TableResultHelper.IsSuccess(Run(MetaLoader.Instance.Load(false))));
+        NovelLoader.Instance.SetNovel(1);
+        Assert.True(Run(NovelLoader.Instance.LoadTablesForLobby(onOk => onOk())));
+        Assert.Equal(2, EpisodeTable.Instance.GetEpisodeCount());
+        Assert.Equal("한결", CharacterTable.Instance.Get(2).FirstName);
+        Assert.True(Run(NovelLoader.Instance.LoadTables()));
+        Assert.Equal("자정, 서점의 종이 울렸다.", NovelTable.Instance.Get(2).Text);
+        Assert.True(BranchTable.Instance.IsLoaded && ItemTable.Instance.IsLoaded && GalleryTable.Instance.IsLoaded);
+    }
+
+    [Fact]
+    public void J23_J30_NovelTablesLoadFromServerThenFromCache()
+    {
+        LoadNovel();
+        var tables = new[] { "Novel_1", "Episode_1", "Character_1", "Branch_1", "Item_1", "Gallery_1" };
+        Assert.All(tables, id => Assert.Contains("Load Table From Server: " + id, string.Join("\n", Host.Log)));
+
+        Application.Quit();
+        Harness.Restart();
+        LoadNovel();
+        Assert.All(tables, id => Assert.Contains("Load Table From File: " + id, string.Join("\n", Host.Log)));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("novelIndex="));
+    }
+
+    [Fact]
+    public void J23_LobbyTablesWaitForOkWhenTheServerIsDown()
+    {
+        MetaLoader.Instance.Init();
+        Run(MetaLoader.Instance.Load(false));
+        GameServer.Stop();
+        NovelLoader.Instance.SetNovel(1);
+        var oks = new List<Action>();
+        var load = NovelLoader.Instance.LoadTablesForLobby(oks.Add);
+        Assert.True(Host.Until(() => oks.Count == 4, 60));
+        Assert.False(load.GetAwaiter().IsCompleted);
+
+        GameServer.Start();
+        oks.ForEach(ok => ok());
+        Assert.True(Run(load));
+        Assert.Equal(2, EpisodeTable.Instance.GetEpisodeCount());
+    }
+
+    [Fact]
+    public void BundleIsKeptUntilUnloaded()
+    {
+        var init = ResourceLoader.InitAssetBundleAsync().GetAwaiter();
+        Assert.True(Host.Until(() => init.IsCompleted, 10));
+        var sound = SoundManager.Instance;
+        var clip = Run(sound.LoadClip("lobby/sound/bgm/title", "Title"));
+        Assert.Same(clip, Run(sound.LoadClip("lobby/sound/bgm/title", "Title")));
+        sound.UnloadMusic("Title");
+        Assert.False(ResourceLoader.IsLoaded("lobby/sound/bgm/title"));
+        Assert.NotSame(clip, Run(sound.LoadClip("lobby/sound/bgm/title", "Title")));
+
+        var novel = NovelLoader.Instance;
+        novel.SetNovel(1);
+        var deco = Run(novel.LoadDecoImgAsync("deco_1"));
+        var effect = Run(novel.LoadGameEffectObject("Rain"));
+        Assert.True(novel.IsLoaded("deco"));
+        Assert.Same(deco, Run(novel.LoadDecoImgAsync("deco_1")));
+        novel.UnloadNovelBundles(1);
+        Assert.False(novel.IsLoaded("deco"));
+        Assert.NotSame(deco, Run(novel.LoadDecoImgAsync("deco_1")));
+        Assert.Same(effect, Run(novel.LoadGameEffectObject("Rain")));
+    }
+
+    [Fact]
+    public void CharacterCoroutineHandsOnANewInstanceAndBackgroundThePrefab()
+    {
+        NovelLoader.Instance.SetNovel(1);
+        var runner = new GameObject("runner").AddComponent<Runner>();
+        GameObject character = null, background = null;
+        runner.StartCoroutine(NovelLoader.Instance.LoadCharacterAnim(2, obj => character = obj));
+        runner.StartCoroutine(NovelLoader.Instance.LoadBackgroundObject("bg_bookstore_night", obj => background = obj));
+        Assert.True(Host.Until(() => character != null && background != null, 10));
+        var prefab = Run(NovelLoader.Instance.LoadCharacterAnimAsync(2));
+        Assert.NotSame(prefab, character);
+        Assert.True(character.activeInHierarchy);
+        Assert.False(prefab.activeInHierarchy);
+        Assert.Same(background, Run(NovelLoader.Instance.LoadBackgroundObjectAsync("bg_bookstore_night")));
+    }
+}
+
+public class Runner : MonoBehaviour { }
