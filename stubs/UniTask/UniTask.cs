@@ -43,6 +43,11 @@ namespace UniRx.Async
         public static UniTask WhenAll(IEnumerable<UniTask> tasks) { return WhenAll(tasks.ToArray()); }
         public static UniTask<T[]> WhenAll<T>(params UniTask<T>[] tasks) { return new UniTask<T[]>(Task.WhenAll(tasks.Select(t => t.AsTask()))); }
         public static UniTask<T[]> WhenAll<T>(IEnumerable<UniTask<T>> tasks) { return WhenAll(tasks.ToArray()); }
+        public static async UniTask<(T1, T2, T3)> WhenAll<T1, T2, T3>(UniTask<T1> task1, UniTask<T2> task2, UniTask<T3> task3)
+        {
+            await Task.WhenAll(task1.AsTask(), task2.AsTask(), task3.AsTask());
+            return (await task1, await task2, await task3);
+        }
     }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]

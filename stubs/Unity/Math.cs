@@ -159,4 +159,19 @@ namespace UnityEngine
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
         public static float value { get { return (float)rng.NextDouble(); } }
     }
+
+    public static class ColorUtility
+    {
+        /// <summary>"#RRGGBB" or "#RRGGBBAA" (the leading '#' may be left out).</summary>
+        public static bool TryParseHtmlString(string html, out Color color)
+        {
+            color = Color.white;
+            var hex = (html ?? "").TrimStart('#');
+            uint v;
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, System.Globalization.NumberStyles.HexNumber, null, out v)) return false;
+            if (hex.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color((v >> 24) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
+            return true;
+        }
+    }
 }
