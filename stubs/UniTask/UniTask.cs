@@ -37,13 +37,16 @@ namespace UniRx.Async
             Engine.WaitFor(predicate, () => source.TrySetResult(true));
             return new UniTask(source.Task);
         }
-        public static UniTask WaitWhile(Func<bool> predicate) { return WaitUntil(() => !predicate()); }
+        public static UniTask WaitWhile(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update) { return WaitUntil(() => !predicate()); }
 
         public static UniTask WhenAll(params UniTask[] tasks) { return new UniTask(Task.WhenAll(tasks.Select(t => t.AsTask()))); }
         public static UniTask WhenAll(IEnumerable<UniTask> tasks) { return WhenAll(tasks.ToArray()); }
         public static UniTask<T[]> WhenAll<T>(params UniTask<T>[] tasks) { return new UniTask<T[]>(Task.WhenAll(tasks.Select(t => t.AsTask()))); }
         public static UniTask<T[]> WhenAll<T>(IEnumerable<UniTask<T>> tasks) { return WhenAll(tasks.ToArray()); }
     }
+
+    /// <summary>The frame loop's step at which a wait is checked; the loop checks once a frame.</summary>
+    public enum PlayerLoopTiming { Update }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]
     public readonly struct UniTask<T>
