@@ -37,7 +37,7 @@ namespace UniRx.Async
             Engine.WaitFor(predicate, () => source.TrySetResult(true));
             return new UniTask(source.Task);
         }
-        public static UniTask WaitWhile(Func<bool> predicate) { return WaitUntil(() => !predicate()); }
+        public static UniTask WaitWhile(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update) { return WaitUntil(() => !predicate()); }
 
         public static UniTask WhenAll(params UniTask[] tasks) { return new UniTask(Task.WhenAll(tasks.Select(t => t.AsTask()))); }
         public static UniTask WhenAll(IEnumerable<UniTask> tasks) { return WhenAll(tasks.ToArray()); }
@@ -49,6 +49,9 @@ namespace UniRx.Async
             return (await task1, await task2, await task3);
         }
     }
+
+    /// <summary>The frame loop's step at which a wait is checked; the loop checks once a frame.</summary>
+    public enum PlayerLoopTiming { Update }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]
     public readonly struct UniTask<T>
