@@ -116,6 +116,7 @@ namespace UnityEngine.Purchasing
 
         readonly Dictionary<string, Product> known = new Dictionary<string, Product>();
         readonly List<Product> pending = new List<Product>();
+        readonly HashSet<string> issued = new HashSet<string>();
         IStoreListener listener;
         bool paidNext;
         int transactions;
@@ -176,6 +177,7 @@ namespace UnityEngine.Purchasing
                 ["Payload"] = android ? GooglePayload(id, tx, payload) : Convert.ToBase64String(Encoding.UTF8.GetBytes("app receipt " + tx)),
             }.ToString(Newtonsoft.Json.Formatting.None);
             pending.Add(product);
+            issued.Add(product.receipt);
             Debug.Log("[Store] purchase of " + id + " paid, " + tx);
             Engine.Post(() => Deliver(product));
         }
@@ -199,6 +201,9 @@ namespace UnityEngine.Purchasing
         {
             if (pending.Remove(product)) Debug.Log("[Store] purchase finished, " + product.transactionID);
         }
+
+        /// <summary>Whether this store issued the receipt for a purchase that a test let through.</summary>
+        internal bool Issued(string receipt) { return receipt != null && issued.Contains(receipt); }
 
         public T GetExtension<T>() { return this is T extension ? extension : default(T); }
 
