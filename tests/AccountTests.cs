@@ -1,0 +1,354 @@
+using System;
+using System.Linq;
+using Facebook.Unity;
+using Firebase.Analytics;
+using Garroren.Libs;
+using NovelServer;
+using UniRx.Async;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+/// <summary>
+/// The account through UserManager as the game calls it, against the server stand-in: login and
+/// links (J3, J4, J15), analytics (J45), hearts and their notification (J46), local mode (J47),
+/// the store (J21), and the server's rules that these rest on.
+/// </summary>
+public class AccountTests : IDisposable
+{
+    static UserManager Users { get { return UserManager.Instance; } }
+
+    public AccountTests()
+    {
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
+        Harness.Fresh();
+        GameServer.Start();
+        Start();
+    }
+
+    public void Dispose()
+    {
+        GameServer.Stop();
+        TestVars.useApiServer.BoolValue = true;
+    }
+
+    static T Run<T>(UniTask<T> task, int maxFrames = 300)
+    {
+        var awaiter = task.GetAwaiter();
+        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
+        return awaiter.GetResult();
+    }
+
+    /// <summary>What LoadingScene does before the login: the services, the tables, the user's saves.</summary>
+    static void Start()
+    {
+        PushManager.Instance.Init();
+        BranchManager.Instance.Init();
+        MetaLoader.Instance.Init();
+        Run(MetaLoader.Instance.Load(false));
+        Run(DocListTable.Instance.Load());
+        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), ShopTable.Instance.LoadTable(),
+            EventGroupTable.Instance.LoadTable(), RewardEventTable.Instance.LoadTable() })
+            Assert.True(TableResultHelper.IsSuccess(Run(load)));
+        NovelLoader.Instance.SetNovel(1);
+        Assert.True(Run(NovelLoader.Instance.LoadTablesForLobby(onOk => onOk())));
+        Assert.True(Run(NovelLoader.Instance.LoadTables()));
+        Users.Init();
+    }
+
+    static void Restart()
+    {
+        Application.Quit();
+        Harness.Restart();
+        Start();
+    }
+
+    static string SignIn(LoginMethod method)
+    {
+        string token = null;
+        if (method == LoginMethod.Facebook) FBUtil.Login(t => token = t);
+        else if (method == LoginMethod.Google) GoogleUtil.Login(t => token = t, false);
+        else NaverUtil.Login(t => token = t);
+        Assert.True(Host.Until(() => token != null, 30));
+        return token;
+    }
+
+    static void GuestWithNovel()
+    {
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
+    }
+
+    [Fact]
+    public void J3_J4_GuestLogsInAgreesAndNextRunLogsInWithTheLastMethod()
+    {
+        Assert.Equal(LoginMethod.None, Users.GetLastLoginMethod());
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        var uid = Users.UID;
+        Assert.False(string.IsNullOrEmpty(uid));
+        Assert.True(Users.IsGuest);
+        Assert.True(Users.IsAgreeNeeded());
+        Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, false)));
+        Assert.False(Users.IsAgreeNeeded());
+
+        Restart();
+        Assert.Equal(LoginMethod.Guest, Users.GetLastLoginMethod());
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(Users.GetLastLoginMethod(), true)));
+        Assert.Equal(uid, Users.UID);
+        Assert.False(Users.IsAgreeNeeded());
+        Assert.Equal(5, Users.User.Heart);
+    }
+
+    /// <summary>A social login makes its own linked account and finds it again in the next run; a
+    /// cancelled sign-in fails the login.</summary>
+    [Theory]
+    [InlineData(LoginMethod.Facebook)]
+    [InlineData(LoginMethod.Google)]
+    [InlineData(LoginMethod.Naver)]
+    public void J3_J4_SocialLoginThenReloginWithTheLastMethod(LoginMethod method)
+    {
+        Application.platform = RuntimePlatform.Android;
+        FB.CancelLogin = GooglePlayGames.PlayGamesPlatform.CancelSignIn = NaverLoginPlugin.CancelLogin = true;
+        Assert.Equal(ErrorCode.Fail, Run(Users.Login(method)));
+        Assert.Null(Users.UID);
+        FB.CancelLogin = GooglePlayGames.PlayGamesPlatform.CancelSignIn = NaverLoginPlugin.CancelLogin = false;
+
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(method)));
+        var uid = Users.UID;
+        Assert.False(Users.IsGuest);
+        Assert.True(method == LoginMethod.Facebook ? Users.IsFacebookLoggined : method == LoginMethod.Google ? Users.IsGoogleLoggined : Users.IsNaverLoggined);
+
+        Restart();
+        Application.platform = RuntimePlatform.Android;
+        Assert.Equal(method, Users.GetLastLoginMethod());
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(Users.GetLastLoginMethod(), true)));
+        Assert.Equal(uid, Users.UID);
+    }
+
+    /// <summary>A guest links Facebook softly; another guest who tries the same account is told it is
+    /// linked elsewhere (with its last login), then takes it over (hard) or logs in as it (none).</summary>
+    [Theory]
+    [InlineData(LoginLink.hard)]
+    [InlineData(LoginLink.none)]
+    public void J15_LinkSoftThenAccountLinkedElsewhere(LoginLink choice)
+    {
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        var first = Users.UID;
+        Assert.Equal(ErrorCode.Success, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), LoginLink.soft)));
+        Assert.Equal(first, Users.UID);
+        Assert.True(Users.IsFacebookLoggined);
+
+        Users.Logout();
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        var second = Users.UID;
+        Assert.NotEqual(first, second);
+        Assert.True(Users.IsGuest);
+        Assert.Equal(ErrorCode.AlreadyLinkedAccount, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), LoginLink.soft)));
+        Assert.True(DateTime.TryParse((string)Users.LastResponseData["lastLoginDate"], out _));
+
+        Assert.Equal(ErrorCode.Success, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), choice)));
+        Assert.Equal(choice == LoginLink.hard ? second : first, Users.UID);
+        Assert.True(Users.IsFacebookLoggined);
+        Users.Logout();
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Facebook)));
+        Assert.Equal(choice == LoginLink.hard ? second : first, Users.UID);
+    }
+
+    [Fact]
+    public void J45_EventsReachBranchAmplitudeAndFirebase()
+    {
+        Assert.True(Host.Until(() => Harness.Private<bool>(BranchManager.Instance, "fbInit"), 30));
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        BranchManager.Instance.Login(Users.UID);
+        BranchManager.Instance.SendEvent("Login");
+        BranchManager.Instance.SendContenLevelEvent("Initiate_Level", "1", "1");
+
+        Assert.Contains("identity " + Users.UID, Branch.record.Lines);
+        Assert.Contains("user " + Users.UID, Amplitude.record.Lines);
+        Assert.Contains("user " + Users.UID, FirebaseAnalytics.record.Lines);
+        foreach (var lines in new[] { Branch.record.Lines, Amplitude.record.Lines, FirebaseAnalytics.record.Lines })
+        {
+            Assert.Contains(lines, l => l.StartsWith("event Login"));
+            Assert.Contains(lines, l => l.StartsWith("event Initiate_Level"));
+        }
+    }
+
+    [Fact]
+    public void J46_HeartComesBackOnTimeAndTheFullNotificationFollows()
+    {
+        GuestWithNovel();
+        Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, true)));
+        GameServer.ClockShift = TimeSpan.FromMinutes(-31);
+        Assert.Equal(ErrorCode.Success, Run(Users.ResetNovel(1)));
+        GameServer.ClockShift = TimeSpan.Zero;
+        Assert.Equal(2, Users.User.Heart);
+        Assert.True(Users.User.NextHeartChargeDate < DateTime.Now.Ticks);
+
+        Assert.True(Host.Until(() => Users.User.Heart == 3, 300));
+        Assert.Contains(Host.Log, l => l.Contains("/api/autoUpdateHeart"));
+        Assert.InRange(new TimeSpan(Users.User.NextHeartChargeDate - DateTime.Now.Ticks).TotalMinutes, 28, 29.1);
+        var scheduled = Assert.Single(Notification.Instance.scheduled);
+        Assert.Equal(LocaleTable.GetString("push_client_heratfull_title"), scheduled.title);
+        Assert.InRange(scheduled.delayMilliseconds / 60000.0, 58, 59.1);
+    }
+
+    /// <summary>The "hearts full" notification falls at the given hour of tomorrow: at night (22 to 7)
+    /// only with night push agreed.</summary>
+    [Theory]
+    [InlineData(12, false, true)]
+    [InlineData(3, false, false)]
+    [InlineData(3, true, true)]
+    [InlineData(22, false, false)]
+    public void J46_FullNotificationKeepsOutOfNightHoursUnlessAgreed(int hour, bool nightPush, bool scheduled)
+    {
+        GuestWithNovel();
+        Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, nightPush)));
+        // Three hearts are spent: the first is back in 30 minutes, all of them in 90.
+        GameServer.ClockShift = DateTime.Today.AddDays(1).AddHours(hour).AddMinutes(30) - DateTime.Now - TimeSpan.FromMinutes(90);
+        Assert.Equal(ErrorCode.Success, Run(Users.ResetNovel(1)));
+        Assert.Equal(scheduled ? 1 : 0, Notification.Instance.scheduled.Count);
+    }
+
+    [Fact]
+    public void J47_LocalModeSavesUserAndNovelsAndReadsThemBack()
+    {
+        TestVars.useApiServer.BoolValue = false;
+        Restart();
+        var results = new System.Collections.Generic.List<int>();
+        StoreUtil.Instance.OnPurchaseResult = results.Add;
+        StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(1));
+        StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(3));
+        Assert.Equal(new[] { 1, 3 }, results);
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 2)));
+        Assert.Equal(ErrorCode.Success, Run(Users.BuyItem(1, 3)));
+        Assert.Equal(ErrorCode.Disconnect, Run(Users.BuyItem(1, 5)));
+        Users.AddGallery(1, 2);
+        Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, false)));
+        Assert.True(System.IO.File.Exists(Application.persistentDataPath + "/userdata/novel_1"));
+
+        Restart();
+        Assert.Equal(5 - 1, Users.User.Heart);
+        Assert.Equal(10 - 3 - 5, Users.User.Diamond);
+        Assert.True(Users.User.IsOpen(1));
+        Assert.False(Users.IsAgreeNeeded());
+        var novel = Users.GetNovel(1);
+        Assert.True(novel.IsEpisodeOpen(2));
+        Assert.True(novel.HasItem(3));
+        Assert.Equal(5, novel.GetLove(1));
+        Assert.True(novel.HaveGallery(2));
+    }
+
+    /// <summary>On Android: an unpaid purchase reports failure; one that the test lets through carries
+    /// its event group in the payload, is confirmed by the server, and the wallet grows.</summary>
+    [Fact]
+    public void J21_StorePurchaseUnpaidFailsPaidIsConfirmedByTheServer()
+    {
+        Application.platform = RuntimePlatform.Android;
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        var results = new System.Collections.Generic.List<int>();
+        StoreUtil.Instance.OnPurchaseResult = results.Add;
+        StoreUtil.Instance.Init();
+        Assert.True(Host.Until(() => StoreUtil.Instance.GetProductMeta(ShopTable.Instance.Get(3)) != null, 30));
+
+        StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(3));
+        Assert.True(Host.Until(() => results.Count == 1, 30));
+        Assert.Equal(0, results[0]);
+        Assert.Equal(0, Users.User.Diamond);
+
+        var spring = ShopTable.Instance.Get(5);
+        var group = StoreUtil.Instance.GetEventGroup();
+        Assert.False(Users.User.IsBought(spring.Index, group.Index));
+        StandInStore.LetNextPurchaseThrough();
+        StoreUtil.Instance.BuyProduct(spring, group.Index);
+        Assert.True(Host.Until(() => results.Count == 2, 300));
+        Assert.Equal(spring.Index, results[1]);
+        Assert.Contains(Host.Log, l => l.Contains("groupIndex from payload " + group.Index));
+        Assert.Contains(Host.Log, l => l.Contains("/api/confirmGooglePurchase"));
+        Assert.Equal(spring.Diamond, Users.User.Diamond);
+        Assert.Equal(5 + spring.Heart, Users.User.Heart);
+        Assert.True(Users.User.IsBought(spring.Index, group.Index));
+    }
+
+    [Fact]
+    public void CouponAndRewardEventGiveOnceAndItemsAreBoughtWhenEquipped()
+    {
+        GuestWithNovel();
+        Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
+        Assert.Equal(10, Users.User.Diamond);
+        Assert.Equal(10, Users.User.CouponReward["diamond"].AsInt);
+        Assert.Equal(4, Users.User.CouponReward["novels"]["1"]["items"][0].AsInt);
+        Assert.True(Users.GetNovel(1).HasItem(4));
+
+        var reward = Users.GetEventReward();
+        Assert.Equal("welcome", reward.Index);
+        Assert.Equal(ErrorCode.Success, Run(Users.RequestEventReward(reward.Index)));
+        Assert.Null(Users.GetEventReward());
+        Assert.Equal(15, Users.User.Diamond);
+
+        Assert.Equal(ErrorCode.Success, Run(Users.EquipItem(1, 1, 5)));
+        var novel = Users.GetNovel(1);
+        Assert.Equal(15 - 7, Users.User.Diamond);
+        Assert.Equal(4, novel.GetCharacter(1).EquippedItems[2]);
+        Assert.Equal(3, novel.GetCharacter(1).EquippedItems[200]);
+        Assert.Equal(3 + 5 + 8, novel.GetLove(1));
+        Assert.Equal(ErrorCode.Success, Run(Users.UnEquipItem(1, 1, 3)));
+        Assert.False(novel.GetCharacter(1).EquippedItems.ContainsKey(200));
+    }
+
+    /// <summary>What the server refuses, with the client's code, and the wallet left as it was.</summary>
+    [Theory]
+    [InlineData("episode before the previous is read", ErrorCode.EpisodeNotOpen)]
+    [InlineData("episode short of diamonds", ErrorCode.LackOfDiamond)]
+    [InlineData("reset short of hearts", ErrorCode.LackOfHeart)]
+    [InlineData("item short of diamonds", ErrorCode.LackOfDiamond)]
+    [InlineData("unknown coupon", ErrorCode.RewardNotOpen)]
+    [InlineData("coupon used twice", ErrorCode.RewardAlreadyGiven)]
+    [InlineData("event reward twice", ErrorCode.RewardAlreadyGiven)]
+    [InlineData("purchase token twice", ErrorCode.AlreadyConfirmed)]
+    [InlineData("unknown product", ErrorCode.InvalidProduct)]
+    [InlineData("event pack outside its group", ErrorCode.EventItemWrongTime)]
+    [InlineData("event pack bought twice", ErrorCode.AlreadyItemPurchased)]
+    public void ServerRefusesWithTheClientsCode(string why, ErrorCode code)
+    {
+        GuestWithNovel();
+        Func<UniTask<ErrorCode>> act = null;
+        switch (why)
+        {
+            case "episode before the previous is read": act = () => Users.OpenEpisode(1, 2); break;
+            case "episode short of diamonds":
+                Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 5)));
+                act = () => Users.OpenEpisode(1, 2);
+                break;
+            case "reset short of hearts":
+                Assert.Equal(ErrorCode.Success, Run(Users.ResetNovel(1)));
+                act = () => Users.ResetNovel(1);
+                break;
+            case "item short of diamonds": act = () => Users.EquipItem(1, 1, 3); break;
+            case "unknown coupon": act = () => Users.UseCoupon("NOSUCHCODE"); break;
+            case "coupon used twice":
+                Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
+                act = () => Users.UseCoupon("MOONLIGHT");
+                break;
+            case "event reward twice":
+                Assert.Equal(ErrorCode.Success, Run(Users.RequestEventReward("welcome")));
+                act = () => Users.RequestEventReward("welcome");
+                break;
+            case "purchase token twice":
+                Assert.Equal(ErrorCode.Success, Run(Users.ConfirmGooglePurchase("novel.dia.10", "token.1", 0)));
+                act = () => Users.ConfirmGooglePurchase("novel.dia.10", "token.1", 0);
+                break;
+            case "unknown product": act = () => Users.ConfirmGooglePurchase("novel.dia.9999", "token.2", 0); break;
+            case "event pack outside its group": act = () => Users.ConfirmGooglePurchase("novel.event.spring", "token.3", 0); break;
+            case "event pack bought twice":
+                Assert.Equal(ErrorCode.Success, Run(Users.ConfirmGooglePurchase("novel.event.spring", "token.4", 1)));
+                act = () => Users.ConfirmGooglePurchase("novel.event.spring", "token.5", 1);
+                break;
+        }
+        int heart = Users.User.Heart, diamond = Users.User.Diamond;
+        Assert.Equal(code, Run(act()));
+        Assert.Equal(heart, Users.User.Heart);
+        Assert.Equal(diamond, Users.User.Diamond);
+    }
+}
