@@ -8,6 +8,7 @@ using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// The account through UserManager as the game calls it, against the server stand-in: login and
@@ -30,13 +31,6 @@ public class AccountTests : IDisposable
     {
         GameServer.Stop();
         TestVars.useApiServer.BoolValue = true;
-    }
-
-    static T Run<T>(UniTask<T> task, int maxFrames = 300)
-    {
-        var awaiter = task.GetAwaiter();
-        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
-        return awaiter.GetResult();
     }
 
     /// <summary>What LoadingScene does before the login: the services, the tables, the user's saves.</summary>

@@ -58,6 +58,14 @@ public static class Harness
         ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
     }
 
+    /// <summary>Plays frames until the task is done, and gives its result.</summary>
+    public static T Run<T>(UniRx.Async.UniTask<T> task, int maxFrames = 300)
+    {
+        var awaiter = task.GetAwaiter();
+        Xunit.Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
+        return awaiter.GetResult();
+    }
+
     public static T Private<T>(object target, string field)
     {
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);

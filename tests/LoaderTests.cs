@@ -4,6 +4,7 @@ using NovelServer;
 using UniRx.Async;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// NovelLoader and ResourceLoader: the novel's tables for the lobby (J23) and the viewer (J30), from
@@ -19,13 +20,6 @@ public class LoaderTests : IDisposable
     }
 
     public void Dispose() { GameServer.Stop(); }
-
-    static T Run<T>(UniTask<T> task, int maxFrames = 300)
-    {
-        var awaiter = task.GetAwaiter();
-        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
-        return awaiter.GetResult();
-    }
 
     /// <summary>The meta hashes that LoadingScene loads first, then the lobby's and the viewer's loads of novel 1.</summary>
     static void LoadNovel()

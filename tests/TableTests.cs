@@ -6,6 +6,7 @@ using NovelServer;
 using UniRx.Async;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// J2 (tables at start), J7 (table refresh), J41 (TableBuild), J42 (Google-sheet mode): the game's
@@ -24,13 +25,6 @@ public class TableTests : IDisposable
     {
         GameServer.Stop();
         TestVars.readFromGoogleSheet.BoolValue = false;
-    }
-
-    static T Run<T>(UniTask<T> task, int maxFrames = 300)
-    {
-        var awaiter = task.GetAwaiter();
-        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
-        return awaiter.GetResult();
     }
 
     /// <summary>What LoadingScene.LoadTables does: meta hashes, the doc list, then three tables together.</summary>
