@@ -33,7 +33,7 @@ namespace NovelServer
 
         sealed class Account
         {
-            public string Uid, Duid;
+            public string Uid;
             public int Heart, Diamond;
             public DateTime? NextHeart;
             public DateTime LastLogin;
@@ -91,7 +91,7 @@ namespace NovelServer
         }
 
         /// <summary>Finds the session's account (logins may come without one), runs the command and
-        /// answers it; the hearts due by now are given before and after.</summary>
+        /// answers it; the hearts due by now are given first.</summary>
         static JToken UserCall(Call call, Func<Account, JObject, JObject> handler, bool login)
         {
             try
@@ -107,8 +107,14 @@ namespace NovelServer
                 File.WriteAllText(UsersPath, JsonConvert.SerializeObject(users));
                 return new JObject { ["result"] = true, ["data"] = data };
             }
-            catch (Refused refused)
+            catch (Exception e)
             {
+                var refused = e as Refused;
+                if (refused == null)
+                {
+                    Console.Error.WriteLine("[Server] " + e.Message);
+                    refused = new Refused(Code.Fail);
+                }
                 var answer = new JObject { ["result"] = false, ["code"] = (int)refused.Code };
                 if (refused.Data != null) answer["data"] = refused.Data;
                 return answer;
@@ -173,9 +179,9 @@ namespace NovelServer
             Recharge(u);
         }
 
-        static Account NewAccount(string duid)
+        static Account NewAccount()
         {
-            var u = new Account { Uid = "u" + ++users.LastUid, Duid = duid, Heart = Config("MaxRechargeHeart") };
+            var u = new Account { Uid = "u" + ++users.LastUid, Heart = Config("MaxRechargeHeart") };
             users.Accounts[u.Uid] = u;
             return u;
         }
@@ -196,7 +202,7 @@ namespace NovelServer
             var duid = (string)p["duid"] ?? throw new Refused(Code.Fail);
             if (!(users.Guests.TryGetValue(duid, out var uid) && users.Accounts.TryGetValue(uid, out var u) && u.Links.Count == 0))
             {
-                u = NewAccount(duid);
+                u = NewAccount();
                 users.Guests[duid] = u.Uid;
             }
             return Login(u);
@@ -215,7 +221,7 @@ namespace NovelServer
             var setLink = (string)p["setLink"];
             if (setLink == null)
             {
-                if (owner == null) Link(owner = NewAccount((string)p["duid"]), platform, token);
+                if (owner == null) Link(owner = NewAccount(), platform, token);
                 return Login(owner);
             }
             if (current == null) throw new Refused(Code.Unauthorized);
