@@ -132,8 +132,8 @@ namespace UnityEngine
         static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>(), mouseHeld = new HashSet<int>();
         static readonly HashSet<int> pendingMouse = new HashSet<int>();
 
-        /// <summary>The host presses a key: it is down during the next frame only.</summary>
-        public static void Press(KeyCode key) { pending.Add(key); }
+        /// <summary>The host presses a key: it is down during the next frame only; a mouse key clicks that button too.</summary>
+        public static void Press(KeyCode key) { pending.Add(key); if (key >= KeyCode.Mouse0) Click(key - KeyCode.Mouse0); }
         /// <summary>The host clicks: the button goes down during the next frame and up the frame after.</summary>
         public static void Click(int button) { pendingMouse.Add(button); }
 
