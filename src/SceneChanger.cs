@@ -21,7 +21,7 @@ public class SceneChanger : MonoBehaviour
 
     public delegate UniTask<bool> OnPrepareLoad();
 
-    public async UniTask<bool> ChangeSceneAsync(string newScene, OnPrepareLoad onPrepareLoad, bool cleanMem, bool useCommonLoading = true)
+    public async UniTask<bool> ChangeSceneAsync(string newScene, OnPrepareLoad onPrepareLoad, bool cleanMem = false, bool useCommonLoading = true)
     {
         // A second call while one is running returns false and loads nothing.
         if (isStarted)

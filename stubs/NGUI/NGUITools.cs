@@ -6,10 +6,11 @@ public static class NGUITools
 {
 	public static float soundVolume = 1f;
 
-	/// <summary>A copy of the prefab under the parent, placed at its origin on the parent's layer.</summary>
+	/// <summary>A copy of the prefab under the parent, named as the prefab (the game finds shown popups so), placed at its origin on the parent's layer.</summary>
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
 		var go = parent != null ? Object.Instantiate(prefab, parent.transform) : Object.Instantiate(prefab);
+		go.name = prefab.name;
 		var t = go.transform;
 		t.localPosition = Vector3.zero;
 		t.localRotation = Quaternion.identity;

@@ -168,7 +168,7 @@ namespace UnityEngine
 
         // ---- placeholders ----
 
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
@@ -193,7 +193,7 @@ namespace UnityEngine
                     f.SetValue(c, array);
                 }
                 else if (typeof(Object).IsAssignableFrom(type) && (Object)f.GetValue(c) == null)
-                    f.SetValue(c, MakeBlank(type, f.Name, c.transform, depth - 1));
+                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : MakeBlank(type, f.Name, c.transform, depth - 1));
             }
         }
 

@@ -223,6 +223,19 @@ namespace UnityEngine.SceneManagement
         static int nextHandle;
         static Scene active;
 
+        /// <summary>Per scene, the nodes under its "UI Root" that a scene file would hold and its code finds by name.</summary>
+        static readonly Dictionary<string, string[]> nodes = new Dictionary<string, string[]>
+        {
+            { "ViewerScene", new[] { "Panel_Popup_50", "Panel_Menu", "Panel_Shop_15", "backgroundImage" } },
+        };
+        /// <summary>The prefabs that the code looks for by name once shown, by the field that holds them.</summary>
+        internal static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
+        {
+            { "couponPopupPrefab", "Popup_Coupon" }, { "accountSelectPrefab", "Popup_DataSelect" },
+            { "_episodeEndPopupPrefab", "Popup_EpisodeEnding" }, { "topPanelPrefab", "UI_NovelLobby_Top" },
+        };
+        static string Plain(string name) { return name.Replace(" ", "").Replace("_", "").ToLowerInvariant(); }
+
         internal static void Reset() { loaded.Clear(); loads.Clear(); roots.Clear(); active = default(Scene); }
 
         public static Scene GetActiveScene() { return active; }
@@ -281,9 +294,22 @@ namespace UnityEngine.SceneManagement
             loaded.Add(scene);
             if (mode == LoadSceneMode.Single) active = scene;
             var root = Engine.Blank(name, null);
-            roots[scene.handle] = new List<GameObject> { root };
-            if (type != null) root.AddComponent(type);
-            else Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name");
+            var uiRoot = Engine.Blank("UI Root", null);
+            uiRoot.AddComponent<UIRoot>();
+            foreach (var node in nodes.TryGetValue(name, out var list) ? list : new string[0]) Engine.Blank(node, uiRoot.transform);
+            roots[scene.handle] = new List<GameObject> { root, uiRoot };
+            if (type == null) { Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name"); return; }
+            // The scene's objects wake together once its fields hold the nodes named for them (its uiRoot).
+            root.activeSelfValue = false;
+            var component = root.AddComponent(type);
+            foreach (var f in Engine.SerializedFields(type).Where(f => f.FieldType == typeof(GameObject)))
+            {
+                var node = Engine.Tree(uiRoot).FirstOrDefault(g => Plain(g.name) == Plain(f.Name));
+                if (node == null) continue;
+                Object.DestroyImmediate((GameObject)f.GetValue(component));
+                f.SetValue(component, node);
+            }
+            root.SetActive(true);
         }
     }
 }
