@@ -1,3 +1,6 @@
-// The game's namespaces that SceneChanger imports; nothing of them is left in the scripts.
+// Namespaces that DecoPanel, EpisodeEndPopup, CharacterManager and SceneChanger import and take nothing from.
+namespace P2LobbyDefine { }
+namespace NovelEngine { }
+namespace GameDBData { }
 namespace Phoenix.Tranmission { }
 namespace Common { }
