@@ -68,6 +68,15 @@ namespace LunarConsolePlugin
 
         public static void RegisterAction(string name, Action action) { Actions.Add((name, action)); }
         public static void UnregisterAction(Action action) { Actions.RemoveAll(a => a.action == action); }
+        /// <summary>The player taps the console's action whose name starts with name; false if there is none.</summary>
+        public static bool RunAction(string name)
+        {
+            var found = Actions.FirstOrDefault(a => a.name.StartsWith(name, StringComparison.Ordinal));
+            if (found.action == null) return false;
+            Debug.Log("[LunarConsole] " + found.name);
+            found.action();
+            return true;
+        }
         /// <summary>Removes the actions whose method belongs to target.</summary>
         public static void UnregisterAllActions(object target) { Actions.RemoveAll(a => ReferenceEquals(a.action.Target, target)); }
     }

@@ -80,7 +80,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -92,6 +92,10 @@ public static class Host
             case "type": Type(arg); break;
             case "key":
                 Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
+                Frame();
+                break;
+            case "console":
+                if (!LunarConsolePlugin.LunarConsole.RunAction(arg)) throw new ArgumentException("no console action " + arg);
                 Frame();
                 break;
             case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 30)); break;
