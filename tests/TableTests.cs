@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using NovelServer;
 using UniRx.Async;
 using UnityEngine;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// J2 (tables at start), J7 (table refresh), J41 (TableBuild), J42 (Google-sheet mode): the game's
@@ -15,20 +14,9 @@ using Xunit;
 /// </summary>
 public class TableTests : IDisposable
 {
-    static readonly int port = FreePort();
-
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int p = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return p;
-    }
-
     public TableTests()
     {
-        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", port.ToString());
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
         Harness.Fresh();
         GameServer.Start();
     }
@@ -37,13 +25,6 @@ public class TableTests : IDisposable
     {
         GameServer.Stop();
         TestVars.readFromGoogleSheet.BoolValue = false;
-    }
-
-    static T Run<T>(UniTask<T> task, int maxFrames = 300)
-    {
-        var awaiter = task.GetAwaiter();
-        Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
-        return awaiter.GetResult();
     }
 
     /// <summary>What LoadingScene.LoadTables does: meta hashes, the doc list, then three tables together.</summary>
