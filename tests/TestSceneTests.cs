@@ -56,7 +56,8 @@ public class TestSceneTests
         var effect = UnityEngine.Object.FindObjectOfType<GetRewardEffect>();
         var value = int.Parse(Labels().Single().Substring("Label: +".Length));
         Assert.InRange(value, 50, 999);
-        Func<Transform[]> diamonds = () => effect.GetComponentsInChildren<Transform>().Where(t => t.name == "_diamondEffectPrefab(Clone)").ToArray();
+        var prefab = Harness.Private<GameObject>(effect, "_diamondEffectPrefab");
+        Func<Transform[]> diamonds = () => effect.GetComponentsInChildren<Transform>().Where(t => t.name == prefab.name && t.gameObject != prefab).ToArray();
         Assert.True(Host.Until(() => diamonds().Length >= 5 && diamonds().All(d => d.position == label.transform.position), 90));
         Assert.InRange(diamonds().Length, 5, 21);
         Host.Do("wait:2");
