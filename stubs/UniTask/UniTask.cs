@@ -20,13 +20,13 @@ namespace UniRx.Async
         public TaskAwaiter GetAwaiter() { return AsTask().GetAwaiter(); }
 
         /// <summary>Completes once the frame loop's clock has moved on by the delay.</summary>
-        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false)
+        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming timing = PlayerLoopTiming.Update)
         {
             float until = (ignoreTimeScale ? Time.unscaledTime : Time.time) + millisecondsDelay / 1000f;
             return WaitUntil(() => (ignoreTimeScale ? Time.unscaledTime : Time.time) >= until);
         }
         public static UniTask Delay(TimeSpan delay, bool ignoreTimeScale = false) { return Delay((int)delay.TotalMilliseconds, ignoreTimeScale); }
-        public static UniTask DelayFrame(int delayFrameCount)
+        public static UniTask DelayFrame(int delayFrameCount, PlayerLoopTiming timing = PlayerLoopTiming.Update)
         {
             int until = Time.frameCount + delayFrameCount;
             return WaitUntil(() => Time.frameCount >= until);
@@ -62,6 +62,7 @@ namespace UniRx.Async
         public UniTask(T value) { task = null; this.value = value; }
         internal Task<T> AsTask() { return task ?? Task.FromResult(value); }
         public TaskAwaiter<T> GetAwaiter() { return AsTask().GetAwaiter(); }
+        public bool IsCompleted { get { return task == null || task.IsCompleted; } }
         public static implicit operator UniTask(UniTask<T> t) { return new UniTask(t.AsTask()); }
     }
 

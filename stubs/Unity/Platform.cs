@@ -158,6 +158,17 @@ namespace UnityEngine
         public Vector3 rotationRateUnbiased { get; set; }
     }
 
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    /// <summary>The on-screen keyboard: shown only while the host says so.</summary>
+    public static class TouchScreenKeyboard
+    {
+        public static bool visible { get; set; }
+    }
+
     public static class Screen
     {
         public static int width { get; set; } = 720;
