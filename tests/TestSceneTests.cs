@@ -20,13 +20,14 @@ public class TestSceneTests
         Host.Frame();
         Assert.Equal(new[] { "Label: _bg_2048_list0", "Label: 16:9" }, Labels());
         Host.Do("tap:BgTest.LeftBtn");
-        Assert.Equal(new[] { "Label: _bg_2048_list2", "Label: 16:9" }, Labels());
+        Assert.Equal(new[] { "Label: _bg_2048_list3", "Label: 16:9" }, Labels());
         Assert.False(wide[0].activeSelf);
         Host.Do("tap:BgTest.RightBtn");
         Assert.Equal("Label: _bg_2048_list0", Labels()[0]);
         Host.Do("tap:BgTest.B1024Btn");
         Host.Do("tap:BgTest.RightBtn");
         Assert.Equal(new[] { "Label: _bg_1024_list1", "Label: 4:3" }, Labels());
+        Host.Do("tap:BgTest.RightBtn");
         Host.Do("tap:BgTest.RightBtn");
         Host.Do("tap:BgTest.RightBtn");
         Assert.Equal("Label: _bg_1024_list0", Labels()[0]);
