@@ -80,7 +80,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "server:stop|start", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -94,8 +94,12 @@ public static class Host
                 Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
                 Frame();
                 break;
+            case "server":
+                if (arg == "stop") NovelServer.GameServer.Stop(); else NovelServer.GameServer.Start();
+                Frame();
+                break;
             case "console":
-                if (!LunarConsolePlugin.LunarConsole.RunAction(arg)) throw new ArgumentException("no console action " + arg);
+                if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
                 Frame();
                 break;
             case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 30)); break;
