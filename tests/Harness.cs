@@ -27,6 +27,8 @@ public static class Harness
     {
         DataDir = Path.Combine(Path.GetTempPath(), "novel-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", DataDir);
+        // GameConfig reads the port once a run, whichever test starts the title scene first.
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", ServerPort.ToString());
         Restart(scene);
     }
 
