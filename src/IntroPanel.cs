@@ -183,6 +183,7 @@ public class IntroPanel : MonoBehaviour
         }
 
         // 진행 표시줄 애니메이트 시작
+        if (updateCoroutine != null) StopCoroutine(updateCoroutine);
         updateCoroutine = StartCoroutine(ProgressUpdate());
     }
 

@@ -158,4 +158,15 @@ public class TitleTests : IDisposable
         Assert.True(Logged("UID: " + UserManager.Instance.UID));
         Assert.True(Logged("Device ID: " + UserManager.Instance.GetDeviceId()));
     }
+
+    [Fact]
+    public void ProgressBarKeepsOnePaceHoweverOftenItStarts()
+    {
+        var panel = new GameObject("panel").AddComponent<IntroPanel>();
+        panel.StartProgress();
+        panel.StopProgress();
+        panel.StartProgress();
+        Host.Frames(30);
+        Assert.Equal(0.27f, Harness.Private<UISlider>(panel, "progressSlider").value, 3);
+    }
 }
