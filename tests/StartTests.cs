@@ -18,6 +18,7 @@ public class StartTests
         Host.Frames(2);
         Assert.False(video.gameObject.activeSelf);
         Assert.Equal("LoadingScene", SceneManager.GetActiveScene().name);
+        Assert.Equal("UI Root", Host.Find("IntroPanel").transform.parent.name);
     }
 
     [Fact]
