@@ -80,7 +80,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "server:stop|start", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -92,6 +92,14 @@ public static class Host
             case "type": Type(arg); break;
             case "key":
                 Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
+                Frame();
+                break;
+            case "server":
+                if (arg == "stop") NovelServer.GameServer.Stop(); else NovelServer.GameServer.Start();
+                Frame();
+                break;
+            case "console":
+                if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
                 Frame();
                 break;
             case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 30)); break;

@@ -168,7 +168,7 @@ namespace UnityEngine
 
         // ---- placeholders ----
 
-        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(All | BindingFlags.DeclaredOnly))
@@ -187,13 +187,13 @@ namespace UnityEngine
                 {
                     var current = (Array)f.GetValue(c);
                     if (current != null && current.Length > 0) continue;
-                    var array = Array.CreateInstance(type.GetElementType(), 3);
+                    var array = Array.CreateInstance(type.GetElementType(), 4);
                     for (int i = 0; i < array.Length; i++)
                         array.SetValue(MakeBlank(type.GetElementType(), f.Name + i, c.transform, depth - 1), i);
                     f.SetValue(c, array);
                 }
                 else if (typeof(Object).IsAssignableFrom(type) && (Object)f.GetValue(c) == null)
-                    f.SetValue(c, MakeBlank(type, f.Name, c.transform, depth - 1));
+                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : MakeBlank(type, f.Name, c.transform, depth - 1));
             }
         }
 
