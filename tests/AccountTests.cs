@@ -278,7 +278,7 @@ public class AccountTests : IDisposable
         var reward = Users.GetEventReward();
         Assert.Equal("welcome", reward.Index);
         Assert.Equal(ErrorCode.Success, Run(Users.RequestEventReward(reward.Index)));
-        Assert.Null(Users.GetEventReward());
+        Assert.Equal("daily", Users.GetEventReward().Index);
         Assert.Equal(15, Users.User.Diamond);
 
         Assert.Equal(ErrorCode.Success, Run(Users.EquipItem(1, 1, 5)));
