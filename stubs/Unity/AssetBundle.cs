@@ -41,3 +41,4 @@ namespace UnityEngine
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
     }
 }
+namespace UnityEngine { public static class Caching { public static bool ClearCache() { return true; } } }

@@ -182,6 +182,8 @@ namespace UnityEngine
             if (depth <= 0) return;
             foreach (var f in SerializedFields(c.GetType()))
             {
+                // What the inspector hides, a prefab holds as null: the code sets it.
+                if (f.IsDefined(typeof(HideInInspector), true)) continue;
                 var type = f.FieldType;
                 if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()))
                 {
@@ -192,6 +194,9 @@ namespace UnityEngine
                         array.SetValue(MakeBlank(type.GetElementType(), f.Name + i, c.transform, depth - 1), i);
                     f.SetValue(c, array);
                 }
+                // Unity's serializer leaves no array null: one of values (colours, numbers) is empty.
+                else if (type.IsArray && f.GetValue(c) == null)
+                    f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
                 else if (typeof(Object).IsAssignableFrom(type) && (Object)f.GetValue(c) == null)
                     f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : MakeBlank(type, f.Name, c.transform, depth - 1));
             }
