@@ -40,5 +40,10 @@ namespace UnityEngine
     {
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
     }
+
+    /// <summary>The bundles are read from files, never downloaded, so no cache holds any to clear.</summary>
+    public static class Caching
+    {
+        public static bool ClearCache() { return true; }
+    }
 }
-namespace UnityEngine { public static class Caching { public static bool ClearCache() { return true; } } }
