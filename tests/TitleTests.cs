@@ -80,7 +80,7 @@ public class TitleTests : IDisposable
     {
         FirstLogin();
         Assert.False(UserManager.Instance.IsAgreeNeeded());
-        Assert.True(Logged("Error: Scene 'NovelListScene' couldn't be loaded: no component of that name"));
+        Assert.True(Host.Until(() => Logged("SceneChanger.ActiveScene NovelListScene")));
     }
 
     [Fact]

@@ -112,13 +112,19 @@ public static class Host
         var dot = target.LastIndexOf('.');
         var component = Find(target.Substring(0, dot));
         var name = target.Substring(dot + 1);
+        // A toggle's tap names its field too (Handler/field): NGUI flips it and calls the handler with UIToggle.current on it.
+        var slash = name.IndexOf('/');
+        var toggle = slash < 0 ? null : (UIToggle)component.GetType().GetField(name.Substring(slash + 1), Members).GetValue(component);
+        if (toggle != null) { name = name.Substring(0, slash); toggle.value = !toggle.value; }
         var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
             ?? throw new ArgumentException(target + ": no such handler");
         // As NGUI's event camera does for a touch: the generic click goes out before the button's own.
         UICamera.currentCamera = Camera.main;
         UICamera.currentTouch = new UICamera.MouseOrTouch();
         UICamera.onClick?.Invoke(component.gameObject);
+        UIToggle.current = toggle;
         var result = method.Invoke(component, method.GetParameters().Select(p => p.DefaultValue).ToArray());
+        UIToggle.current = null;
         if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         Frame();
     }
