@@ -39,7 +39,7 @@ public static class Harness
         Host.Start(scene);
     }
 
-    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's and ResourceLoader's statics live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's, ResourceLoader's and StoreUtil's statics live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
@@ -57,6 +57,8 @@ public static class Harness
         typeof(SoundManager).GetField("_instance", statics).SetValue(null, null);
         typeof(SoundManager).GetField("applicationIsQuitting", statics).SetValue(null, false);
         typeof(ResourceLoader).GetField("manifest", statics).SetValue(null, null);
+        typeof(StoreUtil).GetField("storeController", statics).SetValue(null, null);
+        typeof(StoreUtil).GetField("storeExtensionProvider", statics).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
     }
 
@@ -66,6 +68,16 @@ public static class Harness
         var awaiter = task.GetAwaiter();
         Xunit.Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
         return awaiter.GetResult();
+    }
+
+    /// <summary>Starts the server stand-in on a copy of its data in the test's folder, which the test may change; the copy's folder.</summary>
+    public static string ServerOnCopy()
+    {
+        var data = Path.Combine(DataDir, "server");
+        Directory.CreateDirectory(data);
+        foreach (var f in Directory.GetFiles(NovelServer.GameServer.DataDir)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+        NovelServer.GameServer.Start(data);
+        return data;
     }
 
     public static T Private<T>(object target, string field)

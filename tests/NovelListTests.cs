@@ -144,10 +144,7 @@ public class NovelListTests : IDisposable
     [Fact]
     public void J7_ChangedHashReloadsTheListInThisScene()
     {
-        var data = Path.Combine(Harness.DataDir, "server");
-        Directory.CreateDirectory(data);
-        foreach (var f in Directory.GetFiles(GameServer.DataDir)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
-        GameServer.Start(data);
+        var data = Harness.ServerOnCopy();
         Start();
         var novels = Path.Combine(data, "NovelList.json");
         File.WriteAllText(novels, File.ReadAllText(novels).Replace("유리 정원\",\"Genre1", "유리 정원 2부\",\"Genre1"));

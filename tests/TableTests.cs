@@ -92,10 +92,7 @@ public class TableTests : IDisposable
     [Fact]
     public void J7_ChangedHashIsSeenAndOnlyThatTableReloads()
     {
-        var data = Path.Combine(Harness.DataDir, "server");
-        Directory.CreateDirectory(data);
-        foreach (var f in Directory.GetFiles(GameServer.DataDir)) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
-        GameServer.Start(data);
+        var data = Harness.ServerOnCopy();
         LoadStartTables();
 
         bool updated = false;
