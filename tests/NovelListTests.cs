@@ -91,6 +91,22 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
+    public void ComingSoonNovelShowsItsMarkAndStaysInTheList()
+    {
+        Start();
+        UnityEngine.Object.FindObjectsOfType<NovelCoverSlot>().Last(s => s.isActiveAndEnabled).OnSlotClick();
+        var info = Shown<NovelInfoPopup>();
+        Assert.True(Harness.Private<GameObject>(info, "comingSoonObj").activeSelf);
+        Assert.False(Harness.Private<GameObject>(info, "buttonObj").activeSelf);
+        Assert.True(Shows(LocaleTable.GetString("secretstory_comingsoon_button")));
+        Do("tap:NovelInfoPopup.OnEnterClick");
+        Assert.True(Shows(LocaleTable.GetString("novelupdatecomingsoon_text")));
+        Do("wait:1");
+        Assert.Equal("NovelListScene", SceneManager.GetActiveScene().name);
+        Assert.Null(UserManager.Instance.GetNovel(3));
+    }
+
+    [Fact]
     public void J10_ResetPopupSpendsHeartsAndRefusesWhenShort()
     {
         Start();
