@@ -102,7 +102,7 @@ public static class Host
                 if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
                 Frame();
                 break;
-            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 30)); break;
+            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30))); break;
             default: throw new ArgumentException("unknown step " + step);
         }
     }
