@@ -112,9 +112,9 @@ public static class Host
         var dot = target.LastIndexOf('.');
         var component = Find(target.Substring(0, dot));
         var name = target.Substring(dot + 1);
-        // A toggle's tap names its field too (Handler/field): NGUI flips it and calls the handler with UIToggle.current on it.
+        // A toggle's tap names its field too (Handler/field), or its child: NGUI flips it and calls the handler with UIToggle.current on it.
         var slash = name.IndexOf('/');
-        var toggle = slash < 0 ? null : (UIToggle)component.GetType().GetField(name.Substring(slash + 1), Members).GetValue(component);
+        var toggle = slash < 0 ? null : (UIToggle)component.GetType().GetField(name.Substring(slash + 1), Members)?.GetValue(component) ?? ChildToggle(component, name.Substring(slash + 1));
         if (toggle != null) { name = name.Substring(0, slash); toggle.value = !toggle.value; }
         var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
             ?? throw new ArgumentException(target + ": no such handler");
@@ -127,6 +127,14 @@ public static class Host
         UIToggle.current = null;
         if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         Frame();
+    }
+
+    /// <summary>The toggle of that name under the component, as its prefab holds it; a placeholder gets one.</summary>
+    static UIToggle ChildToggle(Component owner, string name)
+    {
+        var t = owner.transform.Find(name) ?? new GameObject(name).transform;
+        t.SetParent(owner.transform);
+        return t.GetComponent<UIToggle>() ?? t.gameObject.AddComponent<UIToggle>();
     }
 
     static void Type(string target)

@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NovelServer;
+using Spine.Unity;
+using UniRx.Async;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Harness;
+
+/// <summary>
+/// The lobby scene and its panels (J23-J29, J6) as a reader reaches it: the novel list's start on
+/// novel 1 already read, then the player's steps, against the server stand-in.
+/// </summary>
+public class LobbyTests : IDisposable
+{
+    public LobbyTests()
+    {
+        Fresh();
+        GameServer.Start();
+    }
+
+    public void Dispose() { GameServer.Stop(); }
+
+    static UserManager Users { get { return UserManager.Instance; } }
+
+    /// <summary>The guest's first start, episode 1 opened and read to its end (or only opened) and
+    /// what else the reader did at the server; a later start, then the novel's start into the lobby.</summary>
+    static LobbyScene Lobby(bool read = true, params Func<UniTask<ErrorCode>>[] also)
+    {
+        NovelListTests.Start();
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
+        if (read) Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 5)));
+        foreach (var call in also) Assert.Equal(ErrorCode.Success, Run(call()));
+        NovelListTests.Start();
+        Do("tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick");
+        Assert.True(Host.Until(() => Scene() == "LobbyScene"));
+        var lobby = (LobbyScene)Host.Find("LobbyScene");
+        Assert.True(Host.Until(() => Private<bool>(lobby, "_load")));
+        Do("wait:1");
+        return lobby;
+    }
+
+    static UniTask<ErrorCode> Coupon() { return Users.UseCoupon("MOONLIGHT"); }
+
+    static void Do(params string[] steps) { foreach (var step in steps) Host.Do(step); }
+
+    static bool Shows(string text) { return UILabel.VisibleTexts().Contains(text); }
+
+    static string Scene() { return SceneManager.GetActiveScene().name; }
+
+    static T[] Shown<T>() where T : Behaviour { return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled).ToArray(); }
+
+    [Fact]
+    public void J23_LobbyShowsTheNovelAndItsCharactersWearingTheirItems_BrowseAndZoom()
+    {
+        var lobby = Lobby();
+        var panel = Shown<LobbyPanel>().Single();
+        Assert.Equal("title_1", Private<UITexture>(panel, "titleImage").mainTexture.name);
+        Assert.True(Private<GameObject[]>(panel.GetComponent<ThemeChange>(), "themeObjs")[1].activeSelf);
+        Assert.Contains("PlayMusicAsync bgm_main_1", Host.Log);
+        Assert.True(Shows("윤서아") && Shows("서점의 새 아르바이트생"));
+        Assert.Equal(new[] { 1, 2 }, Private<List<int>>(Private<DecoPanel>(lobby, "decoPanel"), "itemList"));
+        Assert.Equal("customSkin", Private<SkeletonAnimation>(lobby, "curSkeletonAnimation").skeleton.Skin.Name);
+
+        Do("tap:LobbyPanel.OnRightClick", "wait:1");
+        Assert.True(Shows("도한결") && Shows("10"));
+        Do("tap:LobbyPanel.OnRightClick");
+        Assert.True(Shows(LocaleTable.GetString("lobby_last_char")));
+        Do("wait:1", "tap:LobbyPanel.OnLeftClick", "wait:1");
+        Assert.True(Shows("윤서아"));
+
+        Do("tap:LobbyPanel.OnZoomClick", "wait:1");
+        Assert.Equal("icon_zoomIn", Private<UISprite>(panel, "zoomSprite").spriteName);
+        Assert.Equal(1.4f, Private<GameObject>(lobby, "bgRoot").transform.localScale.x, 3);
+    }
+
+    [Fact]
+    public void J24_CurrentEpisodeShowsItsPrice_StartSpendsOrSaysWhyNotAndOpensTheViewer()
+    {
+        Lobby();
+        var panel = Shown<LobbyPanel>().Single();
+        Assert.True(Shows(LocaleTable.GetString("lobby_episode_text", 2, 2)) && Shows("2화 빌린 책"));
+        Assert.True(Private<GameObject>(panel, "heartObject").activeSelf);
+        Assert.Equal("1", Private<UILabel>(panel, "heartLabel").text);
+        Do("tap:LobbyPanel.OnStartClick");
+        Assert.True(Shows(LocaleTable.GetString("error_lack_dia")));
+        Assert.True(Host.Until(() => Shown<ShopPanel>().Length == 1));
+        Do("tap:TopPanel.OnCloseClick");
+
+        Assert.Equal(ErrorCode.Success, Run(Coupon()));
+        Do("tap:LobbyPanel.OnStartClick");
+        Assert.True(Host.Until(() => Scene() == "ViewerScene"));
+        Assert.Equal(2 + 10 - 3, Users.User.Diamond);
+        Assert.True(Users.IsEpisodeOpen(1, 2));
+    }
+
+    /// <summary>An episode whose earlier episode is unread, or not released yet: the lobby says why
+    /// and spends nothing.</summary>
+    [Theory]
+    [InlineData(3, false, "secretstory_lock_text", "1")]
+    [InlineData(4, true, "secretstory_update_text", "2099.12.31")]
+    public void J24_EpisodeThatCannotOpenSaysWhy(int episode, bool read, string key, string arg)
+    {
+        Lobby(read, Coupon);
+        Do("tap:LobbyPanel.OnSecretClick");
+        var slot = Shown<SecretSlot>().Single(s => s.name == episode.ToString());
+        Assert.Equal(!read, Private<GameObject>(slot, "lockObj").activeSelf);
+        slot.OnEpispodeBuy();
+        Assert.True(Host.Until(() => Shows(LocaleTable.GetString(key, arg))));
+        Assert.False(Users.IsEpisodeOpen(1, episode));
+        Assert.Equal((read ? 2 : 0) + 10, Users.User.Diamond);
+    }
+
+    [Fact]
+    public void J25_DecoListsByCategory_PreviewsBuysWithTheLoveToast_EquipsAndUnequips()
+    {
+        Lobby(true, Coupon);
+        Do("tap:LobbyPanel.OnDecoClick", "wait:1");
+        var deco = Shown<DecoPanel>().Single();
+        Func<string[]> items = () => Shown<ItemSlot>().Select(s => Private<UILabel>(s, "nameLabel").text).ToArray();
+        Assert.Equal(new[] { "단발 머리", "긴 머리" }, items());
+        Do("tap:DecoPanel.OnCategoryClick/btn_001");
+        Assert.Equal(new[] { "앞치마" }, items());
+        Do("tap:DecoPanel.OnCategoryClick/btn_004");
+        Assert.Equal(new[] { "밤 산책 세트" }, items());
+        Do("tap:DecoPanel.OnCategoryClick/btn_003");
+        Assert.Equal(new[] { "동그란 안경" }, items());
+
+        Do("tap:ItemSlot.OnItemSelect");
+        Assert.Contains(3, Private<List<int>>(deco, "itemList"));
+        Assert.True(Private<GameObject[]>(deco, "buttons")[0].activeSelf);
+        Assert.False(Users.GetNovel(1).HasItem(3));
+
+        Do("tap:DecoPanel.OnInfoButtonClick");
+        Assert.True(Host.Until(() => Shows("서아의 매력이 5 올랐습니다.")));
+        var novel = Users.GetNovel(1);
+        Assert.Equal(12 - 5, Users.User.Diamond);
+        Assert.Equal(3, novel.GetCharacter(1).EquippedItems[200]);
+        Assert.Equal(3 + 5, novel.GetLove(1));
+
+        Do("wait:1", "tap:DecoPanel.OnInfoButtonClick", "wait:1");
+        Assert.False(novel.GetCharacter(1).EquippedItems.ContainsKey(200));
+        Assert.DoesNotContain(3, Private<List<int>>(deco, "itemList"));
+        Do("tap:DecoPanel.OnInfoButtonClick", "wait:1");
+        Assert.Equal(3, novel.GetCharacter(1).EquippedItems[200]);
+        Assert.Equal(12 - 5, Users.User.Diamond);
+    }
+
+    [Fact]
+    public void J26_GalleryShowsThePicturesThatReadingOpened_OneFullScreen()
+    {
+        var branches = Path.Combine(ServerOnCopy(), "Branch_1.json");
+        File.WriteAllText(branches, File.ReadAllText(branches).TrimEnd().TrimEnd(']')
+            + ",{\"Index\":3,\"NovelGroup\":2,\"Type\":111,\"Price\":0,\"TargetIndex\":0,\"Cmd\":\"GALLERY\",\"Param\":1,\"LoveTargetIndex\":0}]");
+        Lobby(true, () => Users.SelectBranch(1, 2));
+        Do("tap:LobbyPanel.OnPictureClick");
+        Assert.True(Shows("진행률 50% (1/2)"));
+        var slots = Shown<PictureSlot>();
+        Assert.Equal(new[] { false, true }, slots.Select(s => Private<GameObject>(s, "lockObj").activeSelf));
+
+        slots[1].OnSlotClick();
+        Do("tap:PictureSlot.OnSlotClick");
+        var full = Private<PictureFullPanel>(Shown<GalleryPanel>().Single(), "pictureFullPanel");
+        Assert.True(Host.Until(() => full.gameObject.activeSelf));
+        Assert.True(full.IsShow);
+        Assert.Equal("gallery_1_1", Private<GameObject>(full, "galleryObj").name);
+        Do("tap:PictureFullPanel.OnCloseClick", "wait:1");
+        Assert.False(full.IsShow || full.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void J27_SecretStoriesListWithTheirStates_BuyOpensOne_StartOpensTheViewer()
+    {
+        Lobby(true, Coupon);
+        Do("tap:LobbyPanel.OnSecretClick");
+        Assert.True(Shows("시크릿 서점 주인의 편지") && Shows("시크릿 닫힌 서가"));
+        var slot = Shown<SecretSlot>().First();
+        Assert.True(Private<GameObject>(slot, "buyObj").activeSelf);
+
+        Do("tap:SecretSlot.OnEpispodeBuy");
+        Assert.True(Host.Until(() => Private<GameObject>(slot, "startObj").activeSelf));
+        Assert.True(Users.IsEpisodeOpen(1, 3));
+        Assert.Equal(12 - 5, Users.User.Diamond);
+
+        Do("tap:SecretSlot.OnEpispodeStart");
+        Assert.True(Host.Until(() => Scene() == "ViewerScene"));
+        Assert.Equal(3, Users.GetNovel(1).LastReadSecretEpisode);
+    }
+
+    [Fact]
+    public void J28_VoicePanelOpensAndCloses_J29_BackReturnsToTheNovelList()
+    {
+        Lobby();
+        Do("tap:LobbyPanel.OnVoiceClick");
+        Assert.True(Shown<VoicePanel>().Length == 1 && Shown<LobbyPanel>().Length == 0 && Shows("음성"));
+        Do("tap:VoicePanel.OnCloseClick");
+        Assert.True(Shown<VoicePanel>().Length == 0 && Shown<LobbyPanel>().Length == 1);
+
+        Do("tap:TopPanel.OnCloseClick");
+        Assert.True(Host.Until(() => Scene() == "NovelListScene"));
+        Host.Find("NovelCoverSlot");
+    }
+
+    [Fact]
+    public void J6_BackKeyClosesThePopupThenThePanelThenLeavesForTheNovelList()
+    {
+        Lobby();
+        Do("tap:LobbyPanel.OnSecretClick", "tap:TopPanel.OnMenuClick", "wait:1");
+        var config = Shown<ConfigPopup>().Single();
+        Do("key:Escape");
+        Assert.False(config.IsShow);
+        Assert.Single(Shown<SecretPanel>());
+        Do("key:Escape");
+        Assert.True(Shown<SecretPanel>().Length == 0 && Shown<LobbyPanel>().Length == 1);
+        Do("key:Escape");
+        Assert.True(Host.Until(() => Scene() == "NovelListScene"));
+    }
+}
