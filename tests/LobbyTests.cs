@@ -141,6 +141,7 @@ public class LobbyTests : IDisposable
         Assert.Equal(12 - 5, Users.User.Diamond);
         Assert.Equal(3, novel.GetCharacter(1).EquippedItems[200]);
         Assert.Equal(3 + 5, novel.GetLove(1));
+        Assert.Equal("8", Private<UILabel>(Shown<LobbyPanel>().Single(), "loveLabel").text);
 
         Do("wait:1", "tap:DecoPanel.OnInfoButtonClick", "wait:1");
         Assert.False(novel.GetCharacter(1).EquippedItems.ContainsKey(200));
