@@ -121,7 +121,7 @@ public class CameraManager : MonoBehaviour
     /// either right away or when the effect's coroutine finishes. While _effectFlag is set, a new
     /// non-OFF command returns without calling TurnEnd.
     /// </summary>
-    public void CameraCmd(NovelData data, bool force = false)
+    public void CameraCmd(NovelData data, bool simulation = false)
     {
         // An OFF command ignores Cmd's own effect type and turns off whichever long effect is
         // currently active. If none is active, CameraEffectOff does nothing, so TurnEnd is not
@@ -204,7 +204,7 @@ public class CameraManager : MonoBehaviour
                     
                     // In simulation mode the long filter is applied without handing the turn back,
                     // so the effect state can be rebuilt without advancing the scene.
-                    if(!force)
+                    if(!simulation)
                         _viewerScene.TurnEnd();
                     
                     _effectFlag = false;
@@ -242,7 +242,7 @@ public class CameraManager : MonoBehaviour
                         CameraPlay.BlackWhite_ON();
                     }
 
-                    if(!force)
+                    if(!simulation)
                         _viewerScene.TurnEnd();
                     
                     _effectFlag = false;
@@ -259,7 +259,7 @@ public class CameraManager : MonoBehaviour
                             _reminisceEffect.SetActive(true);                        
                     }
 
-                    if(!force)
+                    if(!simulation)
                         _viewerScene.TurnEnd();
                     
                     _effectFlag = false;
@@ -337,7 +337,7 @@ public class CameraManager : MonoBehaviour
                         CameraPlay.Infrared_ON();
                     }
 
-                    if(!force)
+                    if(!simulation)
                         _viewerScene.TurnEnd();
                     
                     _effectFlag = false;
@@ -388,7 +388,7 @@ public class CameraManager : MonoBehaviour
                     break;
                 default:
                     Debug.Log("없는 카메라 효과 요청 : " + data.Cmd);
-                    if(!force)
+                    if(!simulation)
                         _viewerScene.TurnEnd();
                     
                     _effectFlag = false;
@@ -401,7 +401,7 @@ public class CameraManager : MonoBehaviour
     /// Removes the current long effect and resets both flags. For a fade, the reset happens when
     /// FadeOff's coroutine finishes instead.
     /// </summary>
-    public void CameraEffectOff(bool force = false)
+    public void CameraEffectOff(bool simulation = false)
     {
         switch (_onLongEffectType)
         {
@@ -411,7 +411,7 @@ public class CameraManager : MonoBehaviour
             case CameraEffectType.DRUNK:
                 CameraPlay.Drunk_OFF(1f);
 
-                if(!force)
+                if(!simulation)
                     _viewerScene.TurnEnd();
                 
                 _effectFlag = false;
@@ -421,7 +421,7 @@ public class CameraManager : MonoBehaviour
             case CameraEffectType.BLACKWHITE:
                 CameraPlay.BlackWhite_OFF();
                 
-                if(!force)
+                if(!simulation)
                     _viewerScene.TurnEnd();
                 
                 _effectFlag = false;
@@ -432,7 +432,7 @@ public class CameraManager : MonoBehaviour
                 if (_reminisceEffect.activeSelf)
                     _reminisceEffect.SetActive(false);
 
-                if(!force)
+                if(!simulation)
                     _viewerScene.TurnEnd();
                 
                 _effectFlag = false;
@@ -442,7 +442,7 @@ public class CameraManager : MonoBehaviour
             case CameraEffectType.INFRARED:
                 CameraPlay.Infrared_OFF();
                 
-                if(!force)
+                if(!simulation)
                     _viewerScene.TurnEnd();
                 
                 _effectFlag = false;

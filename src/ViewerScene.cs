@@ -228,6 +228,7 @@ public class ViewerScene : MonoBehaviour
                     if (_userNovel.ReadEpisode == 1 && _userNovel.ReadLine == 0)
                     {
                         _index = GetEpisodeStartIndex(_userNovel.ReadEpisode);
+                        _saveIndex = _index;
                         SaveLineCheck(must: true);
                     }
                     else
@@ -772,7 +773,7 @@ public class ViewerScene : MonoBehaviour
 		float delayTime = 0;
         if (lastCameraEffectData != null)
         {
-            _cameraManager.CameraCmd(lastCameraEffectData, force: true);
+            _cameraManager.CameraCmd(lastCameraEffectData, simulation: true);
             delayTime += 0.5f;
         }
 
@@ -932,7 +933,7 @@ public class ViewerScene : MonoBehaviour
                                 _loadingBgNode.SetActive(true);
                             CloseEventPopup();
                             CloseBranchPopup();
-                            _cameraManager.CameraEffectOff(force: true);
+                            _cameraManager.CameraEffectOff(simulation: true);
                             _cameraManager.CameraZoomOut(0.2f);
                             _dialogManager.CloseDialog();
                             _characterManager.SetSimulationMode();
@@ -956,7 +957,7 @@ public class ViewerScene : MonoBehaviour
                             _loadingBgNode.SetActive(true);
                         CloseEventPopup();
                         CloseBranchPopup();
-                        _cameraManager.CameraEffectOff(force: true);
+                        _cameraManager.CameraEffectOff(simulation: true);
                         _cameraManager.CameraZoomOut(0.2f);
                         _dialogManager.CloseDialog();
                         _characterManager.SetSimulationMode();
@@ -976,7 +977,7 @@ public class ViewerScene : MonoBehaviour
                             _loadingBgNode.SetActive(true);
                         CloseEventPopup();
                         CloseBranchPopup();
-                        _cameraManager.CameraEffectOff(force: true);
+                        _cameraManager.CameraEffectOff(simulation: true);
                         _cameraManager.CameraZoomOut(0.2f);
                         _dialogManager.CloseDialog();
                         _characterManager.SetSimulationMode();
