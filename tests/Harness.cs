@@ -27,6 +27,8 @@ public static class Harness
     {
         DataDir = Path.Combine(Path.GetTempPath(), "novel-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("NOVEL_DATA_DIR", DataDir);
+        // GameConfig reads the port once a run, whichever test starts the title scene first.
+        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", ServerPort.ToString());
         Restart(scene);
     }
 
@@ -56,6 +58,14 @@ public static class Harness
         typeof(SoundManager).GetField("applicationIsQuitting", statics).SetValue(null, false);
         typeof(ResourceLoader).GetField("manifest", statics).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
+    }
+
+    /// <summary>Plays frames until the task is done, and gives its result.</summary>
+    public static T Run<T>(UniRx.Async.UniTask<T> task, int maxFrames = 300)
+    {
+        var awaiter = task.GetAwaiter();
+        Xunit.Assert.True(Host.Until(() => awaiter.IsCompleted, maxFrames), "still running after " + maxFrames + " frames");
+        return awaiter.GetResult();
     }
 
     public static T Private<T>(object target, string field)

@@ -132,8 +132,8 @@ namespace UnityEngine
         static readonly HashSet<int> mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>(), mouseHeld = new HashSet<int>();
         static readonly HashSet<int> pendingMouse = new HashSet<int>();
 
-        /// <summary>The host presses a key: it is down during the next frame only.</summary>
-        public static void Press(KeyCode key) { pending.Add(key); }
+        /// <summary>The host presses a key: it is down during the next frame only; a mouse key clicks that button too.</summary>
+        public static void Press(KeyCode key) { pending.Add(key); if (key >= KeyCode.Mouse0) Click(key - KeyCode.Mouse0); }
         /// <summary>The host clicks: the button goes down during the next frame and up the frame after.</summary>
         public static void Click(int button) { pendingMouse.Add(button); }
 
@@ -156,6 +156,17 @@ namespace UnityEngine
     {
         public bool enabled { get; set; }
         public Vector3 rotationRateUnbiased { get; set; }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    /// <summary>The on-screen keyboard: shown only while the host says so.</summary>
+    public static class TouchScreenKeyboard
+    {
+        public static bool visible { get; set; }
     }
 
     public static class Screen
@@ -231,6 +242,19 @@ namespace UnityEngine.SceneManagement
         static int nextHandle;
         static Scene active;
 
+        /// <summary>Per scene, the nodes under its "UI Root" that a scene file would hold and its code finds by name.</summary>
+        static readonly Dictionary<string, string[]> nodes = new Dictionary<string, string[]>
+        {
+            { "ViewerScene", new[] { "Panel_Popup_50", "Panel_Menu", "Panel_Shop_15", "backgroundImage" } },
+        };
+        /// <summary>The prefabs that the code looks for by name once shown, by the field that holds them.</summary>
+        internal static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
+        {
+            { "couponPopupPrefab", "Popup_Coupon" }, { "accountSelectPrefab", "Popup_DataSelect" },
+            { "_episodeEndPopupPrefab", "Popup_EpisodeEnding" }, { "topPanelPrefab", "UI_NovelLobby_Top" },
+        };
+        static string Plain(string name) { return name.Replace(" ", "").Replace("_", "").ToLowerInvariant(); }
+
         internal static void Reset() { loaded.Clear(); loads.Clear(); roots.Clear(); active = default(Scene); }
 
         public static Scene GetActiveScene() { return active; }
@@ -289,9 +313,22 @@ namespace UnityEngine.SceneManagement
             loaded.Add(scene);
             if (mode == LoadSceneMode.Single) active = scene;
             var root = Engine.Blank(name, null);
-            roots[scene.handle] = new List<GameObject> { root };
-            if (type != null) root.AddComponent(type);
-            else Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name");
+            var uiRoot = Engine.Blank("UI Root", null);
+            uiRoot.AddComponent<UIRoot>();
+            foreach (var node in nodes.TryGetValue(name, out var list) ? list : new string[0]) Engine.Blank(node, uiRoot.transform);
+            roots[scene.handle] = new List<GameObject> { root, uiRoot };
+            if (type == null) { Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name"); return; }
+            // The scene's objects wake together once its fields hold the nodes named for them (its uiRoot).
+            root.activeSelfValue = false;
+            var component = root.AddComponent(type);
+            foreach (var f in Engine.SerializedFields(type).Where(f => f.FieldType == typeof(GameObject)))
+            {
+                var node = Engine.Tree(uiRoot).FirstOrDefault(g => Plain(g.name) == Plain(f.Name));
+                if (node == null) continue;
+                Object.DestroyImmediate((GameObject)f.GetValue(component));
+                f.SetValue(component, node);
+            }
+            root.SetActive(true);
         }
     }
 }
