@@ -1,15 +1,12 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class EffectsTests
 {
-    /// <summary>The camera-effect test scene, with CameraPlay's statics as a new process has them.</summary>
+    /// <summary>The camera-effect test scene.</summary>
     static CameraTest CameraScene()
     {
-        foreach (var f in typeof(CameraPlay).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            f.SetValue(null, null);
         Harness.Fresh("CameraTest");
         return (CameraTest)Host.Find("CameraTest");
     }

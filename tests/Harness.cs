@@ -39,7 +39,7 @@ public static class Harness
         Host.Start(scene);
     }
 
-    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's and ResourceLoader's statics live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's, ResourceLoader's and CameraPlay's statics live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
@@ -58,6 +58,8 @@ public static class Harness
         typeof(SoundManager).GetField("applicationIsQuitting", statics).SetValue(null, false);
         typeof(ResourceLoader).GetField("manifest", statics).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
+        foreach (var f in typeof(CameraPlay).GetFields(statics | BindingFlags.Public))
+            f.SetValue(null, null);
     }
 
     /// <summary>Plays frames until the task is done, and gives its result.</summary>

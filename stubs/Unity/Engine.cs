@@ -51,7 +51,7 @@ namespace UnityEngine
         {
             Ticked = null;
             foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
-            objects.Clear(); started.Clear(); awoken.Clear(); methods.Clear(); routines.Clear(); invocations.Clear(); doomed.Clear(); waits.Clear();
+            objects.Clear(); parts.Clear(); started.Clear(); awoken.Clear(); methods.Clear(); routines.Clear(); invocations.Clear(); doomed.Clear(); waits.Clear();
             while (posted.TryDequeue(out _)) { }
             pendingLoad = null;
             Time.Reset();
@@ -155,6 +155,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = go;
             go.components.Add(c);
+            if (!go.asset && parts.TryGetValue(type, out var part) && (part == null || part.destroyed)) parts[type] = c;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (go.components.All(x => !req.m_Type0.IsInstanceOfType(x))) AddComponent(go, req.m_Type0, depth);
             FillPlaceholders(c, depth);
@@ -167,6 +168,10 @@ namespace UnityEngine
         }
 
         // ---- placeholders ----
+
+        /// <summary>The scene's parts: its component and the game's components that its fields name, by type. A placeholder
+        /// of a part's type is that part, as a scene file wires its parts to each other.</summary>
+        internal static readonly Dictionary<Type, Component> parts = new Dictionary<Type, Component>();
 
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
@@ -193,8 +198,18 @@ namespace UnityEngine
                     f.SetValue(c, array);
                 }
                 else if (typeof(Object).IsAssignableFrom(type) && (Object)f.GetValue(c) == null)
-                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : MakeBlank(type, f.Name, c.transform, depth - 1));
+                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : Beside(c, type, depth - 1) ?? MakeBlank(type, f.Name, c.transform, depth - 1));
             }
+        }
+
+        /// <summary>A component that needs another goes on the owner's first placeholder of that other kind, as a prefab puts
+        /// a typewriter on the label that it types.</summary>
+        static Object Beside(Component c, Type type, int depth)
+        {
+            var needs = type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().Select(r => r.m_Type0).ToList();
+            var other = needs.Count == 0 ? null : SerializedFields(c.GetType()).Select(f => f.GetValue(c)).OfType<Component>()
+                .FirstOrDefault(o => o.gameObject.blank && o.transform.parent == c.transform && needs.Any(n => n.IsInstanceOfType(o)));
+            return other == null || other.gameObject.components.Any(type.IsInstanceOfType) ? null : AddComponent(other.gameObject, type, depth);
         }
 
         static Object MakeBlank(Type type, string name, Transform parent, int depth)
@@ -204,8 +219,9 @@ namespace UnityEngine
             if (type == typeof(Transform)) return Blank(name, parent).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {
+                if (parts.TryGetValue(type, out var part) && part != null && !part.destroyed && !parent.gameObject.asset) return part;
                 var go = Blank(name, parent, false);
-                var c = AddComponent(go, type, depth);
+                var c = AddComponent(go, type, parts.ContainsKey(type) ? PlaceholderDepth : depth);
                 return c;
             }
             return BlankAsset(type, name);

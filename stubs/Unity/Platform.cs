@@ -320,6 +320,8 @@ namespace UnityEngine.SceneManagement
             if (type == null) { Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name"); return; }
             // The scene's objects wake together once its fields hold the nodes named for them (its uiRoot).
             root.activeSelfValue = false;
+            foreach (var t in Engine.SerializedFields(type).Select(f => f.FieldType).Where(t => t.Assembly == type.Assembly && typeof(Component).IsAssignableFrom(t)).Append(type))
+                Engine.parts[t] = null;
             var component = root.AddComponent(type);
             foreach (var f in Engine.SerializedFields(type).Where(f => f.FieldType == typeof(GameObject)))
             {
