@@ -69,13 +69,16 @@ public static class Host
             ?? throw new ArgumentException("no component named " + name);
     }
 
-    /// <summary>The first active, enabled component of that type name, waiting frames until there is one.</summary>
+    /// <summary>The first active, enabled component of that type name ("Name[n]": the n-th, from 0, in the order made),
+    /// waiting frames until there is one.</summary>
     public static Component Find(string typeName)
     {
-        var type = ComponentType(typeName);
+        var bracket = typeName.IndexOf('[');
+        var nth = bracket < 0 ? 0 : int.Parse(typeName.Substring(bracket + 1).TrimEnd(']'));
+        var type = ComponentType(bracket < 0 ? typeName : typeName.Substring(0, bracket));
         Component found = null;
         if (!Until(() => (found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
-                .FirstOrDefault(c => !(c is Behaviour b) || b.enabled)) != null))
+                .Where(c => !(c is Behaviour b) || b.enabled).ElementAtOrDefault(nth)) != null))
             throw new TimeoutException(typeName + " never came on screen");
         return found;
     }

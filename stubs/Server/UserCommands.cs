@@ -352,7 +352,7 @@ namespace NovelServer
         }
 
         /// <summary>The choice among the rows of its group (the server draws one when none is named or
-        /// the row is a reward draw, 111): its price, love change, item (EQUIP) or picture (GALLERY).</summary>
+        /// the row is a reward draw, 111): its price (once), love change, item (EQUIP) or picture (GALLERY).</summary>
         static JObject SelectBranch(Account u, JObject p)
         {
             var novel = Novel(u, p);
@@ -361,7 +361,10 @@ namespace NovelServer
             var branch = index > 0 ? rows.FirstOrDefault(r => (int)r["Index"] == index) : null;
             if (index > 0 ? branch == null : rows.Count == 0) throw new Refused(Code.InvalidBranch);
             if (branch == null || (int)branch["Type"] == 111) branch = rows[new Random().Next(rows.Count)];
-            Spend(u, (int)branch["Price"], 0);
+            var chosen = novel["selectedBranches"][group.ToString()] as JArray;
+            // A choice bought before, or an outfit already owned, is free again.
+            var owned = ((string)branch["Cmd"] ?? "").ToUpperInvariant() == "EQUIP" && novel["items"].Any(i => (int)i == (int)branch["Param"]);
+            Spend(u, owned || chosen != null && chosen.Any(c => (int)c == (int)branch["Index"]) ? 0 : (int)branch["Price"], 0);
             if ((int)branch["LoveTargetIndex"] > 0)
                 AddLove(novel, (int)branch["LoveTargetIndex"], (int)branch["LoveTargetValue"]);
             var target = (int?)p["equipTargetIndex"]?["characterIndex"] ?? (int)branch["TargetIndex"];
@@ -376,7 +379,6 @@ namespace NovelServer
                     if (!gallery.Any(g => (int)g == (int)branch["Param"])) gallery.Add((int)branch["Param"]);
                     break;
             }
-            var chosen = novel["selectedBranches"][group.ToString()] as JArray;
             if (chosen == null) novel["selectedBranches"][group.ToString()] = chosen = new JArray();
             chosen.Add((int)branch["Index"]);
             return State(u);
