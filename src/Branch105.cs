@@ -275,6 +275,7 @@ public class Branch105 : MonoBehaviour
                     OnSelectBranch?.Invoke(_closeData);
                 }
 
+                if (_gamemenu != null) _gamemenu.ShopMenuClsoe();
                 Destroy(this.gameObject);
             }
             else

@@ -194,7 +194,7 @@ namespace UnityEngine
                 {
                     var current = (Array)f.GetValue(c);
                     if (current != null && current.Length > 0) continue;
-                    var array = Array.CreateInstance(type.GetElementType(), 4);
+                    var array = Array.CreateInstance(type.GetElementType(), SceneManager.arrays.TryGetValue(f.Name, out var length) ? length : 4);
                     for (int i = 0; i < array.Length; i++)
                         array.SetValue(MakeBlank(type.GetElementType(), f.Name + i, c.transform, depth - 1), i);
                     f.SetValue(c, array);

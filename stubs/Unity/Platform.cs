@@ -253,6 +253,11 @@ namespace UnityEngine.SceneManagement
             { "couponPopupPrefab", "Popup_Coupon" }, { "accountSelectPrefab", "Popup_DataSelect" },
             { "_episodeEndPopupPrefab", "Popup_EpisodeEnding" }, { "topPanelPrefab", "UI_NovelLobby_Top" },
         };
+        /// <summary>The lengths that a scene file gives the arrays which the code indexes past the few blanks, by field.</summary>
+        internal static readonly Dictionary<string, int> arrays = new Dictionary<string, int>
+        {
+            { "_branchPrefabList", 9 }, { "_eventPrefabList", 5 }, { "_MonologueNode", 10 },
+        };
         static string Plain(string name) { return name.Replace(" ", "").Replace("_", "").ToLowerInvariant(); }
 
         internal static void Reset() { loaded.Clear(); loads.Clear(); roots.Clear(); active = default(Scene); }

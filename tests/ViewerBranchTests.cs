@@ -1,0 +1,220 @@
+using System;
+using System.Linq;
+using NovelServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Harness;
+
+/// <summary>
+/// The choices and events that novel 1's episode 5 rows start (stubs/Server/data/Novel_1.json rows
+/// 101 to 136, Branch_1.json groups 11 to 22), reached through the viewer's debug jump and played
+/// through the player's steps (J35, J36, J37, J22).
+/// </summary>
+public class ViewerBranchTests : IDisposable
+{
+    static UserManager Users { get { return UserManager.Instance; } }
+
+    public ViewerBranchTests()
+    {
+        Fresh();
+        GameServer.Start();
+    }
+
+    public void Dispose() { GameServer.Stop(); }
+
+    /// <summary>Each choice row before the rows of a test, with its group and the free choice that a reader took there (0: the server draws).</summary>
+    static readonly (int row, int group, int choice)[] Earlier =
+    {
+        (104, 11, 111), (107, 12, 121), (108, 13, 131), (110, 14, 142), (113, 15, 152), (118, 16, 161),
+        (120, 17, 171), (121, 18, 181), (122, 19, 0), (125, 20, 203), (126, 21, 0), (129, 22, 221),
+    };
+
+    /// <summary>What the title and the novel list do before the viewer (tables, shop, guest login, novel 1 and its
+    /// first episode open), the choices before the row taken, then the viewer's debug jump to the row.</summary>
+    static ViewerScene Open(int row, bool diamonds = false, int bought = 0)
+    {
+        PushManager.Instance.Init();
+        BranchManager.Instance.Init();
+        MetaLoader.Instance.Init();
+        Run(MetaLoader.Instance.Load(false));
+        Run(DocListTable.Instance.Load());
+        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable(), ShopTable.Instance.LoadTable() })
+            Assert.True(TableResultHelper.IsSuccess(Run(load)));
+        Users.Init();
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
+        // The coupon gives 10 diamonds and the long hair (item 4).
+        if (diamonds) Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
+        if (bought > 0) Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, bought / 10, bought)));
+        foreach (var c in Earlier.Where(c => c.row < row))
+            Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, c.group, c.choice)));
+        NovelLoader.Instance.SetNovel(1);
+        SceneManager.LoadScene("ViewerScene");
+        ViewerScene viewer = null;
+        Assert.True(Host.Until(() => (viewer = UnityEngine.Object.FindObjectOfType<ViewerScene>()) != null && Private<bool>(viewer, "_play")));
+        Steps("tap:ViewerScene.DebugBtn type:ViewerScene._jumpNumLabel=" + row + " tap:ViewerScene.JumpBtn");
+        Assert.True(Host.Until(() => Private<bool>(viewer, "_play")));
+        return viewer;
+    }
+
+    static void Steps(string steps)
+    {
+        foreach (var step in steps.Split(' ', StringSplitOptions.RemoveEmptyEntries)) Host.Do(step);
+    }
+
+    /// <summary>Taps on as the reader does until the component is on screen, then lets its choices arm.</summary>
+    static void Reach(string component, string tap = "tap:ViewerScene.NextTouch")
+    {
+        var type = Host.ComponentType(component);
+        Assert.True(Host.Until(() => { if (UnityEngine.Object.FindObjectOfType(type) != null) return true; Host.Do(tap); Host.Frames(15); return false; }, 400), component + " never came");
+        Host.Do("wait:1.5");
+    }
+
+    static bool Shows(string text) { return Host.Screen().Split(Environment.NewLine).Contains("Label: " + text); }
+
+    /// <summary>Plays frames until the text is on screen.</summary>
+    static void Sees(string text) { Assert.True(Host.Until(() => Shows(text)), text + " never shown; " + Host.Screen() + string.Join("\n", Host.Log.TakeLast(30))); }
+
+    static UserNovel Novel { get { return Users.GetNovel(1); } }
+
+    [Theory]
+    [InlineData(104, "Branch101", "시집을 고른다|희귀본을 산다|3", "tap:Branch101Slot.OnClick", 111, "시집이라니, 좋네요.")]
+    [InlineData(107, "Branch102", "이 대답이 마음을 바꾼다|좋아한다고 말한다|책 이야기로 돌린다|2", "tap:Branch101Slot.OnClick", 121, "지금 옷 그대로")]
+    [InlineData(108, "Branch103", "지금 옷 그대로|그만 고른다", "tap:Branch101Slot.OnClick", 131, "한결에게서 전화가 왔다")]
+    [InlineData(109, "Branch104", "한결|한결에게서 전화가 왔다|받기|2|닫기", "tap:Branch104.OnCloseBtn", 142, "한결의 메시지가 도착했다")]
+    [InlineData(113, "Branch105", "한결의 메시지가 도착했다", "tap:Branch105.OnCloseBtn", 152, "오후 11:58")]
+    [InlineData(118, "Branch106Slot", "같이 읽을래요?|보고 싶어요|2", "tap:Branch106Slot.OnClick", 161, "좋아요. 내일 봐요.")]
+    [InlineData(120, "Branch107Slot", "어떤 표지가 마음에 들어?|3", "tap:Branch107Slot.OnClick wait:1 tap:Branch101Slot.OnClick", 171, "어디로 걸어갈까?")]
+    [InlineData(121, "Branch108", "어디로 걸어갈까?|강가로 간다|골목으로 간다|옥상으로 간다|5", "tap:Branch101Slot.OnClick", 181, "누구의 호감도를 올릴까요?")]
+    [InlineData(125, "Branch110", "미소 짓는다|서아", "tap:Branch101Slot.OnClick", 203, "보상을 확인하세요.")]
+    public void J35_EachKindShowsItsChoicesAndAFreeOneGoesOnAtItsGotoRowForNothing(int row, string kind, string shown, string taps, int choice, string next)
+    {
+        Open(row);
+        Reach(kind, row == 118 ? "key:Mouse0" : "tap:ViewerScene.NextTouch");
+        foreach (var text in shown.Split('|')) Assert.True(Shows(text), text + " not shown; " + Host.Screen());
+        Steps(taps);
+        Sees(next);
+        Assert.Equal(choice, Novel.GetSelectedBranch(Earlier.First(c => c.row == row || c.row == row + 1).group));
+        Assert.Equal(0, Users.User.Diamond);
+    }
+
+    /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, is free.</summary>
+    [Theory]
+    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 0, 112, 3, "그 희귀본은 주인을 오래 기다렸죠.")]
+    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 0, 133, 5, "한결에게서 전화가 왔다")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
+    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 0, 141, 2, "지금 서점 앞이에요.")]
+    [InlineData(120, "Branch107Slot", "tap:Branch107Slot[1].OnClick wait:1 tap:Branch101Slot.OnClick", 0, 172, 3, "어디로 걸어갈까?")]
+    public void AChoiceCostsItsPriceOnceAtTheServerAndGoesOn(int row, string kind, string taps, int bought, int choice, int price, string next)
+    {
+        Open(row, diamonds: true, bought: bought);
+        int before = Users.User.Diamond;
+        Reach(kind);
+        Steps(taps);
+        Sees(next);
+        Assert.Equal(choice, Novel.GetSelectedBranch(choice / 10));
+        Assert.Equal(before - price, Users.User.Diamond);
+    }
+
+    /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays open (J22).</summary>
+    [Theory]
+    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3)]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 3)]
+    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2)]
+    public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack)
+    {
+        Open(row);
+        int sent = Host.Log.Count(l => l.Contains("api/selectBranch"));
+        Reach(kind);
+        Steps(taps + " wait:2");
+        Sees("다이아가 " + lack + "개 부족합니다.");
+        Assert.True(Shows("다이아 10개"));
+        Assert.Equal(sent, Host.Log.Count(l => l.Contains("api/selectBranch")));
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType(Host.ComponentType(kind)));
+        Assert.Equal(0, Users.User.Diamond);
+    }
+
+    [Fact]
+    public void AChoiceThatChangesLoveShowsTheLoveEffect()
+    {
+        Open(104);
+        Reach("Branch101");
+        Host.Do("tap:Branch101Slot.OnClick");
+        LoveEffect effect = null;
+        Assert.True(Host.Until(() => (effect = UnityEngine.Object.FindObjectOfType<LoveEffect>()) != null));
+        Assert.Equal("한결의 호감도가 5 올랐습니다.", Private<UILabel>(effect, "_textLabel").text);
+        Assert.Equal(15, Novel.GetLove(2));
+    }
+
+    /// <summary>The server draws the choice of a 109 (whose love rises) and of a 111 (an item or a picture); the viewer shows it and goes on there.</summary>
+    [Theory]
+    [InlineData(122, "Branch109")]
+    [InlineData(126, "Branch111")]
+    public void TheServerDecidesA109AndA111AndTheViewerShowsItsChoice(int row, string kind)
+    {
+        Open(row);
+        Reach(kind);
+        var group = row == 122 ? 19 : 21;
+        Assert.True(Host.Until(() => Novel.SelectedBranches.ContainsKey(group)));
+        var chosen = BranchTable.Instance.Get(Novel.GetSelectedBranch(group));
+        switch (chosen.Index)
+        {
+            case 191: Sees("한결의 호감도를 올리시겠습니까?"); Sees("한결의 마음이 가까워졌다."); break;
+            case 192: Sees("서아의 호감도를 올리시겠습니까?"); Sees("서아의 마음이 따뜻해졌다."); break;
+            case 211: Sees("아이템을 얻었습니다."); Assert.Contains(3, Novel.Items); Sees("이 순간을 기억할게요."); break;
+            case 212: Sees("갤러리 그림을 얻었습니다."); Assert.Contains(2, Novel.GalleryList); Sees("이 순간을 기억할게요."); break;
+            default: throw new Exception("drew " + chosen.Index);
+        }
+    }
+
+    /// <summary>Plays the steps split by '|'; "see:TEXT" waits until the text is on screen, "on:COMPONENT" until the
+    /// component is, "feedback:N" until a feedback toast shows its icon N (0 GOOD, 1 BAD).</summary>
+    static void Play(string script)
+    {
+        foreach (var step in script.Split('|'))
+            if (step.StartsWith("see:")) Sees(step.Substring(4));
+            else if (step.StartsWith("on:")) Assert.True(Host.Until(() => UnityEngine.Object.FindObjectOfType(Host.ComponentType(step.Substring(3))) != null), step);
+            else if (step.StartsWith("feedback:"))
+                Assert.True(Host.Until(() => UnityEngine.Object.FindObjectsOfType<Feedback>().Any(f => Private<GameObject[]>(f, "_iconObjs")[int.Parse(step.Substring(9))].activeSelf)), step);
+            else Host.Do(step);
+    }
+
+    [Theory]
+    [InlineData(109, "GamePhoneEvent", "see:한결|see:한결에게서 전화가 왔다|see:받기|tap:Branch104.OnCallBtn|see:지금 서점 앞이에요.|wait:1|tap:GamePhoneEvent.NextTouch|see:금방 내려갈게요.|wait:1|tap:GamePhoneEvent.NextTouch|see:한결의 메시지가 도착했다")]
+    [InlineData(114, "GameMsgEvent", "see:오후 11:58|key:Mouse0|wait:2|key:Mouse0|wait:0.5|key:Mouse0|see:같이 읽을래요?|wait:1|tap:Branch106Slot.OnClick|see:좋아요. 내일 봐요.|wait:1|key:Mouse0|see:어떤 표지가 마음에 들어?")]
+    [InlineData(127, "GameEvent", "see:이 순간을 기억할게요.|tap:GameEvent.NextTouch|see:고개를 끄덕인다|wait:1.5|tap:Branch101Slot.OnClick|see:한결의 마음이 열렸다.|feedback:0|tap:GameEvent.NextTouch|see:(오늘 밤은 잊지 못할 거야.)")]
+    [InlineData(131, "GameMonologueEvent", "see:(오늘 밤은 잊지 못할 거야.)|tap:GameMonologueEvent.NextTouch|see:서아은 잠들지 못했다.|feedback:1|tap:GameMonologueEvent.NextTouch|on:GamePopupEvent")]
+    [InlineData(134, "GamePopupEvent", "wait:1|tap:GamePopupEvent.EndPopup|see:그녀의 이름을 지어 주세요")]
+    public void J36_EachEventPlaysItsRowsAndHandsBackToTheScript(int row, string kind, string script)
+    {
+        Open(row, diamonds: true);
+        Reach(kind);
+        Play(script);
+        Assert.Null(UnityEngine.Object.FindObjectOfType(Host.ComponentType(kind)));
+    }
+
+    [Fact]
+    public void J37_TheNameInputSendsTheTypedNameAndLaterRowsUseIt()
+    {
+        Open(135);
+        Reach("GameNameInput");
+        Assert.True(Shows("그녀의 이름을 지어 주세요") && Shows("서아"));
+        Play("type:GameNameInput._inputLabel=하늘|tap:GameNameInput.SendBtn|see:하늘… 예쁜 이름이네요.");
+        Assert.Equal("하늘", Novel.GetCharacterFirstName(1));
+        Assert.Contains(Host.Log, l => l.Contains("api/changeCharacterName"));
+    }
+
+    [Fact]
+    public void AnEmptyNameIsRefusedAndTheInputStays()
+    {
+        Open(135);
+        Reach("GameNameInput");
+        Play("type:GameNameInput._inputLabel=|tap:GameNameInput.SendBtn|wait:2");
+        Assert.DoesNotContain(Host.Log, l => l.Contains("api/changeCharacterName"));
+        Assert.Equal("서아", Novel.GetCharacterFirstName(1));
+        Play("type:GameNameInput._inputLabel=하늘|tap:GameNameInput.SendBtn|see:하늘… 예쁜 이름이네요.");
+    }
+}
