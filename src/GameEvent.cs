@@ -30,8 +30,8 @@ public class GameEvent : MonoBehaviour
     public event Action<int, int> OnEpisodeEnd;
 
     /// <summary>
-    /// index must point at a 902 line. A positive jumpIndex resumes inside the group, following the
-    /// user's stored choices.
+    /// index points at the group's 902 EVENT line. A positive jumpIndex resumes inside the group,
+    /// following the user's stored choices.
     /// </summary>
     public void Show(DialogManager dialogManager, GameObject branchRoot, int index, int jumpIndex, Action<int> readLineUpdate, Action<int> onTurnEnd, Action<int, int> onEpisodeEnd)
     {
@@ -46,18 +46,9 @@ public class GameEvent : MonoBehaviour
         var novelData = Singleton<NovelTable>.Instance.Get(_index);
         _group = novelData.Group;
 
-        if (novelData.Type == CONST.NOVEL_TYPE_GROUP_START)
-        {
-            if (_jumpIndex > 0) JumpIndex(_jumpIndex);
+        if (_jumpIndex > 0) JumpIndex(_jumpIndex);
 
-            IllustLoad(novelData.Asset);
-        }
-        else
-        {
-            Debug.LogError("type != 902 / type = " + novelData.Type);
-            EndGroup();
-            StartCoroutine(CloseEffect());
-        }
+        IllustLoad(novelData.Asset);
     }
 
     /// <summary>
@@ -149,7 +140,7 @@ public class GameEvent : MonoBehaviour
 
         if (novelData == null || novelData.Group != _group)
         {
-            Close();
+            StartCoroutine(CloseEffect());
             return;
         }
 
@@ -222,29 +213,6 @@ public class GameEvent : MonoBehaviour
         _play = true;
         NextIndex(data.GotoIndex);
         NextContent();
-    }
-
-    /// <summary>
-    /// Moves _index to the first line outside the current group, or to the first missing index.
-    /// </summary>
-    private void EndGroup()
-    {
-        while (true)
-        {
-            NovelData novelData = Singleton<NovelTable>.Instance.Get(_index);
-
-            if (novelData == null || novelData.Group != _group) break;
-
-            NextIndex(novelData.GotoIndex);
-        }
-    }
-
-    void Close()
-    {
-        if (_play)
-        {
-            StartCoroutine(CloseEffect());
-        }
     }
 
     IEnumerator CloseEffect()
