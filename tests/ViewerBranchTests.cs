@@ -23,7 +23,8 @@ public class ViewerBranchTests : IDisposable
 
     public void Dispose() { GameServer.Stop(); }
 
-    /// <summary>Each choice row before the rows of a test, with its group and the free choice that a reader took there (0: the server draws).</summary>
+    /// <summary>Each choice row before the rows of a test, with its group and the free choice that a reader took there (0: the
+    /// server draws); the branch rows of group G are numbered G*10+n.</summary>
     static readonly (int row, int group, int choice)[] Earlier =
     {
         (104, 11, 111), (107, 12, 121), (108, 13, 131), (110, 14, 142), (113, 15, 152), (118, 16, 161),
@@ -32,7 +33,7 @@ public class ViewerBranchTests : IDisposable
 
     /// <summary>What the title and the novel list do before the viewer (tables, shop, guest login, novel 1 and its
     /// first episode open), the choices before the row taken, then the viewer's debug jump to the row.</summary>
-    static ViewerScene Open(int row, bool diamonds = false, int bought = 0)
+    static void Open(int row, bool diamonds = false, int bought = 0)
     {
         PushManager.Instance.Init();
         BranchManager.Instance.Init();
@@ -54,14 +55,8 @@ public class ViewerBranchTests : IDisposable
         SceneManager.LoadScene("ViewerScene");
         ViewerScene viewer = null;
         Assert.True(Host.Until(() => (viewer = UnityEngine.Object.FindObjectOfType<ViewerScene>()) != null && Private<bool>(viewer, "_play")));
-        Steps("tap:ViewerScene.DebugBtn type:ViewerScene._jumpNumLabel=" + row + " tap:ViewerScene.JumpBtn");
+        Play("tap:ViewerScene.DebugBtn|type:ViewerScene._jumpNumLabel=" + row + "|tap:ViewerScene.JumpBtn");
         Assert.True(Host.Until(() => Private<bool>(viewer, "_play")));
-        return viewer;
-    }
-
-    static void Steps(string steps)
-    {
-        foreach (var step in steps.Split(' ', StringSplitOptions.RemoveEmptyEntries)) Host.Do(step);
     }
 
     /// <summary>Taps on as the reader does until the component is on screen, then lets its choices arm.</summary>
@@ -75,7 +70,7 @@ public class ViewerBranchTests : IDisposable
     static bool Shows(string text) { return Host.Screen().Split(Environment.NewLine).Contains("Label: " + text); }
 
     /// <summary>Plays frames until the text is on screen.</summary>
-    static void Sees(string text) { Assert.True(Host.Until(() => Shows(text)), text + " never shown; " + Host.Screen() + string.Join("\n", Host.Log.TakeLast(30))); }
+    static void Sees(string text) { Assert.True(Host.Until(() => Shows(text)), text + " never shown; " + Host.Screen()); }
 
     static UserNovel Novel { get { return Users.GetNovel(1); } }
 
@@ -86,34 +81,34 @@ public class ViewerBranchTests : IDisposable
     [InlineData(109, "Branch104", "한결|한결에게서 전화가 왔다|받기|2|닫기", "tap:Branch104.OnCloseBtn", 142, "한결의 메시지가 도착했다")]
     [InlineData(113, "Branch105", "한결의 메시지가 도착했다", "tap:Branch105.OnCloseBtn", 152, "오후 11:58")]
     [InlineData(118, "Branch106Slot", "같이 읽을래요?|보고 싶어요|2", "tap:Branch106Slot.OnClick", 161, "좋아요. 내일 봐요.")]
-    [InlineData(120, "Branch107Slot", "어떤 표지가 마음에 들어?|3", "tap:Branch107Slot.OnClick wait:1 tap:Branch101Slot.OnClick", 171, "어디로 걸어갈까?")]
+    [InlineData(120, "Branch107Slot", "어떤 표지가 마음에 들어?|3", "tap:Branch107Slot.OnClick|wait:1|tap:Branch101Slot.OnClick", 171, "어디로 걸어갈까?")]
     [InlineData(121, "Branch108", "어디로 걸어갈까?|강가로 간다|골목으로 간다|옥상으로 간다|5", "tap:Branch101Slot.OnClick", 181, "누구의 호감도를 올릴까요?")]
     [InlineData(125, "Branch110", "미소 짓는다|서아", "tap:Branch101Slot.OnClick", 203, "보상을 확인하세요.")]
     public void J35_EachKindShowsItsChoicesAndAFreeOneGoesOnAtItsGotoRowForNothing(int row, string kind, string shown, string taps, int choice, string next)
     {
-        Open(row);
+        Open(row, diamonds: true);
         Reach(kind, row == 118 ? "key:Mouse0" : "tap:ViewerScene.NextTouch");
         foreach (var text in shown.Split('|')) Assert.True(Shows(text), text + " not shown; " + Host.Screen());
-        Steps(taps);
+        Play(taps);
         Sees(next);
-        Assert.Equal(choice, Novel.GetSelectedBranch(Earlier.First(c => c.row == row || c.row == row + 1).group));
-        Assert.Equal(0, Users.User.Diamond);
+        Assert.Equal(choice, Novel.GetSelectedBranch(choice / 10));
+        Assert.Equal(10, Users.User.Diamond);
     }
 
     /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, is free.</summary>
     [Theory]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 0, 112, 3, "그 희귀본은 주인을 오래 기다렸죠.")]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 0, 133, 5, "한결에게서 전화가 왔다")]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 133, 5, "한결에게서 전화가 왔다")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
     [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 0, 141, 2, "지금 서점 앞이에요.")]
-    [InlineData(120, "Branch107Slot", "tap:Branch107Slot[1].OnClick wait:1 tap:Branch101Slot.OnClick", 0, 172, 3, "어디로 걸어갈까?")]
+    [InlineData(120, "Branch107Slot", "tap:Branch107Slot[1].OnClick|wait:1|tap:Branch101Slot.OnClick", 0, 172, 3, "어디로 걸어갈까?")]
     public void AChoiceCostsItsPriceOnceAtTheServerAndGoesOn(int row, string kind, string taps, int bought, int choice, int price, string next)
     {
         Open(row, diamonds: true, bought: bought);
         int before = Users.User.Diamond;
         Reach(kind);
-        Steps(taps);
+        Play(taps);
         Sees(next);
         Assert.Equal(choice, Novel.GetSelectedBranch(choice / 10));
         Assert.Equal(before - price, Users.User.Diamond);
@@ -122,14 +117,14 @@ public class ViewerBranchTests : IDisposable
     /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays open (J22).</summary>
     [Theory]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3)]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn wait:1.5 tap:Branch101Slot.OnClick", 3)]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3)]
     [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2)]
     public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack)
     {
         Open(row);
         int sent = Host.Log.Count(l => l.Contains("api/selectBranch"));
         Reach(kind);
-        Steps(taps + " wait:2");
+        Play(taps + "|wait:2");
         Sees("다이아가 " + lack + "개 부족합니다.");
         Assert.True(Shows("다이아 10개"));
         Assert.Equal(sent, Host.Log.Count(l => l.Contains("api/selectBranch")));
