@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// Makes the speech box of the kind asked under a node: each kind is a prefab of its own name in
 /// Resources/Objects/Dialog, and a monologue takes the box of its command (a row's Cmd, such as
-/// TEXT) when there is one, else the plain monologue box.
+/// TEXT) when there is one, else the plain monologue box. The box's typewriter tells its window
+/// when the text is out, as the box prefabs wire it.
 /// </summary>
 public class DialogCreator : MonoBehaviour
 {
@@ -11,7 +12,7 @@ public class DialogCreator : MonoBehaviour
 
     public GameObject CreateDialog(GameObject parentNode, DialogType type)
     {
-        return NGUITools.AddChild(parentNode, Resources.Load<GameObject>(PrefabPath + type));
+        return MakeBox(parentNode, Resources.Load<GameObject>(PrefabPath + type));
     }
 
     public GameObject CreateDialog(GameObject parentNode, string cmd)
@@ -21,6 +22,14 @@ public class DialogCreator : MonoBehaviour
         {
             prefab = Resources.Load<GameObject>(PrefabPath + DialogType.Monologue);
         }
-        return NGUITools.AddChild(parentNode, prefab);
+        return MakeBox(parentNode, prefab);
+    }
+
+    private GameObject MakeBox(GameObject parentNode, GameObject prefab)
+    {
+        GameObject box = NGUITools.AddChild(parentNode, prefab);
+        DialogWindow window = box.GetComponent<DialogWindow>();
+        EventDelegate.Add(box.GetComponentInChildren<TypewriterEffect>().onFinished, window.TextEffectDone);
+        return box;
     }
 }
