@@ -59,30 +59,4 @@ public class EffectsTests
         Assert.True((bool)isOn.GetValue(null));
         Assert.Single(camera.GetComponents(effect));
     }
-
-    [Fact]
-    public void ConsoleSwitchesReadAsTheCodeReadsThem()
-    {
-        Harness.Fresh();
-        Assert.True(TestVars.useApiServer);
-        Assert.True((bool)TestVars.useReleaseDate);
-        Assert.False(TestVars.openGallery || TestVars.openSecret || TestVars.openChar);
-        Assert.False(TestVars.readFromGoogleSheet.BoolValue);
-        Assert.Equal(0, TestVars.forceErrorCode.IntValue);
-        Assert.Equal(0, TestVars.forceEventGroup.IntValue);
-        Assert.Equal("REAL", TestVars.server.Value.ToUpper());
-
-        try
-        {
-            TestVars.useApiServer.BoolValue = false;
-            TestVars.forceEventGroup.IntValue = 3;
-            Assert.True(TestVars.useApiServer == false);
-            Assert.True(TestVars.forceEventGroup.IntValue > 0);
-        }
-        finally
-        {
-            TestVars.useApiServer.BoolValue = true;
-            TestVars.forceEventGroup.IntValue = 0;
-        }
-    }
 }

@@ -23,7 +23,7 @@ public class NovelListTests : IDisposable
 
     /// <summary>A start of the game on that platform up to the novel list: the guest's first login
     /// with the terms, or by itself on a later start.</summary>
-    static void Start(RuntimePlatform platform = RuntimePlatform.LinuxEditor)
+    internal static void Start(RuntimePlatform platform = RuntimePlatform.LinuxEditor)
     {
         bool first = UserManager.Instance.GetLastLoginMethod() == LoginMethod.None;
         Harness.Restart("IntroScene");

@@ -1,9 +1,10 @@
 // Stand-in for Lunar Mobile Console (LunarConsolePlugin): the console's switches (CVar) keep their
-// values, and the actions that the game registers are kept.
+// values and the player may set them by name, and the actions that the game registers are kept.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace LunarConsolePlugin
@@ -75,6 +76,18 @@ namespace LunarConsolePlugin
             if (found.action == null) return false;
             Debug.Log("[LunarConsole] " + found.name);
             found.action();
+            return true;
+        }
+        /// <summary>The player sets the switch whose name starts with name, among those of the [CVarContainer] classes
+        /// that the console lists; false if there is none.</summary>
+        public static bool SetVariable(string name, string value)
+        {
+            var cvar = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name == "Game").SelectMany(a => a.GetTypes())
+                .Where(t => t.IsDefined(typeof(CVarContainerAttribute))).SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static))
+                .Select(f => f.GetValue(null)).OfType<CVar>().FirstOrDefault(v => v.Name.StartsWith(name, StringComparison.Ordinal));
+            if (cvar == null) return false;
+            Debug.Log("[LunarConsole] " + cvar.Name + " = " + value);
+            cvar.Value = value;
             return true;
         }
         /// <summary>Removes the actions whose method belongs to target.</summary>

@@ -1,6 +1,7 @@
 // The start (stand-in for the Unity player): loads a scene, steps frames on the simulated clock and
 // performs the host's steps: tap (call a component's handler by name), type (set the text of a
-// component's UIInput or UILabel field), key (press a key for one frame), wait (let seconds pass).
+// component's UIInput or UILabel field), key (press a key for one frame), console (run an action or set a
+// switch), wait (let seconds pass).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,7 +84,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "server:stop|start", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "server:stop|start", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -100,6 +101,9 @@ public static class Host
             case "server":
                 if (arg == "stop") NovelServer.GameServer.Stop(); else NovelServer.GameServer.Start();
                 Frame();
+                break;
+            case "console" when arg.Contains('='):
+                if (!LunarConsolePlugin.LunarConsole.SetVariable(arg.Split('=')[0], arg.Split('=')[1])) throw new ArgumentException("no console switch " + arg);
                 break;
             case "console":
                 if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
