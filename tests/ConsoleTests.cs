@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using NovelServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -17,13 +15,13 @@ public class ConsoleTests : IDisposable
     public ConsoleTests()
     {
         Fresh();
-        GameServer.Start();
+        NovelServer.GameServer.Start();
     }
 
     /// <summary>The switches live as long as the process, as the console keeps them; back to their defaults.</summary>
     public void Dispose()
     {
-        GameServer.Stop();
+        NovelServer.GameServer.Stop();
         Do("console:강제 에러코드=0", "console:강제 이벤트그룹=0", "console:갤러리=0", "console:시크릿=0", "console:캐릭터=0", "console:릴리즈=1");
     }
 
@@ -34,13 +32,13 @@ public class ConsoleTests : IDisposable
     static string On(bool on) { return on ? "1" : "0"; }
 
     /// <summary>Novel 1's lobby, entered from the novel list once its first episode is open.</summary>
-    static LobbyScene Lobby()
+    static void Lobby()
     {
         NovelListTests.Start();
         Run(UserManager.Instance.OpenNovel(1));
         Run(UserManager.Instance.OpenEpisode(1, 1));
         Do("tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick", "wait:2");
-        return (LobbyScene)Host.Find("LobbyScene");
+        Host.Find("LobbyScene");
     }
 
     [Fact]
@@ -80,7 +78,7 @@ public class ConsoleTests : IDisposable
 
         Do("tap:LobbyPanel.OnPictureClick", "wait:1");
         var gallery = Host.Find("GalleryPanel");
-        Assert.All(Private<List<PictureSlot>>(gallery, "pictureSlots"), s => Assert.Equal(open, !Private<GameObject>(s, "lockObj").activeSelf));
+        Assert.All(Private<System.Collections.Generic.List<PictureSlot>>(gallery, "pictureSlots"), s => Assert.Equal(open, !Private<GameObject>(s, "lockObj").activeSelf));
         Do("tap:PictureSlot.OnSlotClick", "wait:1");
         Assert.Equal(open, Private<PictureFullPanel>(gallery, "pictureFullPanel").IsShow);
 
