@@ -39,7 +39,7 @@ public class GetRewardEffect : MonoBehaviour
         StartCoroutine(AddReward(value, _heartEffectPrefab));
     }
 
-    public void ShowDiamond(Vector3 pos, Vector3 endPos, int value, Action<int> onAddReward = null)
+    public void ShowDiamond(Vector3 pos, Vector3 endPos, int value, Action<int> onAddReward)
     {
         _contentsObj.transform.position = pos;
 

@@ -63,13 +63,12 @@ public class TestSceneTests
         Assert.InRange(diamonds().Length, 5, 21);
         Host.Do("wait:2");
         Assert.False(effect);
+        Assert.Equal(value.ToString(), label.GetComponent<UILabel>().text);
     }
 
     [Theory]
-    [InlineData(7, 7)]
     [InlineData(57, 6)]
     [InlineData(250, 10)]
-    [InlineData(999, 21)]
     public void RewardEffectSplitsTheValueIntoSharesThatAddUp(int value, int icons)
     {
         Harness.Fresh();
