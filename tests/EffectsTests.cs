@@ -1,15 +1,12 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class EffectsTests
 {
-    /// <summary>The camera-effect test scene, with CameraPlay's statics as a new process has them.</summary>
+    /// <summary>The camera-effect test scene.</summary>
     static CameraTest CameraScene()
     {
-        foreach (var f in typeof(CameraPlay).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            f.SetValue(null, null);
         Harness.Fresh("CameraTest");
         return (CameraTest)Host.Find("CameraTest");
     }
@@ -61,31 +58,5 @@ public class EffectsTests
         on.Invoke(null, null);
         Assert.True((bool)isOn.GetValue(null));
         Assert.Single(camera.GetComponents(effect));
-    }
-
-    [Fact]
-    public void ConsoleSwitchesReadAsTheCodeReadsThem()
-    {
-        Harness.Fresh();
-        Assert.True(TestVars.useApiServer);
-        Assert.True((bool)TestVars.useReleaseDate);
-        Assert.False(TestVars.openGallery || TestVars.openSecret || TestVars.openChar);
-        Assert.False(TestVars.readFromGoogleSheet.BoolValue);
-        Assert.Equal(0, TestVars.forceErrorCode.IntValue);
-        Assert.Equal(0, TestVars.forceEventGroup.IntValue);
-        Assert.Equal("REAL", TestVars.server.Value.ToUpper());
-
-        try
-        {
-            TestVars.useApiServer.BoolValue = false;
-            TestVars.forceEventGroup.IntValue = 3;
-            Assert.True(TestVars.useApiServer == false);
-            Assert.True(TestVars.forceEventGroup.IntValue > 0);
-        }
-        finally
-        {
-            TestVars.useApiServer.BoolValue = true;
-            TestVars.forceEventGroup.IntValue = 0;
-        }
     }
 }

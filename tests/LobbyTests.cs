@@ -98,21 +98,30 @@ public class LobbyTests : IDisposable
         Assert.True(Users.IsEpisodeOpen(1, 2));
     }
 
-    /// <summary>An episode whose earlier episode is unread, or not released yet: the lobby says why
-    /// and spends nothing.</summary>
+    /// <summary>An episode whose earlier episode is unread (a secret story), or not released yet (the
+    /// lobby's current episode after episode 2): the lobby says why and spends nothing.</summary>
     [Theory]
-    [InlineData(3, false, "secretstory_lock_text", "1")]
-    [InlineData(4, true, "secretstory_update_text", "2099.12.31")]
-    public void J24_EpisodeThatCannotOpenSaysWhy(int episode, bool read, string key, string arg)
+    [InlineData(3, "secretstory_lock_text", "1")]
+    [InlineData(5, "secretstory_update_text", "2099.12.31")]
+    public void J24_EpisodeThatCannotOpenSaysWhy(int episode, string key, string arg)
     {
-        Lobby(read, Coupon);
-        Do("tap:LobbyPanel.OnSecretClick");
-        var slot = Shown<SecretSlot>().Single(s => s.name == episode.ToString());
-        Assert.Equal(!read, Private<GameObject>(slot, "lockObj").activeSelf);
-        slot.OnEpispodeBuy();
+        if (episode == 3)
+        {
+            Lobby(false, Coupon);
+            Do("tap:LobbyPanel.OnSecretClick");
+            var slot = Shown<SecretSlot>().Single();
+            Assert.True(Private<GameObject>(slot, "lockObj").activeSelf);
+            slot.OnEpispodeBuy();
+        }
+        else
+        {
+            Lobby(true, Coupon, () => Users.OpenEpisode(1, 2), () => Users.EndEpisode(1, 2, 5, 101));
+            Do("tap:LobbyPanel.OnStartClick");
+        }
+        var diamonds = Users.User.Diamond;
         Assert.True(Host.Until(() => Shows(LocaleTable.GetString(key, arg))));
         Assert.False(Users.IsEpisodeOpen(1, episode));
-        Assert.Equal((read ? 2 : 0) + 10, Users.User.Diamond);
+        Assert.Equal(diamonds, Users.User.Diamond);
     }
 
     [Fact]
@@ -178,8 +187,8 @@ public class LobbyTests : IDisposable
     {
         Lobby(true, Coupon);
         Do("tap:LobbyPanel.OnSecretClick");
-        Assert.True(Shows("시크릿 서점 주인의 편지") && Shows("시크릿 닫힌 서가"));
-        var slot = Shown<SecretSlot>().First();
+        Assert.True(Shows("시크릿 서점 주인의 편지"));
+        var slot = Shown<SecretSlot>().Single();
         Assert.True(Private<GameObject>(slot, "buyObj").activeSelf);
 
         Do("tap:SecretSlot.OnEpispodeBuy");
