@@ -105,20 +105,22 @@ public class LobbyTests : IDisposable
     [InlineData(5, "secretstory_update_text", "2099.12.31")]
     public void J24_EpisodeThatCannotOpenSaysWhy(int episode, string key, string arg)
     {
+        int diamonds;
         if (episode == 3)
         {
             Lobby(false, Coupon);
             Do("tap:LobbyPanel.OnSecretClick");
             var slot = Shown<SecretSlot>().Single();
             Assert.True(Private<GameObject>(slot, "lockObj").activeSelf);
+            diamonds = Users.User.Diamond;
             slot.OnEpispodeBuy();
         }
         else
         {
             Lobby(true, Coupon, () => Users.OpenEpisode(1, 2), () => Users.EndEpisode(1, 2, 5, 101));
+            diamonds = Users.User.Diamond;
             Do("tap:LobbyPanel.OnStartClick");
         }
-        var diamonds = Users.User.Diamond;
         Assert.True(Host.Until(() => Shows(LocaleTable.GetString(key, arg))));
         Assert.False(Users.IsEpisodeOpen(1, episode));
         Assert.Equal(diamonds, Users.User.Diamond);
