@@ -33,7 +33,7 @@ public class LobbyTests : IDisposable
         NovelListTests.Start();
         Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
         Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
-        if (read) Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 5)));
+        if (read) Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 30)));
         foreach (var call in also) Assert.Equal(ErrorCode.Success, Run(call()));
         NovelListTests.Start();
         Do("tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick");
@@ -165,21 +165,21 @@ public class LobbyTests : IDisposable
     [Fact]
     public void J26_GalleryShowsThePicturesThatReadingOpened_OneFullScreen()
     {
+        // The reading's reward draw (group 21) gives its picture when the other prize is left out.
         var branches = Path.Combine(ServerOnCopy(), "Branch_1.json");
-        File.WriteAllText(branches, File.ReadAllText(branches).TrimEnd().TrimEnd(']')
-            + ",{\"Index\":3,\"NovelGroup\":2,\"Type\":111,\"Price\":0,\"TargetIndex\":0,\"Cmd\":\"GALLERY\",\"Param\":1,\"LoveTargetIndex\":0}]");
-        Lobby(true, () => Users.SelectBranch(1, 2));
+        File.WriteAllLines(branches, File.ReadAllLines(branches).Where(l => !l.Contains("\"Index\":211,")));
+        Lobby(true, () => Users.SelectBranch(1, 21));
         Do("tap:LobbyPanel.OnPictureClick");
         Assert.True(Shows("진행률 50% (1/2)"));
         var slots = Shown<PictureSlot>();
-        Assert.Equal(new[] { false, true }, slots.Select(s => Private<GameObject>(s, "lockObj").activeSelf));
+        Assert.Equal(new[] { true, false }, slots.Select(s => Private<GameObject>(s, "lockObj").activeSelf));
 
-        slots[1].OnSlotClick();
-        Do("tap:PictureSlot.OnSlotClick");
+        slots[0].OnSlotClick();
+        Do("tap:PictureSlot[1].OnSlotClick");
         var full = Private<PictureFullPanel>(Shown<GalleryPanel>().Single(), "pictureFullPanel");
         Assert.True(Host.Until(() => full.gameObject.activeSelf));
         Assert.True(full.IsShow);
-        Assert.Equal("gallery_1_1", Private<GameObject>(full, "galleryObj").name);
+        Assert.Equal("gallery_1_2", Private<GameObject>(full, "galleryObj").name);
         Do("tap:PictureFullPanel.OnCloseClick", "wait:1");
         Assert.False(full.IsShow || full.gameObject.activeSelf);
     }
