@@ -76,6 +76,12 @@ public class LobbyTests : IDisposable
         Do("tap:LobbyPanel.OnZoomClick", "wait:1");
         Assert.Equal("icon_zoomIn", Private<UISprite>(panel, "zoomSprite").spriteName);
         Assert.Equal(1.4f, Private<GameObject>(lobby, "bgRoot").transform.localScale.x, 3);
+
+        // The same by touch: a swipe to the left shows the next character, a pinch in zooms out.
+        Do("swipe:Left", "wait:1");
+        Assert.True(Shows("도한결"));
+        Do("pinch:0.5", "wait:1");
+        Assert.Equal("icon_zoomOut", Private<UISprite>(panel, "zoomSprite").spriteName);
     }
 
     [Fact]

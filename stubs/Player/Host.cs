@@ -84,7 +84,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "server:stop|start", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "server:stop|start", "swipe:Left|Right", "pinch:scale", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -109,6 +109,8 @@ public static class Host
                 if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
                 Frame();
                 break;
+            case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
+            case "pinch": TouchKit.Pinch(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); Frame(); break;
             case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30))); break;
             default: throw new ArgumentException("unknown step " + step);
         }
