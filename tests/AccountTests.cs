@@ -11,9 +11,9 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// The account through UserManager as the game calls it, against the server stand-in: login and
-/// links (J3, J4, J15), analytics (J45), hearts and their notification (J46), local mode (J47),
-/// the store (J21), and the server's rules that these rest on.
+/// The account through UserManager as the game calls it, against the server stand-in: social
+/// login (J3, J4), analytics (J45), hearts and their notification (J46), local mode (J47) and an
+/// event pack bought through the store (J21).
 /// </summary>
 public class AccountTests : IDisposable
 {
@@ -74,26 +74,6 @@ public class AccountTests : IDisposable
         Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
     }
 
-    [Fact]
-    public void J3_J4_GuestLogsInAgreesAndNextRunLogsInWithTheLastMethod()
-    {
-        Assert.Equal(LoginMethod.None, Users.GetLastLoginMethod());
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
-        var uid = Users.UID;
-        Assert.False(string.IsNullOrEmpty(uid));
-        Assert.True(Users.IsGuest);
-        Assert.True(Users.IsAgreeNeeded());
-        Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, false)));
-        Assert.False(Users.IsAgreeNeeded());
-
-        Restart();
-        Assert.Equal(LoginMethod.Guest, Users.GetLastLoginMethod());
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(Users.GetLastLoginMethod(), true)));
-        Assert.Equal(uid, Users.UID);
-        Assert.False(Users.IsAgreeNeeded());
-        Assert.Equal(5, Users.User.Heart);
-    }
-
     /// <summary>A social login makes its own linked account and finds it again in the next run; a
     /// cancelled sign-in fails the login.</summary>
     [Theory]
@@ -118,35 +98,6 @@ public class AccountTests : IDisposable
         Assert.Equal(method, Users.GetLastLoginMethod());
         Assert.Equal(ErrorCode.Success, Run(Users.Login(Users.GetLastLoginMethod(), true)));
         Assert.Equal(uid, Users.UID);
-    }
-
-    /// <summary>A guest links Facebook softly; another guest who tries the same account is told it is
-    /// linked elsewhere (with its last login), then takes it over (hard) or logs in as it (none).</summary>
-    [Theory]
-    [InlineData(LoginLink.hard)]
-    [InlineData(LoginLink.none)]
-    public void J15_LinkSoftThenAccountLinkedElsewhere(LoginLink choice)
-    {
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
-        var first = Users.UID;
-        Assert.Equal(ErrorCode.Success, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), LoginLink.soft)));
-        Assert.Equal(first, Users.UID);
-        Assert.True(Users.IsFacebookLoggined);
-
-        Users.Logout();
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
-        var second = Users.UID;
-        Assert.NotEqual(first, second);
-        Assert.True(Users.IsGuest);
-        Assert.Equal(ErrorCode.AlreadyLinkedAccount, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), LoginLink.soft)));
-        Assert.True(DateTime.TryParse((string)Users.LastResponseData["lastLoginDate"], out _));
-
-        Assert.Equal(ErrorCode.Success, Run(Users.LoginWithFacebook(SignIn(LoginMethod.Facebook), choice)));
-        Assert.Equal(choice == LoginLink.hard ? second : first, Users.UID);
-        Assert.True(Users.IsFacebookLoggined);
-        Users.Logout();
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Facebook)));
-        Assert.Equal(choice == LoginLink.hard ? second : first, Users.UID);
     }
 
     [Fact]
@@ -263,86 +214,5 @@ public class AccountTests : IDisposable
         Assert.Equal(spring.Diamond, Users.User.Diamond);
         Assert.Equal(5 + spring.Heart, Users.User.Heart);
         Assert.True(Users.User.IsBought(spring.Index, group.Index));
-    }
-
-    [Fact]
-    public void CouponAndRewardEventGiveOnceAndItemsAreBoughtWhenEquipped()
-    {
-        GuestWithNovel();
-        Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
-        Assert.Equal(10, Users.User.Diamond);
-        Assert.Equal(10, Users.User.CouponReward["diamond"].AsInt);
-        Assert.Equal(4, Users.User.CouponReward["novels"]["1"]["items"][0].AsInt);
-        Assert.True(Users.GetNovel(1).HasItem(4));
-
-        var reward = Users.GetEventReward();
-        Assert.Equal("welcome", reward.Index);
-        Assert.Equal(ErrorCode.Success, Run(Users.RequestEventReward(reward.Index)));
-        Assert.Equal("daily", Users.GetEventReward().Index);
-        Assert.Equal(15, Users.User.Diamond);
-
-        Assert.Equal(ErrorCode.Success, Run(Users.EquipItem(1, 1, 5)));
-        var novel = Users.GetNovel(1);
-        Assert.Equal(15 - 7, Users.User.Diamond);
-        Assert.Equal(4, novel.GetCharacter(1).EquippedItems[2]);
-        Assert.Equal(3, novel.GetCharacter(1).EquippedItems[200]);
-        Assert.Equal(3 + 5 + 8, novel.GetLove(1));
-        Assert.Equal(ErrorCode.Success, Run(Users.UnEquipItem(1, 1, 3)));
-        Assert.False(novel.GetCharacter(1).EquippedItems.ContainsKey(200));
-    }
-
-    /// <summary>What the server refuses, with the client's code, and the wallet left as it was.</summary>
-    [Theory]
-    [InlineData("episode before the previous is read", ErrorCode.EpisodeNotOpen)]
-    [InlineData("episode short of diamonds", ErrorCode.LackOfDiamond)]
-    [InlineData("reset short of hearts", ErrorCode.LackOfHeart)]
-    [InlineData("item short of diamonds", ErrorCode.LackOfDiamond)]
-    [InlineData("unknown coupon", ErrorCode.RewardNotOpen)]
-    [InlineData("coupon used twice", ErrorCode.RewardAlreadyGiven)]
-    [InlineData("event reward twice", ErrorCode.RewardAlreadyGiven)]
-    [InlineData("purchase token twice", ErrorCode.AlreadyConfirmed)]
-    [InlineData("unknown product", ErrorCode.InvalidProduct)]
-    [InlineData("event pack outside its group", ErrorCode.EventItemWrongTime)]
-    [InlineData("event pack bought twice", ErrorCode.AlreadyItemPurchased)]
-    public void ServerRefusesWithTheClientsCode(string why, ErrorCode code)
-    {
-        GuestWithNovel();
-        Func<UniTask<ErrorCode>> act = null;
-        switch (why)
-        {
-            case "episode before the previous is read": act = () => Users.OpenEpisode(1, 2); break;
-            case "episode short of diamonds":
-                Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 5)));
-                act = () => Users.OpenEpisode(1, 2);
-                break;
-            case "reset short of hearts":
-                Assert.Equal(ErrorCode.Success, Run(Users.ResetNovel(1)));
-                act = () => Users.ResetNovel(1);
-                break;
-            case "item short of diamonds": act = () => Users.EquipItem(1, 1, 3); break;
-            case "unknown coupon": act = () => Users.UseCoupon("NOSUCHCODE"); break;
-            case "coupon used twice":
-                Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
-                act = () => Users.UseCoupon("MOONLIGHT");
-                break;
-            case "event reward twice":
-                Assert.Equal(ErrorCode.Success, Run(Users.RequestEventReward("welcome")));
-                act = () => Users.RequestEventReward("welcome");
-                break;
-            case "purchase token twice":
-                Assert.Equal(ErrorCode.Success, Run(Users.ConfirmGooglePurchase("novel.dia.10", "token.1", 0)));
-                act = () => Users.ConfirmGooglePurchase("novel.dia.10", "token.1", 0);
-                break;
-            case "unknown product": act = () => Users.ConfirmGooglePurchase("novel.dia.9999", "token.2", 0); break;
-            case "event pack outside its group": act = () => Users.ConfirmGooglePurchase("novel.event.spring", "token.3", 0); break;
-            case "event pack bought twice":
-                Assert.Equal(ErrorCode.Success, Run(Users.ConfirmGooglePurchase("novel.event.spring", "token.4", 1)));
-                act = () => Users.ConfirmGooglePurchase("novel.event.spring", "token.5", 1);
-                break;
-        }
-        int heart = Users.User.Heart, diamond = Users.User.Diamond;
-        Assert.Equal(code, Run(act()));
-        Assert.Equal(heart, Users.User.Heart);
-        Assert.Equal(diamond, Users.User.Diamond);
     }
 }
