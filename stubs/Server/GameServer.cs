@@ -31,7 +31,6 @@ namespace NovelServer
 
         /// <summary>The folder of the data files: Server/data beside the program unless Start names another.</summary>
         public static string DataDir { get; private set; }
-        public static int Port { get; private set; }
 
         /// <summary>Handlers by command name (the part after /api/); each answers the JSON to send.</summary>
         static readonly Dictionary<string, Func<Call, JToken>> commands = new Dictionary<string, Func<Call, JToken>>();
@@ -71,10 +70,9 @@ namespace NovelServer
         {
             Stop();
             DataDir = dataDir ?? Path.Combine(AppContext.BaseDirectory, "Server", "data");
-            Port = Settings.Port;
             LoadUsers();
             listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            listener.Prefixes.Add("http://127.0.0.1:" + Settings.Port + "/");
             listener.Start();
             var running = listener;
             Task.Run(() => Serve(running));
