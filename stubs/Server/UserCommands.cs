@@ -362,13 +362,14 @@ namespace NovelServer
             if (index > 0 ? branch == null : rows.Count == 0) throw new Refused(Code.InvalidBranch);
             if (branch == null || (int)branch["Type"] == 111) branch = rows[new Random().Next(rows.Count)];
             var chosen = novel["selectedBranches"][group.ToString()] as JArray;
+            var cmd = ((string)branch["Cmd"] ?? "").ToUpperInvariant();
             // A choice bought before, or an outfit already owned, is free again.
-            var owned = ((string)branch["Cmd"] ?? "").ToUpperInvariant() == "EQUIP" && novel["items"].Any(i => (int)i == (int)branch["Param"]);
+            var owned = cmd == "EQUIP" && novel["items"].Any(i => (int)i == (int)branch["Param"]);
             Spend(u, owned || chosen != null && chosen.Any(c => (int)c == (int)branch["Index"]) ? 0 : (int)branch["Price"], 0);
             if ((int)branch["LoveTargetIndex"] > 0)
                 AddLove(novel, (int)branch["LoveTargetIndex"], (int)branch["LoveTargetValue"]);
             var target = (int?)p["equipTargetIndex"]?["characterIndex"] ?? (int)branch["TargetIndex"];
-            switch (((string)branch["Cmd"] ?? "").ToUpperInvariant())
+            switch (cmd)
             {
                 case "EQUIP":
                     GiveItem(novel, novelIndex, (int)branch["Param"]);
