@@ -364,7 +364,7 @@ namespace NovelServer
             var chosen = novel["selectedBranches"][group.ToString()] as JArray;
             var cmd = ((string)branch["Cmd"] ?? "").ToUpperInvariant();
             // A choice bought before, or an outfit already owned, is free again.
-            var owned = cmd == "EQUIP" && novel["items"].Any(i => (int)i == (int)branch["Param"]);
+            var owned = cmd == "EQUIP" && Owns(novel, (int)branch["Param"]);
             Spend(u, owned || chosen != null && chosen.Any(c => (int)c == (int)branch["Index"]) ? 0 : (int)branch["Price"], 0);
             if ((int)branch["LoveTargetIndex"] > 0)
                 AddLove(novel, (int)branch["LoveTargetIndex"], (int)branch["LoveTargetValue"]);
@@ -449,14 +449,15 @@ namespace NovelServer
 
         static JObject Item(int novelIndex, int item) { return Row("Item_" + novelIndex, item, Code.InvalidItem); }
 
+        static bool Owns(JObject novel, int item) { return novel["items"].Any(i => (int)i == item); }
+
         /// <summary>An item of the table not owned yet is added, with its love (AbilityType 1) to its
         /// character.</summary>
         static void GiveItem(JObject novel, int novelIndex, int index)
         {
-            var items = (JArray)novel["items"];
             var item = Rows("Item_" + novelIndex).OfType<JObject>().FirstOrDefault(r => (int)r["Index"] == index);
-            if (item == null || items.Any(i => (int)i == index)) return;
-            items.Add(index);
+            if (item == null || Owns(novel, index)) return;
+            ((JArray)novel["items"]).Add(index);
             if ((int)item["AbilityType"] == 1) AddLove(novel, (int)item["CharacterIndex"], (int)item["AbilityValue"]);
         }
 
@@ -485,7 +486,7 @@ namespace NovelServer
         {
             var novel = Novel(u, p);
             int novelIndex = Int(p, "novelIndex"), index = Int(p, "itemIndex");
-            if (((JArray)novel["items"]).Any(i => (int)i == index)) throw new Refused(Code.ItemAlreadyOpen);
+            if (Owns(novel, index)) throw new Refused(Code.ItemAlreadyOpen);
             Spend(u, (int)Item(novelIndex, index)["Price"], 0);
             GiveItem(novel, novelIndex, index);
             return State(u);
@@ -497,7 +498,7 @@ namespace NovelServer
             var novel = Novel(u, p);
             int novelIndex = Int(p, "novelIndex"), index = Int(p, "itemIndex");
             Character(novel, Int(p, "characterIndex"));
-            if (!((JArray)novel["items"]).Any(i => (int)i == index))
+            if (!Owns(novel, index))
             {
                 Spend(u, (int)Item(novelIndex, index)["Price"], 0);
                 GiveItem(novel, novelIndex, index);
