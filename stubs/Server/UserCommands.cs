@@ -129,10 +129,12 @@ namespace NovelServer
             return File.Exists(path) ? JArray.Parse(File.ReadAllText(path)) : new JArray();
         }
 
-        static JObject Row(string tableId, object index, Code missing)
+        static JObject Find(string tableId, object index)
         {
-            return Rows(tableId).OfType<JObject>().FirstOrDefault(r => (string)r["Index"] == Convert.ToString(index)) ?? throw new Refused(missing);
+            return Rows(tableId).OfType<JObject>().FirstOrDefault(r => (string)r["Index"] == Convert.ToString(index));
         }
+
+        static JObject Row(string tableId, object index, Code missing) { return Find(tableId, index) ?? throw new Refused(missing); }
 
         static int Config(string key) { return int.Parse((string)Row("Config", key, Code.Fail)["Value"]); }
 
@@ -455,7 +457,7 @@ namespace NovelServer
         /// character.</summary>
         static void GiveItem(JObject novel, int novelIndex, int index)
         {
-            var item = Rows("Item_" + novelIndex).OfType<JObject>().FirstOrDefault(r => (int)r["Index"] == index);
+            var item = Find("Item_" + novelIndex, index);
             if (item == null || Owns(novel, index)) return;
             ((JArray)novel["items"]).Add(index);
             if ((int)item["AbilityType"] == 1) AddLove(novel, (int)item["CharacterIndex"], (int)item["AbilityValue"]);
@@ -574,8 +576,8 @@ namespace NovelServer
             var shopIndex = (int)shop["Index"];
             if ((int)shop["ItemType"] == 3)
             {
-                var group = Rows("EventGroup").OfType<JObject>().FirstOrDefault(g => (int)g["Index"] == Int(p, "groupIndex"));
-                if (group == null || !Indexes((string)group["ShopIndex"]).Contains(shopIndex)
+                var group = Row("EventGroup", Int(p, "groupIndex"), Code.EventItemWrongTime);
+                if (!Indexes((string)group["ShopIndex"]).Contains(shopIndex)
                     || !(DateTime.Parse((string)group["StartDate"]) <= Now && Now < DateTime.Parse((string)group["EndDate"])))
                     throw new Refused(Code.EventItemWrongTime);
                 var bought = u.EventPurchases[(string)group["Index"]] as JArray ?? new JArray();
