@@ -20,7 +20,6 @@ namespace NovelServer
     /// <summary>One request as a command handler sees it.</summary>
     public sealed class Call
     {
-        public string Method;
         public Dictionary<string, string> Query;
         public string Body;
     }
@@ -108,7 +107,7 @@ namespace NovelServer
             if (path.StartsWith("/api/") && commands.TryGetValue(path.Substring(5), out var handler))
             {
                 var query = request.QueryString.AllKeys.Where(k => k != null).ToDictionary(k => k, k => request.QueryString[k]);
-                answer = handler(new Call { Method = request.HttpMethod, Query = query, Body = body });
+                answer = handler(new Call { Query = query, Body = body });
             }
             else if (request.HttpMethod == "POST" && path.EndsWith("/exec"))
                 answer = GetSheet(ParseForm(body));
