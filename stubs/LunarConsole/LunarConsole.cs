@@ -35,37 +35,33 @@ namespace LunarConsolePlugin
     /// <summary>The console, present as in a build that ships it; its actions are kept in order of registration.</summary>
     public sealed class LunarConsole : MonoBehaviour
     {
-        static LunarConsole current;
-        static readonly List<(string name, Action action)> actions = new List<(string, Action)>();
-
-        static void Frame() { }
         /// <summary>A new run of the engine starts with a new console.</summary>
-        static void DropStale()
+        class State
         {
-            if (!Engine.Hook(Frame)) return;
-            actions.Clear();
-            current = null;
-            consoleEnabled = true;
+            public LunarConsole current;
+            public readonly List<(string name, Action action)> actions = new List<(string, Action)>();
+            public bool consoleEnabled = true;
         }
-        static List<(string name, Action action)> Actions { get { DropStale(); return actions; } }
+        static readonly PerRun<State> run = new PerRun<State>();
+        static List<(string name, Action action)> Actions { get { return run.Value.actions; } }
 
         public static LunarConsole instance
         {
             get
             {
-                DropStale();
-                if (current == null)
+                var s = run.Value;
+                if (s.current == null)
                 {
                     var go = new GameObject("LunarConsole");
                     DontDestroyOnLoad(go);
-                    current = go.AddComponent<LunarConsole>();
+                    s.current = go.AddComponent<LunarConsole>();
                 }
-                return current;
+                return s.current;
             }
         }
 
-        public static bool consoleEnabled { get; private set; } = true;
-        public static void SetConsoleEnabled(bool enabled) { consoleEnabled = enabled; }
+        public static bool consoleEnabled { get { return run.Value.consoleEnabled; } }
+        public static void SetConsoleEnabled(bool enabled) { run.Value.consoleEnabled = enabled; }
 
         public static void RegisterAction(string name, Action action) { Actions.Add((name, action)); }
         public static void UnregisterAction(Action action) { Actions.RemoveAll(a => a.action == action); }

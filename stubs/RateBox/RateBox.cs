@@ -9,12 +9,8 @@ namespace PaperPlaneTools
 {
     public class RateBox
     {
-        static RateBox instance;
-        static void Frame() { }
-        public static RateBox Instance
-        {
-            get { if (Engine.Hook(Frame) || instance == null) instance = new RateBox(); return instance; }
-        }
+        static readonly PerRun<RateBox> run = new PerRun<RateBox>();
+        public static RateBox Instance { get { return run.Value; } }
 
         public static string GetStoreUrl(string appleId, string androidPackageName)
         {
@@ -39,10 +35,9 @@ namespace PaperPlaneTools
 
     public class Alert
     {
-        static readonly List<Alert> shownAlerts = new List<Alert>();
-        static void Frame() { }
+        static readonly PerRun<List<Alert>> shownAlerts = new PerRun<List<Alert>>();
         /// <summary>The alerts shown in this run, newest last.</summary>
-        public static List<Alert> shown { get { if (Engine.Hook(Frame)) shownAlerts.Clear(); return shownAlerts; } }
+        public static List<Alert> shown { get { return shownAlerts.Value; } }
 
         public Alert(string title, string message) { this.title = title; this.message = message; }
         public readonly string title, message;

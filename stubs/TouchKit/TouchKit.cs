@@ -34,13 +34,8 @@ public class TKPinchRecognizer : TKAbstractGestureRecognizer
 
 public static class TouchKit
 {
-    static readonly List<TKAbstractGestureRecognizer> recognizers = new List<TKAbstractGestureRecognizer>();
-
-    static List<TKAbstractGestureRecognizer> Current
-    {
-        get { if (Engine.Hook(Frame)) recognizers.Clear(); return recognizers; }
-    }
-    static void Frame() { }
+    static readonly PerRun<List<TKAbstractGestureRecognizer>> recognizers = new PerRun<List<TKAbstractGestureRecognizer>>();
+    static List<TKAbstractGestureRecognizer> Current { get { return recognizers.Value; } }
 
     public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer) { Current.Add(recognizer); }
     public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer) { Current.Remove(recognizer); }

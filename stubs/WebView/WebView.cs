@@ -3,23 +3,23 @@ using UnityEngine;
 
 public static class WebView
 {
-    static string current;
-    static void Frame() { }
+    sealed class Shown { public string url; }
+    static readonly PerRun<Shown> shown = new PerRun<Shown>();
 
     /// <summary>The page on screen, null when none; a new run of the engine starts with none.</summary>
-    public static string page { get { if (Engine.Hook(Frame)) current = null; return current; } }
+    public static string page { get { return shown.Value.url; } }
 
     public static void Open(string url)
     {
         if (page != null) Close();
-        current = url;
+        shown.Value.url = url;
         Debug.Log("[WebView] Open " + url);
     }
 
     public static void Close()
     {
         if (page == null) return;
-        Debug.Log("[WebView] Close " + current);
-        current = null;
+        Debug.Log("[WebView] Close " + page);
+        shown.Value.url = null;
     }
 }
