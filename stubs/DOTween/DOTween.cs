@@ -181,14 +181,14 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Tweener Move(Transform target, float duration, Func<Vector3> from, Func<Vector3, float, Vector3> at, Action<Vector3> set)
+        static Tweener Move(Transform target, float duration, Func<Vector3> from, Vector3 end, Action<Vector3> set)
         {
-            return DOTween.Start(new Tweener(target, duration, () => { var start = from(); return t => set(at(start, t)); }));
+            return DOTween.Start(new Tweener(target, duration, () => { var start = from(); return t => set(Vector3.LerpUnclamped(start, end, t)); }));
         }
 
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
         {
-            return Move(target, duration, () => target.localPosition, (s, t) => Vector3.LerpUnclamped(s, endValue, t), v => target.localPosition = v);
+            return Move(target, duration, () => target.localPosition, endValue, v => target.localPosition = v);
         }
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
         {
@@ -204,7 +204,7 @@ namespace DG.Tweening
         }
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
-            return Move(target, duration, () => target.position, (s, t) => Vector3.LerpUnclamped(s, endValue, t), v => target.position = v);
+            return Move(target, duration, () => target.position, endValue, v => target.position = v);
         }
         /// <summary>Moves by an offset, adding only its own change each frame so that other moves of the same transform add up.</summary>
         public static Tweener DOBlendableLocalMoveBy(this Transform target, Vector3 byValue, float duration)
@@ -219,8 +219,7 @@ namespace DG.Tweening
         }
         public static Tweener DOScale(this Transform target, float endValue, float duration)
         {
-            var end = new Vector3(endValue, endValue, endValue);
-            return Move(target, duration, () => target.localScale, (s, t) => Vector3.LerpUnclamped(s, end, t), v => target.localScale = v);
+            return Move(target, duration, () => target.localScale, new Vector3(endValue, endValue, endValue), v => target.localScale = v);
         }
         public static Tweener DOScaleX(this Transform target, float endValue, float duration)
         {
