@@ -70,28 +70,7 @@ namespace SimpleJSON
         public static implicit operator JSONNode(bool b) { return new JSONBool(b); }
         public static implicit operator bool(JSONNode d) { return d != null && d.AsBool; }
 
-        internal static void WriteString(StringBuilder sb, string s)
-        {
-            sb.Append('"');
-            foreach (var c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
-                    default:
-                        if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            sb.Append('"');
-        }
+        internal static void WriteString(StringBuilder sb, string s) { sb.Append(Newtonsoft.Json.JsonConvert.ToString(s)); }
     }
 
     public class JSONObject : JSONNode
