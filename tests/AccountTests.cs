@@ -21,7 +21,6 @@ public class AccountTests : IDisposable
 
     public AccountTests()
     {
-        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
         Harness.Fresh();
         GameServer.Start();
         Start();

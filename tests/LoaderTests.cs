@@ -14,7 +14,6 @@ public class LoaderTests : IDisposable
 {
     public LoaderTests()
     {
-        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
         Harness.Fresh();
         GameServer.Start();
     }

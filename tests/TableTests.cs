@@ -16,7 +16,6 @@ public class TableTests : IDisposable
 {
     public TableTests()
     {
-        Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString());
         Harness.Fresh();
         GameServer.Start();
     }

@@ -6,9 +6,6 @@ using Xunit;
 /// <summary>The makers' test scenes (J44): background viewer, loading, reward effect.</summary>
 public class TestSceneTests
 {
-    // GameConfig reads the port once a run; LoadingTest reads GameConfig.
-    public TestSceneTests() { Environment.SetEnvironmentVariable("NOVEL_SERVER_PORT", Harness.ServerPort.ToString()); }
-
     static string[] Labels() { return Host.Screen().Split(Environment.NewLine).Skip(1).ToArray(); }
 
     [Fact]
