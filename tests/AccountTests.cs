@@ -1,10 +1,8 @@
 using System;
-using System.Linq;
 using Facebook.Unity;
 using Firebase.Analytics;
 using Garroren.Libs;
 using NovelServer;
-using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -54,16 +52,6 @@ public class AccountTests : IDisposable
         Application.Quit();
         Harness.Restart();
         Start();
-    }
-
-    static string SignIn(LoginMethod method)
-    {
-        string token = null;
-        if (method == LoginMethod.Facebook) FBUtil.Login(t => token = t);
-        else if (method == LoginMethod.Google) GoogleUtil.Login(t => token = t, false);
-        else NaverUtil.Login(t => token = t);
-        Assert.True(Host.Until(() => token != null, 30));
-        return token;
     }
 
     static void GuestWithNovel()
