@@ -1,24 +1,18 @@
-using Facebook.Unity;
-using GooglePlayGames;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
 public class SignInAndStoreTests
 {
-    /// <summary>Each sign-in helper hands the caller a token and then reuses it, or gives null when the person cancels (J3, J4).</summary>
+    /// <summary>Each sign-in helper hands the caller a token and then reuses it (J3, J4); a cancelled sign-in is AccountTests' J3_J4.</summary>
     [Theory]
-    [InlineData("Facebook", false)]
-    [InlineData("Facebook", true)]
-    [InlineData("Google", false)]
-    [InlineData("Google", true)]
-    [InlineData("Naver", false)]
-    [InlineData("Naver", true)]
-    public void SignInGivesATokenOrNullWhenCancelled(string method, bool cancel)
+    [InlineData("Facebook")]
+    [InlineData("Google")]
+    [InlineData("Naver")]
+    public void SignInGivesATokenAndReusesIt(string method)
     {
         Harness.Fresh();
         Application.platform = RuntimePlatform.Android;
-        FB.CancelLogin = PlayGamesPlatform.CancelSignIn = NaverLoginPlugin.CancelLogin = cancel;
         string token = "none yet";
         System.Func<bool> login = () =>
         {
@@ -29,7 +23,6 @@ public class SignInAndStoreTests
             return Host.Until(() => token != "none yet", 10);
         };
         Assert.True(login());
-        if (cancel) { Assert.Null(token); return; }
         var first = token;
         Assert.False(string.IsNullOrEmpty(first));
         Assert.True(method == "Facebook" ? FBUtil.IsLogin() : method == "Google" ? GoogleUtil.IsLogin() : NaverUtil.IsLogin());
