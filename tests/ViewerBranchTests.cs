@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using NovelServer;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using static Harness;
 
@@ -31,30 +30,17 @@ public class ViewerBranchTests : IDisposable
         (120, 17, 171), (121, 18, 181), (122, 19, 0), (125, 20, 203), (126, 21, 0), (129, 22, 221),
     };
 
-    /// <summary>What the title and the novel list do before the viewer (tables, shop, guest login, novel 1 and its
-    /// first episode open), the choices before the row taken, then the viewer's debug jump to the row.</summary>
+    /// <summary>What the title and the novel list do before the viewer (ViewerTests.Login), the choices before the row
+    /// taken, then the viewer's debug jump to the row.</summary>
     static void Open(int row, bool diamonds = false, int bought = 0)
     {
-        PushManager.Instance.Init();
-        BranchManager.Instance.Init();
-        MetaLoader.Instance.Init();
-        Run(MetaLoader.Instance.Load(false));
-        Run(DocListTable.Instance.Load());
-        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable(), ShopTable.Instance.LoadTable() })
-            Assert.True(TableResultHelper.IsSuccess(Run(load)));
-        Users.Init();
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
-        Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
-        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
+        ViewerTests.Login(true);
         // The coupon gives 10 diamonds and the long hair (item 4).
         if (diamonds) Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
         if (bought > 0) Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, bought / 10, bought)));
         foreach (var c in Earlier.Where(c => c.row < row))
             Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, c.group, c.choice)));
-        NovelLoader.Instance.SetNovel(1);
-        SceneManager.LoadScene("ViewerScene");
-        ViewerScene viewer = null;
-        Assert.True(Host.Until(() => (viewer = UnityEngine.Object.FindObjectOfType<ViewerScene>()) != null && Private<bool>(viewer, "_play")));
+        var viewer = ViewerTests.Load();
         Play("tap:ViewerScene.DebugBtn|type:ViewerScene._jumpNumLabel=" + row + "|tap:ViewerScene.JumpBtn");
         Assert.True(Host.Until(() => Private<bool>(viewer, "_play")));
     }

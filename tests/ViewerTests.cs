@@ -27,14 +27,14 @@ public class ViewerTests : IDisposable
     public void Dispose() { GameServer.Stop(); }
 
     /// <summary>What LoadingScene and the novel list do before the viewer: tables, guest login, novel 1 and its first episode open.</summary>
-    static void Login(bool openEpisode)
+    internal static void Login(bool openEpisode)
     {
         PushManager.Instance.Init();
         BranchManager.Instance.Init();
         MetaLoader.Instance.Init();
         Run(MetaLoader.Instance.Load(false));
         Run(DocListTable.Instance.Load());
-        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable() })
+        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable(), ShopTable.Instance.LoadTable() })
             Assert.True(TableResultHelper.IsSuccess(Run(load)));
         Users.Init();
         Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
@@ -50,7 +50,7 @@ public class ViewerTests : IDisposable
         return Load();
     }
 
-    static ViewerScene Load()
+    internal static ViewerScene Load()
     {
         SceneManager.LoadScene("ViewerScene");
         ViewerScene viewer = null;
