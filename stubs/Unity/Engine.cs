@@ -107,16 +107,10 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>A message of the loop (Awake, Start, Update, ...): only a method without parameters hears it.</summary>
         static void Call(Component c, string name)
         {
-            var m = FindMethod(c.GetType(), name);
-            if (m == null || m.GetParameters().Length != 0) return;
-            try
-            {
-                var result = m.Invoke(c, null);
-                if (result is IEnumerator e && c is MonoBehaviour mb) StartCoroutine(mb, e, name);
-            }
-            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            if (FindMethod(c.GetType(), name)?.GetParameters().Length == 0) Invoke(c, name);
         }
 
         internal static List<Behaviour> ActiveBehaviours(GameObject go)
