@@ -64,10 +64,7 @@ public static class Host
 
     public static Type ComponentType(string name)
     {
-        return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-            .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t))
-            ?? throw new ArgumentException("no component named " + name);
+        return Engine.ComponentType(name) ?? throw new ArgumentException("no component named " + name);
     }
 
     /// <summary>The first active, enabled component of that type name ("Name[n]": the n-th, from 0, in the order made),

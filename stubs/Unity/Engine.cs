@@ -71,6 +71,14 @@ namespace UnityEngine
                 foreach (var g in Tree(c.gameObject)) yield return g;
         }
 
+        /// <summary>The component type of that name in the loaded assemblies (a scene's, a host step's target); null if none.</summary>
+        public static Type ComponentType(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+        }
+
         /// <summary>Runs the continuation once the condition holds, checked each frame (UniTask and AsyncOperation waits).</summary>
         public static void WaitFor(Func<bool> done, Action then) { waits.Add((done, then)); }
         public static void Post(Action action) { posted.Enqueue((_ => action(), null)); }

@@ -305,9 +305,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Makes a scene now: the host's first scene, or a load that the frame loop lets through.</summary>
         public static void Open(string name, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+            var type = Engine.ComponentType(name);
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var go in Engine.SceneObjects().Where(g => g.transform.parent == null && !g.keptOnLoad).ToList())
