@@ -108,7 +108,7 @@ public static class Host
                 break;
             case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
             case "pinch": TouchKit.Pinch(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); Frame(); break;
-            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30))); break;
+            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * Engine.FrameRate)); break;
             default: throw new ArgumentException("unknown step " + step);
         }
     }

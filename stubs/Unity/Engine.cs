@@ -46,6 +46,9 @@ namespace UnityEngine
         /// <summary>Makes the calling thread the main thread, whose awaits continue on the frame loop.</summary>
         public static void EnterMainThread() { SynchronizationContext.SetSynchronizationContext(context); }
 
+        /// <summary>Frames a second on the simulated clock: the target frame rate, else 30.</summary>
+        public static int FrameRate { get { return Application.targetFrameRate > 0 ? Application.targetFrameRate : 30; } }
+
         /// <summary>Clears every object and the clock, as a fresh start of the player would.</summary>
         public static void Reset()
         {

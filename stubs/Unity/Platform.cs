@@ -22,8 +22,7 @@ namespace UnityEngine
         internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
         internal static void Advance()
         {
-            int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
-            unscaledDeltaTime = 1f / fps;
+            unscaledDeltaTime = 1f / Engine.FrameRate;
             unscaledTime += unscaledDeltaTime;
             deltaTime = unscaledDeltaTime * timeScale;
             time += deltaTime;
