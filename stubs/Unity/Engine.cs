@@ -25,7 +25,6 @@ namespace UnityEngine
         static readonly ConcurrentQueue<(SendOrPostCallback cb, object state)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
         static readonly List<(Func<bool> done, Action then)> waits = new List<(Func<bool>, Action)>();
         static readonly LoopContext context = new LoopContext();
-        internal static SceneLoad pendingLoad;
 
         static int busy;
         /// <summary>Work out on other threads (HTTP) that the host lets come back before the next frame.</summary>
@@ -56,7 +55,6 @@ namespace UnityEngine
             foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); parts.Clear(); started.Clear(); awoken.Clear(); methods.Clear(); routines.Clear(); invocations.Clear(); doomed.Clear(); waits.Clear();
             while (posted.TryDequeue(out _)) { }
-            pendingLoad = null;
             Time.Reset();
             Input.Reset();
             Application.Reset();
@@ -230,7 +228,7 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (parts.TryGetValue(type, out var part) && part != null && !part.destroyed && !parent.gameObject.asset) return part;
-                var go = Blank(name, parent, false);
+                var go = Blank(name, parent);
                 var c = AddComponent(go, type, parts.ContainsKey(type) ? PlaceholderDepth : depth);
                 return c;
             }
@@ -238,7 +236,7 @@ namespace UnityEngine
         }
 
         /// <summary>A blank object standing for one that a scene or prefab would hold.</summary>
-        public static GameObject Blank(string name, Transform parent, bool active = true)
+        public static GameObject Blank(string name, Transform parent)
         {
             var go = new GameObject(name) { blank = true };
             if (parent != null)
@@ -324,7 +322,7 @@ namespace UnityEngine
             if (original is Component c)
             {
                 var map = new Dictionary<object, object>();
-                var copy = CloneTree(c.gameObject, parent, map);
+                CloneTree(c.gameObject, parent, map);
                 return (Object)map[c];
             }
             var asset = (Object)CopyFields(original, original.GetType(), new Dictionary<object, object>());

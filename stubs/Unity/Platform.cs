@@ -351,12 +351,6 @@ namespace UnityEngine.Events
     }
 }
 
-namespace UnityEngine.Assertions
-{
-    /// <summary>Unity's assertions: the game imports them and calls none.</summary>
-    public static class Assert { }
-}
-
 namespace UnityEngine.Video
 {
     /// <summary>A player with a blank clip: a video that plays ends on the next frame.</summary>
