@@ -42,7 +42,6 @@ namespace UnityEngine
 
         public T Get<T>(string fieldName) { return default(T); }
         public T Call<T>(string methodName, params object[] args) { return default(T); }
-        public void Call(string methodName, params object[] args) { }
         public T GetStatic<T>(string fieldName) { return As<T>(java?.GetStatic(fieldName)); }
         public T CallStatic<T>(string methodName, params object[] args) { return As<T>(java?.CallStatic(methodName, args)); }
         public void CallStatic(string methodName, params object[] args) { java?.CallStatic(methodName, args); }

@@ -102,14 +102,14 @@ namespace UnityEngine
             return null;
         }
 
-        internal static bool Invoke(object target, string name, object arg = null)
+        internal static bool Invoke(object target, string name)
         {
             var m = FindMethod(target.GetType(), name);
             if (m == null) return false;
             try
             {
                 var ps = m.GetParameters();
-                var result = m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+                var result = m.Invoke(target, ps.Length == 0 ? null : new[] { ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null });
                 if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e, name);
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }

@@ -50,7 +50,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public virtual float progress { get { return isDone ? 1f : 0.9f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {
@@ -75,7 +74,7 @@ namespace UnityEngine
     {
         public MonoBehaviour owner;
         public string method;
-        public float at, repeat;
+        public float at;
     }
 
     public static partial class Engine
@@ -143,9 +142,9 @@ namespace UnityEngine
             r.done = true;
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float delay)
         {
-            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay, repeat = repeat });
+            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay });
         }
 
         static List<Behaviour> LiveBehaviours()
@@ -172,7 +171,7 @@ namespace UnityEngine
             foreach (var i in invocations.ToList())
             {
                 if (i.at > Time.time || !invocations.Contains(i)) continue;
-                if (i.repeat > 0) i.at += i.repeat; else invocations.Remove(i);
+                invocations.Remove(i);
                 if (i.owner && i.owner.isActiveAndEnabled) Invoke(i.owner, i.method);
             }
             Ticked?.Invoke();

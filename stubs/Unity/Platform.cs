@@ -39,7 +39,6 @@ namespace UnityEngine
         public static bool isEditor { get { return platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor; } }
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version { get; set; } = "1.0.0";
 
         /// <summary>The data folder: NOVEL_DATA_DIR, else a folder in the system's temp folder.</summary>
         public static string dataFolder
@@ -114,7 +113,6 @@ namespace UnityEngine
         static void Set(string key, object value) { Values[key] = value; Save(); }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
@@ -180,7 +178,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
         /// <summary>A blank asset of the asked type, the same one each time for a path.</summary>
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-        public static Object Load(string path) { return Load(path, typeof(GameObject)); }
         public static Object Load(string path, Type type)
         {
             var key = type.FullName + ":" + path;
@@ -340,7 +337,6 @@ namespace UnityEngine.SceneManagement
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent
     {
@@ -358,23 +354,20 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public event EventHandler loopPointReached;
-        public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public bool isPlaying { get; private set; }
         int startedFrame;
 
         void OnEnable()
         {
             Engine.Ticked -= Tick; Engine.Ticked += Tick;
-            if (playOnAwake) Play();
+            Play();
         }
         void OnDisable() { Engine.Ticked -= Tick; isPlaying = false; }
         public void Play() { isPlaying = true; startedFrame = Time.frameCount; }
-        public void Stop() { isPlaying = false; }
         void Tick()
         {
             if (!isPlaying || Time.frameCount <= startedFrame) return;
-            if (!isLooping) isPlaying = false;
+            isPlaying = false;
             loopPointReached?.Invoke(this);
         }
     }
