@@ -52,14 +52,7 @@ namespace UnityEngine.Networking
 
         UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var request = new UnityWebRequest(uri, "POST");
-            request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(Uri.EscapeDataString(postData)));
-            request.contentType = "application/x-www-form-urlencoded";
-            request.downloadHandler = new DownloadHandlerBuffer();
-            return request;
-        }
+        public static UnityWebRequest Post(string uri, string postData) { return PostForm(uri, Uri.EscapeDataString(postData)); }
 
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
         {
@@ -69,8 +62,13 @@ namespace UnityEngine.Networking
                 if (body.Length > 0) body.Append('&');
                 body.Append(Uri.EscapeDataString(field.Key)).Append('=').Append(Uri.EscapeDataString(field.Value ?? ""));
             }
+            return PostForm(uri, body.ToString());
+        }
+
+        static UnityWebRequest PostForm(string uri, string body)
+        {
             var request = new UnityWebRequest(uri, "POST");
-            request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(body.ToString()));
+            request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(body));
             request.contentType = "application/x-www-form-urlencoded";
             request.downloadHandler = new DownloadHandlerBuffer();
             return request;
