@@ -110,7 +110,7 @@ namespace UniRx.Async
         {
             var runner = CoroutineRunner.Instance;
             var routine = runner.StartCoroutine(enumerator);
-            return UniTask.WaitUntil(() => routine.routine == null || routine.routine.done).GetAwaiter();
+            return UniTask.WaitUntil(() => routine.routine.done).GetAwaiter();
         }
 
         sealed class CoroutineRunner : MonoBehaviour

@@ -12,7 +12,8 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal Routine routine;
+        internal readonly Routine routine;
+        internal Coroutine(Routine routine) { this.routine = routine; }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -67,7 +68,8 @@ namespace UnityEngine
         public float resumeAt;
         public bool endOfFrame;
         public bool done;
-        public Coroutine handle = new Coroutine();
+        public readonly Coroutine handle;
+        public Routine() { handle = new Coroutine(this); }
     }
 
     internal sealed class Invocation
@@ -82,7 +84,6 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator e, string method = null)
         {
             var r = new Routine { owner = owner, method = method };
-            r.handle.routine = r;
             if (e == null) { r.done = true; return r.handle; }
             if (!owner.gameObject.activeInHierarchy)
             {
@@ -110,7 +111,7 @@ namespace UnityEngine
             {
                 case null: return true;
                 case WaitForSeconds _: return Time.time >= r.resumeAt;
-                case Coroutine c: return c.routine == null || c.routine.done;
+                case Coroutine c: return c.routine.done;
                 case AsyncOperation op: return op.isDone;
                 default: return true;
             }
