@@ -25,7 +25,6 @@ namespace UnityEngine
         static readonly ConcurrentQueue<(SendOrPostCallback cb, object state)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
         static readonly List<(Func<bool> done, Action then)> waits = new List<(Func<bool>, Action)>();
         static readonly LoopContext context = new LoopContext();
-        internal static SceneLoad pendingLoad;
 
         static int busy;
         /// <summary>Work out on other threads (HTTP) that the host lets come back before the next frame.</summary>
@@ -46,6 +45,9 @@ namespace UnityEngine
         /// <summary>Makes the calling thread the main thread, whose awaits continue on the frame loop.</summary>
         public static void EnterMainThread() { SynchronizationContext.SetSynchronizationContext(context); }
 
+        /// <summary>Frames a second on the simulated clock: the target frame rate, else 30.</summary>
+        public static int FrameRate { get { return Application.targetFrameRate > 0 ? Application.targetFrameRate : 30; } }
+
         /// <summary>Clears every object and the clock, as a fresh start of the player would.</summary>
         public static void Reset()
         {
@@ -53,7 +55,6 @@ namespace UnityEngine
             foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); parts.Clear(); started.Clear(); awoken.Clear(); methods.Clear(); routines.Clear(); invocations.Clear(); doomed.Clear(); waits.Clear();
             while (posted.TryDequeue(out _)) { }
-            pendingLoad = null;
             Time.Reset();
             Input.Reset();
             Application.Reset();
@@ -69,6 +70,14 @@ namespace UnityEngine
             yield return root;
             foreach (var c in root.transform.children.ToList())
                 foreach (var g in Tree(c.gameObject)) yield return g;
+        }
+
+        /// <summary>The component type of that name in the loaded assemblies (a scene's, a host step's target); null if none.</summary>
+        public static Type ComponentType(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
         }
 
         /// <summary>Runs the continuation once the condition holds, checked each frame (UniTask and AsyncOperation waits).</summary>
@@ -93,30 +102,24 @@ namespace UnityEngine
             return null;
         }
 
-        internal static bool Invoke(object target, string name, object arg = null)
+        internal static bool Invoke(object target, string name)
         {
             var m = FindMethod(target.GetType(), name);
             if (m == null) return false;
             try
             {
                 var ps = m.GetParameters();
-                var result = m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+                var result = m.Invoke(target, ps.Length == 0 ? null : new[] { ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null });
                 if (result is IEnumerator e && target is MonoBehaviour mb) StartCoroutine(mb, e, name);
             }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
             return true;
         }
 
+        /// <summary>A message of the loop (Awake, Start, Update, ...): only a method without parameters hears it.</summary>
         static void Call(Component c, string name)
         {
-            var m = FindMethod(c.GetType(), name);
-            if (m == null || m.GetParameters().Length != 0) return;
-            try
-            {
-                var result = m.Invoke(c, null);
-                if (result is IEnumerator e && c is MonoBehaviour mb) StartCoroutine(mb, e, name);
-            }
-            catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
+            if (FindMethod(c.GetType(), name)?.GetParameters().Length == 0) Invoke(c, name);
         }
 
         internal static List<Behaviour> ActiveBehaviours(GameObject go)
@@ -225,7 +228,7 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (parts.TryGetValue(type, out var part) && part != null && !part.destroyed && !parent.gameObject.asset) return part;
-                var go = Blank(name, parent, false);
+                var go = Blank(name, parent);
                 var c = AddComponent(go, type, parts.ContainsKey(type) ? PlaceholderDepth : depth);
                 return c;
             }
@@ -233,7 +236,7 @@ namespace UnityEngine
         }
 
         /// <summary>A blank object standing for one that a scene or prefab would hold.</summary>
-        public static GameObject Blank(string name, Transform parent, bool active = true)
+        public static GameObject Blank(string name, Transform parent)
         {
             var go = new GameObject(name) { blank = true };
             if (parent != null)
@@ -319,7 +322,7 @@ namespace UnityEngine
             if (original is Component c)
             {
                 var map = new Dictionary<object, object>();
-                var copy = CloneTree(c.gameObject, parent, map);
+                CloneTree(c.gameObject, parent, map);
                 return (Object)map[c];
             }
             var asset = (Object)CopyFields(original, original.GetType(), new Dictionary<object, object>());

@@ -12,7 +12,8 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal Routine routine;
+        internal readonly Routine routine;
+        internal Coroutine(Routine routine) { this.routine = routine; }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -50,7 +51,6 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public virtual float progress { get { return isDone ? 1f : 0.9f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete()
         {
@@ -68,14 +68,15 @@ namespace UnityEngine
         public float resumeAt;
         public bool endOfFrame;
         public bool done;
-        public Coroutine handle = new Coroutine();
+        public readonly Coroutine handle;
+        public Routine() { handle = new Coroutine(this); }
     }
 
     internal sealed class Invocation
     {
         public MonoBehaviour owner;
         public string method;
-        public float at, repeat;
+        public float at;
     }
 
     public static partial class Engine
@@ -83,7 +84,6 @@ namespace UnityEngine
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator e, string method = null)
         {
             var r = new Routine { owner = owner, method = method };
-            r.handle.routine = r;
             if (e == null) { r.done = true; return r.handle; }
             if (!owner.gameObject.activeInHierarchy)
             {
@@ -111,7 +111,7 @@ namespace UnityEngine
             {
                 case null: return true;
                 case WaitForSeconds _: return Time.time >= r.resumeAt;
-                case Coroutine c: return c.routine == null || c.routine.done;
+                case Coroutine c: return c.routine.done;
                 case AsyncOperation op: return op.isDone;
                 default: return true;
             }
@@ -143,9 +143,9 @@ namespace UnityEngine
             r.done = true;
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float delay)
         {
-            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay, repeat = repeat });
+            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + delay });
         }
 
         static List<Behaviour> LiveBehaviours()
@@ -172,7 +172,7 @@ namespace UnityEngine
             foreach (var i in invocations.ToList())
             {
                 if (i.at > Time.time || !invocations.Contains(i)) continue;
-                if (i.repeat > 0) i.at += i.repeat; else invocations.Remove(i);
+                invocations.Remove(i);
                 if (i.owner && i.owner.isActiveAndEnabled) Invoke(i.owner, i.method);
             }
             Ticked?.Invoke();

@@ -22,8 +22,7 @@ namespace UnityEngine
         internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
         internal static void Advance()
         {
-            int fps = Application.targetFrameRate > 0 ? Application.targetFrameRate : 30;
-            unscaledDeltaTime = 1f / fps;
+            unscaledDeltaTime = 1f / Engine.FrameRate;
             unscaledTime += unscaledDeltaTime;
             deltaTime = unscaledDeltaTime * timeScale;
             time += deltaTime;
@@ -40,7 +39,6 @@ namespace UnityEngine
         public static bool isEditor { get { return platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor; } }
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version { get; set; } = "1.0.0";
 
         /// <summary>The data folder: NOVEL_DATA_DIR, else a folder in the system's temp folder.</summary>
         public static string dataFolder
@@ -115,7 +113,6 @@ namespace UnityEngine
         static void Set(string key, object value) { Values[key] = value; Save(); }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && !(v is string) ? Convert.ToInt32(v) : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
@@ -181,7 +178,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
         /// <summary>A blank asset of the asked type, the same one each time for a path.</summary>
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-        public static Object Load(string path) { return Load(path, typeof(GameObject)); }
         public static Object Load(string path, Type type)
         {
             var key = type.FullName + ":" + path;
@@ -305,9 +301,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Makes a scene now: the host's first scene, or a load that the frame loop lets through.</summary>
         public static void Open(string name, LoadSceneMode mode = LoadSceneMode.Single)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+            var type = Engine.ComponentType(name);
             if (mode == LoadSceneMode.Single)
             {
                 foreach (var go in Engine.SceneObjects().Where(g => g.transform.parent == null && !g.keptOnLoad).ToList())
@@ -343,7 +337,6 @@ namespace UnityEngine.SceneManagement
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent
     {
@@ -354,12 +347,6 @@ namespace UnityEngine.Events
     }
 }
 
-namespace UnityEngine.Assertions
-{
-    /// <summary>Unity's assertions: the game imports them and calls none.</summary>
-    public static class Assert { }
-}
-
 namespace UnityEngine.Video
 {
     /// <summary>A player with a blank clip: a video that plays ends on the next frame.</summary>
@@ -367,23 +354,20 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public event EventHandler loopPointReached;
-        public bool playOnAwake { get; set; } = true;
-        public bool isLooping { get; set; }
         public bool isPlaying { get; private set; }
         int startedFrame;
 
         void OnEnable()
         {
             Engine.Ticked -= Tick; Engine.Ticked += Tick;
-            if (playOnAwake) Play();
+            Play();
         }
         void OnDisable() { Engine.Ticked -= Tick; isPlaying = false; }
         public void Play() { isPlaying = true; startedFrame = Time.frameCount; }
-        public void Stop() { isPlaying = false; }
         void Tick()
         {
             if (!isPlaying || Time.frameCount <= startedFrame) return;
-            if (!isLooping) isPlaying = false;
+            isPlaying = false;
             loopPointReached?.Invoke(this);
         }
     }
