@@ -30,21 +30,13 @@ public class AccountTests : IDisposable
         TestVars.useApiServer.BoolValue = true;
     }
 
-    /// <summary>What LoadingScene does before the login: the services, the tables, the user's saves.</summary>
+    /// <summary>What LoadingScene does before the login, and novel 1's tables loaded.</summary>
     static void Start()
     {
-        PushManager.Instance.Init();
-        BranchManager.Instance.Init();
-        MetaLoader.Instance.Init();
-        Run(MetaLoader.Instance.Load(false));
-        Run(DocListTable.Instance.Load());
-        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), ShopTable.Instance.LoadTable(),
-            EventGroupTable.Instance.LoadTable(), RewardEventTable.Instance.LoadTable() })
-            Assert.True(TableResultHelper.IsSuccess(Run(load)));
+        BeforeLogin();
         NovelLoader.Instance.SetNovel(1);
         Assert.True(Run(NovelLoader.Instance.LoadTablesForLobby(onOk => onOk())));
         Assert.True(Run(NovelLoader.Instance.LoadTables()));
-        Users.Init();
     }
 
     static void Restart()

@@ -25,9 +25,7 @@ public class ConsoleTests : IDisposable
         Do("console:강제 에러코드=0", "console:강제 이벤트그룹=0", "console:갤러리=0", "console:시크릿=0", "console:캐릭터=0", "console:릴리즈=1");
     }
 
-    static void Do(params string[] steps) { foreach (var step in steps) Host.Do(step); }
 
-    static bool Shows(string text) { return UILabel.VisibleTexts().Contains(text); }
 
     static string On(bool on) { return on ? "1" : "0"; }
 

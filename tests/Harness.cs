@@ -82,6 +82,26 @@ public static class Harness
         return data;
     }
 
+    public static void Do(params string[] steps) { foreach (var step in steps) Host.Do(step); }
+
+    public static bool Shows(string text) { return UILabel.VisibleTexts().Contains(text); }
+
+    public static bool Logged(string line) { lock (Host.Log) return Host.Log.Contains(line); }
+
+    /// <summary>What LoadingScene does before the login: the services, the tables, the user's saves.</summary>
+    public static void BeforeLogin()
+    {
+        PushManager.Instance.Init();
+        BranchManager.Instance.Init();
+        MetaLoader.Instance.Init();
+        Run(MetaLoader.Instance.Load(false));
+        Run(DocListTable.Instance.Load());
+        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable(),
+            ShopTable.Instance.LoadTable(), EventGroupTable.Instance.LoadTable(), RewardEventTable.Instance.LoadTable() })
+            Xunit.Assert.True(TableResultHelper.IsSuccess(Run(load)));
+        UserManager.Instance.Init();
+    }
+
     public static T Private<T>(object target, string field)
     {
         return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);

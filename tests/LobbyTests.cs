@@ -46,9 +46,7 @@ public class LobbyTests : IDisposable
 
     static UniTask<ErrorCode> Coupon() { return Users.UseCoupon("MOONLIGHT"); }
 
-    static void Do(params string[] steps) { foreach (var step in steps) Host.Do(step); }
 
-    static bool Shows(string text) { return UILabel.VisibleTexts().Contains(text); }
 
     static string Scene() { return SceneManager.GetActiveScene().name; }
 

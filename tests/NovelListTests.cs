@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// The novel list scene and the screens it opens (J6-J21), driven by the player's steps after the
@@ -41,11 +42,8 @@ public class NovelListTests : IDisposable
 
     static TermsPopup Terms() { return UnityEngine.Object.FindObjectsOfType<TermsPopup>().FirstOrDefault(t => t.isActiveAndEnabled); }
 
-    static void Do(params string[] steps) { foreach (var step in steps) Host.Do(step); }
 
-    static bool Shows(string text) { return UILabel.VisibleTexts().Contains(text); }
 
-    static bool Logged(string line) { lock (Host.Log) return Host.Log.Contains(line); }
 
     static User Wallet { get { return UserManager.Instance.User; } }
 

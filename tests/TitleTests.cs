@@ -6,6 +6,7 @@ using PaperPlaneTools;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// The title scene from the intro on (J2-J6, J43's UID action), driven by the player's steps
@@ -39,7 +40,6 @@ public class TitleTests : IDisposable
             .Where(n => grid.activeInHierarchy && Harness.Private<GameObject>(panel, n).activeSelf).ToArray();
     }
 
-    static bool Logged(string line) { lock (Host.Log) return Host.Log.Contains(line); }
 
     static void FirstLogin()
     {

@@ -29,14 +29,7 @@ public class ViewerTests : IDisposable
     /// <summary>What LoadingScene and the novel list do before the viewer: tables, guest login, novel 1 and its first episode open.</summary>
     internal static void Login(bool openEpisode)
     {
-        PushManager.Instance.Init();
-        BranchManager.Instance.Init();
-        MetaLoader.Instance.Init();
-        Run(MetaLoader.Instance.Load(false));
-        Run(DocListTable.Instance.Load());
-        foreach (var load in new[] { ConfigTable.Instance.LoadTable(), LocaleTable.Instance.LoadTable(), NovelListTable.Instance.LoadTable(), ShopTable.Instance.LoadTable() })
-            Assert.True(TableResultHelper.IsSuccess(Run(load)));
-        Users.Init();
+        BeforeLogin();
         Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
         Assert.Equal(ErrorCode.Success, Run(Users.OpenNovel(1)));
         if (openEpisode)
