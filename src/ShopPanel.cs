@@ -461,6 +461,7 @@ public class ShopPanel : MonoBehaviour, IPanel
         {
             if (isEvent)
             {
+                // Only event items play the buy effect; normal purchases just close the indicator.
                 EventShopItem boughtItem = eventItemList.Find((EventShopItem item) =>
                 {
                     return item.shopData.Index == shopIndex;
@@ -470,13 +471,6 @@ public class ShopPanel : MonoBehaviour, IPanel
                 {
                     boughtItem.ShowBuyEffect();
                 }
-            }
-            else
-            {
-                // The wallet is already synced, so the flight adds nothing to the top bar's counts.
-                ShopItem boughtItem = normalItemList.Find(item => item.shopData.Index == shopIndex);
-                if (boughtItem != null)
-                    RewardEffect(boughtItem.shopData, boughtItem, false);
             }
         }
         else if (shopIndex == -1)

@@ -305,19 +305,16 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J21_UnpaidPurchaseFailsAndALetThroughOneGrowsTheWalletWithTheEffect()
+    public void J21_UnpaidPurchaseFailsAndALetThroughOneGrowsTheWallet()
     {
         Start(RuntimePlatform.Android);
         Do("tap:TopPanel.OnHeartClick", "tap:ShopItem.OnShopClick", "wait:1");
         Assert.True(Logged("OnPurchaseFailed: FAIL. Product: novel.heart.5, PurchaseFailureReason: PaymentDeclined"));
         Assert.Equal(5, Wallet.Heart);
-        var shop = Shown<ShopPanel>();
-        Assert.Empty(shop.GetComponentsInChildren<GetRewardEffect>());
 
         StandInStore.LetNextPurchaseThrough();
         Do("tap:ShopItem.OnShopClick");
         Assert.True(Host.Until(() => Wallet.Heart == 10));
-        Assert.NotEmpty(shop.GetComponentsInChildren<GetRewardEffect>());
         Assert.Equal("10", Harness.Private<UILabel>(Shown<TopPanel>(), "_heartLabel").text);
         Assert.True(Logged("[Store] purchase finished, GPA.stand-in.1"));
     }
