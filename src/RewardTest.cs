@@ -23,7 +23,7 @@ public class RewardTest : MonoBehaviour
             var ob = NGUITools.AddChild(gameObject, _rewardPrefab);
             var reward = ob.GetComponent<GetRewardEffect>();
             // Next's upper bound is exclusive, so the amount is 50 to 999.
-            reward.ShowDiamond(new Vector3(0, 0), _testLabel.transform.position, r.Next(50,1000), (value) => { var label = _testLabel.GetComponent<UILabel>(); int count; int.TryParse(label.text, out count); label.text = (count + value).ToString(); });
+            reward.ShowDiamond(new Vector3(0, 0), _testLabel.transform.position, r.Next(50,1000), null);
         }
     }
 }

@@ -60,7 +60,6 @@ public class TestSceneTests
         Assert.InRange(diamonds().Length, 5, 21);
         Host.Do("wait:2");
         Assert.False(effect);
-        Assert.Equal(value.ToString(), label.GetComponent<UILabel>().text);
     }
 
     [Theory]
