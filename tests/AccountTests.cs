@@ -164,8 +164,9 @@ public class AccountTests : IDisposable
         Assert.True(novel.HaveGallery(2));
     }
 
-    /// <summary>On Android: an unpaid purchase reports failure; one that the test lets through carries
-    /// its event group in the payload, is confirmed by the server, and the wallet grows.</summary>
+    /// <summary>On Android: an unpaid purchase reports failure; the server refuses a token that the store
+    /// has not issued; one that the test lets through carries its event group in the payload, is
+    /// confirmed by the server, and the wallet grows.</summary>
     [Fact]
     public void J21_StorePurchaseUnpaidFailsPaidIsConfirmedByTheServer()
     {
@@ -184,6 +185,7 @@ public class AccountTests : IDisposable
         var spring = ShopTable.Instance.Get(5);
         var group = StoreUtil.Instance.GetEventGroup();
         Assert.False(Users.User.IsBought(spring.Index, group.Index));
+        Assert.Equal(ErrorCode.InvalidPurchaseToken, Run(Users.ConfirmGooglePurchase(spring.GoogleProductId, "token.GPA.stand-in.1", group.Index)));
         StandInStore.LetNextPurchaseThrough();
         StoreUtil.Instance.BuyProduct(spring, group.Index);
         Assert.True(Host.Until(() => results.Count == 2, 300));

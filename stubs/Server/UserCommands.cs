@@ -564,14 +564,15 @@ namespace NovelServer
             return State(u);
         }
 
-        /// <summary>A store purchase, each token once: its pack's hearts and diamonds; an event pack
-        /// only in an event group on time that sells it, and once when not repurchasable.</summary>
+        /// <summary>A store purchase, each token once and only one that the stand-in store issued: its
+        /// pack's hearts and diamonds; an event pack only in an event group on time that sells it, and
+        /// once when not repurchasable.</summary>
         static JObject ConfirmPurchase(Account u, JObject p, string productField, string tokenField)
         {
             var productId = (string)p["productId"];
             var shop = Rows("Shop").OfType<JObject>().FirstOrDefault(r => (string)r[productField] == productId) ?? throw new Refused(Code.InvalidProduct);
             var token = (string)p[tokenField];
-            if (string.IsNullOrEmpty(token)) throw new Refused(Code.InvalidPurchaseToken);
+            if (!UnityEngine.Purchasing.StandInStore.Current.Issued(token)) throw new Refused(Code.InvalidPurchaseToken);
             if (users.Confirmed.Contains(token)) throw new Refused(Code.AlreadyConfirmed);
             var shopIndex = (int)shop["Index"];
             if ((int)shop["ItemType"] == 3)

@@ -170,22 +170,24 @@ namespace UnityEngine.Purchasing
             var android = Application.platform == RuntimePlatform.Android;
             var tx = (android ? "GPA.stand-in." : "stand-in.") + ++transactions;
             product.transactionID = tx;
+            var token = android ? "token." + tx : Convert.ToBase64String(Encoding.UTF8.GetBytes("app receipt " + tx));
             product.receipt = new JObject
             {
                 ["Store"] = android ? "GooglePlay" : "AppleAppStore",
                 ["TransactionID"] = tx,
-                ["Payload"] = android ? GooglePayload(id, tx, payload) : Convert.ToBase64String(Encoding.UTF8.GetBytes("app receipt " + tx)),
+                ["Payload"] = android ? GooglePayload(id, tx, token, payload) : token,
             }.ToString(Newtonsoft.Json.Formatting.None);
             pending.Add(product);
             issued.Add(product.receipt);
+            issued.Add(token);
             Debug.Log("[Store] purchase of " + id + " paid, " + tx);
             Engine.Post(() => Deliver(product));
         }
 
         /// <summary>The store's purchase data and signature; the developer payload rides in it as Base64.</summary>
-        static string GooglePayload(string id, string tx, string payload)
+        static string GooglePayload(string id, string tx, string token, string payload)
         {
-            var data = new JObject { ["orderId"] = tx, ["productId"] = id, ["purchaseState"] = 0, ["purchaseToken"] = "token." + tx };
+            var data = new JObject { ["orderId"] = tx, ["productId"] = id, ["purchaseState"] = 0, ["purchaseToken"] = token };
             if (payload != null)
                 data["developerPayload"] = new JObject { ["developerPayload"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(payload)) }.ToString(Newtonsoft.Json.Formatting.None);
             return new JObject { ["json"] = data.ToString(Newtonsoft.Json.Formatting.None), ["signature"] = "" }.ToString(Newtonsoft.Json.Formatting.None);
@@ -202,7 +204,8 @@ namespace UnityEngine.Purchasing
             if (pending.Remove(product)) Debug.Log("[Store] purchase finished, " + product.transactionID);
         }
 
-        /// <summary>Whether this store issued the receipt for a purchase that a test let through.</summary>
+        /// <summary>Whether this store issued the receipt, or the token in it that the game sends its
+        /// server, for a purchase that a test let through.</summary>
         internal bool Issued(string receipt) { return receipt != null && issued.Contains(receipt); }
 
         public T GetExtension<T>() { return this is T extension ? extension : default(T); }
