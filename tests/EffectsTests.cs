@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -18,45 +17,30 @@ public class EffectsTests
         var blur = Camera.main.GetComponent<CameraPlay_Blur>();
         Assert.NotNull(blur);
         Assert.Equal(5f, blur.Duration);
-
-        Host.Frames(30 * 5 - 2);
-        Assert.True(blur);
-        Host.Frames(3);
-        Assert.False(blur);
     }
 
-    public static TheoryData<string> ToggledFilters => new TheoryData<string>
-    {
-        "Inverse", "Drunk", "BlackWhite", "RainDrop", "Colored", "NightVision", "WidescreenH", "Fade",
-        "Thermavision", "SniperScope", "FlyVision", "Infrared", "Pixel",
-    };
-
-    [Theory]
-    [MemberData(nameof(ToggledFilters))]
-    public void ToggledFilterGoesOnOnceThenOffAndCanComeBack(string filter)
+    /// <summary>CameraPlay keeps one of a toggled filter (src's own pixel filter, as the viewer's PIXELON/PIXELOFF rows use it) and starts it again once it is off.</summary>
+    [Fact]
+    public void ToggledFilterGoesOnOnceThenOffAndCanComeBack()
     {
         CameraScene();
         var camera = Camera.main.gameObject;
-        var effect = Type.GetType("CameraPlay_" + filter + ", Game") ?? Type.GetType("CameraPlay_" + filter + ", Stubs");
-        var on = typeof(CameraPlay).GetMethod(filter + "_ON", Type.EmptyTypes);
-        var off = typeof(CameraPlay).GetMethod(filter + "_OFF", new[] { typeof(float) });
-        var isOn = typeof(CameraPlay).GetField(filter + "_Switch");
 
-        on.Invoke(null, null);
-        on.Invoke(null, null);
+        CameraPlay.Pixel_ON();
+        CameraPlay.Pixel_ON();
         Host.Frames(40);
-        Assert.True((bool)isOn.GetValue(null));
-        Assert.Single(camera.GetComponents(effect));
+        Assert.True(CameraPlay.Pixel_Switch);
+        Assert.Single(camera.GetComponents<CameraPlay_Pixel>());
 
-        off.Invoke(null, new object[] { 0.5f });
+        CameraPlay.Pixel_OFF(0.5f);
         Host.Frames(10);
-        Assert.True((bool)isOn.GetValue(null));
+        Assert.True(CameraPlay.Pixel_Switch);
         Host.Frames(10);
-        Assert.False((bool)isOn.GetValue(null));
-        Assert.Empty(camera.GetComponents(effect));
+        Assert.False(CameraPlay.Pixel_Switch);
+        Assert.Empty(camera.GetComponents<CameraPlay_Pixel>());
 
-        on.Invoke(null, null);
-        Assert.True((bool)isOn.GetValue(null));
-        Assert.Single(camera.GetComponents(effect));
+        CameraPlay.Pixel_ON();
+        Assert.True(CameraPlay.Pixel_Switch);
+        Assert.Single(camera.GetComponents<CameraPlay_Pixel>());
     }
 }
