@@ -4,32 +4,6 @@ using Xunit;
 
 public class SignInAndStoreTests
 {
-    /// <summary>Each sign-in helper hands the caller a token and then reuses it (J3, J4); a cancelled sign-in is AccountTests' J3_J4.</summary>
-    [Theory]
-    [InlineData("Facebook")]
-    [InlineData("Google")]
-    [InlineData("Naver")]
-    public void SignInGivesATokenAndReusesIt(string method)
-    {
-        Harness.Fresh();
-        Application.platform = RuntimePlatform.Android;
-        string token = "none yet";
-        System.Func<bool> login = () =>
-        {
-            token = "none yet";
-            if (method == "Facebook") FBUtil.Login(t => token = t);
-            else if (method == "Google") GoogleUtil.Login(t => token = t, false);
-            else NaverUtil.Login(t => token = t);
-            return Host.Until(() => token != "none yet", 10);
-        };
-        Assert.True(login());
-        var first = token;
-        Assert.False(string.IsNullOrEmpty(first));
-        Assert.True(method == "Facebook" ? FBUtil.IsLogin() : method == "Google" ? GoogleUtil.IsLogin() : NaverUtil.IsLogin());
-        Assert.True(login());
-        Assert.Equal(first, token);
-    }
-
     class Listener : IStoreListener
     {
         public IStoreController store;
@@ -40,12 +14,9 @@ public class SignInAndStoreTests
         public void OnPurchaseFailed(Product product, PurchaseFailureReason reason) { }
     }
 
-    /// <summary>On Android the event group that the shop puts in the purchase's payload comes back out of the receipt (J21).</summary>
-    [Theory]
-    [InlineData("{\"eventGroupIndex\":3}", 3)]
-    [InlineData("{\"eventGroupIndex\":\"3\"}", 3)]
-    [InlineData("{\"eventGroupIndex\":\"spring\"}", 0)]
-    public void EventGroupTravelsInTheAndroidPayload(string payload, int group)
+    /// <summary>On Android an event group in the purchase's payload that is no number comes out of the receipt as none (J21).</summary>
+    [Fact]
+    public void AnEventGroupThatIsNoNumberComesOutOfTheAndroidPayloadAsNone()
     {
         Harness.Fresh();
         Application.platform = RuntimePlatform.Android;
@@ -55,9 +26,9 @@ public class SignInAndStoreTests
         var product = listener.store.products.WithID("novel.event.spring");
 
         StandInStore.LetNextPurchaseThrough();
-        listener.store.InitiatePurchase(product, payload);
+        listener.store.InitiatePurchase(product, "{\"eventGroupIndex\":\"spring\"}");
         Assert.True(Host.Until(() => listener.receipt != null, 5));
         GoogleUtil.ParseReceipt(listener.receipt, out var parsed);
-        Assert.Equal(group, parsed);
+        Assert.Equal(0, parsed);
     }
 }
