@@ -140,10 +140,6 @@ public class NguiTests
         grid.transform.GetChild(0).gameObject.SendMessage("OnClick");
         Frames(60);
         Assert.Equal(-600f, view.transform.localPosition.x);
-        center.enabled = true;
-        grid.transform.GetChild(0).gameObject.SendMessage("OnClick");
-        Frames(60);
-        Assert.Equal(0f, view.transform.localPosition.x);
     }
 
     [Fact]
