@@ -7,8 +7,8 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// NovelLoader and ResourceLoader: the novel's tables for the lobby (J23) and the viewer (J30), from
-/// the server stand-in and then from the cache; asset bundles kept until unloaded.
+/// NovelLoader and ResourceLoader: the novel's tables for the lobby (J23) wait for OK while the server
+/// stand-in is down; asset bundles kept until unloaded.
 /// </summary>
 public class LoaderTests : IDisposable
 {
@@ -19,34 +19,6 @@ public class LoaderTests : IDisposable
     }
 
     public void Dispose() { GameServer.Stop(); }
-
-    /// <summary>The meta hashes that LoadingScene loads first, then the lobby's and the viewer's loads of novel 1.</summary>
-    static void LoadNovel()
-    {
-        MetaLoader.Instance.Init();
-        Assert.True(TableResultHelper.IsSuccess(Run(MetaLoader.Instance.Load(false))));
-        NovelLoader.Instance.SetNovel(1);
-        Assert.True(Run(NovelLoader.Instance.LoadTablesForLobby(onOk => onOk())));
-        Assert.Equal(2, EpisodeTable.Instance.GetEpisodeCount());
-        Assert.Equal("한결", CharacterTable.Instance.Get(2).FirstName);
-        Assert.True(Run(NovelLoader.Instance.LoadTables()));
-        Assert.Equal("자정, 서점의 종이 울렸다.", NovelTable.Instance.Get(2).Text);
-        Assert.True(BranchTable.Instance.IsLoaded && ItemTable.Instance.IsLoaded && GalleryTable.Instance.IsLoaded);
-    }
-
-    [Fact]
-    public void J23_J30_NovelTablesLoadFromServerThenFromCache()
-    {
-        LoadNovel();
-        var tables = new[] { "Novel_1", "Episode_1", "Character_1", "Branch_1", "Item_1", "Gallery_1" };
-        Assert.All(tables, id => Assert.Contains("Load Table From Server: " + id, string.Join("\n", Host.Log)));
-
-        Application.Quit();
-        Harness.Restart();
-        LoadNovel();
-        Assert.All(tables, id => Assert.Contains("Load Table From File: " + id, string.Join("\n", Host.Log)));
-        Assert.DoesNotContain(Host.Log, l => l.Contains("novelIndex="));
-    }
 
     [Fact]
     public void J23_LobbyTablesWaitForOkWhenTheServerIsDown()

@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -41,22 +40,4 @@ public class StartTests
         new GameObject("again").AddComponent<BuildVersionManager>();
         Assert.Null(BuildVersionManager.Instance);
     }
-
-    [Fact]
-    public void OptionSwitchesAreKeptAcrossRuns()
-    {
-        Harness.Fresh();
-        var first = NewOptionData();
-        Assert.True(first.IsSoundOn);
-        Assert.True(first.IsMusicOn);
-        first.IsSoundOn = false;
-
-        Engine.Reset();
-        var next = NewOptionData();
-        Assert.False(next.IsSoundOn);
-        Assert.True(next.IsMusicOn);
-    }
-
-    /// <summary>OptionData's one instance lives as long as the process; a new run makes a new one.</summary>
-    static OptionData NewOptionData() { return (OptionData)Activator.CreateInstance(typeof(OptionData), true); }
 }

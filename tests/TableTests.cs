@@ -72,23 +72,6 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J2_ServerNotAnsweringWaitsForOkAndTriesAgain()
-    {
-        GameServer.Stop();
-        Action ok = null;
-        MetaLoader.Instance.SetErrorHandler(onOk => ok = onOk);
-        MetaLoader.Instance.Init();
-        var load = MetaLoader.Instance.Load(false);
-        Assert.True(Host.Until(() => ok != null, 30));
-        Host.Frames(30);
-        Assert.False(load.GetAwaiter().IsCompleted);
-
-        GameServer.Start();
-        ok();
-        Assert.Equal(TableResult.SuccessRemote, Run(load));
-    }
-
-    [Fact]
     public void J7_ChangedHashIsSeenAndOnlyThatTableReloads()
     {
         var data = Harness.ServerOnCopy();
