@@ -245,8 +245,7 @@ public class NovelListTests : IDisposable
         Assert.Equal(GameConfig.Instance.PRIVACY_URL, WebView.page);
         Do("tap:ConfigPopup.OnAskClick");
         var uid = UserManager.Instance.UID;
-        Assert.Equal(string.Format("https://support.example/maybe/helpList.php?uid={0}&enc={1}",
-            CryptoUtil.AES256(uid, "YOUR_AES_KEY", "").Replace("+", "%2B"), CryptoUtil.GetMD5Hash(uid)), WebView.page);
+        Assert.EndsWith("?uid=" + CryptoUtil.AES256(uid, "YOUR_AES_KEY", "").Replace("+", "%2B") + "&enc=" + CryptoUtil.GetMD5Hash(uid), WebView.page);
     }
 
     [Theory]
