@@ -17,14 +17,13 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
 
-        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
+        internal static void Reset() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0; frameCount = 0; }
         internal static void Advance()
         {
             unscaledDeltaTime = 1f / Engine.FrameRate;
             unscaledTime += unscaledDeltaTime;
-            deltaTime = unscaledDeltaTime * timeScale;
+            deltaTime = unscaledDeltaTime;
             time += deltaTime;
             frameCount++;
         }
@@ -37,7 +36,6 @@ namespace UnityEngine
         /// <summary>The editor on Linux unless a test sets another, so Android and iOS branches can run.</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxEditor;
         public static bool isEditor { get { return platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor; } }
-        public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
 
         /// <summary>The data folder: NOVEL_DATA_DIR, else a folder in the system's temp folder.</summary>
