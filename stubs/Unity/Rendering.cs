@@ -93,7 +93,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
     }
@@ -102,15 +101,11 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; } = true;
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
     public sealed class BoxCollider : Collider
     {
         public Vector3 size { get; set; } = Vector3.one;
@@ -164,8 +159,6 @@ namespace UnityEngine
     public sealed class AnimationClipList : IEnumerable<AnimationClip>
     {
         internal readonly List<AnimationClip> clips = new List<AnimationClip>();
-        public int Length { get { return clips.Count; } }
-        public AnimationClip this[int index] { get { return clips[index]; } }
         public IEnumerator<AnimationClip> GetEnumerator() { return clips.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
