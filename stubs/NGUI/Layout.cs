@@ -6,15 +6,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum UILayoutSorting { None, Alphabetic }
-
 public class UIGrid : MonoBehaviour
 {
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 	/// <summary>Cells per row; 0 keeps every cell on one row.</summary>
 	public int maxPerLine;
-	public UILayoutSorting sorting = UILayoutSorting.None;
 	public bool repositionNow;
 
 	void Update()
@@ -26,7 +23,7 @@ public class UIGrid : MonoBehaviour
 
 	public void Reposition()
 	{
-		var list = NGUIMath.ActiveChildren(transform, sorting);
+		var list = NGUIMath.ActiveChildren(transform);
 		for (int i = 0; i < list.Count; i++)
 		{
 			int col = maxPerLine > 0 ? i % maxPerLine : i;
@@ -38,13 +35,11 @@ public class UIGrid : MonoBehaviour
 
 public class UITable : MonoBehaviour
 {
-	public UILayoutSorting sorting = UILayoutSorting.None;
-
 	/// <summary>Stacks the active children downwards, each one's top under the previous one's bottom.</summary>
 	public void Reposition()
 	{
 		float y = 0f;
-		foreach (var child in NGUIMath.ActiveChildren(transform, sorting))
+		foreach (var child in NGUIMath.ActiveChildren(transform))
 		{
 			var b = NGUIMath.CalculateRelativeWidgetBounds(child);
 			child.localPosition = new Vector3(child.localPosition.x, y - b.max.y, child.localPosition.z);
@@ -56,15 +51,13 @@ public class UITable : MonoBehaviour
 [RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
-	public enum Movement { Horizontal, Vertical, Unrestricted }
-
-	public Movement movement = Movement.Horizontal;
 	public bool disableDragIfFits;
 	Vector3 startPosition;
 	Vector2 startClipOffset;
 
-	public bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
-	public bool canMoveVertically { get { return movement != Movement.Horizontal; } }
+	/// <summary>Nothing sets another movement than NGUI's default, horizontal.</summary>
+	public bool canMoveHorizontally { get { return true; } }
+	public bool canMoveVertically { get { return false; } }
 	UIPanel panel { get { return GetComponent<UIPanel>(); } }
 
 	void Awake()
@@ -174,11 +167,9 @@ public static class NGUIMath
 		return b;
 	}
 
-	internal static List<Transform> ActiveChildren(Transform t, UILayoutSorting sorting)
+	internal static List<Transform> ActiveChildren(Transform t)
 	{
-		var list = t.Cast<Transform>().Where(c => c.gameObject.activeSelf).ToList();
-		if (sorting == UILayoutSorting.Alphabetic) list = list.OrderBy(c => c.name, StringComparer.Ordinal).ToList();
-		return list;
+		return t.Cast<Transform>().Where(c => c.gameObject.activeSelf).ToList();
 	}
 
 	/// <summary>Moves a clipping panel while its clip stays where it was on screen.</summary>
