@@ -1,5 +1,5 @@
-// Stand-in for the Spine runtime and its Unity part (Spine, Spine.Unity): skeletons keep the skin,
-// slot attachments and track animations that the code sets. Skeleton data is blank: asked for a
+// Stand-in for the Spine runtime and its Unity part (Spine, Spine.Unity): skeletons keep the skin
+// and track animations that the code sets. Skeleton data is blank: asked for a
 // skin, animation, slot, bone or attachment by name, it has a blank one (animations of zero
 // length), so a track that does not loop completes on the next frame and its queued entry follows.
 using System.Collections.Generic;
@@ -15,17 +15,9 @@ namespace Spine
         public float Duration { get; }
     }
 
-    public sealed class Bone
-    {
-        public Bone(string name) { Name = name; }
-        public string Name { get; }
-    }
+    public sealed class Bone { }
 
-    public class Attachment
-    {
-        public Attachment(string name) { Name = name; }
-        public string Name { get; }
-    }
+    public class Attachment { }
 
     public sealed class SlotData
     {
@@ -38,7 +30,6 @@ namespace Spine
     {
         public Slot(SlotData data) { Data = data; }
         public SlotData Data { get; }
-        public Attachment Attachment { get; set; }
     }
 
     public class Skin
@@ -52,7 +43,6 @@ namespace Spine
         {
             foreach (var pair in skin.attachments) attachments[pair.Key] = pair.Value;
         }
-        internal Attachment FirstAttachment(int slotIndex) { return attachments.Where(p => p.Key.slot == slotIndex).Select(p => p.Value).FirstOrDefault(); }
     }
 
     /// <summary>Blank data: it has whatever it is asked for by name.</summary>
@@ -93,25 +83,17 @@ namespace Spine
         }
         public Bone FindBone(string boneName)
         {
-            if (!bones.TryGetValue(boneName, out var b)) bones[boneName] = b = new Bone(boneName);
+            if (!bones.TryGetValue(boneName, out var b)) bones[boneName] = b = new Bone();
             return b;
         }
 
-        /// <summary>The attachment of the current skin, else the blank data's one of that name.</summary>
+        /// <summary>The attachment of the current skin, else a blank one.</summary>
         public Attachment GetAttachment(string slotName, string attachmentName)
         {
-            return Skin?.GetAttachment(FindSlotIndex(slotName), attachmentName) ?? new Attachment(attachmentName);
+            return Skin?.GetAttachment(FindSlotIndex(slotName), attachmentName) ?? new Attachment();
         }
-        public void SetAttachment(string slotName, string attachmentName)
-        {
-            FindSlot(slotName).Attachment = attachmentName == null ? null : GetAttachment(slotName, attachmentName);
-        }
-
-        /// <summary>Each slot shows its skin's attachment, or none: blank data has no setup attachments.</summary>
-        public void SetSlotsToSetupPose()
-        {
-            foreach (var slot in slots) slot.Attachment = Skin?.FirstAttachment(slot.Data.Index);
-        }
+        public void SetAttachment(string slotName, string attachmentName) { }
+        public void SetSlotsToSetupPose() { }
         public void SetToSetupPose() { SetSlotsToSetupPose(); }
     }
 
@@ -217,16 +199,13 @@ namespace Spine.Unity
         void Update() { state?.Update(); }
     }
 
-    /// <summary>Keeps the skeleton and the bone that it follows.</summary>
+    /// <summary>Keeps the skeleton that it follows.</summary>
     public class BoneFollower : MonoBehaviour
     {
         public SkeletonRenderer SkeletonRenderer { get; set; }
-        public string boneName { get; private set; }
         public bool SetBone(string name)
         {
-            if (SkeletonRenderer == null || SkeletonRenderer.skeleton.FindBone(name) == null) return false;
-            boneName = name;
-            return true;
+            return SkeletonRenderer != null && SkeletonRenderer.skeleton.FindBone(name) != null;
         }
     }
 }
