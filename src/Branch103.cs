@@ -508,12 +508,13 @@ public class Branch103 : MonoBehaviour
 
     IEnumerator BtnEffect()
     {
-        if (_branchTableData[_selectIndex].Price > Singleton<UserManager>.Instance.User.Diamond)
+        int price = _selectBtnIndex == 1 ? _exitData.Price : _branchTableData[_selectIndex].Price;
+        if (price > Singleton<UserManager>.Instance.User.Diamond)
         {
             if (_gamemenu != null)
             {
-                int lackDiamond = _branchTableData[_selectIndex].Price - Singleton<UserManager>.Instance.User.Diamond;
-                _gamemenu.RecommendShow(_branchTableData[_selectIndex].Price, lackDiamond);
+                int lackDiamond = price - Singleton<UserManager>.Instance.User.Diamond;
+                _gamemenu.RecommendShow(price, lackDiamond);
 
                 // Called at once after the recommendation so the slots become usable again. The
                 // try count is not raised.

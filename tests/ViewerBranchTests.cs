@@ -100,12 +100,13 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(before - price, Users.User.Diamond);
     }
 
-    /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays open (J22).</summary>
+    /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays
+    /// open: a free one (the outfit shop's exit, with the dear outfit still in view) goes on (J22).</summary>
     [Theory]
-    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3)]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3)]
-    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2)]
-    public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack)
+    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3, "tap:Branch101Slot.OnClick|see:시집이라니, 좋네요.")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3, "tap:Branch101Slot[1].OnClick|see:한결에게서 전화가 왔다")]
+    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2, "tap:Branch104.OnCloseBtn|see:한결의 메시지가 도착했다")]
+    public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack, string free)
     {
         Open(row);
         int sent = Host.Log.Count(l => l.Contains("api/selectBranch"));
@@ -116,6 +117,7 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(sent, Host.Log.Count(l => l.Contains("api/selectBranch")));
         Assert.NotNull(UnityEngine.Object.FindObjectOfType(Host.ComponentType(kind)));
         Assert.Equal(0, Users.User.Diamond);
+        Play(free);
     }
 
     [Fact]
