@@ -7,8 +7,8 @@ using static Harness;
 
 /// <summary>
 /// The choices and events that novel 1's episode 5 rows start (stubs/Server/data/Novel_1.json rows
-/// 101 to 136, Branch_1.json groups 11 to 22), reached through the viewer's debug jump and played
-/// through the player's steps (J35, J36, J37, J22).
+/// 101 to 136, Branch_1.json groups 11 to 22) and secret episode 3's choice (row 40, group 3),
+/// reached through the viewer's debug jump and played through the player's steps (J35, J36, J37, J22).
 /// </summary>
 public class ViewerBranchTests : IDisposable
 {
@@ -79,6 +79,22 @@ public class ViewerBranchTests : IDisposable
         Sees(next);
         Assert.Equal(choice, Novel.GetSelectedBranch(choice / 10));
         Assert.Equal(10, Users.User.Diamond);
+    }
+
+    /// <summary>A choice in a secret episode (bought and started as the lobby's secret list does) goes to the server as a secret branch.</summary>
+    [Fact]
+    public void J35_ASecretEpisodesChoiceIsSentAsASecretBranch()
+    {
+        ViewerTests.Login(true);
+        Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
+        Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 30)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 3)));
+        Novel.SetReadSecretEpisode(3);
+        ViewerTests.Load();
+        Reach("Branch101");
+        Play("tap:Branch101Slot.OnClick|see:편지는 내일 밤 다시 오라는 말로 끝났다.");
+        Assert.Equal(31, Novel.GetSelectedBranch(3));
+        Assert.Contains(Host.Log, l => l.Contains("api/selectSecretBranch"));
     }
 
     /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, is free.</summary>
