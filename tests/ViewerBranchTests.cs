@@ -97,12 +97,12 @@ public class ViewerBranchTests : IDisposable
         Assert.Contains(Host.Log, l => l.Contains("api/selectSecretBranch"));
     }
 
-    /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, is free.</summary>
+    /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, shows no price and is free.</summary>
     [Theory]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 0, 112, 3, "그 희귀본은 주인을 오래 기다렸죠.")]
-    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
+    [InlineData(104, "Branch101", "see:희귀본을 산다|hide:3|tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
     [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 133, 5, "한결에게서 전화가 왔다")]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|see:긴 머리로 바꾼다|hide:3|tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
     [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 0, 141, 2, "지금 서점 앞이에요.")]
     [InlineData(120, "Branch107Slot", "tap:Branch107Slot[1].OnClick|wait:1|tap:Branch101Slot.OnClick", 0, 172, 3, "어디로 걸어갈까?")]
     public void AChoiceCostsItsPriceOnceAtTheServerAndGoesOn(int row, string kind, string taps, int bought, int choice, int price, string next)
@@ -169,12 +169,13 @@ public class ViewerBranchTests : IDisposable
         }
     }
 
-    /// <summary>Plays the steps split by '|'; "see:TEXT" waits until the text is on screen, "on:COMPONENT" until the
+    /// <summary>Plays the steps split by '|'; "see:TEXT" waits until the text is on screen ("hide:TEXT": it is not), "on:COMPONENT" until the
     /// component is, "feedback:N" until a feedback toast shows its icon N (0 GOOD, 1 BAD).</summary>
     static void Play(string script)
     {
         foreach (var step in script.Split('|'))
             if (step.StartsWith("see:")) Sees(step.Substring(4));
+            else if (step.StartsWith("hide:")) Assert.False(Shows(step.Substring(5)), step);
             else if (step.StartsWith("on:")) Assert.True(Host.Until(() => UnityEngine.Object.FindObjectOfType(Host.ComponentType(step.Substring(3))) != null), step);
             else if (step.StartsWith("feedback:"))
                 Assert.True(Host.Until(() => UnityEngine.Object.FindObjectsOfType<Feedback>().Any(f => Private<GameObject[]>(f, "_iconObjs")[int.Parse(step.Substring(9))].activeSelf)), step);
