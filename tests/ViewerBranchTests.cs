@@ -7,8 +7,8 @@ using static Harness;
 
 /// <summary>
 /// The choices and events that novel 1's episode 5 rows start (stubs/Server/data/Novel_1.json rows
-/// 101 to 136, Branch_1.json groups 11 to 22), reached through the viewer's debug jump and played
-/// through the player's steps (J35, J36, J37, J22).
+/// 101 to 136, Branch_1.json groups 11 to 22) and secret episode 3's choice (row 40, group 3),
+/// reached through the viewer's debug jump and played through the player's steps (J35, J36, J37, J22).
 /// </summary>
 public class ViewerBranchTests : IDisposable
 {
@@ -81,12 +81,28 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(10, Users.User.Diamond);
     }
 
-    /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, is free.</summary>
+    /// <summary>A choice in a secret episode (bought and started as the lobby's secret list does) goes to the server as a secret branch.</summary>
+    [Fact]
+    public void J35_ASecretEpisodesChoiceIsSentAsASecretBranch()
+    {
+        ViewerTests.Login(true);
+        Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
+        Assert.Equal(ErrorCode.Success, Run(Users.EndEpisode(1, 1, 2, 30)));
+        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 3)));
+        Novel.SetReadSecretEpisode(3);
+        ViewerTests.Load();
+        Reach("Branch101");
+        Play("tap:Branch101Slot.OnClick|see:편지는 내일 밤 다시 오라는 말로 끝났다.");
+        Assert.Equal(31, Novel.GetSelectedBranch(3));
+        Assert.Contains(Host.Log, l => l.Contains("api/selectSecretBranch"));
+    }
+
+    /// <summary>A paid choice spends its price at the server once; one bought before, or an outfit owned, shows no price and is free.</summary>
     [Theory]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 0, 112, 3, "그 희귀본은 주인을 오래 기다렸죠.")]
-    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
+    [InlineData(104, "Branch101", "see:희귀본을 산다|hide:3|tap:Branch101Slot[1].OnClick", 112, 112, 0, "그 희귀본은 주인을 오래 기다렸죠.")]
     [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 133, 5, "한결에게서 전화가 왔다")]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|see:긴 머리로 바꾼다|hide:3|tap:Branch101Slot.OnClick", 0, 132, 0, "한결에게서 전화가 왔다")]
     [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 0, 141, 2, "지금 서점 앞이에요.")]
     [InlineData(120, "Branch107Slot", "tap:Branch107Slot[1].OnClick|wait:1|tap:Branch101Slot.OnClick", 0, 172, 3, "어디로 걸어갈까?")]
     public void AChoiceCostsItsPriceOnceAtTheServerAndGoesOn(int row, string kind, string taps, int bought, int choice, int price, string next)
@@ -100,12 +116,13 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(before - price, Users.User.Diamond);
     }
 
-    /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays open (J22).</summary>
+    /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays
+    /// open: a free one (the outfit shop's exit, with the dear outfit still in view) goes on (J22).</summary>
     [Theory]
-    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3)]
-    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3)]
-    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2)]
-    public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack)
+    [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3, "tap:Branch101Slot.OnClick|see:시집이라니, 좋네요.")]
+    [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3, "tap:Branch101Slot[1].OnClick|see:한결에게서 전화가 왔다")]
+    [InlineData(109, "Branch104", "tap:Branch104.OnCallBtn", 2, "tap:Branch104.OnCloseBtn|see:한결의 메시지가 도착했다")]
+    public void ShortOfDiamondsTheRecommendedPackIsOfferedAndNothingIsSpent(int row, string kind, string taps, int lack, string free)
     {
         Open(row);
         int sent = Host.Log.Count(l => l.Contains("api/selectBranch"));
@@ -116,6 +133,7 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(sent, Host.Log.Count(l => l.Contains("api/selectBranch")));
         Assert.NotNull(UnityEngine.Object.FindObjectOfType(Host.ComponentType(kind)));
         Assert.Equal(0, Users.User.Diamond);
+        Play(free);
     }
 
     [Fact]
@@ -151,12 +169,13 @@ public class ViewerBranchTests : IDisposable
         }
     }
 
-    /// <summary>Plays the steps split by '|'; "see:TEXT" waits until the text is on screen, "on:COMPONENT" until the
+    /// <summary>Plays the steps split by '|'; "see:TEXT" waits until the text is on screen ("hide:TEXT": it is not), "on:COMPONENT" until the
     /// component is, "feedback:N" until a feedback toast shows its icon N (0 GOOD, 1 BAD).</summary>
     static void Play(string script)
     {
         foreach (var step in script.Split('|'))
             if (step.StartsWith("see:")) Sees(step.Substring(4));
+            else if (step.StartsWith("hide:")) Assert.False(Shows(step.Substring(5)), step);
             else if (step.StartsWith("on:")) Assert.True(Host.Until(() => UnityEngine.Object.FindObjectOfType(Host.ComponentType(step.Substring(3))) != null), step);
             else if (step.StartsWith("feedback:"))
                 Assert.True(Host.Until(() => UnityEngine.Object.FindObjectsOfType<Feedback>().Any(f => Private<GameObject[]>(f, "_iconObjs")[int.Parse(step.Substring(9))].activeSelf)), step);
