@@ -16,13 +16,15 @@ public class ConsoleTests : IDisposable
     {
         Fresh();
         NovelServer.GameServer.Start();
+        // The console is on only where the server profile says so: the dev server, picked before the title.
+        Do("console:서버=dev");
     }
 
     /// <summary>The switches live as long as the process, as the console keeps them; back to their defaults.</summary>
     public void Dispose()
     {
         NovelServer.GameServer.Stop();
-        Do("console:강제 에러코드=0", "console:강제 이벤트그룹=0", "console:갤러리=0", "console:시크릿=0", "console:캐릭터=0", "console:릴리즈=1");
+        Do("console:강제 에러코드=0", "console:강제 이벤트그룹=0", "console:갤러리=0", "console:시크릿=0", "console:캐릭터=0", "console:릴리즈=1", "console:서버=real");
     }
 
 

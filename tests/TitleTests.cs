@@ -149,14 +149,20 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J43_UidActionLogsTheUidAndDeviceId()
+    public void J43_UidActionLogsTheUidAndDeviceIdWhereTheServerProfileHasTheConsole()
     {
         Run();
+        LoginButtons();
+        Host.Do("tap:IntroPanel.OnGuestClick");
+        Assert.Throws<InvalidOperationException>(() => Host.Do("console:UID"));
+        Run();
+        Host.Do("console:서버=dev");
         LoginButtons();
         Host.Do("tap:IntroPanel.OnGuestClick");
         Host.Do("console:UID");
         Assert.True(Logged("UID: " + UserManager.Instance.UID));
         Assert.True(Logged("Device ID: " + UserManager.Instance.GetDeviceId()));
+        Host.Do("console:서버=real");
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Lunar Mobile Console (LunarConsolePlugin): the console's switches (CVar) keep their
-// values and the player may set them by name, and the actions that the game registers are kept.
+// values and the player may set them by name, and the actions that the game registers are kept;
+// while the game has the console switched off, both are refused.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,14 +61,15 @@ namespace LunarConsolePlugin
             }
         }
 
-        public static bool consoleEnabled { get { return run.Value.consoleEnabled; } }
         public static void SetConsoleEnabled(bool enabled) { run.Value.consoleEnabled = enabled; }
+        static void Refuse() { if (!run.Value.consoleEnabled) throw new InvalidOperationException("the console is switched off by the server profile (USE_LOG_CONSOLE): pick the dev server while the intro plays, console:서버=dev"); }
 
         public static void RegisterAction(string name, Action action) { Actions.Add((name, action)); }
         public static void UnregisterAction(Action action) { Actions.RemoveAll(a => a.action == action); }
         /// <summary>The player taps the console's action whose name starts with name; false if there is none.</summary>
         public static bool RunAction(string name)
         {
+            Refuse();
             var found = Actions.FirstOrDefault(a => a.name.StartsWith(name, StringComparison.Ordinal));
             if (found.action == null) return false;
             Debug.Log("[LunarConsole] " + found.name);
@@ -78,6 +80,7 @@ namespace LunarConsolePlugin
         /// that the console lists; false if there is none.</summary>
         public static bool SetVariable(string name, string value)
         {
+            Refuse();
             var cvar = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name == "Game").SelectMany(a => a.GetTypes())
                 .Where(t => t.IsDefined(typeof(CVarContainerAttribute))).SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static))
                 .Select(f => f.GetValue(null)).OfType<CVar>().FirstOrDefault(v => v.Name.StartsWith(name, StringComparison.Ordinal));
