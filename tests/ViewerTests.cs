@@ -228,7 +228,8 @@ public class ViewerTests : IDisposable
         Assert.True(Host.Until(() => (popup = UnityEngine.Object.FindObjectOfType<EpisodeEndPopup>()) != null && PlayerPrefs.GetInt("REVIEW_COUNT") == 3, 150));
         Assert.Equal(diamonds + 2, Users.User.Diamond);
         Assert.Equal("2", Private<UILabel>(popup, "_rewardNumberLabel").text);
-        Assert.Single(PaperPlaneTools.RateBox.Instance.shown);
+        Host.Do("alert:" + LocaleTable.GetString("review_popup_ok"));
+        Assert.Equal(PaperPlaneTools.RateBox.Instance.RateUrl, Application.openedUrls.Single());
 
         Host.Do("tap:EpisodeEndPopup.ConfirmBtn");
         var menu = GameObject.Find("Panel_Menu").GetComponent<GameMenu>();

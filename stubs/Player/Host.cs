@@ -1,7 +1,7 @@
 // The start (stand-in for the Unity player): loads a scene, steps frames on the simulated clock and
 // performs the host's steps: tap (call a component's handler by name), type (set the text of a
 // component's UIInput or UILabel field), key (press a key for one frame), console (run an action or set a
-// switch), wait (let seconds pass).
+// switch), alert (press a button of the native alert on screen), wait (let seconds pass).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,7 +81,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "server:stop|start", "swipe:Left|Right", "pinch:scale", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "alert:Button", "server:stop|start", "swipe:Left|Right", "pinch:scale", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -109,6 +109,12 @@ public static class Host
             case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
             case "pinch": TouchKit.Pinch(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); Frame(); break;
             case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * Engine.FrameRate)); break;
+            case "alert":
+                PaperPlaneTools.Alert alert = null;
+                if (!Until(() => (alert = PaperPlaneTools.Alert.shown.LastOrDefault())?.buttons.Any(b => b.label == arg) == true)) throw new TimeoutException("no alert with a button " + arg + " came on screen");
+                alert.Press(arg);
+                Frame();
+                break;
             default: throw new ArgumentException("unknown step " + step);
         }
     }

@@ -1,5 +1,7 @@
-// Stand-in for the store rating box and native alert (PaperPlaneTools.RateBox, Alert): what the game
-// asks them to show is recorded and logged; the host may press an alert's button.
+// Stand-in for the store rating box and native alert (PaperPlaneTools.RateBox, Alert): an alert stays on
+// screen, recorded and logged, until the player's alert step (alert:LABEL) presses one of its buttons, which
+// closes it and runs what the game gave that button (the update alert's OK opens the store link); the rating
+// box's prompt is such an alert, whose rate button opens the store page and whose other buttons only close it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,13 +24,12 @@ namespace PaperPlaneTools
         public string RateUrl { get; private set; }
         public void Init(string rateUrl, object conditions = null, object textSettings = null, object settings = null) { RateUrl = rateUrl; }
 
-        /// <summary>Every prompt shown: its title, message and button labels.</summary>
-        public readonly List<string[]> shown = new List<string[]>();
+        /// <summary>The prompt is a native alert: its rate button opens the store page.</summary>
         public bool Show(string title, string message, string rateButton, string postponeButton, string rejectButton = null)
         {
-            var prompt = new[] { title, message, rateButton, postponeButton, rejectButton }.Where(s => s != null).ToArray();
-            shown.Add(prompt);
-            Debug.Log("[RateBox] " + string.Join(" | ", prompt));
+            var alert = new Alert(title, message).SetPositiveButton(rateButton, () => Application.OpenURL(RateUrl));
+            foreach (var close in new[] { postponeButton, rejectButton }.Where(b => b != null)) alert.buttons.Add((close, null));
+            alert.Show();
             return true;
         }
     }
@@ -36,7 +37,7 @@ namespace PaperPlaneTools
     public class Alert
     {
         static readonly PerRun<List<Alert>> shownAlerts = new PerRun<List<Alert>>();
-        /// <summary>The alerts shown in this run, newest last.</summary>
+        /// <summary>The alerts on screen, newest last.</summary>
         public static List<Alert> shown { get { return shownAlerts.Value; } }
 
         public Alert(string title, string message) { this.title = title; this.message = message; }
@@ -51,7 +52,7 @@ namespace PaperPlaneTools
             return this;
         }
 
-        /// <summary>The player presses the button of that label.</summary>
-        public void Press(string label) { buttons.First(b => b.label == label).action?.Invoke(); }
+        /// <summary>The player presses the button of that label, which closes the alert.</summary>
+        public void Press(string label) { shown.Remove(this); buttons.First(b => b.label == label).action?.Invoke(); }
     }
 }
