@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -50,22 +51,17 @@ public class NguiTests
         NGUITools.soundVolume = 1f;
     }
 
-    static int Shown(GameObject root) { int n = 0; foreach (Transform t in root.transform) if (t.gameObject.activeSelf) n++; return n; }
-
     [Fact]
     public void J48_TouchEffectShowsOneOfItsPoolAtEachTap()
     {
-        Harness.Fresh();
-        var effect = Make<TouchEffect>("touch");
-        var root = new GameObject("UI Root");
-        TouchEffect.SetParent(root);
-        Assert.Equal(3, root.transform.childCount);
-        Assert.Equal(0, Shown(root));
+        Harness.Fresh("LoadingScene");
+        Host.Frame();
+        var pool = Harness.Private<System.Collections.IList>(Host.Find("TouchEffect"), "anims").Cast<Component>().ToList();
+        Assert.All(pool, a => Assert.Equal("UI Root", a.transform.parent.name));
+        Assert.Equal(0, pool.Count(a => a.gameObject.activeSelf));
 
-        Make<ConfirmPopup>("button");
-        Host.Do("tap:ConfirmPopup.OnYes");
-        Assert.Equal(1, Shown(root));
-        UnityEngine.Object.Destroy(effect.gameObject);
+        Host.Do("key:Mouse0");
+        Assert.Equal(1, pool.Count(a => a.gameObject.activeSelf));
     }
 
     [Fact]

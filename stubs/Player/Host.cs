@@ -92,7 +92,10 @@ public static class Host
             case "tap": Tap(arg); break;
             case "type": Type(arg); break;
             case "key":
-                Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), arg);
+                Input.Press(key);
+                // A click lands on the screen: NGUI's event camera sends it out on the UI Root.
+                if (key >= KeyCode.Mouse0) Click(GameObject.Find("UI Root"));
                 Frame();
                 break;
             case "server":
@@ -106,15 +109,15 @@ public static class Host
                 if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
                 Frame();
                 break;
-            case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
-            case "pinch": TouchKit.Pinch(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); Frame(); break;
-            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * Engine.FrameRate)); break;
             case "alert":
                 PaperPlaneTools.Alert alert = null;
                 if (!Until(() => (alert = PaperPlaneTools.Alert.shown.LastOrDefault())?.buttons.Any(b => b.label == arg) == true)) throw new TimeoutException("no alert with a button " + arg + " came on screen");
                 alert.Press(arg);
                 Frame();
                 break;
+            case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
+            case "pinch": TouchKit.Pinch(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); Frame(); break;
+            case "wait": Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * Engine.FrameRate)); break;
             default: throw new ArgumentException("unknown step " + step);
         }
     }
@@ -131,14 +134,20 @@ public static class Host
         var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
             ?? throw new ArgumentException(target + ": no such handler");
         // As NGUI's event camera does for a touch: the generic click goes out before the button's own.
-        UICamera.currentCamera = Camera.main;
-        UICamera.currentTouch = new UICamera.MouseOrTouch();
-        UICamera.onClick?.Invoke(component.gameObject);
+        Click(component.gameObject);
         UIToggle.current = toggle;
         var result = method.Invoke(component, method.GetParameters().Select(p => p.DefaultValue).ToArray());
         UIToggle.current = null;
         if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         Frame();
+    }
+
+    /// <summary>NGUI's event camera sends out the generic click on what was touched.</summary>
+    static void Click(GameObject touched)
+    {
+        UICamera.currentCamera = Camera.main;
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.onClick?.Invoke(touched);
     }
 
     /// <summary>The toggle of that name under the component, as its prefab holds it; a placeholder gets one.</summary>

@@ -243,6 +243,11 @@ namespace UnityEngine.SceneManagement
         {
             { "ViewerScene", new[] { "Panel_Popup_50", "Panel_Menu", "Panel_Shop_15", "backgroundImage" } },
         };
+        /// <summary>Per scene, the game's components that it holds on objects of their own at its top (the touch effect, which keeps itself across scenes).</summary>
+        static readonly Dictionary<string, string[]> tops = new Dictionary<string, string[]>
+        {
+            { "LoadingScene", new[] { "TouchEffect" } },
+        };
         /// <summary>The prefabs that the code looks for by name once shown, by the field that holds them.</summary>
         internal static readonly Dictionary<string, string> prefabs = new Dictionary<string, string>
         {
@@ -315,6 +320,7 @@ namespace UnityEngine.SceneManagement
             var uiRoot = Engine.Blank("UI Root", null);
             uiRoot.AddComponent<UIRoot>();
             foreach (var node in nodes.TryGetValue(name, out var list) ? list : new string[0]) Engine.Blank(node, uiRoot.transform);
+            foreach (var top in tops.TryGetValue(name, out var own) ? own : new string[0]) Engine.Blank(top, null).AddComponent(Engine.ComponentType(top));
             roots[scene.handle] = new List<GameObject> { root, uiRoot };
             if (type == null) { Debug.LogError("Scene '" + name + "' couldn't be loaded: no component of that name"); return; }
             // The scene's objects wake together once its fields hold the nodes named for them (its uiRoot).
