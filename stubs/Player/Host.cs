@@ -1,7 +1,7 @@
 // The start (stand-in for the Unity player): loads a scene, steps frames on the simulated clock and
 // performs the host's steps: tap (call a component's handler by name), type (set the text of a
 // component's UIInput or UILabel field), key (press a key for one frame), console (run an action or set a
-// switch), wait (let seconds pass).
+// switch), alert (press a button of the native alert on screen), wait (let seconds pass).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,7 +81,7 @@ public static class Host
         return found;
     }
 
-    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "server:stop|start", "swipe:Left|Right", "pinch:scale", "wait:seconds".</summary>
+    /// <summary>Performs one step: "tap:Component.Method", "type:Component.field=text", "key:Escape", "console:Action", "console:Switch=value", "alert:Button", "server:stop|start", "swipe:Left|Right", "pinch:scale", "wait:seconds".</summary>
     public static void Do(string step)
     {
         var colon = step.IndexOf(':');
@@ -92,7 +92,10 @@ public static class Host
             case "tap": Tap(arg); break;
             case "type": Type(arg); break;
             case "key":
-                Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), arg));
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), arg);
+                Input.Press(key);
+                // A click lands on the screen: NGUI's event camera sends it out on the UI Root.
+                if (key >= KeyCode.Mouse0) Click(GameObject.Find("UI Root"));
                 Frame();
                 break;
             case "server":
@@ -104,6 +107,12 @@ public static class Host
                 break;
             case "console":
                 if (!Until(() => LunarConsolePlugin.LunarConsole.RunAction(arg))) throw new TimeoutException("console action " + arg + " never came");
+                Frame();
+                break;
+            case "alert":
+                PaperPlaneTools.Alert alert = null;
+                if (!Until(() => (alert = PaperPlaneTools.Alert.shown.LastOrDefault())?.buttons.Any(b => b.label == arg) == true)) throw new TimeoutException("no alert with a button " + arg + " came on screen");
+                alert.Press(arg);
                 Frame();
                 break;
             case "swipe": TouchKit.Swipe((TKSwipeDirection)Enum.Parse(typeof(TKSwipeDirection), arg)); Frame(); break;
@@ -125,14 +134,20 @@ public static class Host
         var method = component.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional))
             ?? throw new ArgumentException(target + ": no such handler");
         // As NGUI's event camera does for a touch: the generic click goes out before the button's own.
-        UICamera.currentCamera = Camera.main;
-        UICamera.currentTouch = new UICamera.MouseOrTouch();
-        UICamera.onClick?.Invoke(component.gameObject);
+        Click(component.gameObject);
         UIToggle.current = toggle;
         var result = method.Invoke(component, method.GetParameters().Select(p => p.DefaultValue).ToArray());
         UIToggle.current = null;
         if (result is IEnumerator routine && component is MonoBehaviour mb) mb.StartCoroutine(routine);
         Frame();
+    }
+
+    /// <summary>NGUI's event camera sends out the generic click on what was touched.</summary>
+    static void Click(GameObject touched)
+    {
+        UICamera.currentCamera = Camera.main;
+        UICamera.currentTouch = new UICamera.MouseOrTouch();
+        UICamera.onClick?.Invoke(touched);
     }
 
     /// <summary>The toggle of that name under the component, as its prefab holds it; a placeholder gets one.</summary>
