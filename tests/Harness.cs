@@ -39,7 +39,7 @@ public static class Harness
         Host.Start(scene);
     }
 
-    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's, ResourceLoader's, StoreUtil's and CameraPlay's statics live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's, ResourceLoader's, StoreUtil's and CameraPlay's statics and NGUI's click handler live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
@@ -60,6 +60,7 @@ public static class Harness
         typeof(StoreUtil).GetField("storeController", statics).SetValue(null, null);
         typeof(StoreUtil).GetField("storeExtensionProvider", statics).SetValue(null, null);
         ((System.Collections.IDictionary)typeof(ResourceLoader).GetField("bundles", statics).GetValue(null)).Clear();
+        UICamera.onClick = null;
         foreach (var f in typeof(CameraPlay).GetFields(statics | BindingFlags.Public))
             f.SetValue(null, null);
     }
