@@ -23,6 +23,7 @@ public class PictureSlot : MonoBehaviour
         this.galleryData = galleryData;
         this.isOpen = isOpen;
 
+        gameObject.SetActive(true);
         lockObj.SetActive(!isOpen);
         progressObj.SetActive(false);
     }

@@ -186,6 +186,10 @@ public class LobbyTests : IDisposable
         Assert.Equal("gallery_1_2", Private<GameObject>(full, "galleryObj").name);
         Do("tap:PictureFullPanel.OnCloseClick", "wait:1");
         Assert.False(full.IsShow || full.gameObject.activeSelf);
+
+        // Opened again, the gallery shows its pictures again.
+        Do("tap:TopPanel.OnCloseClick", "tap:LobbyPanel.OnPictureClick");
+        Assert.Equal(2, Shown<PictureSlot>().Length);
     }
 
     [Fact]
