@@ -75,7 +75,9 @@ public class LobbyTests : IDisposable
         Assert.Equal("icon_zoomIn", Private<UISprite>(panel, "zoomSprite").spriteName);
         Assert.Equal(1.4f, Private<GameObject>(lobby, "bgRoot").transform.localScale.x, 3);
 
-        // The same by touch: a swipe to the left shows the next character, a pinch in zooms out.
+        // The same by touch, once the menu popup has been opened and closed: a swipe to the left
+        // shows the next character, a pinch in zooms out.
+        Do("tap:TopPanel.OnMenuClick", "wait:1", "tap:ConfigPopup.OnCloseClick", "wait:1");
         Do("swipe:Left", "wait:1");
         Assert.True(Shows("도한결"));
         Do("pinch:0.5", "wait:1");

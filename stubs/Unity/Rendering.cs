@@ -216,7 +216,8 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
     }
 
-    /// <summary>Keeps the state played; the state's clip comes from the controller by name, so a blank one ends on the next frame.</summary>
+    /// <summary>Keeps the state played; the state's clip comes from the controller by name, so a blank one ends on the next frame.
+    /// The menu popup's out clip ends with the popup switched off, as the game's clip does; the popup holds a blank animator as its child.</summary>
     public sealed class Animator : Behaviour
     {
         public RuntimeAnimatorController runtimeAnimatorController { get; set; } = new RuntimeAnimatorController();
@@ -231,6 +232,9 @@ namespace UnityEngine
             currentState = stateName;
             startedAt = Time.time;
             startedFrame = Time.frameCount;
+            if (stateName == "Popup_Menu_out")
+                Engine.WaitFor(() => currentState != stateName || GetCurrentAnimatorStateInfo(0).normalizedTime >= 1,
+                    () => { if (currentState == stateName) transform.parent.gameObject.SetActive(false); });
         }
 
         AnimationClip CurrentClip { get { return currentState == null ? null : runtimeAnimatorController.animationClips.Named(currentState); } }
