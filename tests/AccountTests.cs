@@ -154,7 +154,7 @@ public class AccountTests : IDisposable
 
         Restart();
         Assert.Equal(5 - 1, Users.User.Heart);
-        Assert.Equal(10 - 3 - 5, Users.User.Diamond);
+        Assert.Equal(10 - 5, Users.User.Diamond);
         Assert.True(Users.User.IsOpen(1));
         Assert.False(Users.IsAgreeNeeded());
         var novel = Users.GetNovel(1);

@@ -92,15 +92,15 @@ public class LobbyTests : IDisposable
         Assert.True(Shows(LocaleTable.GetString("lobby_episode_text", 2, 2)) && Shows("2화 빌린 책"));
         Assert.True(Private<GameObject>(panel, "heartObject").activeSelf);
         Assert.Equal("1", Private<UILabel>(panel, "heartLabel").text);
-        Do("tap:LobbyPanel.OnStartClick");
+        // The secret story asks 5 diamonds of the 2 that episode 1 gave.
+        Do("tap:LobbyPanel.OnSecretClick", "tap:SecretSlot.OnEpispodeBuy");
         Assert.True(Shows(LocaleTable.GetString("error_lack_dia")));
         Assert.True(Host.Until(() => Shown<ShopPanel>().Length == 1));
-        Do("tap:TopPanel.OnCloseClick");
+        Do("tap:TopPanel.OnCloseClick", "tap:TopPanel.OnCloseClick");
 
-        Assert.Equal(ErrorCode.Success, Run(Coupon()));
         Do("tap:LobbyPanel.OnStartClick");
         Assert.True(Host.Until(() => Scene() == "ViewerScene"));
-        Assert.Equal(2 + 10 - 3, Users.User.Diamond);
+        Assert.Equal((5 - 1, 2), (Users.User.Heart, Users.User.Diamond));
         Assert.True(Users.IsEpisodeOpen(1, 2));
     }
 
@@ -140,6 +140,9 @@ public class LobbyTests : IDisposable
         var deco = Shown<DecoPanel>().Single();
         Func<string[]> items = () => Shown<ItemSlot>().Select(s => Private<UILabel>(s, "nameLabel").text).ToArray();
         Assert.Equal(new[] { "단발 머리", "긴 머리" }, items());
+        // The long hair (the coupon's) takes the place of the short one.
+        Do("tap:ItemSlot[1].OnItemSelect", "tap:DecoPanel.OnInfoButtonClick");
+        Assert.True(Host.Until(() => Users.GetNovel(1).GetCharacter(1).EquippedItems.Values.OrderBy(i => i).SequenceEqual(new[] { 2, 4 })));
         Do("tap:DecoPanel.OnCategoryClick/btn_001");
         Assert.Equal(new[] { "앞치마" }, items());
         Do("tap:DecoPanel.OnCategoryClick/btn_004");
