@@ -46,6 +46,7 @@ public class LoadingScene : MonoBehaviour
         Singleton<BuildVersionManager>.Instance.Init();
         Singleton<PushManager>.Instance.Init();
         Singleton<BranchManager>.Instance.Init();
+        Singleton<BranchManager>.Instance.Launch();
         if (LunarConsolePlugin.LunarConsole.instance != null)
         {
             LunarConsolePlugin.LunarConsole.SetConsoleEnabled(GameConfig.Instance.USE_LOG_CONSOLE);

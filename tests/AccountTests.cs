@@ -82,11 +82,12 @@ public class AccountTests : IDisposable
     [Fact]
     public void J45_EventsReachBranchAmplitudeAndFirebase()
     {
+        Harness.Restart("LoadingScene");
+        Do("wait:1", "tap:IntroPanel.OnGuestClick");
+        Host.Find("TermsPopup");
         Assert.True(Host.Until(() => Harness.Private<bool>(BranchManager.Instance, "fbInit"), 30));
-        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
-        BranchManager.Instance.Login(Users.UID);
-        BranchManager.Instance.SendEvent("Login");
         BranchManager.Instance.SendContenLevelEvent("Initiate_Level", "1", "1");
+        Assert.Equal(new[] { "event Install {affiliation: maybe}", "event App_launch {affiliation: maybe}" }, Branch.record.Lines.GetRange(1, 2));
 
         Assert.Contains("identity " + Users.UID, Branch.record.Lines);
         Assert.Contains("user " + Users.UID, Amplitude.record.Lines);
