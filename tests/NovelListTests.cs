@@ -251,7 +251,7 @@ public class NovelListTests : IDisposable
 
     [Theory]
     [InlineData("MOONLIGHT")]
-    [InlineData("")]
+    [InlineData("   ")]
     [InlineData("NOSUCHCODE")]
     public void J18_CouponGivesItsRewardOrANotice(string code)
     {
@@ -260,7 +260,7 @@ public class NovelListTests : IDisposable
         var wallet = (Wallet.Heart, Wallet.Diamond);
         Do("tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnCouponClick");
         Assert.NotNull(GameObject.Find("Popup_Coupon"));
-        Do("type:CouponPopup._inputLabel=" + code, "tap:CouponPopup.SendBtn", "wait:1");
+        Do("type:CouponPopup._uiInput=" + code, "tap:CouponPopup.SendBtn", "wait:1");
         if (code == "MOONLIGHT")
         {
             Assert.True(Shows("긴 머리") && Shows("2") && Shows("10"));
@@ -269,6 +269,7 @@ public class NovelListTests : IDisposable
         else
         {
             Assert.True(Shows(LocaleTable.GetString("coupon_error")));
+            Assert.Equal(code == "NOSUCHCODE", Logged("Req: " + GameConfig.GetPostUrl() + "/api/useCoupon"));
             Assert.Equal(wallet, (Wallet.Heart, Wallet.Diamond));
         }
         Assert.True(Host.Until(() => GameObject.Find("Popup_Coupon") == null));

@@ -189,11 +189,11 @@ public class ViewerBranchTests : IDisposable
     }
 
     [Fact]
-    public void AnEmptyNameIsRefusedAndTheInputStays()
+    public void ANameOfSpacesIsClearedAndRefusedAndTheInputStays()
     {
         Open(135);
         Reach("GameNameInput");
-        Play("type:GameNameInput._inputLabel=|tap:GameNameInput.SendBtn|wait:2");
+        Play("type:GameNameInput._uiInput=   |tap:GameNameInput.SendBtn|wait:2");
         Assert.DoesNotContain(Host.Log, l => l.Contains("api/changeCharacterName"));
         Assert.Equal("서아", Novel.GetCharacterFirstName(1));
         Play("type:GameNameInput._inputLabel=하늘|tap:GameNameInput.SendBtn|see:하늘… 예쁜 이름이네요.");

@@ -1,6 +1,7 @@
 // Stand-in for NGUI's controls and event plumbing (UIButton, UIToggle, UIProgressBar, UISlider,
 // UIInput, UIColorPicker, UICamera, EventDelegate): they keep the values set; a slider's change
-// calls what is registered on it; UICamera keeps the control scheme and tells who listens.
+// calls what is registered on it; an input shows its value on its label; UICamera keeps the
+// control scheme and tells who listens.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -76,10 +77,12 @@ public class UISlider : UIProgressBar
 
 public class UIInput : MonoBehaviour
 {
+	public UILabel label;
 	public int characterLimit;
 	[SerializeField] string mValue = "";
 
-	public string value { get { return mValue; } set { mValue = value ?? ""; } }
+	/// <summary>The text typed in, which the label shows.</summary>
+	public string value { get { return mValue; } set { mValue = value ?? ""; label.text = mValue; } }
 }
 
 public class UIColorPicker : MonoBehaviour

@@ -1,6 +1,6 @@
 // The start (stand-in for the Unity player): loads a scene, steps frames on the simulated clock and
 // performs the host's steps: tap (call a component's handler by name), type (set the text of a
-// component's UIInput or UILabel field), key (press a key for one frame), console (run an action or set a
+// component's UIInput field on the touch keyboard or its UILabel field), key (press a key for one frame), console (run an action or set a
 // switch), wait (let seconds pass).
 using System;
 using System.Collections;
@@ -154,8 +154,12 @@ public static class Host
             ?? throw new ArgumentException(path + ": no such field");
         var widget = field.GetValue(component);
         var property = widget.GetType().GetProperty("value") ?? widget.GetType().GetProperty("text");
+        // An input is typed into on the touch keyboard, which is up while the text goes in.
+        var input = widget is UIInput;
+        if (input) { TouchScreenKeyboard.visible = true; Frame(); }
         property.SetValue(widget, text);
         Frame();
+        if (input) { TouchScreenKeyboard.visible = false; Frame(); }
     }
 
     /// <summary>The active scene and the text of every visible label.</summary>

@@ -206,8 +206,18 @@ namespace UnityEngine
                 else if (type.IsArray && f.GetValue(c) == null)
                     f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
                 else if (typeof(Object).IsAssignableFrom(type) && (Object)f.GetValue(c) == null)
-                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : Beside(c, type, depth - 1) ?? MakeBlank(type, f.Name, c.transform, depth - 1));
+                    f.SetValue(c, SceneManager.prefabs.TryGetValue(f.Name, out var prefab) ? BlankPrefab(prefab) : Wired(c, f) ?? Beside(c, type, depth - 1) ?? MakeBlank(type, f.Name, c.transform, depth - 1));
             }
+        }
+
+        /// <summary>The owner's field that a scene file points a placeholder's field at, by that field: an input's label is its owner's input label.</summary>
+        static readonly Dictionary<string, string> wired = new Dictionary<string, string> { { "label", "_inputLabel" } };
+
+        static Object Wired(Component c, FieldInfo f)
+        {
+            var owner = c.transform.parent;
+            if (owner == null || !wired.TryGetValue(f.Name, out var name)) return null;
+            return owner.gameObject.components.Select(o => o.GetType().GetField(name, All)?.GetValue(o)).OfType<Object>().FirstOrDefault();
         }
 
         /// <summary>A component that needs another goes on the owner's first placeholder of that other kind, as a prefab puts
