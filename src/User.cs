@@ -150,7 +150,7 @@ public class User
     private Dictionary<int, List<int>> eventPurchases = new Dictionary<int, List<int>>();
     /// <summary>
     /// What the last coupon gave (heart, diamond, novels{index:{items}}), until the reward popup
-    /// has shown it.
+    /// has shown it; empty otherwise.
     /// </summary>
     [NonSerialized]
     private JSONNode couponReward;
@@ -158,6 +158,10 @@ public class User
     {
         get
         {
+            if (couponReward == null)
+            {
+                couponReward = new JSONObject();
+            }
             return couponReward;
         }
     }

@@ -1143,9 +1143,20 @@ public class UserManager : Singleton<UserManager>
 
     public async UniTask<ErrorCode> OpenNovel( int novelIndex )
     {
-        JSONObject param = new JSONObject();
-        param["novelIndex"] = novelIndex;
-        return await CallApi( "openNovel", param );
+        if ( TestVars.useApiServer )
+        {
+            JSONObject param = new JSONObject();
+            param["novelIndex"] = novelIndex;
+            return await CallApi( "openNovel", param );
+        }
+        else
+        {
+            Init();
+            _user.OpenNovel( novelIndex );
+            SaveUser();
+            SaveNovel( GetNovel( novelIndex, true ) );
+            return ErrorCode.Success;
+        }
     }
 
     public async UniTask<ErrorCode> OpenEpisode( int novelIndex, int episodeIndex )

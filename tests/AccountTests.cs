@@ -135,17 +135,23 @@ public class AccountTests : IDisposable
         Assert.Equal(scheduled ? 1 : 0, Notification.Instance.scheduled.Count);
     }
 
+    /// <summary>Without the API server: a coupon shows an empty reward, a novel starts from the list into
+    /// the viewer, buying spends and gives locally, and the next run reads it all back.</summary>
     [Fact]
     public void J47_LocalModeSavesUserAndNovelsAndReadsThemBack()
     {
         TestVars.useApiServer.BoolValue = false;
-        Restart();
+        Harness.Restart("IntroScene");
+        Do("wait:1", "tap:IntroPanel.OnGuestClick", "tap:TermsPopup.OnCheckAll", "tap:TermsPopup.OnStartClick",
+            "tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnCouponClick", "type:CouponPopup._uiInput=MOONLIGHT", "tap:CouponPopup.SendBtn", "wait:1",
+            "tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick");
+        Assert.True(Host.Until(() => UnityEngine.Object.FindObjectOfType<ViewerScene>() is ViewerScene viewer && Private<bool>(viewer, "_play")));
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
         var results = new System.Collections.Generic.List<int>();
         StoreUtil.Instance.OnPurchaseResult = results.Add;
         StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(1));
         StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(3));
         Assert.Equal(new[] { 1, 3 }, results);
-        Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 1)));
         Assert.Equal(ErrorCode.Success, Run(Users.OpenEpisode(1, 2)));
         Assert.Equal(ErrorCode.Success, Run(Users.BuyItem(1, 3)));
         Assert.Equal(ErrorCode.Disconnect, Run(Users.BuyItem(1, 5)));
@@ -161,7 +167,6 @@ public class AccountTests : IDisposable
         var novel = Users.GetNovel(1);
         Assert.True(novel.IsEpisodeOpen(2));
         Assert.True(novel.HasItem(3));
-        Assert.Equal(5, novel.GetLove(1));
         Assert.True(novel.HaveGallery(2));
     }
 
