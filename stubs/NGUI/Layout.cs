@@ -73,26 +73,25 @@ public class UIScrollView : MonoBehaviour
 		panel.clipOffset = startClipOffset;
 	}
 
-	/// <summary>Moves the content so that it covers the panel's view where it can; true if it moved.</summary>
+	/// <summary>Moves the content along the view so that it covers the panel's view where it can; true if it moved.</summary>
 	public bool RestrictWithinBounds(bool instant)
 	{
 		var p = panel;
 		var b = NGUIMath.CalculateRelativeWidgetBounds(transform);
 		var r = p.baseClipRegion;
-		float cx = r.x + p.clipOffset.x, cy = r.y + p.clipOffset.y;
-		float dx = canMoveHorizontally ? Constrain(b.min.x, b.max.x, cx - r.z / 2f, cx + r.z / 2f, true) : 0f;
-		float dy = canMoveVertically ? Constrain(b.min.y, b.max.y, cy - r.w / 2f, cy + r.w / 2f, false) : 0f;
-		if (dx == 0f && dy == 0f) return false;
-		var target = transform.localPosition + new Vector3(dx, dy, 0f);
+		float cx = r.x + p.clipOffset.x;
+		float dx = Constrain(b.min.x, b.max.x, cx - r.z / 2f, cx + r.z / 2f);
+		if (dx == 0f) return false;
+		var target = transform.localPosition + new Vector3(dx, 0f, 0f);
 		if (instant) NGUIMath.MovePanel(p, target);
 		else SpringPanel.Begin(gameObject, target, 13f);
 		return true;
 	}
 
-	/// <summary>How far the content must move: content that fits sits at the view's start (left or top).</summary>
-	static float Constrain(float min, float max, float viewMin, float viewMax, bool horizontal)
+	/// <summary>How far the content must move along the view: content that fits sits at the view's start (left).</summary>
+	static float Constrain(float min, float max, float viewMin, float viewMax)
 	{
-		if (max - min <= viewMax - viewMin) return horizontal ? viewMin - min : viewMax - max;
+		if (max - min <= viewMax - viewMin) return viewMin - min;
 		if (min > viewMin) return viewMin - min;
 		if (max < viewMax) return viewMax - max;
 		return 0f;
@@ -110,9 +109,8 @@ public class UICenterOnChild : MonoBehaviour
 		if (target == null || scrollView == null) return;
 		var panel = scrollView.GetComponent<UIPanel>();
 		var p = panel.transform.InverseTransformPoint(target.position);
-		var offset = new Vector3(p.x - panel.baseClipRegion.x - panel.clipOffset.x, p.y - panel.baseClipRegion.y - panel.clipOffset.y, 0f);
-		if (!scrollView.canMoveHorizontally) offset.x = 0f;
-		if (!scrollView.canMoveVertically) offset.y = 0f;
+		// The view moves horizontally only.
+		var offset = new Vector3(p.x - panel.baseClipRegion.x - panel.clipOffset.x, 0f, 0f);
 		SpringPanel.Begin(panel.gameObject, panel.transform.localPosition - offset, springStrength);
 	}
 }
