@@ -1154,7 +1154,6 @@ public class UserManager : Singleton<UserManager>
             Init();
             _user.OpenNovel( novelIndex );
             SaveUser();
-            SaveNovel( GetNovel( novelIndex, true ) );
             return ErrorCode.Success;
         }
     }

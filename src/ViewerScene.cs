@@ -123,7 +123,7 @@ public class ViewerScene : MonoBehaviour
             //viewerscene에서 바로 소설 로딩을 함
             await NovelLoader.Instance.PreloadForViewerScene();
 
-            _userNovel = UserManager.Instance.GetNovel(NovelLoader.Instance.GetNovelIndex());
+            _userNovel = UserManager.Instance.GetNovel(NovelLoader.Instance.GetNovelIndex(), true);
 			Debug.Log("userNovel = " + JsonConvert.SerializeObject(_userNovel));
 
 

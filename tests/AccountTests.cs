@@ -136,7 +136,7 @@ public class AccountTests : IDisposable
     }
 
     /// <summary>Without the API server: a coupon shows an empty reward, a novel starts from the list into
-    /// the viewer, buying spends and gives locally, and the next run reads it all back.</summary>
+    /// the viewer with its characters, buying spends and gives locally, and the next run reads it all back.</summary>
     [Fact]
     public void J47_LocalModeSavesUserAndNovelsAndReadsThemBack()
     {
@@ -147,6 +147,7 @@ public class AccountTests : IDisposable
             "tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick");
         Assert.True(Host.Until(() => UnityEngine.Object.FindObjectOfType<ViewerScene>() is ViewerScene viewer && Private<bool>(viewer, "_play")));
         Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
+        Assert.Equal("윤서아", Users.GetNovel(1).GetCharacterLastName(1) + Users.GetNovel(1).GetCharacterFirstName(1));
         var results = new System.Collections.Generic.List<int>();
         StoreUtil.Instance.OnPurchaseResult = results.Add;
         StoreUtil.Instance.BuyProduct(ShopTable.Instance.Get(1));
@@ -168,6 +169,7 @@ public class AccountTests : IDisposable
         Assert.True(novel.IsEpisodeOpen(2));
         Assert.True(novel.HasItem(3));
         Assert.True(novel.HaveGallery(2));
+        Assert.Equal("도한결", novel.GetCharacterLastName(2) + novel.GetCharacterFirstName(2));
     }
 
     /// <summary>On Android: an unpaid purchase reports failure; the server refuses a token that the store
