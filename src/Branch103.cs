@@ -664,6 +664,8 @@ public class Branch103 : MonoBehaviour
         }
         else
         {
+            RemoveGesture();
+
             SoundManager.Instance.UnloadGameSound();
             SceneChanger.GoToTitle();
         }

@@ -295,7 +295,10 @@ public class Branch106 : MonoBehaviour
 
 
         if (_gamemenu != null)
+        {
             _gamemenu.ShopMenuClsoe();
+            _gamemenu = null;
+        }
     }
 
     private IEnumerator BranchOpenEffect()

@@ -99,6 +99,9 @@ public class Branch109 : MonoBehaviour
 
                     _animator.Play("Popup_BranchNotice_out");
 
+                    // The new state takes effect on the next update, so its length is read a frame later.
+                    yield return null;
+
                     float duration = _animator.GetCurrentAnimatorStateInfo(0).length;
 
                     yield return new WaitForSeconds(duration);

@@ -186,9 +186,9 @@ public class Branch110 : MonoBehaviour
 		int slotIndex = 0;
 		if (branchList.ContainsKey(_selectGroupIndex))
 		{
-			// Entry n goes to slot Count-1-n; with three entries, entry 0 fills the last slot. At
-			// most three entries are shown.
-			for (int i = branchList[_selectGroupIndex].Count - 1; i >= 0; i--)
+			// Entry n goes to slot N-1-n, N being the entry count capped at the three slots; with
+			// three entries, entry 0 fills the last slot. At most three entries are shown.
+			for (int i = Math.Min(branchList[_selectGroupIndex].Count, 3) - 1; i >= 0; i--)
 			{
 				if (slotIndex <= 2)
 				{
@@ -226,7 +226,7 @@ public class Branch110 : MonoBehaviour
 	/// </summary>
 	public void OnCharacterSelectBtn(int idx)
 	{
-		if (!_inputFlag)
+		if (!_inputFlag || !_play)
 			return;
 		
 		_selectGroupIndex = idx;
@@ -457,8 +457,8 @@ public class Branch110 : MonoBehaviour
 		
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
-		// SlotEffect clears _play before its first yield, so slot clicks stay blocked, but
-		// character buttons respond at once because _inputFlag is set here.
+		// SlotEffect clears _play before its first yield, so slot clicks and character buttons
+		// stay blocked until its slots have appeared.
 		StartCoroutine(SlotEffect());
 		_inputFlag = true;
 	}

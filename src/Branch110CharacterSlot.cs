@@ -23,8 +23,11 @@ public class Branch110CharacterSlot : MonoBehaviour
     {
         // Clears the old icon so a reused slot doesn't show it while loading.
         imageTexture.mainTexture = null;
-        var texture = await NovelLoader.Instance.LoadCharacterIconAsync(_data.Profile);
-        imageTexture.mainTexture = texture;
+        var data = _data;
+        var texture = await NovelLoader.Instance.LoadCharacterIconAsync(data.Profile);
+        // A later SetData has its own load; this older one must not overwrite its icon.
+        if (data == _data)
+            imageTexture.mainTexture = texture;
     }
 
     public void OnClickBtn()

@@ -120,6 +120,8 @@ public class Branch111 : MonoBehaviour
 					yield return new WaitForSeconds(1.0f);
 					
 					_animator.Play("Popup_BranchNotice_out");
+					// The new state takes effect on the next update, so its length is read a frame later.
+					yield return null;
 					float duration = _animator.GetCurrentAnimatorStateInfo (0).length;
 
 					yield return new WaitForSeconds(duration);

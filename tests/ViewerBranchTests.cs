@@ -148,6 +148,36 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal(15, Novel.GetLove(2));
     }
 
+    /// <summary>A 110 whose character has five choices shows the first three in its three slots, and the one tapped is taken.</summary>
+    [Fact]
+    public void A110WithFiveChoicesForACharacterShowsThreeAndTakesTheOneTapped()
+    {
+        var branches = System.IO.Path.Combine(ServerOnCopy(), "Branch_1.json");
+        var rows = System.IO.File.ReadAllLines(branches).ToList();
+        int at = rows.FindIndex(l => l.Contains("\"Index\":203,"));
+        foreach (var (index, text) in new[] { (207, "돌아선다"), (206, "눈을 감는다"), (205, "고개를 든다"), (204, "웃어 준다") })
+            rows.Insert(at + 1, rows[at].Replace("\"Index\":203,", "\"Index\":" + index + ",").Replace("미소 짓는다", text));
+        System.IO.File.WriteAllLines(branches, rows);
+        Open(125);
+        Reach("Branch110");
+        foreach (var text in new[] { "미소 짓는다", "웃어 준다", "고개를 든다" }) Assert.True(Shows(text), text + " not shown; " + Host.Screen());
+        Assert.False(Shows("눈을 감는다") || Shows("돌아선다"));
+        Play("tap:Branch101Slot.OnClick");
+        Sees("보상을 확인하세요.");
+        Assert.Equal(205, Novel.GetSelectedBranch(20));
+    }
+
+    /// <summary>A 110's second character tap while the first one's slots still come in is ignored.</summary>
+    [Fact]
+    public void A110IgnoresACharacterTapWhileTheSlotsComeIn()
+    {
+        Open(125);
+        Reach("Branch110");
+        Play("tap:Branch110CharacterSlot.OnClickBtn|tap:Branch110CharacterSlot[1].OnClickBtn|wait:2");
+        Assert.True(Shows("한결") && Shows("손을 잡는다") && Shows("안아 준다"), Host.Screen());
+        Assert.False(Shows("미소 짓는다"));
+    }
+
     /// <summary>The server draws the choice of a 109 (whose love rises) and of a 111 (an item or a picture); the viewer shows it and goes on there.</summary>
     [Theory]
     [InlineData(122, "Branch109")]
