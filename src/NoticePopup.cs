@@ -19,7 +19,8 @@ public class NoticePopup : BasePopup
     private System.Action<bool> onClick;
 
     /// <summary>
-    /// Single-button notice. The OK callback may be null, and it replaces any earlier one.
+    /// Single-button notice. The OK callback may be null, and it replaces any earlier one; an
+    /// earlier confirm callback is dropped.
     /// </summary>
     public void ShowNoti(string text, System.Action onOkClick = null)
     {
@@ -28,6 +29,7 @@ public class NoticePopup : BasePopup
         doubleObj.SetActive(false);
 
         this.onOkClick = onOkClick;
+        this.onClick = null;
 
         Show();
     }
@@ -38,6 +40,7 @@ public class NoticePopup : BasePopup
         singleObj.SetActive(false);
         doubleObj.SetActive(true);
         this.onClick = onClick;
+        this.onOkClick = null;
 
         Show();
         // Empty or null text keeps whatever the label last showed, possibly from an earlier call.

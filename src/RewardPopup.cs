@@ -96,15 +96,16 @@ public class RewardPopup : MonoBehaviour
                 {
 
                     // Item indices are looked up in whichever novel's table is loaded, so the
-                    // table is swapped first. The index loaded before the swap is kept so _Destroy
-                    // can restore it.
+                    // table is swapped first. The index loaded before the first swap is kept so
+                    // _Destroy can restore it.
                     if (Singleton<NovelLoader>.Instance.GetNovelIndex() != novelIndex)
                     {
                         // 서버에서 넘어온 소설의 아이템 인덱스가 현재 로드 되어있는 novel table의 소설 인덱스와 다르다면, 해당 novel table을 로드.
 
                         Singleton<ItemTable>.Instance.CleanUp(true);
 
-                        prevNovelIndex = Singleton<NovelLoader>.Instance.GetNovelIndex();
+                        if (prevNovelIndex == -1)
+                            prevNovelIndex = Singleton<NovelLoader>.Instance.GetNovelIndex();
                         Singleton<NovelLoader>.Instance.SetNovel(novelIndex);
                         await Singleton<ItemTable>.Instance.LoadTableInstance(novelIndex);
                     }

@@ -164,7 +164,15 @@ public class ShopPanel : MonoBehaviour, IPanel
             // Drops the purchase callback so a result arriving after the panel closes does not run
             // this panel's handler or touch a loading panel that is gone. The Korean note above
             // describes the loading indicator not clearing when purchase attempts keep arriving.
+            // As that result no longer comes here, the pending purchase's indicator and flag are
+            // released too, so a purchase can start again when the panel is shown.
             StoreUtil.Instance.OnPurchaseResult = null;
+            buyRequested = false;
+            if (loadingPanel != null)
+            {
+                loadingPanel.Hide(true);
+                loadingPanel = null;
+            }
         }
         
     }
@@ -343,8 +351,8 @@ public class ShopPanel : MonoBehaviour, IPanel
 
     private bool ShopClick(ShopData shopData)
     {
-        // A pending purchase blocks further taps until OnPurchaseResult clears the flag, so only
-        // one BuyProduct is ever in flight from this panel.
+        // A pending purchase blocks further taps until OnPurchaseResult or OnDisable clears the
+        // flag, so only one BuyProduct is in flight from this panel while it is shown.
         if (buyRequested)
         {
             return false;

@@ -274,6 +274,23 @@ public class NovelListTests : IDisposable
         Assert.True(Host.Until(() => GameObject.Find("Popup_Coupon") == null));
     }
 
+    /// <summary>A coupon with items of two novels other than the loaded one gives that novel back on close (J18).</summary>
+    [Fact]
+    public void J18_CouponOfTwoOtherNovelsRestoresTheLoadedNovelOnClose()
+    {
+        var data = Harness.ServerOnCopy();
+        foreach (var novel in new[] { 2, 3 }) File.Copy(Path.Combine(data, "Item_1.json"), Path.Combine(data, "Item_" + novel + ".json"));
+        Start();
+        Do("tap:RewardPopup.Close", "wait:2", "tap:RewardPopup.Close", "wait:2");
+        NovelLoader.Instance.SetNovel(1);
+        Harness.Run(ItemTable.Instance.LoadTableInstance(1));
+        Wallet.CouponReward["novels"] = SimpleJSON.JSON.Parse("{\"2\":{\"items\":[4]},\"3\":{\"items\":[4]}}");
+        PopupManager.Instance.ShowCouponRewardPopup(GameObject.Find("UI Root"));
+        Assert.True(Host.Until(() => Wallet.CouponReward["novels"] == null));
+        Do("tap:RewardPopup.Close", "wait:2");
+        Assert.Equal(1, NovelLoader.Instance.GetNovelIndex());
+    }
+
     [Fact]
     public void J19_RestoreOnIosConfirmsAPurchaseLeftPending()
     {
@@ -317,6 +334,32 @@ public class NovelListTests : IDisposable
         Assert.True(Host.Until(() => Wallet.Heart == 10));
         Assert.Equal("10", Harness.Private<UILabel>(Shown<TopPanel>(), "_heartLabel").text);
         Assert.True(Logged("[Store] purchase finished, GPA.stand-in.1"));
+    }
+
+    /// <summary>A shop closed while a purchase is pending closes its loading panel and takes a purchase when shown again (J21).</summary>
+    [Fact]
+    public void J21_ShopClosedWhileAPurchaseIsPendingTakesOneWhenShownAgain()
+    {
+        Start(RuntimePlatform.Android);
+        Do("tap:TopPanel.OnHeartClick", "server:stop");
+        StandInStore.LetNextPurchaseThrough();
+        Do("tap:ShopItem.OnShopClick", "key:Escape", "wait:5", "server:start");
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<LoadingPanel>());
+        Do("tap:TopPanel.OnHeartClick", "tap:ShopItem.OnShopClick", "wait:1");
+        lock (Host.Log) Assert.Equal(2, Host.Log.Count(l => l.StartsWith("ShopClick ")));
+    }
+
+    /// <summary>A confirm shown after a notice with an OK callback, then closed by force, answers the confirm with no (J6).</summary>
+    [Fact]
+    public void J6_AConfirmClosedByForceAnswersNoEvenAfterANoticeWithOk()
+    {
+        Start();
+        bool ok = false, answered = false, answer = true;
+        PopupManager.Instance.ShowNoticePopup(GameObject.Find("UI Root"), "notice", () => ok = true);
+        var popup = Shown<NoticePopup>();
+        popup.ShowConfirm("confirm", yes => { answered = true; answer = yes; });
+        popup.HideForce();
+        Assert.True(!ok && answered && !answer);
     }
 
     [Fact]
