@@ -56,6 +56,9 @@ public class BasePopup : MonoBehaviour
 
 		await UniTask.Delay((int)(duration * 1000));
 		
+		// The popup may be destroyed during the wait, so it is checked again before it is touched.
+		if (state == State.Destroyed) return;
+		
 		state = State.Hide;
 
 		if (destroy)

@@ -110,7 +110,14 @@ public class EventShopItem : MonoBehaviour
         var task1 = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage1, cnt));
         var task2 = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage2, cnt));
 
+        var data = shopData;
+        var group = eventGroupData;
         var result = await UniTask.WhenAll<Texture2D>(new [] { task1 , task2 });
+        // A load overtaken by a newer SetData leaves the newer pictures alone.
+        if (data != shopData || group != eventGroupData)
+        {
+            return;
+        }
         if (result[0] != null)
         {
             beforeTexture.mainTexture = result[0];

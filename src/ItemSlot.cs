@@ -88,8 +88,10 @@ public class ItemSlot : MonoBehaviour
         // while loading or after a failed load.
         itemTexture.mainTexture = null;
         itemShadowTexture.mainTexture = null;
-        Texture2D tex = await Singleton<NovelLoader>.Instance.LoadDecoImgAsync(itemData.ItemImage);
-        if (tex != null)
+        var data = itemData;
+        Texture2D tex = await Singleton<NovelLoader>.Instance.LoadDecoImgAsync(data.ItemImage);
+        // A load overtaken by newer data does not overwrite the newer item's image.
+        if (tex != null && data == itemData)
         {
             itemTexture.mainTexture = tex;
             itemShadowTexture.mainTexture = tex;

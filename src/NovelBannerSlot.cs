@@ -26,12 +26,13 @@ public class NovelBannerSlot : MonoBehaviour
     {
         // Cleared first so a reused slot does not keep the previous banner while loading.
         imageTexture.mainTexture = null;
+        var loading = data;
         UniTask<Texture2D> loadImageTask = ResourceLoader.LoadResourceAync<Texture2D>("lobby/banner/lobby", data.BannerImage);
         UniTask<Texture2D> loadTitleTask = NovelLoader.Instance.LoadTitle(data);
         // Both loads run at once. Only the banner image, index 0, is assigned here.
-        Texture2D[] textures = await UniTask.WhenAll(loadImageTask, loadTitleTask);
-        // A null image leaves the texture cleared.
-        if (textures[0] != null)
+        Texture2D[] textures = await UniTask.WhenAll(new[] { loadImageTask, loadTitleTask });
+        // A null image leaves the texture cleared; a load overtaken by newer data leaves it alone.
+        if (textures[0] != null && loading == data)
         {
             imageTexture.mainTexture = textures[0];
         }

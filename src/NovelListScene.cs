@@ -158,7 +158,6 @@ public class NovelListScene : MonoBehaviour
                 {
                     if (PopupManager.Instance.HideLastPopup())
                     {
-                        PopupManager.Instance.HideLastPopup();
                         showExitPopup = false;
                         return;
                     }
@@ -466,9 +465,10 @@ public class NovelListScene : MonoBehaviour
                     bool result = await sceneChanger.ChangeSceneAsync("ViewerScene", PrepareLobbyScnene);
                     if (!result)
                     {
-                        // PrepareLobbyScnene may already have cleared this handler, so it is set
-                        // again when the change fails.
+                        // PrepareLobbyScnene may already have cleared these handlers, so they are
+                        // set again when the change fails.
                         PopupManager.Instance.SetDefaultNetworkHandler(uiRoot);
+                        MetaLoader.Instance.SetTableUpdateHandler(OnTableUpdated);
                         isSceneChangeStarted = false;
                     }
                 }
@@ -478,6 +478,7 @@ public class NovelListScene : MonoBehaviour
                     if (!result)
                     {
                         PopupManager.Instance.SetDefaultNetworkHandler(uiRoot);
+                        MetaLoader.Instance.SetTableUpdateHandler(OnTableUpdated);
                         isSceneChangeStarted = false;
                     }
                 }
@@ -489,6 +490,7 @@ public class NovelListScene : MonoBehaviour
                 if (!result)
                 {
                     PopupManager.Instance.SetDefaultNetworkHandler(uiRoot);
+                    MetaLoader.Instance.SetTableUpdateHandler(OnTableUpdated);
                     isSceneChangeStarted = false;
                 }
             }

@@ -112,6 +112,8 @@ public class TouchEffect : MonoBehaviour
         {
             for (int i = 0; i < MaxInstance; i++)
             {
+                // An effect already destroyed with the UI root it was parented to is skipped.
+                if (anims[i] == null) continue;
                 GameObject obj = anims[i].gameObject;
                 Destroy(obj);
             }
