@@ -155,7 +155,7 @@ public class EpisodeEndPopup : MonoBehaviour
         var task2 = Singleton<NovelLoader>.Instance.LoadTitleBg(_novelListData);
         // Both loads run together; result[0] is the title and result[1] the background, matching
         // the argument order.
-        var result = await UniTask.WhenAll(task1, task2);
+        var result = await UniTask.WhenAll(new[] { task1, task2 });
         if (result[0] != null)
         {
             _titleTexture.mainTexture = result[0];

@@ -104,10 +104,10 @@ public class GameMonologueEvent : MonoBehaviour
         else
         {
             // Close only animates while _play is set, and _play is still false here, so this path
-            // skips the group without the out animation, OnTurnEnd or Destroy.
+            // starts the close effect itself.
             Debug.LogError("type != 902 / type = " + data.Type);
             EndGroup();
-            Close();
+            StartCoroutine(CloseEffect());
         }
     }
 
@@ -141,12 +141,12 @@ public class GameMonologueEvent : MonoBehaviour
         while (true)
         {
             var data = Singleton<NovelTable>.Instance.Get(tIndex);
-            // Running off the table during a jump skips the rest of the group. As in Show, Close
-            // does nothing here because _play is still false.
+            // Running off the table during a jump skips the rest of the group and closes, as in
+            // Show.
             if (data == null)
             {
                 EndGroup();
-                Close();
+                StartCoroutine(CloseEffect());
                 return;
             }
 
@@ -327,8 +327,8 @@ public class GameMonologueEvent : MonoBehaviour
         _play = false;
         _dialogManager.CloseDialog();
         _animator.Play("UI_GameEvent_Monologue_out");
-        // The length is read right after Play. If the animator has not switched state yet, this
-        // may still be the length of the previous state.
+        // A frame lets the state info report the out animation, not the previous state.
+        yield return new WaitForEndOfFrame();
         var duration = _animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(duration);
         _dialogManager.EventEnd();

@@ -133,7 +133,7 @@ public class GameMsgEvent : MonoBehaviour
         {
             Debug.LogError("type != 902 / type = " + novelData.Type);
             EndGroup();
-            Close();
+            StartCoroutine(EndPopupEffect());
         }
     }
 
@@ -154,7 +154,7 @@ public class GameMsgEvent : MonoBehaviour
             if(novelData == null)
             {
                 EndGroup();
-                Close();
+                StartCoroutine(EndPopupEffect());
                 yield break;
             }
 
@@ -176,6 +176,10 @@ public class GameMsgEvent : MonoBehaviour
                     {
                         break;
                     }
+                }
+                else
+                {
+                    loopIndex = novelData.GotoIndex > 0 ? novelData.GotoIndex : loopIndex + 1;
                 }
             }
             else

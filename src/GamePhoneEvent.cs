@@ -72,7 +72,8 @@ public class GamePhoneEvent : MonoBehaviour
                 {
                     Debug.LogError("Wrong 104 type. novelData.Param1 = " + nextData.Param1);
                     EndGroup();
-                    Close();
+                    StartCoroutine(CloseEffect());
+                    return;
                 }
 
                 var user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex());
@@ -104,13 +105,17 @@ public class GamePhoneEvent : MonoBehaviour
                         _nameLabel.text = characterData.FirstName;
 
                 
-                    // Not awaited. CallEffect waits on _phoneLoad, which only this load sets.
+                    // Not awaited. CallEffect waits on _phoneLoad, which this load sets, or at once
+                    // without a profile.
                     if (!string.IsNullOrEmpty(characterData.Profile))
                         PhoneProfileLoad(characterData.Profile);
+                    else
+                        _phoneLoad = true;
                 }
                 else
                 {
                     Debug.LogError("캐릭터 정보를 읽는데 실패했습니다. Branch의 CharacterIdx를 확인해 주세요.");
+                    _phoneLoad = true;
                 }
                 // A positive jumpIndex replays the user's stored branch choices, so the event can
                 // resume partway through.
@@ -121,7 +126,7 @@ public class GamePhoneEvent : MonoBehaviour
                 Debug.LogError("Phone이벤트의 다음라인은 반드시 104브런치로 시작하여야 합니다.");
                 Debug.LogError("type != 104 / type = " + novelData.Type);
                 EndGroup();
-                Close();
+                StartCoroutine(CloseEffect());
             }
         }
         else
@@ -129,7 +134,7 @@ public class GamePhoneEvent : MonoBehaviour
             Debug.LogError("type != 902 / type = " + novelData.Type);
 
             EndGroup();
-            Close();
+            StartCoroutine(CloseEffect());
         }
     }
 
@@ -155,8 +160,8 @@ public class GamePhoneEvent : MonoBehaviour
             if (data == null)
             {
                 EndGroup();
-                Close();
-                break;
+                StartCoroutine(CloseEffect());
+                return;
             }
 
             if (data.Type > 100 && data.Type < 900)
@@ -180,7 +185,8 @@ public class GamePhoneEvent : MonoBehaviour
                         break;
                     }
                 }
-
+                else
+                    novelIndex = data.GotoIndex > 0 ? data.GotoIndex : novelIndex + 1;
             }
             else
             {
@@ -402,6 +408,8 @@ public class GamePhoneEvent : MonoBehaviour
             _animator.Play("UI_Branch_phone_calling_support");
         }
 
+        // A frame lets the state info report the calling animation, not the previous one.
+        yield return new WaitForEndOfFrame();
         var duration = _animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(duration);
         NextContent();
@@ -449,6 +457,7 @@ public class GamePhoneEvent : MonoBehaviour
         _dialogManager.CloseDialog();
         _animator.Play("UI_Branch_phone_out");
 
+        yield return new WaitForEndOfFrame();
         var duration = _animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(duration);
 

@@ -75,6 +75,7 @@ public class GamePopupEvent : MonoBehaviour
     IEnumerator ShowEffect()
     {
         _animator.Play("Popup_default_in");
+        yield return new WaitForEndOfFrame();
         var duration = _animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(duration);
         _play = true;
@@ -110,6 +111,8 @@ public class GamePopupEvent : MonoBehaviour
     IEnumerator EndEffect()
     {
         _animator.Play("Popup_default_out");
+        // A frame lets the state info report the outro, not the intro.
+        yield return new WaitForEndOfFrame();
         var duration = _animator.GetCurrentAnimatorStateInfo(0).length;
         yield return new WaitForSeconds(duration);
         Close();

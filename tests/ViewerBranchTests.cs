@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using NovelServer;
 using UnityEngine;
@@ -38,7 +39,7 @@ public class ViewerBranchTests : IDisposable
         // The coupon gives 10 diamonds and the long hair (item 4).
         if (diamonds) Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
         if (bought > 0) Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, bought / 10, bought)));
-        foreach (var c in Earlier.Where(c => c.row < row))
+        foreach (var c in Earlier.Where(c => c.row < row && c.group != bought / 10))
             Assert.Equal(ErrorCode.Success, Run(Users.SelectBranch(1, c.group, c.choice)));
         var viewer = ViewerTests.Load();
         Play("tap:ViewerScene.DebugBtn|type:ViewerScene._jumpNumLabel=" + row + "|tap:ViewerScene.JumpBtn");
@@ -194,6 +195,35 @@ public class ViewerBranchTests : IDisposable
         Reach(kind);
         Play(script);
         Assert.Null(UnityEngine.Object.FindObjectOfType(Host.ComponentType(kind)));
+    }
+
+    /// <summary>A phone or chat event whose script has an odd row (a 104 key or a later branch key not a number, a caller
+    /// without a profile picture) still plays or resumes, closes and hands back to the script; the row is changed in the
+    /// server's data (Novel_1.json or Character_1.json) before the login.</summary>
+    [Theory]
+    [InlineData("Novel_1.json", "\"Param1\":\"14\"", "\"Param1\":\"\"", 109, 0, "see:한결의 메시지가 도착했다")]
+    [InlineData("Character_1.json", "\"Profile\":\"profile_2\"", "\"Profile\":\"\"", 109, 0, "tap:Branch104.OnCallBtn|see:지금 서점 앞이에요.")]
+    [InlineData("Novel_1.json", "{\"Index\":111,\"Type\":2,", "{\"Index\":111,\"Type\":101,", 112, 141, "see:금방 내려갈게요.|wait:1|tap:GamePhoneEvent.NextTouch|see:한결의 메시지가 도착했다")]
+    [InlineData("Novel_1.json", "\"Param1\":\"16\"", "\"Param1\":\"\"", 119, 0, "see:좋아요. 내일 봐요.|wait:1|key:Mouse0|see:어떤 표지가 마음에 들어?")]
+    public void AnEventWithAnOddRowStillPlaysClosesAndHandsBack(string file, string row, string odd, int jump, int bought, string script)
+    {
+        var path = Path.Combine(ServerOnCopy(), file);
+        File.WriteAllText(path, File.ReadAllText(path).Replace(row, odd));
+        Open(jump, diamonds: true, bought: bought);
+        Play("wait:1.5|" + script);
+    }
+
+    /// <summary>A chat event started on a row that is not its group's start closes and hands back at once.</summary>
+    [Fact]
+    public void AChatEventStartedOffItsGroupStartClosesAndHandsBack()
+    {
+        ViewerTests.Login(true);
+        var viewer = ViewerTests.Load();
+        var prefab = Private<GameObject[]>(viewer, "_eventPrefabList")[1];
+        var chat = NGUITools.AddChild(Private<GameObject>(viewer, "_eventRoot"), prefab).GetComponent<GameMsgEvent>();
+        int? handed = null;
+        chat.Show(115, 0, line => { }, index => handed = index, (episode, turn) => { }, "");
+        Assert.True(Host.Until(() => handed != null && UnityEngine.Object.FindObjectOfType<GameMsgEvent>() == null));
     }
 
     [Fact]
