@@ -36,7 +36,7 @@ public class CategoryList : MonoBehaviour
         slotList = new List< NovelCoverSlot >();
 
         // 必要なものだけを取得する.
-        NovelListData[] tmpNovelListData = null;
+        NovelListData[] tmpNovelListData = new NovelListData[0];
 
         if(category == 0)
         {

@@ -112,13 +112,13 @@ public class GalleryPanel : MonoBehaviour, IPanel
         yield return new WaitForEndOfFrame();
         int tableWidth = table.gameObject.GetComponent<UIWidget>().width;
         int tableHeight = table.gameObject.GetComponent<UIWidget>().height;
-        int ratio = tableHeight / tableWidth;
+        float ratio = (float)tableHeight / tableWidth;
         pictureSlots.ForEach(slot =>
         {
             var slotWidget = slot.gameObject.GetComponent<UIWidget>();
             // Three slots per row.
             slotWidget.width = tableWidth / 3;
-            slotWidget.height = slotWidget.width * ratio;
+            slotWidget.height = (int)(slotWidget.width * ratio);
         });
 
         yield return new WaitForEndOfFrame();

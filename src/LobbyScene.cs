@@ -1505,7 +1505,7 @@ public class LobbyScene : MonoBehaviour
 			heartUseEffect.SetActive(false);
 		}
 		
-		userNovel.SetReadEpisode(userNovel.ReadEpisode);
+		userNovel.SetReadEpisode(curEpisodeIndex);
 		GoViewerScene();
 		
 		return true;

@@ -40,6 +40,7 @@ public class NovelListBanner : MonoBehaviour
     private float prevX;
     private DateTime lastMoveTime;
     private bool isFirst = true;
+    private Coroutine animateRoutine;
 
     private const float RotateDelaySec = 5f;
 
@@ -98,7 +99,7 @@ public class NovelListBanner : MonoBehaviour
         // Init needs at least one story, since slot 0 is centred here.
         this.centerOnChild.CenterOn(this.slotList[this.centerIdx].gameObject.transform);
 
-        StartCoroutine(AnimateBanner());
+        animateRoutine = StartCoroutine(AnimateBanner());
     }
             
     private void UpdatePosition()
@@ -275,7 +276,8 @@ public class NovelListBanner : MonoBehaviour
         }
 
         this.dotList = null;
+        this.selectedIdx = -1;
         
-        StopCoroutine("AnimateBanner");
+        StopCoroutine(animateRoutine);
     }
 }

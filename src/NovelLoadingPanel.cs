@@ -150,6 +150,10 @@ public class NovelLoadingPanel : MonoBehaviour
         // Cleared first so a failed load shows no stale image. Returning false then keeps content2
         // hidden.
         bgTexture.mainTexture = null;
+        if (characterData == null)
+        {
+            return false;
+        }
         var result = await Singleton<NovelLoader>.Instance.LoadNovelLoadingBGAsync(characterData.LoadingImage);
         if (result != null)
         {

@@ -6,8 +6,8 @@ using UnityEngine;
 using UniRx.Async;
 
 /// <summary>
-/// Full-screen viewer for one gallery picture. State moves Hide to Show on Show(), Show to Hiding
-/// on Hide(), and back to Hide once the close clip has played.
+/// Full-screen viewer for one gallery picture. State moves Hide to Show on Show() (back to Hide if
+/// the picture fails to load), Show to Hiding on Hide(), and back to Hide once the close clip has played.
 /// </summary>
 public class PictureFullPanel : MonoBehaviour
 {
@@ -63,6 +63,7 @@ public class PictureFullPanel : MonoBehaviour
             }
             return true;
         }
+        state = State.Hide;
         return false;
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using NovelServer;
 using Spine.Unity;
 using UniRx.Async;
@@ -132,6 +133,29 @@ public class LobbyTests : IDisposable
         Assert.Equal(diamonds, Users.User.Diamond);
     }
 
+    /// <summary>The server holds episode 2, already opened, as the next one while the reading is still on
+    /// episode 1: start enters episode 2.</summary>
+    [Fact]
+    public void J24_StartEntersTheNextEpisodeThatTheServerHolds()
+    {
+        Lobby(true, () => Users.OpenEpisode(1, 2), () =>
+        {
+            GameServer.Stop();
+            var path = Path.Combine(DataDir, "server-users.json");
+            var users = JObject.Parse(File.ReadAllText(path));
+            var novel = users.SelectToken("Accounts.*.Novels.1");
+            novel["readEpisodeIndex"] = 1;
+            novel["nextEpisodeIndex"] = 2;
+            File.WriteAllText(path, users.ToString());
+            GameServer.Start();
+            return new UniTask<ErrorCode>(ErrorCode.Success);
+        });
+        Do("tap:LobbyPanel.OnStartClick");
+        ViewerScene viewer = null;
+        Assert.True(Host.Until(() => (viewer = UnityEngine.Object.FindObjectOfType<ViewerScene>()) != null && Private<bool>(viewer, "_play")));
+        Assert.True(Shows("2화 빌린 책"));
+    }
+
     [Fact]
     public void J25_DecoListsByCategory_PreviewsBuysWithTheLoveToast_EquipsAndUnequips()
     {
@@ -195,6 +219,24 @@ public class LobbyTests : IDisposable
         // Opened again, the gallery shows its pictures again.
         Do("tap:TopPanel.OnCloseClick", "tap:LobbyPanel.OnPictureClick");
         Assert.Equal(2, Shown<PictureSlot>().Length);
+    }
+
+    /// <summary>A picture whose art fails to load leaves the full view closed, and another picture still
+    /// opens in it; slots keep the table's shape when it is wider than tall.</summary>
+    [Fact]
+    public void J26_APictureThatFailsToLoadLeavesTheFullViewUsable_SlotsKeepTheTablesShape()
+    {
+        var gallery = Path.Combine(ServerOnCopy(), "Gallery_1.json");
+        File.WriteAllText(gallery, File.ReadAllText(gallery).Replace("\"gallery_1_1\"", "\"\""));
+        var lobby = Lobby();
+        Private<UITable>(Private<GalleryPanel>(lobby, "galleryPanel"), "table").GetComponent<UIWidget>().width = 300;
+        TestVars.openGallery.BoolValue = true;
+        try { Do("tap:LobbyPanel.OnPictureClick", "wait:1", "tap:PictureSlot.OnSlotClick", "wait:1", "tap:PictureSlot[1].OnSlotClick"); }
+        finally { TestVars.openGallery.BoolValue = false; }
+        Assert.All(Shown<PictureSlot>(), s => Assert.Equal((100, 33), (s.GetComponent<UIWidget>().width, s.GetComponent<UIWidget>().height)));
+        var full = Private<PictureFullPanel>(Shown<GalleryPanel>().Single(), "pictureFullPanel");
+        Assert.True(Host.Until(() => full.gameObject.activeSelf));
+        Assert.Equal("gallery_1_2", Private<GameObject>(full, "galleryObj").name);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using NovelServer;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -69,6 +70,15 @@ public class NovelListTests : IDisposable
         var recent = Harness.Private<CategoryList>(Host.Find("NovelListPanel"), "recentCategoryList").GetComponentsInChildren<NovelCoverSlot>();
         Assert.Equal("달빛 서점", Harness.Private<UILabel>(recent.Single(), "titleLabel").text);
         Assert.True(Shows(LocaleTable.GetString("novellist_progress_text", 25)));
+    }
+
+    [Fact]
+    public void J8_CategoryListForAGenreBuildsWithoutRecentNovels()
+    {
+        Start();
+        var list = Harness.Private<CategoryList>(Host.Find("NovelListPanel"), "recentCategoryList");
+        list.Init(2, null, null);
+        Assert.DoesNotContain(list.GetComponentsInChildren<NovelCoverSlot>(), s => s.isActiveAndEnabled);
     }
 
     [Fact]
@@ -164,6 +174,12 @@ public class NovelListTests : IDisposable
         File.WriteAllText(novels, File.ReadAllText(novels).Replace("유리 정원\",\"Genre1", "유리 정원 2부\",\"Genre1"));
         Assert.True(Host.Until(() => Logged("NovelListScene Refresh"), 3000));
         Assert.True(Host.Until(() => Shows("유리 정원 2부")));
+
+        // The rebuilt list keeps one banner rotation, the old one stopped.
+        var banner = Harness.Private<NovelListBanner>(Host.Find("NovelListPanel"), "banner");
+        var routines = (System.Collections.IEnumerable)typeof(Engine).GetField("routines", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Func<object, string, object> field = (r, name) => r.GetType().GetField(name).GetValue(r);
+        Assert.Single(routines.Cast<object>(), r => field(r, "owner") == (object)banner && !(bool)field(r, "done"));
     }
 
     [Fact]

@@ -95,6 +95,13 @@ public class ViewerTests : IDisposable
         Assert.Equal(1, Private<GameObject>(Private<BackgroundManager>(viewer, "_backgroundManager"), "_effectNode").transform.childCount);
     }
     [Fact]
+    public void J30_LoadingPanelWithoutACharacterCompletes()
+    {
+        var panel = new GameObject("loading").AddComponent<NovelLoadingPanel>();
+        Assert.True(Run(panel.SetCharacterData(null, null)));
+    }
+
+    [Fact]
     public void J31_EachTapShowsTheNextRowInTheBoxItNamesWithThePlayersNamesPutIn()
     {
         Login(true);
