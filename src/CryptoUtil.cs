@@ -37,41 +37,46 @@ public static class CryptoUtil
     {
         try
         {
-            System.Security.Cryptography.AesCryptoServiceProvider AES = new AesCryptoServiceProvider();
-            AES.KeySize = 256;
-            AES.BlockSize = 128;
-
-            AES.Mode = System.Security.Cryptography.CipherMode.CBC;
-            AES.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
-
-            var text = System.Text.Encoding.UTF8.GetBytes(clearText);
-            // Padding with '\0' before encoding lengthens short keys, e.g. a 20-character ASCII
-            // key gets 12 zero bytes. Multibyte characters can push the result past 32 bytes.
-            var secret = System.Text.Encoding.UTF8.GetBytes(secretKey.PadRight(32, '\0'));
-
-            // Keeps only the first 32 bytes, which may split a multibyte character.
-            if (secret.Length > 32)
+            using (System.Security.Cryptography.AesCryptoServiceProvider AES = new AesCryptoServiceProvider())
             {
-                byte[] buffer2 = new byte[0x20];
-                System.Buffer.BlockCopy(secret, 0, buffer2, 0, 0x20);
-                secret = buffer2;
+                AES.KeySize = 256;
+                AES.BlockSize = 128;
+
+                AES.Mode = System.Security.Cryptography.CipherMode.CBC;
+                AES.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+
+                var text = System.Text.Encoding.UTF8.GetBytes(clearText);
+                // Padding with '\0' before encoding lengthens short keys, e.g. a 20-character ASCII
+                // key gets 12 zero bytes. Multibyte characters can push the result past 32 bytes.
+                var secret = System.Text.Encoding.UTF8.GetBytes(secretKey.PadRight(32, '\0'));
+
+                // Keeps only the first 32 bytes, which may split a multibyte character.
+                if (secret.Length > 32)
+                {
+                    byte[] buffer2 = new byte[0x20];
+                    System.Buffer.BlockCopy(secret, 0, buffer2, 0, 0x20);
+                    secret = buffer2;
+                }
+
+                // The IV is fitted to 16 bytes the same way.
+                var initial = System.Text.Encoding.UTF8.GetBytes(initVector.PadRight(16, '\0'));
+                if (initial.Length > 16)
+                {
+                    byte[] buffer2 = new byte[16];
+                    System.Buffer.BlockCopy(initial, 0, buffer2, 0, 16);
+                    initial = buffer2;
+                }
+
+                AES.Key = secret;
+
+                AES.IV = initial;
+
+                using (var encryptor = AES.CreateEncryptor())
+                {
+                    var encrypt = encryptor.TransformFinalBlock(text, 0, text.Length);
+                    return System.Convert.ToBase64String(encrypt);
+                }
             }
-
-            // The IV is fitted to 16 bytes the same way.
-            var initial = System.Text.Encoding.UTF8.GetBytes(initVector.PadRight(16, '\0'));
-            if (initial.Length > 16)
-            {
-                byte[] buffer2 = new byte[16];
-                System.Buffer.BlockCopy(initial, 0, buffer2, 0, 16);
-                initial = buffer2;
-            }
-
-            AES.Key = secret;
-
-            AES.IV = initial;
-
-            var encrypt = AES.CreateEncryptor().TransformFinalBlock(text, 0, text.Length);
-            return System.Convert.ToBase64String(encrypt);
         }
         catch (System.Exception e)
         {

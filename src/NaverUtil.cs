@@ -74,7 +74,7 @@ public class NaverUtil
         Debug.Log("Naver state: " + state);
 
         string accessToken = loginClass.CallStatic<string>("Login");
-        Debug.Log("accessToken (cached) " + accessToken);
+        Debug.Log("accessToken (cached) " + !string.IsNullOrEmpty(accessToken));
 
         // A non-empty token from Login is reported at once; with an empty one the result arrives
         // later through the handler.

@@ -45,36 +45,45 @@ public class SceneChanger : MonoBehaviour
         }
         // 캔버스를 올려준 후 로딩스크린이 처리를 시작한다
         await UniTask.DelayFrame(3);
-        // check preload
-        bool ret = true;
-        if (onPrepareLoad != null)
-            ret = await onPrepareLoad();
-
-        if (ret)
+        // A prepare callback or scene load that throws still clears the flag, so later changes can run.
+        try
         {
-            float now = Time.realtimeSinceStartup;
-            int elapse = (int)((now - startTime) * 1000f);
-            Debug.Log(string.Format("SceneChanger.OnPrepare: {0}ms", elapse));
-            // Restart the timer so the load log counts only loading time.
-            startTime = now;
-            await OnLoadSuccess(newScene);
-            if (cleanMem)
-            {
-                UnloadAssets();
-            }
+            // check preload
+            bool ret = true;
+            if (onPrepareLoad != null)
+                ret = await onPrepareLoad();
 
+            if (ret)
+            {
+                float now = Time.realtimeSinceStartup;
+                int elapse = (int)((now - startTime) * 1000f);
+                Debug.Log(string.Format("SceneChanger.OnPrepare: {0}ms", elapse));
+                // Restart the timer so the load log counts only loading time.
+                startTime = now;
+                await OnLoadSuccess(newScene);
+                if (cleanMem)
+                {
+                    UnloadAssets();
+                }
+
+                isStarted = false;
+                return true;
+            }
+            else
+            {
+                if (commonLoadingPanel != null)
+                {
+                    commonLoadingPanel.Hide(false);
+                }
+            }
             isStarted = false;
-            return true;
+            return false;
         }
-        else
+        catch
         {
-            if (commonLoadingPanel != null)
-            {
-                commonLoadingPanel.Hide(false);
-            }
+            isStarted = false;
+            throw;
         }
-        isStarted = false;
-        return false;
     }
 
     private async UniTask OnLoadSuccess(string newScene)

@@ -182,7 +182,7 @@ public class SoundManager : MonoBehaviour
 
 	public void PlaySound(AudioClip clip)
 	{
-		if (clip == null)
+		if (clip == null || !isSoundOn)
 		{
 			return;
 		}
@@ -225,7 +225,7 @@ public class SoundManager : MonoBehaviour
     {
       string assetBundleName = "novel/common/sound/bgm/" + assetName.ToLower() ;
       AudioClip clip = await LoadClip(assetBundleName, assetName);
-      if (clip != null) _bgmList.Add(assetName, clip);
+      if (clip != null) _bgmList[assetName] = clip;
     }
   }
   
@@ -235,7 +235,7 @@ public class SoundManager : MonoBehaviour
     {
       string assetBundleName = "novel/common/sound/effect/" + assetName.ToLower() ;
       AudioClip clip = await LoadClip(assetBundleName, assetName);
-      if (clip != null) _sfxList.Add(assetName, clip);
+      if (clip != null) _sfxList[assetName] = clip;
     }
   }
 
@@ -258,7 +258,7 @@ public class SoundManager : MonoBehaviour
       if (clip != null)
       {
         Debug.Log("GamePlayMusicAsync " + assetName);
-        _bgmList.Add(assetName, clip);
+        _bgmList[assetName] = clip;
         currentMusicClip = clip;
         bgmSource.clip = clip;
         bgmSource.loop = true;
@@ -299,7 +299,7 @@ public class SoundManager : MonoBehaviour
       if (clip != null)
       {
         Debug.Log("GamePlayMusicAsync " + assetName);
-        _bgmList.Add(assetName, clip);
+        _bgmList[assetName] = clip;
         PlayMusic(clip);
         if (fade)
         {
@@ -331,7 +331,7 @@ public class SoundManager : MonoBehaviour
       if (clip != null)
       {
         Debug.Log( "GamePlaySoundAsync " + assetName );
-        _sfxList.Add(assetName, clip);
+        _sfxList[assetName] = clip;
         fxSource.PlayOneShot(clip);
       }
     }
@@ -361,6 +361,11 @@ public class SoundManager : MonoBehaviour
   
   public void GameResumeMusic(bool fade = false)
   {
+    if (!isMusicOn)
+    {
+      return;
+    }
+
     if (bgmSource.isPlaying == false)
     {
       if (currentMusicClip == null)

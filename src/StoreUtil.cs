@@ -33,12 +33,12 @@ public class StoreUtil : Singleton<StoreUtil>, IStoreListener
             pendingTransactions = new List<string>();
             builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
 
-            // When the shop table is missing, the builder is already created but has no products,
-            // and Initialize is never reached. A later Init will skip setup and initialize with an
-            // empty catalog.
+            // When the shop table is missing, Initialize is never reached and the builder is
+            // dropped, so a later Init sets up the products again.
             if (Singleton<ShopTable>.Instance.Data == null)
             {
                 Debug.LogError("ShopTable not initialized");
+                builder = null;
                 return;
             }
 

@@ -185,7 +185,8 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
 
         // Any earlier successful load of this tableId in this run, from file or server, sets the
         // flag to true. CleanUp(true) sets it back to false, so the next LoadTable reads the file
-        // or server again instead of returning AlreadyLoaded.
+        // or server again instead of returning AlreadyLoaded; after CleanUp() the data is gone,
+        // so the file is read again too.
         if (useLocalDic.TryGetValue(tableId, out isLoadedFromFile))
         {
             //  이미 받은 적이 있다. 로컬에서 바로 읽는다. (if 문 내용은 공통)
@@ -196,7 +197,7 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
         {
             if( isLoadedFromFile )
             {
-                if(!instanceIdChanged )
+                if(!instanceIdChanged && Data != null)
                 {
                     IsLoaded = true;
                     Debug.Log("Already Loaded " + tableId);
@@ -211,7 +212,7 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
             // hash differs, the cached file is skipped and the table is always fetched again.
             if (Singleton<MetaLoader>.Instance.IsHashSame(tableId, ref curHash))
             {
-                if (isLoadedFromFile && !instanceIdChanged)
+                if (isLoadedFromFile && !instanceIdChanged && Data != null)
                 {
                     IsLoaded = true;
                     Debug.Log("Already Loaded " + tableId);

@@ -456,7 +456,8 @@ public class UserManager : Singleton<UserManager>
     {
         Init();
         UserNovel novel = GetNovel( novelIndex, true );
-        if ( novel.IsEpisodeOpen( episodeIndex ) )
+        // In server mode a novel with no record yet is null: none of its episodes is open or finished.
+        if ( novel != null && novel.IsEpisodeOpen( episodeIndex ) )
         {
             return true;
         }
@@ -473,7 +474,7 @@ public class UserManager : Singleton<UserManager>
         if ( data.OpenEpisode > 0
             && !TestVars.openSecret )
         {
-            if ( !novel.IsEpisodeFinish( data.OpenEpisode ) )
+            if ( novel == null || !novel.IsEpisodeFinish( data.OpenEpisode ) )
             {
                 reason = 4;
                 return false;

@@ -345,45 +345,45 @@ public class UserNovel
                     }
                 }
             }
-            JSONNode itemsNode = node["items"];
-            if (itemsNode != null)
+        }
+        JSONNode itemsNode = node["items"];
+        if (itemsNode != null)
+        {
+            Items.Clear();
+            JSONArray array = itemsNode.AsArray;
+            for (int i = 0; i < array.Count; i++)
             {
-                Items.Clear();
-                JSONArray array = itemsNode.AsArray;
-                for (int i = 0; i < array.Count; i++)
-                {
-                    Items.Add(itemsNode[i].AsInt);
-                }
+                Items.Add(itemsNode[i].AsInt);
             }
-            JSONNode galleryNode = node["gallery"];
-            if (galleryNode != null)
+        }
+        JSONNode galleryNode = node["gallery"];
+        if (galleryNode != null)
+        {
+            GalleryList.Clear();
+            JSONArray array = galleryNode.AsArray;
+            for (int i = 0; i < array.Count; i++)
             {
-                GalleryList.Clear();
-                JSONArray array = galleryNode.AsArray;
-                for (int i = 0; i < array.Count; i++)
-                {
-                    GalleryList.Add(galleryNode[i].AsInt);
-                }
+                GalleryList.Add(galleryNode[i].AsInt);
             }
+        }
 
-            JSONNode selectedBranchesNode = node["selectedBranches"];
-            if (selectedBranchesNode != null)
+        JSONNode selectedBranchesNode = node["selectedBranches"];
+        if (selectedBranchesNode != null)
+        {
+            SelectedBranches.Clear();
+            foreach (System.Collections.Generic.KeyValuePair<string, JSONNode> pair in selectedBranchesNode)
             {
-                SelectedBranches.Clear();
-                foreach (System.Collections.Generic.KeyValuePair<string, JSONNode> pair in selectedBranchesNode)
+                JSONNode branchNode = pair.Value;
+                JSONArray branchArray = branchNode.AsArray;
+                int index;
+                if (int.TryParse(pair.Key, out index))
                 {
-                    JSONNode branchNode = pair.Value;
-                    JSONArray branchArray = branchNode.AsArray;
-                    int index;
-                    if (int.TryParse(pair.Key, out index))
+                    // Choices keep the server's order, and GetSelectedBranch(int) reads the
+                    // last one as the latest choice.
+                    SelectedBranches[index] = new List<int>();
+                    for (int i = 0; i < branchArray.Count; i++)
                     {
-                        // Choices keep the server's order, and GetSelectedBranch(int) reads the
-                        // last one as the latest choice.
-                        SelectedBranches[index] = new List<int>();
-                        for (int i = 0; i < branchArray.Count; i++)
-                        {
-                            SelectedBranches[index].Add(branchArray[i].AsInt);
-                        }
+                        SelectedBranches[index].Add(branchArray[i].AsInt);
                     }
                 }
             }
@@ -640,9 +640,9 @@ public class UserNovel
     /// </summary>
     public int GetSelectedBranch(int groupIndex)
     {
-        if (selectedBranches.ContainsKey(groupIndex))
+        if (SelectedBranches.ContainsKey(groupIndex) && SelectedBranches[groupIndex].Count > 0)
         {
-            return selectedBranches[groupIndex][selectedBranches[groupIndex].Count - 1];
+            return SelectedBranches[groupIndex][SelectedBranches[groupIndex].Count - 1];
         }
         else
         {
@@ -654,11 +654,11 @@ public class UserNovel
     /// </summary>
     public bool GetSelectedBranch(int groupIndex, int branchIndex)
     {
-        if (selectedBranches.ContainsKey(groupIndex))
+        if (SelectedBranches.ContainsKey(groupIndex))
         {
-            for (int i = 0; i < selectedBranches[groupIndex].Count; i++)
+            for (int i = 0; i < SelectedBranches[groupIndex].Count; i++)
             {
-                if (selectedBranches[groupIndex][i] == branchIndex) return true;
+                if (SelectedBranches[groupIndex][i] == branchIndex) return true;
             }
             return false;
         }

@@ -80,6 +80,24 @@ public class AccountTests : IDisposable
     }
 
     [Fact]
+    public void J3_NaverTokenKeptFromAnEarlierLoginIsNotLogged()
+    {
+        Application.platform = RuntimePlatform.Android;
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Naver)));
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Naver)));
+        Assert.DoesNotContain(Host.Log, l => l.Contains("naver-stand-in-token"));
+    }
+
+    /// <summary>Before the novel is opened at the server the user has no record of it: its first episode can open.</summary>
+    [Fact]
+    public void J24_EpisodeOfANovelNotYetOpenedCanOpen()
+    {
+        Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
+        int reason = 0;
+        Assert.True(Users.CanOpenEpisode(1, 1, ref reason));
+    }
+
+    [Fact]
     public void J45_EventsReachBranchAmplitudeAndFirebase()
     {
         Harness.Restart("LoadingScene");
@@ -203,5 +221,17 @@ public class AccountTests : IDisposable
         Assert.Equal(spring.Diamond, Users.User.Diamond);
         Assert.Equal(5 + spring.Heart, Users.User.Heart);
         Assert.True(Users.User.IsBought(spring.Index, group.Index));
+    }
+
+    /// <summary>A store set up before the shop table loaded registers the products at its next Init.</summary>
+    [Fact]
+    public void J21_StoreInitBeforeTheShopTableRegistersTheProductsAtTheNextInit()
+    {
+        Application.platform = RuntimePlatform.Android;
+        ShopTable.Instance.CleanUp(true);
+        StoreUtil.Instance.Init();
+        Assert.True(TableResultHelper.IsSuccess(Run(ShopTable.Instance.LoadTable())));
+        StoreUtil.Instance.Init();
+        Assert.True(Host.Until(() => StoreUtil.Instance.GetProductMeta(ShopTable.Instance.Get(3)) != null, 30));
     }
 }

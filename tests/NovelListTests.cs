@@ -88,6 +88,17 @@ public class NovelListTests : IDisposable
         Assert.True(Host.Until(() => SceneManager.GetActiveScene().name == "LobbyScene"));
     }
 
+    /// <summary>A scene change whose preparation throws (a failed request) leaves the next one free to run.</summary>
+    [Fact]
+    public void J9_StartStillOpensTheViewerAfterAChangeWhosePreparationThrew()
+    {
+        Start();
+        var changer = Harness.Private<SceneChanger>(Shown<NovelListScene>(), "sceneChanger");
+        Assert.Throws<InvalidOperationException>(() => Harness.Run(changer.ChangeSceneAsync("LobbyScene", () => throw new InvalidOperationException("network"))));
+        Do("tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick");
+        Assert.True(Host.Until(() => SceneManager.GetActiveScene().name == "ViewerScene"));
+    }
+
     [Fact]
     public void ComingSoonNovelShowsItsMarkAndStaysInTheList()
     {

@@ -62,6 +62,15 @@ public class TableTests : IDisposable
     }
 
     [Fact]
+    public void J2_TableCleanedUpWithoutItsHashIsReadAgain()
+    {
+        LoadStartTables();
+        LocaleTable.Instance.CleanUp();
+        Assert.Equal(TableResult.SuccessLocal, Run(LocaleTable.Instance.LoadTable()));
+        Assert.Equal("확인", LocaleTable.GetString("common_popup_ok"));
+    }
+
+    [Fact]
     public void J2_ServerNotAnsweringGivesNetworkErrorAfterTries()
     {
         GameServer.Stop();

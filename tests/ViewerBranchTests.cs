@@ -217,4 +217,20 @@ public class ViewerBranchTests : IDisposable
         Assert.Equal("서아", Novel.GetCharacterFirstName(1));
         Play("type:GameNameInput._inputLabel=하늘|tap:GameNameInput.SendBtn|see:하늘… 예쁜 이름이네요.");
     }
+
+    /// <summary>A novel's snapshot without characters still brings its items, pictures and choices; a group whose
+    /// choice list is empty, or a novel whose list of choices was never set, reads as no choice.</summary>
+    [Fact]
+    public void J35_ChoicesItemsAndPicturesSyncWithoutCharactersAndAnEmptyOrUnsetListReadsAsNone()
+    {
+        var novel = new UserNovel(1);
+        novel.SyncWithJson(SimpleJSON.JSON.Parse("{\"items\":[3],\"gallery\":[2],\"selectedBranches\":{\"11\":[111],\"12\":[]}}"));
+        Assert.True(novel.HasItem(3) && novel.HaveGallery(2));
+        Assert.Equal(111, novel.GetSelectedBranch(11));
+        Assert.Equal(0, novel.GetSelectedBranch(12));
+
+        Func<UserNovel> loaded = () => (UserNovel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(UserNovel));
+        Assert.Equal(0, loaded().GetSelectedBranch(11));
+        Assert.False(loaded().GetSelectedBranch(11, 111));
+    }
 }

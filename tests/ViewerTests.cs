@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NovelServer;
+using UniRx.Async;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -24,7 +25,12 @@ public class ViewerTests : IDisposable
         GameServer.Start();
     }
 
-    public void Dispose() { GameServer.Stop(); }
+    public void Dispose()
+    {
+        GameServer.Stop();
+        // The switches live as long as the process (OptionData); the next test starts with them on.
+        OptionData.Instance.IsMusicOn = OptionData.Instance.IsSoundOn = true;
+    }
 
     /// <summary>What LoadingScene and the novel list do before the viewer: tables, guest login, novel 1 and its first episode open.</summary>
     internal static void Login(bool openEpisode)
@@ -192,6 +198,37 @@ public class ViewerTests : IDisposable
         Assert.True(Host.Until(() => !music.isPlaying, 3));
         ReadPast(viewer, 27);
         Assert.True(music.isPlaying);
+    }
+
+    /// <summary>Switched off, a track that the viewer's jump selected stays silent when resumed, and so does an effect clip.</summary>
+    [Fact]
+    public void J34_SwitchedOffMusicStaysOffWhenResumedAndSoundThroughPlaySound()
+    {
+        var sounds = SoundManager.Instance;
+        sounds.SetMusicOn(false);
+        sounds.SetSoundOn(false);
+        var load = sounds.GameMusicAsync("bgm_bookstore").GetAwaiter();
+        Assert.True(Host.Until(() => load.IsCompleted));
+        sounds.GameResumeMusic();
+        Assert.False(Private<AudioSource>(sounds, "bgmSource").isPlaying);
+
+        sounds.PlaySound(new AudioClip());
+        Assert.Empty(Private<AudioSource>(sounds, "fxSource").oneShots);
+    }
+
+    /// <summary>A track or effect asked for again, or preloaded, while its first load is still running still plays.</summary>
+    [Fact]
+    public void J34_ATrackOrEffectAskedForTwiceWhileLoadingPlaysEachTime()
+    {
+        var sounds = SoundManager.Instance;
+        sounds.SetMusicOn(true);
+        sounds.SetSoundOn(true);
+        var loads = UniTask.WhenAll(sounds.PreloadGameBgm("bgm_bookstore"), sounds.GamePlayMusicAsync("bgm_bookstore"),
+            sounds.GamePlaySoundAsync("sfx_bell"), sounds.GamePlaySoundAsync("sfx_bell")).GetAwaiter();
+        Assert.True(Host.Until(() => loads.IsCompleted));
+        loads.GetResult();
+        Assert.True(Private<AudioSource>(sounds, "bgmSource").isPlaying);
+        Assert.Equal(2, Private<AudioSource>(sounds, "fxSource").oneShots.Count);
     }
 
     [Fact]
