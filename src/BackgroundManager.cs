@@ -299,6 +299,11 @@ public class BackgroundManager : MonoBehaviour
                 {
                     EffectOff();
                 }
+                else
+                {
+                    _effectFlag = false;
+                    _viewerScene.TurnEnd();
+                }
                 break;
             default:
                 Debug.LogError("BackgroundCmd() Cmd 에러 : data.Cmd = " + data.Cmd);
@@ -629,8 +634,8 @@ public class BackgroundManager : MonoBehaviour
         if (!_fade2Obj.activeSelf) _fade2Obj.SetActive(true);
         gameObject.SetActive(true);
         _fade2Ani.Play("Fade_in");
-        // Reads the state length right after Play. The animator may report the previous state
-        // until it updates, so the wait can differ from the length of Fade_in.
+        // Waits a frame so the animator has switched to Fade_in before its length is read.
+        yield return null;
         float duration = _fade2Ani.GetCurrentAnimatorStateInfo(0).length;
 
         yield return new WaitForSeconds(duration);

@@ -124,8 +124,7 @@ public class CameraManager : MonoBehaviour
     public void CameraCmd(NovelData data, bool simulation = false)
     {
         // An OFF command ignores Cmd's own effect type and turns off whichever long effect is
-        // currently active. If none is active, CameraEffectOff does nothing, so TurnEnd is not
-        // called for that command.
+        // currently active. If none is active, CameraEffectOff only ends the turn.
         if(data.Param1.ToUpper() == "OFF")
         {
             switch (data.Cmd.ToUpper())
@@ -192,10 +191,9 @@ public class CameraManager : MonoBehaviour
                     if (data.Param1.ToUpper() == "ON")
                     {
                         // Only one long filter is kept at a time. Any existing one is turned off
-                        // first. While the script is not in simulation, that call also runs
-                        // TurnEnd, so this command can end two turns.
+                        // first, without ending a turn: this command ends its own turn below.
                         if(_onLongEffectType > 0)
-                            CameraEffectOff();
+                            CameraEffectOff(true);
 
                         _longEffectFlag = true;
                         _onLongEffectType = CameraEffectType.DRUNK;
@@ -235,7 +233,7 @@ public class CameraManager : MonoBehaviour
                     if (data.Param1.ToUpper() == "ON")
                     {
                         if (_onLongEffectType > 0)
-                            CameraEffectOff();
+                            CameraEffectOff(true);
 
                         _longEffectFlag = true;
                         _onLongEffectType = CameraEffectType.BLACKWHITE;
@@ -251,7 +249,7 @@ public class CameraManager : MonoBehaviour
                     if (data.Param1.ToUpper() == "ON")
                     {
                         if (_onLongEffectType > 0)
-                            CameraEffectOff();
+                            CameraEffectOff(true);
 
                         _longEffectFlag = true;
                         _onLongEffectType = CameraEffectType.REMINISCE;
@@ -277,18 +275,22 @@ public class CameraManager : MonoBehaviour
                     break;
                 case "FADEON":
                     // Fading to black counts as a long effect, so any mood filter is removed first
-                    // so the two do not stack.
-                    if (_onLongEffectType > 0)
-                        CameraEffectOff();
+                    // so the two do not stack; a fade already on stays. The removal ends no turn
+                    // and the guard stays set until the fade ends its own.
+                    if (_onLongEffectType > 0 && _onLongEffectType != CameraEffectType.FADEIN)
+                    {
+                        CameraEffectOff(true);
+                        _effectFlag = true;
+                    }
 
                     if (float.TryParse(data.Param1, out float time_fadeon))
                     {
-                        StartCoroutine(FadeOn(time_fadeon));
+                        StartCoroutine(FadeOn(time_fadeon, simulation));
                     }
                     else
                     {
                         Debug.LogError("Param1 에 시간 입력이 잘못되었습니다.");
-                        StartCoroutine(FadeOn(0.1f));
+                        StartCoroutine(FadeOn(0.1f, simulation));
                     }
                     break;
                 case "FADEOFF":
@@ -330,7 +332,7 @@ public class CameraManager : MonoBehaviour
                     if (data.Param1.ToUpper() == "ON")
                     {
                         if (_onLongEffectType > 0)
-                            CameraEffectOff();
+                            CameraEffectOff(true);
 
                         _longEffectFlag = true;
                         _onLongEffectType = CameraEffectType.INFRARED;
@@ -405,8 +407,10 @@ public class CameraManager : MonoBehaviour
     {
         switch (_onLongEffectType)
         {
-            // With no long effect active, no flags are touched and TurnEnd is not called.
+            // With no long effect active, no flags are touched; the turn still ends.
             case CameraEffectType.None:
+                if(!simulation)
+                    _viewerScene.TurnEnd();
                 break;
             case CameraEffectType.DRUNK:
                 CameraPlay.Drunk_OFF(1f);
@@ -450,9 +454,8 @@ public class CameraManager : MonoBehaviour
                 _onLongEffectType = CameraEffectType.None;
                 break;
             case CameraEffectType.FADEIN:
-                // The simulation flag is always passed as true here, so the fade is removed
-                // instantly and TurnEnd is not called from this path.
-                StartCoroutine(FadeOff(0f, true));
+                // The fade is removed instantly; outside simulation FadeOff ends the turn.
+                StartCoroutine(FadeOff(0f, simulation));
                 break;
         }
     }
@@ -539,8 +542,12 @@ public class CameraManager : MonoBehaviour
              _viewerScene.TurnEnd();
         
         _effectFlag = false;
-        _longEffectFlag = false;
-        _onLongEffectType = CameraEffectType.None;
+        // A filter switched on since this fade was removed keeps its flags.
+        if (_onLongEffectType == CameraEffectType.FADEIN)
+        {
+            _longEffectFlag = false;
+            _onLongEffectType = CameraEffectType.None;
+        }
     }
 
     IEnumerator PixelON(float duration, float size)

@@ -70,7 +70,8 @@ public class CharacterManager : MonoBehaviour
 	private IEnumerator LoadCharacterAcc() {
 		if (_accSA == null) {
 			yield return StartCoroutine(Singleton<NovelLoader>.Instance.LoadCharacterAcc((GameObject obj) => {
-				// acc node
+				// acc node; dropped when the other load (Start's or an entry's) came first
+				if (_accSA != null) { Destroy(obj); return; }
 				obj.transform.SetParent(_accNode.transform);
 				_accSA = obj.GetComponent<SkeletonAnimation>();
 			}));
@@ -299,7 +300,8 @@ public class CharacterManager : MonoBehaviour
 	{
 		if (_accSA == null) {
 			yield return StartCoroutine(Singleton<NovelLoader>.Instance.LoadCharacterAcc((GameObject obj) => {
-				// acc node
+				// acc node; dropped when the other load (Start's or an entry's) came first
+				if (_accSA != null) { Destroy(obj); return; }
 				obj.transform.SetParent(_accNode.transform);
 				_accSA = obj.GetComponent<SkeletonAnimation>();
 			}));

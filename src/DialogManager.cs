@@ -293,6 +293,10 @@ public class DialogManager : MonoBehaviour
                 break;
         }
 
+        // A monologue whose Param1 picks no node has logged its error and shows no box.
+        if (go == null)
+            return;
+
         DialogWindow dw = go.GetComponent<DialogWindow>();
 
         if (dw)

@@ -174,6 +174,103 @@ public class ViewerTests : IDisposable
         Assert.Equal((0, 740f), (effects.childCount, camera.orthographicSize));
     }
 
+    /// <summary>A script row of novel 1's first episode, as the table gives it to the managers.</summary>
+    static NovelData Row(int type, string cmd, string param1, string asset = "")
+    {
+        return new NovelData { Type = type, Cmd = cmd, Param1 = param1, Param2 = "", Asset = asset, Name = "", MsgBox = "", Text = "", EpisodeIndex = 1 };
+    }
+
+    [Fact]
+    public void J33_ABackEffectRowNeitherOnNorOffEndsItsTurnAndTheNextOneStillRuns()
+    {
+        var viewer = Open();
+        ReadPast(viewer, 6);
+        var backgrounds = Private<BackgroundManager>(viewer, "_backgroundManager");
+        backgrounds.BackgroundCmd(Row(907, "EFFECT", ""));
+        Assert.Equal(8, Index(viewer));
+        backgrounds.BackgroundCmd(Row(907, "EFFECT", "ON", "eff_dust"));
+        Assert.True(Host.Until(() => Private<GameObject>(backgrounds, "_effectNode").transform.childCount == 1, 60));
+    }
+
+    /// <summary>Switching a fade or a filter on, over another, ends the row's turn once, and none while a scene is rebuilt.</summary>
+    [Fact]
+    public void J33_AFilterOverAnotherEndsOneTurnAndNoneWhenRebuilt()
+    {
+        var viewer = Open();
+        var camera = Private<CameraManager>(viewer, "_cameraManager");
+        ReadPast(viewer, 6);
+        camera.CameraCmd(Row(905, "FADEON", "0.1"), simulation: true);
+        Host.Frames(10);
+        Assert.Equal(7, Index(viewer));
+        camera.CameraCmd(Row(905, "BLACKWHITE", "ON"));
+        camera.CameraCmd(Row(905, "DRUNK", "ON"));
+        Assert.Equal(9, Index(viewer));
+        camera.CameraCmd(Row(905, "INFRARED", "ON"), simulation: true);
+        Assert.Equal(9, Index(viewer));
+        Assert.True(CameraPlay.Infrared_Switch);
+    }
+
+    /// <summary>A fade to black over a filter ends one turn, at its end; over a fade, and under a filter switched on after it, the screen keeps what the rows say.</summary>
+    [Fact]
+    public void J33_AFadeOverAFilterOrAFadeEndsOneTurnAndKeepsTheScreenAsTheRowsSay()
+    {
+        SoundManager.Instance.SetSoundOn(true);
+        var viewer = Open();
+        var camera = Private<CameraManager>(viewer, "_cameraManager");
+        var characterCamera = Private<GameObject>(camera, "_characterCamera");
+        ReadPast(viewer, 2);
+        camera.CameraCmd(Row(905, "BLACKWHITE", "ON"), simulation: true);
+        camera.CameraCmd(Row(905, "FADEON", "0.1"));
+        Assert.Equal(3, Index(viewer));
+        // The row sent again by a tap while it fades is dropped: its turn ends once, and the bell row after it rings.
+        camera.CameraCmd(Row(905, "FADEON", "0.1"));
+        Assert.True(Host.Until(() => Index(viewer) == 7, 120));
+        var sounds = Private<AudioSource>(SoundManager.Instance, "fxSource").oneShots;
+        Assert.True(Host.Until(() => sounds.Any(c => c.name == "sfx_bell"), 30));
+
+        camera.CameraCmd(Row(905, "FADEON", "0.1"));
+        Assert.True(Host.Until(() => Index(viewer) == 10, 120));
+        Assert.True(CameraPlay.Fade_Switch);
+
+        camera.CameraCmd(Row(905, "BLACKWHITE", "ON"));
+        Host.Frames(3);
+        Assert.True(CameraPlay.BlackWhite_Switch);
+        Assert.False(characterCamera.activeSelf);
+    }
+
+    /// <summary>A filter's OFF row ends its turn when no filter is on, or only a fade, which it removes.</summary>
+    [Fact]
+    public void J33_AFilterOffRowWithNoFilterOnEndsItsTurn()
+    {
+        var viewer = Open();
+        var camera = Private<CameraManager>(viewer, "_cameraManager");
+        ReadPast(viewer, 2);
+        camera.CameraCmd(Row(905, "FADEON", "0.1"));
+        Assert.True(Host.Until(() => Index(viewer) == 7 && CameraPlay.Fade_Switch, 120));
+        camera.CameraCmd(Row(905, "DRUNK", "OFF"));
+        Assert.True(Host.Until(() => Index(viewer) == 10 && !CameraPlay.Fade_Switch, 120));
+        camera.CameraCmd(Row(905, "DRUNK", "OFF"));
+        Assert.Equal(11, Index(viewer));
+    }
+
+    /// <summary>A monologue row whose Param1 names no place shows no box, and the next row's box still comes.</summary>
+    [Fact]
+    public void J31_AMonologueWithNoPlaceShowsNoBoxAndTheNextRowStillShows()
+    {
+        var viewer = Open();
+        var dialogs = Private<DialogManager>(viewer, "_dialogManager");
+        ReadPast(viewer, 6);
+        Assert.True(Host.Until(() => dialogs.GetDialogFinish(), 120));
+        var monologue = Row(2, "", "");
+        monologue.MsgBox = "MONOLOGUE";
+        monologue.CharacterIndex = 1;
+        Assert.True(dialogs.AddDialog(monologue));
+        Host.Frames(30);
+        Assert.True(dialogs.AddDialog(NovelTable.Instance.Get(9)));
+        Assert.True(Host.Until(() => dialogs.GetDialogFinish(), 120));
+        Assert.Equal("윤서아", Private<UILabel>(Private<DialogWindow>(dialogs, "_lastDialog"), "_nameLabel").text);
+    }
+
     [Theory, InlineData(true), InlineData(false)]
     public void J34_MusicAndSoundsStartAndStopAsTheRowsSayAndStaySilentWhenSwitchedOff(bool on)
     {
