@@ -666,9 +666,9 @@ public class ViewerScene : MonoBehaviour
                         GameObject obj = NGUITools.AddChild(_eventRoot, _eventPrefabList[1]);
                         GameMsgEvent eventScript = obj.GetComponent<GameMsgEvent>();
                         eventScript.Show(loopIndex, jumpIndex, EventReadLine, TurnEnd, EndEpisode, novelData.Text);
-						// An SMS event is waited on until it reports it is playing, before the
-						// rebuild goes on.
-						while(eventScript.GetEventPlay()==false)
+						// An SMS event is waited on until it reports it is playing, or has closed
+						// on an error, before the rebuild goes on.
+						while(eventScript != null && eventScript.GetEventPlay()==false)
 						{
 							yield return new WaitForEndOfFrame();
 						}
