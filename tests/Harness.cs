@@ -39,7 +39,7 @@ public static class Harness
         Host.Start(scene);
     }
 
-    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, Table's, ResourceLoader's, StoreUtil's and CameraPlay's statics and NGUI's click handler live as long as the process; a new run starts them anew.</summary>
+    /// <summary>Singleton&lt;T&gt;'s, SoundManager's, OptionData's, Table's, ResourceLoader's, StoreUtil's and CameraPlay's statics and NGUI's click handler live as long as the process; a new run starts them anew.</summary>
     static void ResetSingletons()
     {
         var open = typeof(Singleton<>);
@@ -63,6 +63,10 @@ public static class Harness
         UICamera.onClick = null;
         foreach (var f in typeof(CameraPlay).GetFields(statics | BindingFlags.Public))
             f.SetValue(null, null);
+        // OptionData reads the saved music and sound switches once a process: a new run reads them from its own data folder.
+        Engine.Reset();
+        typeof(OptionData).GetField("isInitiated", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(OptionData.Instance, false);
+        OptionData.Instance.Init();
     }
 
     /// <summary>Plays frames until the task is done, and gives its result.</summary>

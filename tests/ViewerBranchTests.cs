@@ -153,12 +153,12 @@ public class ViewerBranchTests : IDisposable
     [Fact]
     public void A110WithFiveChoicesForACharacterShowsThreeAndTakesTheOneTapped()
     {
-        var branches = System.IO.Path.Combine(ServerOnCopy(), "Branch_1.json");
-        var rows = System.IO.File.ReadAllLines(branches).ToList();
+        var branches = Path.Combine(ServerOnCopy(), "Branch_1.json");
+        var rows = File.ReadAllLines(branches).ToList();
         int at = rows.FindIndex(l => l.Contains("\"Index\":203,"));
         foreach (var (index, text) in new[] { (207, "돌아선다"), (206, "눈을 감는다"), (205, "고개를 든다"), (204, "웃어 준다") })
             rows.Insert(at + 1, rows[at].Replace("\"Index\":203,", "\"Index\":" + index + ",").Replace("미소 짓는다", text));
-        System.IO.File.WriteAllLines(branches, rows);
+        File.WriteAllLines(branches, rows);
         Open(125);
         Reach("Branch110");
         foreach (var text in new[] { "미소 짓는다", "웃어 준다", "고개를 든다" }) Assert.True(Shows(text), text + " not shown; " + Host.Screen());

@@ -25,12 +25,7 @@ public class ViewerTests : IDisposable
         GameServer.Start();
     }
 
-    public void Dispose()
-    {
-        GameServer.Stop();
-        // The switches live as long as the process (OptionData); the next test starts with them on.
-        OptionData.Instance.IsMusicOn = OptionData.Instance.IsSoundOn = true;
-    }
+    public void Dispose() { GameServer.Stop(); }
 
     /// <summary>What LoadingScene and the novel list do before the viewer: tables, guest login, novel 1 and its first episode open.</summary>
     internal static void Login(bool openEpisode)
@@ -227,7 +222,6 @@ public class ViewerTests : IDisposable
     [Fact]
     public void J33_AFadeOverAFilterOrAFadeEndsOneTurnAndKeepsTheScreenAsTheRowsSay()
     {
-        SoundManager.Instance.SetSoundOn(true);
         var viewer = Open();
         var camera = Private<CameraManager>(viewer, "_cameraManager");
         var characterCamera = Private<GameObject>(camera, "_characterCamera");
@@ -325,8 +319,6 @@ public class ViewerTests : IDisposable
     public void J34_ATrackOrEffectAskedForTwiceWhileLoadingPlaysEachTime()
     {
         var sounds = SoundManager.Instance;
-        sounds.SetMusicOn(true);
-        sounds.SetSoundOn(true);
         var loads = UniTask.WhenAll(sounds.PreloadGameBgm("bgm_bookstore"), sounds.GamePlayMusicAsync("bgm_bookstore"),
             sounds.GamePlaySoundAsync("sfx_bell"), sounds.GamePlaySoundAsync("sfx_bell")).GetAwaiter();
         Assert.True(Host.Until(() => loads.IsCompleted));
