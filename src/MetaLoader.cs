@@ -230,8 +230,7 @@ public class MetaLoader : Singleton<MetaLoader>
 
                                 Debug.Log("Load Table From Server: Meta changed: " + isChanged.ToString());
 
-                                var result1 = isChanged ? TableResult.SuccessRemote : TableResult.SuccessLocal;
-                                return result1;
+                                return isChanged ? TableResult.SuccessRemote : TableResult.SuccessLocal;
                             }
                             else
                             {
@@ -391,13 +390,13 @@ public class MetaLoader : Singleton<MetaLoader>
 
     private async void CheckTableUpdate()
     {
-        float diff = Time.realtimeSinceStartup;
+        float now = Time.realtimeSinceStartup;
         // This runs every frame. Using real time keeps the check unaffected by Time.timeScale.
-        if (diff - lastTableCheckTime > TableCheckInterval)
+        if (now - lastTableCheckTime > TableCheckInterval)
         {
             // The timestamp is set before awaiting Load, so later frames don't start a second
             // check while this one is pending.
-            lastTableCheckTime = diff;
+            lastTableCheckTime = now;
 
             // A failed background check is ignored until the next interval.
             var result = await Load(true);
