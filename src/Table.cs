@@ -133,13 +133,13 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
                 return TableResult.DocListNull;
             }
 
-            var list = Singleton<DocListTable>.Instance.Get(key);
-            if (list == null)
+            var docData = Singleton<DocListTable>.Instance.Get(key);
+            if (docData == null)
             {
                 Debug.LogError("Not Found in DocList " + key);
                 return TableResult.InvalidDocId;
             }
-            return await LoadTable(list.DocId);
+            return await LoadTable(docData.DocId);
         }
         else
         {
@@ -241,16 +241,14 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
         }
 
         // 실제 값을 네트워크로부터 받아 로드
-        var result = TestVars.readFromGoogleSheet.BoolValue ? await LoadFromGoogle(tableId, docId) : await LoadFromApiServer2(tableId, instanceId, curHash);
+        var result = TestVars.readFromGoogleSheet.BoolValue ? await LoadFromGoogle(tableId, docId) : await LoadFromApiServer(tableId, instanceId, curHash);
         // The server data is only written to the cache and its hash only stored when the download
         // parsed and the file was saved. A failed save returns the success result but leaves
         // IsLoaded and the hash as they were.
         if (TableResultHelper.IsSuccess(result) && SaveToFile(filePath))
         {
             //  버전을 놓고 이 놈을 읽어서 저장해준다.
-            MetaLoader mMetaLoader = Singleton<MetaLoader>.Instance;
-
-            mMetaLoader.SaveHash(tableId);
+            Singleton<MetaLoader>.Instance.SaveHash(tableId);
 
             useLocalDic[tableId] = true;
             _tableId = tableId;
@@ -285,13 +283,11 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
         var startTime = Time.realtimeSinceStartup;
 
         //  네트워크 단 버전으로 새로 갱신한다.
-        var result = await LoadFromApiServer2(tableId, instanceId, curHash, true);
+        var result = await LoadFromApiServer(tableId, instanceId, curHash, true);
         if (TableResultHelper.IsSuccess(result) && SaveToFile(filePath))
         {
             //  버전을 놓고 이 놈을 읽어서 저장해준다.
-            MetaLoader mMetaLoader = Singleton<MetaLoader>.Instance;
-
-            mMetaLoader.SaveHash(tableId);
+            Singleton<MetaLoader>.Instance.SaveHash(tableId);
 
             DoAfterLoad();
 
@@ -325,13 +321,13 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
                 Debug.LogError("DocList Not Loaded");
                 return TableResult.DocListNull;
             }
-            var list = Singleton<DocListTable>.Instance.Get(key);
-            if (list == null)
+            var docData = Singleton<DocListTable>.Instance.Get(key);
+            if (docData == null)
             {
                 Debug.LogError("Not Found in DocList " + key);
                 return TableResult.InvalidDocId;
             }
-            return await LoadTable(list.DocId, instanceId);
+            return await LoadTable(docData.DocId, instanceId);
         }
     }
 
@@ -452,7 +448,7 @@ public abstract class Table<M, T, I> : Singleton<M> where T : IndexData<I> where
         return TableResult.NetworkError;
     }
 
-    private async UniTask<TableResult> LoadFromApiServer2(string tableId, int instanceId, string hash, bool ignoreFail = false)
+    private async UniTask<TableResult> LoadFromApiServer(string tableId, int instanceId, string hash, bool ignoreFail = false)
     {
         var waitForConfirm = false;
         var tryCount = 0;
