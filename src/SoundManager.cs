@@ -192,9 +192,7 @@ public class SoundManager : MonoBehaviour
 
   public async UniTask<AudioClip> LoadClip(string assetBundleName, string assetName)
   {
-    var clip = await ResourceLoader.LoadResourceAync<AudioClip>(assetBundleName, assetName);
-    
-    return clip;
+    return await ResourceLoader.LoadResourceAync<AudioClip>(assetBundleName, assetName);
   }
 
   public async UniTask PlayMusicAsync(string assetName)
