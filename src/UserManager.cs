@@ -443,8 +443,7 @@ public class UserManager : Singleton<UserManager>
             {
                 return 0;
             }
-            var rate = Mathf.Clamp( Mathf.FloorToInt( ( 100 * read ) / (float)total ), 1, 100 );
-            return rate;
+            return Mathf.Clamp( Mathf.FloorToInt( ( 100 * read ) / (float)total ), 1, 100 );
         }
         else
         {
@@ -716,8 +715,7 @@ public class UserManager : Singleton<UserManager>
 
     public LoginMethod GetLastLoginMethod()
     {
-        var loginMethod = (LoginMethod)PlayerPrefs.GetInt( "loginMethod", (int)LoginMethod.None );
-        return loginMethod;
+        return (LoginMethod)PlayerPrefs.GetInt( "loginMethod", (int)LoginMethod.None );
     }
 
     public void ClearLoginMethod()
@@ -1073,8 +1071,7 @@ public class UserManager : Singleton<UserManager>
     {
         JSONObject param = new JSONObject();
         param["platform"] = "Facebook";
-        var result = await CallApi( "logoutFromSocial", param, false );
-        return result;
+        return await CallApi( "logoutFromSocial", param, false );
     }
 
     public async UniTask<ErrorCode> LoginWithGoogle( string authToken, LoginLink loginLink = LoginLink.none )
@@ -1102,8 +1099,7 @@ public class UserManager : Singleton<UserManager>
     {
         JSONObject param = new JSONObject();
         param["platform"] = "Google";
-        var result = await CallApi( "logoutFromSocial", param, false );
-        return result;
+        return await CallApi( "logoutFromSocial", param, false );
     }
 
     public async UniTask<ErrorCode> LoginWithNaver( string authToken, LoginLink loginLink = LoginLink.none )
@@ -1131,15 +1127,13 @@ public class UserManager : Singleton<UserManager>
     {
         JSONObject param = new JSONObject();
         param["platform"] = "Naver";
-        var result = await CallApi( "logoutFromSocial", param, false );
-        return result;
+        return await CallApi( "logoutFromSocial", param, false );
     }
 
     public async UniTask<ErrorCode> WithdrawUser()
     {
         JSONObject param = new JSONObject();
-        var result = await CallApi( "withdrawUser", param, false );
-        return result;
+        return await CallApi( "withdrawUser", param, false );
     }
 
     public async UniTask<ErrorCode> OpenNovel( int novelIndex )
@@ -1324,8 +1318,7 @@ public class UserManager : Singleton<UserManager>
         {
             JSONObject param = new JSONObject();
             param["eventID"] = eventID;
-            var result = await CallApi( "requestEventReward", param );
-            return result;
+            return await CallApi( "requestEventReward", param );
         }
         else
         {
