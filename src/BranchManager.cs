@@ -272,15 +272,15 @@ Amplitude amplitude = Amplitude.Instance;
         // content_type.
         switch(type)
         {
-            case 1:
+            case IAP_TABLE_TYPE.Heart:
                 branchEvent.AddCustomData("content_type", "heart");
                 break;
 
-            case 2:
+            case IAP_TABLE_TYPE.Diamond:
                 branchEvent.AddCustomData("content_type", "diamond");
                 break;
 
-            case 3:
+            case IAP_TABLE_TYPE.Cash:
                 branchEvent.AddCustomData("content_type", "event");
                 break;
         }
@@ -392,14 +392,14 @@ Amplitude amplitude = Amplitude.Instance;
         int episode = 0;
         // The episode comes from the novel NovelLoader currently points at, not from the usernovel
         // argument. A positive secret episode takes precedence.
-        UserNovel _usernovel = UserManager.Instance.GetNovel(NovelLoader.Instance.GetNovelIndex(), false);
-        if(_usernovel.LastReadSecretEpisode > 0)
+        UserNovel currentNovel = UserManager.Instance.GetNovel(NovelLoader.Instance.GetNovelIndex(), false);
+        if(currentNovel.LastReadSecretEpisode > 0)
         {
-            episode = _usernovel.LastReadSecretEpisode;
+            episode = currentNovel.LastReadSecretEpisode;
         }
         else
         {
-            episode = _usernovel.ReadEpisode;
+            episode = currentNovel.ReadEpisode;
         }
 
         BranchEvent branchEvent = new BranchEvent("Spend_Money");

@@ -42,7 +42,7 @@ public class ShopData: IndexData<int> {
 	/// <summary>
 	/// Only ItemType 3 counts as an event item.
 	/// </summary>
-	public bool IsEvent => ItemType == 3;
+	public bool IsEvent => ItemType == IAP_TABLE_TYPE.Cash;
 	/// <summary>
 	/// Paid plus free, e.g. 100 paid and 20 free give 120.
 	/// </summary>
