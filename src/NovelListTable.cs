@@ -75,7 +75,7 @@ public class NovelListData : IndexData<int>
             if (string.IsNullOrEmpty(ReleaseDate))
                 return true;
 
-            if ((bool)TestVars.useReleaseDate)
+            if (TestVars.useReleaseDate)
             {
                 if (System.DateTime.TryParse(ReleaseDate, out System.DateTime releaseDate))
                 {
