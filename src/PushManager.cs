@@ -157,8 +157,8 @@ public class PushManager : Singleton<PushManager>
             // timer, and the count starts from now.
             if (Singleton<UserManager>.Instance.User.NextHeartChargeDate > 0)
             {
-                var nextDateTime = Singleton<UserManager>.Instance.User.NextHeartChargeDate - DateTime.Now.Ticks;
-                fullDateTime = fullDateTime.AddTicks(nextDateTime);
+                var ticksToNextCharge = Singleton<UserManager>.Instance.User.NextHeartChargeDate - DateTime.Now.Ticks;
+                fullDateTime = fullDateTime.AddTicks(ticksToNextCharge);
             }
 
             // The next charge restores one heart, and each further heart takes HeartChargeTime
