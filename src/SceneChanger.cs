@@ -49,11 +49,11 @@ public class SceneChanger : MonoBehaviour
         try
         {
             // check preload
-            bool ret = true;
+            bool prepared = true;
             if (onPrepareLoad != null)
-                ret = await onPrepareLoad();
+                prepared = await onPrepareLoad();
 
-            if (ret)
+            if (prepared)
             {
                 float now = Time.realtimeSinceStartup;
                 int elapse = (int)((now - startTime) * 1000f);
