@@ -50,13 +50,13 @@ public class TableBuild : MonoBehaviour
 
                 // Index must look like "Name_Number". Other forms, a non-numeric suffix and
                 // unknown table names are skipped.
-                string[] arr = data.Index.Split('_');
-                if (arr.Length != 2)
+                string[] nameParts = data.Index.Split('_');
+                if (nameParts.Length != 2)
                     continue;
 
-                string tableName = arr[0];
+                string tableName = nameParts[0];
                 int instanceId;
-                if (int.TryParse(arr[1], out instanceId))
+                if (int.TryParse(nameParts[1], out instanceId))
                 {
                     Debug.Log(tableName + " " + instanceId);
                     // Each matching row waits 100 ms before its download is added, so the
