@@ -277,10 +277,10 @@ public class UserNovel
             readEpisodeStartLine = (int)node["readEpisodeStartLine"];
         }
         if (node["lastOpenDate"] != null) {
-            string temp = (string)node["lastOpenDate"];
+            string dateText = (string)node["lastOpenDate"];
             DateTime resultTime;
             // An unparsable date keeps the previous value. TryParse uses the current culture.
-            if (DateTime.TryParse(temp, out resultTime)) {
+            if (DateTime.TryParse(dateText, out resultTime)) {
                 lastOpenDate = resultTime;
             }
         }
@@ -350,8 +350,8 @@ public class UserNovel
         if (itemsNode != null)
         {
             Items.Clear();
-            JSONArray array = itemsNode.AsArray;
-            for (int i = 0; i < array.Count; i++)
+            JSONArray itemArray = itemsNode.AsArray;
+            for (int i = 0; i < itemArray.Count; i++)
             {
                 Items.Add(itemsNode[i].AsInt);
             }
@@ -360,8 +360,8 @@ public class UserNovel
         if (galleryNode != null)
         {
             GalleryList.Clear();
-            JSONArray array = galleryNode.AsArray;
-            for (int i = 0; i < array.Count; i++)
+            JSONArray galleryArray = galleryNode.AsArray;
+            for (int i = 0; i < galleryArray.Count; i++)
             {
                 GalleryList.Add(galleryNode[i].AsInt);
             }
