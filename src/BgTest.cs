@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows one background at a time from either the 1024 list (labelled 4:3) or the 2048 list
-/// (labelled 16:9). _flag true selects the 1024 list. Each list keeps its own index, so switching
+/// (labelled 16:9). _show1024 true selects the 1024 list. Each list keeps its own index, so switching
 /// lists returns to the image last viewed there.
 /// </summary>
 public class BgTest : MonoBehaviour
@@ -19,7 +19,7 @@ public class BgTest : MonoBehaviour
 
     private int _1024_index = 0;
     private int _2048_index = 0;
-    private bool _flag = false;
+    private bool _show1024 = false;
 
 	// Use this for initialization
 	void Start ()
@@ -32,7 +32,7 @@ public class BgTest : MonoBehaviour
     {
         // ImgOff must run before the index changes, so the image being hidden is the one currently
         // shown. At index 0 this wraps to the last entry.
-        if(_flag)
+        if(_show1024)
         {
             if(_1024_index>0)
             {
@@ -67,7 +67,7 @@ public class BgTest : MonoBehaviour
     public void RightBtn()
     {
         // At the last entry this wraps to 0, so a list of one entry just re-shows the same image.
-        if(_flag)
+        if(_show1024)
         {
             if(_1024_index < _bg_1024_list.Length-1)
             {
@@ -103,27 +103,27 @@ public class BgTest : MonoBehaviour
     {
         // Does nothing when the 1024 list is already active, so the current image is not hidden
         // and shown again.
-        if(!_flag)
+        if(!_show1024)
         {
             ImgOff();
-            _flag = true;
+            _show1024 = true;
             ImgOn();
         }
     }
 
     public void B2048Btn()
     {
-        if(_flag)
+        if(_show1024)
         {
             ImgOff();
-            _flag = false;
+            _show1024 = false;
             ImgOn();
         }
     }
 
     private void ImgOff()
     {
-        if(_flag)
+        if(_show1024)
         {
             _bg_1024_list[_1024_index].SetActive(false);
         }
@@ -135,7 +135,7 @@ public class BgTest : MonoBehaviour
 
     private void ImgOn()
     {
-        if(_flag)
+        if(_show1024)
         {
             _bg_1024_list[_1024_index].SetActive(true);
             _nameLabel.text = _bg_1024_list[_1024_index].name;

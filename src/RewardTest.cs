@@ -19,11 +19,11 @@ public class RewardTest : MonoBehaviour
     {
         if(Input.GetMouseButtonDown(0))
         {
-            System.Random r = new System.Random();
-            var ob = NGUITools.AddChild(gameObject, _rewardPrefab);
-            var reward = ob.GetComponent<GetRewardEffect>();
+            System.Random random = new System.Random();
+            var effect = NGUITools.AddChild(gameObject, _rewardPrefab);
+            var reward = effect.GetComponent<GetRewardEffect>();
             // Next's upper bound is exclusive, so the amount is 50 to 999.
-            reward.ShowDiamond(new Vector3(0, 0), _testLabel.transform.position, r.Next(50,1000), null);
+            reward.ShowDiamond(new Vector3(0, 0), _testLabel.transform.position, random.Next(50,1000), null);
         }
     }
 }
