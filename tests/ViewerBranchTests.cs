@@ -9,7 +9,7 @@ using static Harness;
 /// <summary>
 /// The choices and events that novel 1's episode 5 rows start (stubs/Server/data/Novel_1.json rows
 /// 101 to 136, Branch_1.json groups 11 to 22) and secret episode 3's choice (row 40, group 3),
-/// reached through the viewer's debug jump and played through the player's steps (J35, J36, J37, J22).
+/// reached through the viewer's debug jump and played through the player's steps.
 /// </summary>
 public class ViewerBranchTests : IDisposable
 {
@@ -71,7 +71,7 @@ public class ViewerBranchTests : IDisposable
     [InlineData(120, "Branch107Slot", "어떤 표지가 마음에 들어?|3", "tap:Branch107Slot.OnClick|wait:1|tap:Branch101Slot.OnClick", 171, "어디로 걸어갈까?")]
     [InlineData(121, "Branch108", "어디로 걸어갈까?|강가로 간다|골목으로 간다|옥상으로 간다|5", "tap:Branch101Slot.OnClick", 181, "누구의 호감도를 올릴까요?")]
     [InlineData(125, "Branch110", "미소 짓는다|서아", "tap:Branch101Slot.OnClick", 203, "보상을 확인하세요.")]
-    public void J35_EachKindShowsItsChoicesAndAFreeOneGoesOnAtItsGotoRowForNothing(int row, string kind, string shown, string taps, int choice, string next)
+    public void EachKindShowsItsChoicesAndAFreeOneGoesOnAtItsGotoRowForNothing(int row, string kind, string shown, string taps, int choice, string next)
     {
         Open(row, diamonds: true);
         Reach(kind, row == 118 ? "key:Mouse0" : "tap:ViewerScene.NextTouch");
@@ -84,7 +84,7 @@ public class ViewerBranchTests : IDisposable
 
     /// <summary>A choice in a secret episode (bought and started as the lobby's secret list does) goes to the server as a secret branch.</summary>
     [Fact]
-    public void J35_ASecretEpisodesChoiceIsSentAsASecretBranch()
+    public void ASecretEpisodesChoiceIsSentAsASecretBranch()
     {
         ViewerTests.Login(true);
         Assert.Equal(ErrorCode.Success, Run(Users.UseCoupon("MOONLIGHT")));
@@ -118,7 +118,7 @@ public class ViewerBranchTests : IDisposable
     }
 
     /// <summary>Short of diamonds, the first diamond pack that covers the lack is offered, nothing is sent and the choice stays
-    /// open: a free one (the outfit shop's exit, with the dear outfit still in view) goes on (J22).</summary>
+    /// open: a free one (the outfit shop's exit, with the dear outfit still in view) goes on.</summary>
     [Theory]
     [InlineData(104, "Branch101", "tap:Branch101Slot[1].OnClick", 3, "tap:Branch101Slot.OnClick|see:시집이라니, 좋네요.")]
     [InlineData(108, "Branch103", "tap:Branch103.RightBtn|wait:1.5|tap:Branch101Slot.OnClick", 3, "tap:Branch101Slot[1].OnClick|see:한결에게서 전화가 왔다")]
@@ -219,7 +219,7 @@ public class ViewerBranchTests : IDisposable
     [InlineData(127, "GameEvent", "see:이 순간을 기억할게요.|tap:GameEvent.NextTouch|see:고개를 끄덕인다|wait:1.5|tap:Branch101Slot.OnClick|see:한결의 마음이 열렸다.|feedback:0|tap:GameEvent.NextTouch|see:(오늘 밤은 잊지 못할 거야.)")]
     [InlineData(131, "GameMonologueEvent", "see:(오늘 밤은 잊지 못할 거야.)|tap:GameMonologueEvent.NextTouch|see:서아은 잠들지 못했다.|feedback:1|tap:GameMonologueEvent.NextTouch|on:GamePopupEvent")]
     [InlineData(134, "GamePopupEvent", "wait:1|tap:GamePopupEvent.EndPopup|see:그녀의 이름을 지어 주세요")]
-    public void J36_EachEventPlaysItsRowsAndHandsBackToTheScript(int row, string kind, string script)
+    public void EachEventPlaysItsRowsAndHandsBackToTheScript(int row, string kind, string script)
     {
         Open(row, diamonds: true);
         Reach(kind);
@@ -257,7 +257,7 @@ public class ViewerBranchTests : IDisposable
     }
 
     [Fact]
-    public void J37_TheNameInputSendsTheTypedNameAndLaterRowsUseIt()
+    public void TheNameInputSendsTheTypedNameAndLaterRowsUseIt()
     {
         Open(135);
         Reach("GameNameInput");
@@ -281,7 +281,7 @@ public class ViewerBranchTests : IDisposable
     /// <summary>A novel's snapshot without characters still brings its items, pictures and choices; a group whose
     /// choice list is empty, or a novel whose list of choices was never set, reads as no choice.</summary>
     [Fact]
-    public void J35_ChoicesItemsAndPicturesSyncWithoutCharactersAndAnEmptyOrUnsetListReadsAsNone()
+    public void ChoicesItemsAndPicturesSyncWithoutCharactersAndAnEmptyOrUnsetListReadsAsNone()
     {
         var novel = new UserNovel(1);
         novel.SyncWithJson(SimpleJSON.JSON.Parse("{\"items\":[3],\"gallery\":[2],\"selectedBranches\":{\"11\":[111],\"12\":[]}}"));
