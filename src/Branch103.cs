@@ -78,8 +78,8 @@ public class Branch103 : MonoBehaviour
         
         // Screen.height minus the safe area's top edge is the top inset. When there is one, the
         // character is drawn slightly smaller.
-        float calScreenHeight = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
-        if (calScreenHeight > 0f)
+        float topInset = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
+        if (topInset > 0f)
         {
             _frontCharScale = new Vector3(85, 85, 85);
         }
@@ -101,7 +101,7 @@ public class Branch103 : MonoBehaviour
             if (_notice.activeSelf) _notice.SetActive(false);
         }
 
-        int index101 = 0;
+        int count = 0;
 
         var userNovel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
         var userCharacter = userNovel.GetCharacter(characterIdx);
@@ -171,7 +171,7 @@ public class Branch103 : MonoBehaviour
                     {
                         _branchTableData.Add(data);
 
-                        index101++;
+                        count++;
                     }
                 }
             }
@@ -179,7 +179,7 @@ public class Branch103 : MonoBehaviour
 
         // If the character already wears one of the offered items, the Param 0 default entry is
         // dropped. Only the first such entry is removed, because setting i to Count ends the loop.
-        // index101 is kept equal to the list count.
+        // count stays equal to the list count.
         if (hasDefault && equipDefault)
         {
             for (int i = 0; i < _branchTableData.Count; i++)
@@ -187,14 +187,14 @@ public class Branch103 : MonoBehaviour
                 if(_branchTableData[i].Param == 0)
                 {
                     _branchTableData.RemoveAt(i);
-                    index101--;
+                    count--;
                     i = _branchTableData.Count;
                 }    
             }
         }
 
         // From here _slotCnt equals _branchTableData.Count and bounds RightBtn.
-        _slotCnt = index101;
+        _slotCnt = count;
 
         if (_slotCnt == 1)
         {
@@ -202,17 +202,17 @@ public class Branch103 : MonoBehaviour
             if (_rightArrow.activeSelf) _rightArrow.SetActive(false);
         }
 
-        var temp = GameObject.Find("Panel_Menu");
-        if (temp != null) 
+        var menu = GameObject.Find("Panel_Menu");
+        if (menu != null) 
         {
-            _gamemenu = temp.GetComponent<GameMenu>();
+            _gamemenu = menu.GetComponent<GameMenu>();
             _gamemenu.ShopMenuOpen();
         }
 
-        var shopTemp = GameObject.Find("Panel_Shop_15");
-        if (shopTemp != null) 
+        var shop = GameObject.Find("Panel_Shop_15");
+        if (shop != null) 
         {
-            _shopRootNode = shopTemp;
+            _shopRootNode = shop;
         }
 
         // LoadSpine reads _branchTableData[0], so at least one outfit entry must have been kept.
@@ -246,7 +246,7 @@ public class Branch103 : MonoBehaviour
             var slotObj = obj.GetComponent<Branch101Slot>();
             _slot.Add(slotObj);
 
-            slotObj.DataSet(new System.Action<int>(OnSelectBtn), 0, _branchTableData[0].Text, _branchTableData[0].Price);
+            slotObj.DataSet(OnSelectBtn, 0, _branchTableData[0].Text, _branchTableData[0].Price);
         }
 
         yield return new WaitForSeconds(0.2f);
@@ -258,7 +258,7 @@ public class Branch103 : MonoBehaviour
             var slotObj = obj.GetComponent<Branch101Slot>();
             _slot.Add(slotObj);
 
-            slotObj.DataSet(new System.Action<int>(OnSelectBtn), 1, _exitData.Text, _exitData.Price);
+            slotObj.DataSet(OnSelectBtn, 1, _exitData.Text, _exitData.Price);
         }
 
         yield return new WaitForSeconds(0.1f);
@@ -275,24 +275,24 @@ public class Branch103 : MonoBehaviour
     IEnumerator LoadSpine(int idx)
     {
         GameObject spineChar  = null;
-        GameObject spineChar2 = null;
+        GameObject backSpineChar = null;
         
         yield return StartCoroutine(Singleton<NovelLoader>.Instance.LoadCharacterAnim(idx, (GameObject obj) => 
         {
             spineChar = obj;
             
-            spineChar2 = Instantiate(obj);
+            backSpineChar = Instantiate(obj);
             
             spineChar.layer = 5;
-            spineChar2.layer = 5;
+            backSpineChar.layer = 5;
             
             spineChar.transform.SetParent(_characterSeat.transform);
-            spineChar2.transform.SetParent(_characterSeat.transform);
+            backSpineChar.transform.SetParent(_characterSeat.transform);
             
             CharacterReset(spineChar);
-            CharacterReset(spineChar2);
+            CharacterReset(backSpineChar);
             
-            spineChar2.transform.localPosition = new Vector3(2200, -2600, 10);
+            backSpineChar.transform.localPosition = new Vector3(2200, -2600, 10);
         }));
 
         yield return new WaitForEndOfFrame();
@@ -301,7 +301,7 @@ public class Branch103 : MonoBehaviour
         {
             _selectIndex     = 0;
             _frontSpineAni   = spineChar.GetComponent<SkeletonAnimation>();
-            _backSpineAni    = spineChar2.GetComponent<SkeletonAnimation>();
+            _backSpineAni    = backSpineChar.GetComponent<SkeletonAnimation>();
 
             var userNovel  = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
             DramaSpine.ShopDress(userNovel, idx, _branchTableData[_selectIndex].Param, _frontSpineAni, _characterManager.GetCharacterAcc());
@@ -314,7 +314,7 @@ public class Branch103 : MonoBehaviour
             DramaSpine.ChangeShader(_backSpineAni,  false);
             
             spineChar.GetComponent<MeshRenderer>().sortingLayerName  = "Branch Spine";
-            spineChar2.GetComponent<MeshRenderer>().sortingLayerName = "Branch Spine";
+            backSpineChar.GetComponent<MeshRenderer>().sortingLayerName = "Branch Spine";
             
             // _move stays true until this tween completes, and _active is only set here. Arrows
             // and swipes do nothing before the first slide-in finishes.
