@@ -72,7 +72,7 @@ public class Branch104 : MonoBehaviour
         OnSelectBranch = onSelectBranch;
         _branchIndex = index;
 
-        int pos = 0;
+        int count = 0;
 
         bool buyBranch = false;
 
@@ -86,7 +86,7 @@ public class Branch104 : MonoBehaviour
             {
                 // ToUpper makes the command match case-insensitive. CALL and HANG share the call
                 // button, so if both exist the one enumerated last sets the label and data, while
-                // pos counts both.
+                // count takes in both.
                 if (branch.Cmd.ToUpper() == "CALL")
                 {
                     _callLabel.text = LocaleTable.GetString("phone_branch_call");
@@ -110,7 +110,7 @@ public class Branch104 : MonoBehaviour
                         }
                     }
 
-                    pos++;
+                    count++;
                 }
                 else if (branch.Cmd.ToUpper() == "HANG")
                 {
@@ -133,7 +133,7 @@ public class Branch104 : MonoBehaviour
                         }
                     }
 
-                    pos++;
+                    count++;
                 }
                 else if (branch.Cmd.ToUpper() == "CLOSE")
                 {
@@ -156,7 +156,7 @@ public class Branch104 : MonoBehaviour
                         }
                     }
 
-                    pos++;
+                    count++;
                 }
             }
         }
@@ -174,7 +174,7 @@ public class Branch104 : MonoBehaviour
 
         // With one branch, the visible button is centred horizontally and the single-button idle
         // animation is used.
-        if (pos == 1)
+        if (count == 1)
         {
             _btnCount = 1;
 

@@ -108,7 +108,7 @@ public class Branch110 : MonoBehaviour
 
 		// Counts only characters found in CharacterTable; six or more switch the grid to two per
 		// line.
-		int k = 0;
+		int characterCount = 0;
 		foreach (KeyValuePair<int, List<BranchTableData>> data in branchList)
 		{
 			CharacterData characterData = Singleton<CharacterTable>.Instance.Get(data.Key);
@@ -121,10 +121,10 @@ public class Branch110 : MonoBehaviour
                 // Loading finishes later, so _charDic fills over time and ViewCharacterChange
                 // skips characters not loaded yet.
                 StartCoroutine(LoadSpine(data.Key));
-				k++;
+				characterCount++;
 			}
 		}
-		if (k >= 6)
+		if (characterCount >= 6)
 			_characterGrid.maxPerLine = 2;
 		
 		// 시작 캐릭터 설정 (분기 100 다음 중 가장 작은 순서로 선택된 캐릭터)

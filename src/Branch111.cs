@@ -31,21 +31,21 @@ public class Branch111 : MonoBehaviour
 		OnSelectBranch = onSelectBranch;
         _characterManager = characterManager;
 		// 분기 리스트에 해당 인덱스가 없을 경우 에러 처리
-		bool errorCheck = false;
+		bool found = false;
 		// Takes the first matching entry in dictionary iteration order.
 		foreach (var data in Singleton<BranchTable>.Instance.DataDic)
 		{
 			BranchTableData branchData = data.Value;
 			if (branchData.NovelGroup == index)
 			{
-				errorCheck = true;
+				found = true;
 				_branchTableData = branchData;
 				break;
 			}
 		}
 
 		// An unknown index closes without calling OnSelectBranch.
-		if (!errorCheck)
+		if (!found)
 		{
 			Debug.LogError("해당 분기 인덱스가 존재하지 않습니다. index = " + index);
 			Destroy(this.gameObject);
@@ -111,7 +111,7 @@ public class Branch111 : MonoBehaviour
 								}
 								break;
 							case "GALLERY":
-								_textLabel.text = _textLabel.text = LocaleTable.GetString("compensation_branch_gallery_text");
+								_textLabel.text = LocaleTable.GetString("compensation_branch_gallery_text");
 								Debug.Log("갤러리 이미지를 획득 하였습니다. 갤러리 index = " + branchData.Param);
 								break;
 						}
