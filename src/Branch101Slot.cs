@@ -47,8 +47,7 @@ public class Branch101Slot : MonoBehaviour
         OnSelectBtn = onSelectBtn;
 		_index = index;
 		UserNovel novel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
-		string setText = DramaUtil.CharacterNameConversion(novel, text);
-		_textLabel.text = setText;
+		_textLabel.text = DramaUtil.CharacterNameConversion(novel, text);
 		if (price > 0)
 		{
 			// Narrower text with a badge (837) than without (1132).
@@ -71,8 +70,7 @@ public class Branch101Slot : MonoBehaviour
 	    StartCoroutine(BtnActive());
 	    
 	    UserNovel novel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
-		string setText = DramaUtil.CharacterNameConversion(novel, text);
-	    _textLabel.text = setText;
+	    _textLabel.text = DramaUtil.CharacterNameConversion(novel, text);
       
 	    if (price > 0)
 	    {
@@ -96,8 +94,7 @@ public class Branch101Slot : MonoBehaviour
 	    
 	    _index = index;
         UserNovel novel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
-		string setText = DramaUtil.CharacterNameConversion(novel, text);
-	    _textLabel.text = setText;
+	    _textLabel.text = DramaUtil.CharacterNameConversion(novel, text);
       
 	    // A love of 0 hides the badge, so a branch with no requirement shows no percentage.
 	    if (love > 0)

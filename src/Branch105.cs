@@ -72,8 +72,7 @@ public class Branch105 : MonoBehaviour
         int count = 0;
         bool bPayShow = false;
         var novel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
-        string convertText = DramaUtil.CharacterNameConversion(novel, text);
-        _textLabel.text = convertText;
+        _textLabel.text = DramaUtil.CharacterNameConversion(novel, text);
         foreach (var data in Singleton<BranchTable>.Instance.DataDic)
         {
             BranchTableData branchData = data.Value;

@@ -30,10 +30,9 @@ public class Branch106Slot : MonoBehaviour
         _branch = branch;
         _index = index;
 
-        UserNovel user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
+        UserNovel novel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
 
-        string convertedText = DramaUtil.CharacterNameConversion(user, text);
-        _textLabel.text = convertedText;
+        _textLabel.text = DramaUtil.CharacterNameConversion(novel, text);
 
 
         if (price > 0)
