@@ -12,8 +12,7 @@ using static Harness;
 
 /// <summary>
 /// The viewer reading novel 1's script (stubs/Server/data/Novel_1.json) row by row, tapped through
-/// as the player taps, after a guest login that opened episode 1 as the novel list does (J30-J34,
-/// J38-J40).
+/// as the player taps, after a guest login that opened episode 1 as the novel list does.
 /// </summary>
 public class ViewerTests : IDisposable
 {
@@ -69,7 +68,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J30_LoadingShowsTipsAndProgressThenASecondVisitResumesWithItsScene()
+    public void LoadingShowsTipsAndProgressThenASecondVisitResumesWithItsScene()
     {
         var viewer = Open();
         var loading = Private<NovelLoadingPanel>(viewer, "_novelLoadingPanel");
@@ -96,14 +95,14 @@ public class ViewerTests : IDisposable
         Assert.Equal(1, Private<GameObject>(Private<BackgroundManager>(viewer, "_backgroundManager"), "_effectNode").transform.childCount);
     }
     [Fact]
-    public void J30_LoadingPanelWithoutACharacterCompletes()
+    public void LoadingPanelWithoutACharacterCompletes()
     {
         var panel = new GameObject("loading").AddComponent<NovelLoadingPanel>();
         Assert.True(Run(panel.SetCharacterData(null, null)));
     }
 
     [Fact]
-    public void J31_EachTapShowsTheNextRowInTheBoxItNamesWithThePlayersNamesPutIn()
+    public void EachTapShowsTheNextRowInTheBoxItNamesWithThePlayersNamesPutIn()
     {
         Login(true);
         Assert.Equal(ErrorCode.Success, Run(Users.ChangeCharacterName(1, 1, "하나", false)));
@@ -138,7 +137,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J32_CharactersEnterChangeSeatActAndLeaveAsTheRowsSay()
+    public void CharactersEnterChangeSeatActAndLeaveAsTheRowsSay()
     {
         var viewer = Open();
         var characters = Private<CharacterManager>(viewer, "_characterManager");
@@ -162,7 +161,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J33_BackgroundsBackEffectsAndCameraFiltersAndMovesApply()
+    public void BackgroundsBackEffectsAndCameraFiltersAndMovesApply()
     {
         var viewer = Open();
         var backgrounds = Private<BackgroundManager>(viewer, "_backgroundManager");
@@ -189,7 +188,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J33_ABackEffectRowNeitherOnNorOffEndsItsTurnAndTheNextOneStillRuns()
+    public void ABackEffectRowNeitherOnNorOffEndsItsTurnAndTheNextOneStillRuns()
     {
         var viewer = Open();
         ReadPast(viewer, 6);
@@ -202,7 +201,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>Switching a fade or a filter on, over another, ends the row's turn once, and none while a scene is rebuilt.</summary>
     [Fact]
-    public void J33_AFilterOverAnotherEndsOneTurnAndNoneWhenRebuilt()
+    public void AFilterOverAnotherEndsOneTurnAndNoneWhenRebuilt()
     {
         var viewer = Open();
         var camera = Private<CameraManager>(viewer, "_cameraManager");
@@ -220,7 +219,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>A fade to black over a filter ends one turn, at its end; over a fade, and under a filter switched on after it, the screen keeps what the rows say.</summary>
     [Fact]
-    public void J33_AFadeOverAFilterOrAFadeEndsOneTurnAndKeepsTheScreenAsTheRowsSay()
+    public void AFadeOverAFilterOrAFadeEndsOneTurnAndKeepsTheScreenAsTheRowsSay()
     {
         var viewer = Open();
         var camera = Private<CameraManager>(viewer, "_cameraManager");
@@ -247,7 +246,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>A filter's OFF row ends its turn when no filter is on, or only a fade, which it removes.</summary>
     [Fact]
-    public void J33_AFilterOffRowWithNoFilterOnEndsItsTurn()
+    public void AFilterOffRowWithNoFilterOnEndsItsTurn()
     {
         var viewer = Open();
         var camera = Private<CameraManager>(viewer, "_cameraManager");
@@ -262,7 +261,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>A monologue row whose Param1 names no place shows no box, and the next row's box still comes.</summary>
     [Fact]
-    public void J31_AMonologueWithNoPlaceShowsNoBoxAndTheNextRowStillShows()
+    public void AMonologueWithNoPlaceShowsNoBoxAndTheNextRowStillShows()
     {
         var viewer = Open();
         var dialogs = Private<DialogManager>(viewer, "_dialogManager");
@@ -279,7 +278,7 @@ public class ViewerTests : IDisposable
     }
 
     [Theory, InlineData(true), InlineData(false)]
-    public void J34_MusicAndSoundsStartAndStopAsTheRowsSayAndStaySilentWhenSwitchedOff(bool on)
+    public void MusicAndSoundsStartAndStopAsTheRowsSayAndStaySilentWhenSwitchedOff(bool on)
     {
         SoundManager.Instance.SetMusicOn(on);
         SoundManager.Instance.SetSoundOn(on);
@@ -300,7 +299,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>Switched off, a track that the viewer's jump selected stays silent when resumed, and so does an effect clip.</summary>
     [Fact]
-    public void J34_SwitchedOffMusicStaysOffWhenResumedAndSoundThroughPlaySound()
+    public void SwitchedOffMusicStaysOffWhenResumedAndSoundThroughPlaySound()
     {
         var sounds = SoundManager.Instance;
         sounds.SetMusicOn(false);
@@ -316,7 +315,7 @@ public class ViewerTests : IDisposable
 
     /// <summary>A track or effect asked for again, or preloaded, while its first load is still running still plays.</summary>
     [Fact]
-    public void J34_ATrackOrEffectAskedForTwiceWhileLoadingPlaysEachTime()
+    public void ATrackOrEffectAskedForTwiceWhileLoadingPlaysEachTime()
     {
         var sounds = SoundManager.Instance;
         var loads = UniTask.WhenAll(sounds.PreloadGameBgm("bgm_bookstore"), sounds.GamePlayMusicAsync("bgm_bookstore"),
@@ -328,7 +327,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J38_TheReadLineReachesTheServerEveryFifteenRowsAndOnBackAndTheMenuBarHidesAndShows()
+    public void TheReadLineReachesTheServerEveryFifteenRowsAndOnBackAndTheMenuBarHidesAndShows()
     {
         var viewer = Open();
         Assert.Equal(1, ServerReadLine());
@@ -351,7 +350,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J39_TheEpisodeEndReachesTheServerItsPopupGivesTheRewardAndTheNextEpisodeFollows()
+    public void TheEpisodeEndReachesTheServerItsPopupGivesTheRewardAndTheNextEpisodeFollows()
     {
         PlayerPrefs.SetInt("REVIEW_COUNT", 2);
         var viewer = Open();
@@ -378,7 +377,7 @@ public class ViewerTests : IDisposable
     }
 
     [Fact]
-    public void J40_TheDebugPanelJumpsToARowAndMovesToTheNextEpisode()
+    public void TheDebugPanelJumpsToARowAndMovesToTheNextEpisode()
     {
         var viewer = Open();
         ReadPast(viewer, 2);
