@@ -226,12 +226,12 @@ public class GameMonologueEvent : MonoBehaviour
                         // Param1 holds the episode and Param2 the stage, both as integers. If
                         // either fails to parse, -1 with stage 0 is reported to mean the next
                         // episode.
-                        var flagGetStage = int.TryParse(data.Param1, out episodeIndex);
+                        var episodeParsed = int.TryParse(data.Param1, out episodeIndex);
 
                         int stageIndex;
-                        var flagGetSceneIndex = int.TryParse(data.Param2, out stageIndex);
+                        var stageParsed = int.TryParse(data.Param2, out stageIndex);
 
-                        if (flagGetStage && flagGetSceneIndex)
+                        if (episodeParsed && stageParsed)
                         {
                             OnEpisodeEnd(episodeIndex, stageIndex);
                             // Clearing _play stops further touches. It also means a later Close
