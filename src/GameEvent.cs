@@ -159,12 +159,12 @@ public class GameEvent : MonoBehaviour
                 break;
 
             case 1000:
-                int replayIndex;
-                int episodeTermination;
+                int moveEpisode;
+                int moveLine;
 
                 _play = false;
-                if (int.TryParse(novelData.Param1, out replayIndex) && int.TryParse(novelData.Param2, out episodeTermination))
-                    OnEpisodeEnd(replayIndex, episodeTermination);
+                if (int.TryParse(novelData.Param1, out moveEpisode) && int.TryParse(novelData.Param2, out moveLine))
+                    OnEpisodeEnd(moveEpisode, moveLine);
                 else
                     OnEpisodeEnd(-1, 0);
                 break;

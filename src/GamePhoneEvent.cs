@@ -299,18 +299,18 @@ public class GamePhoneEvent : MonoBehaviour
                     NextIndex(novelData.GotoIndex);
                     break;
                 case 1000:
-                    int replayIndex;
+                    int moveEpisode;
 
-                    bool isSucces = int.TryParse(novelData.Param1, out replayIndex);
+                    bool isSucces = int.TryParse(novelData.Param1, out moveEpisode);
 
-                    int episodeTermination;
-                    bool isSuccessEpisodeTermination = int.TryParse(novelData.Param2, out episodeTermination);
+                    int moveLine;
+                    bool isSuccessMoveLine = int.TryParse(novelData.Param2, out moveLine);
 
                     // Both parses have already run. If either fails, the episode ends with (-1,
                     // 0), which moves to the next episode.
-                    if (isSucces & isSuccessEpisodeTermination)
+                    if (isSucces & isSuccessMoveLine)
                     {
-                        OnEpisodeEnd(replayIndex, episodeTermination);
+                        OnEpisodeEnd(moveEpisode, moveLine);
                         _play = false;
                     }
                     else
