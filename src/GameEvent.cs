@@ -146,7 +146,7 @@ public class GameEvent : MonoBehaviour
 
         switch (novelData.Type)
         {
-            case 2:
+            case CONST.NOVEL_TYPE_BALLOON:
                 if (_dialogManager.AddDialog(novelData))
                 {
                     NextIndex(novelData.GotoIndex);
@@ -158,7 +158,7 @@ public class GameEvent : MonoBehaviour
                 NextIndex(novelData.GotoIndex);
                 break;
 
-            case 1000:
+            case CONST.NOVEL_TYPE_EPISODE_END:
                 int moveEpisode;
                 int moveLine;
 

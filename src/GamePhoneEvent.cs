@@ -50,7 +50,7 @@ public class GamePhoneEvent : MonoBehaviour
 
         var novelData = Singleton<NovelTable>.Instance.Get(_index);
 
-        if (novelData.Type == 902)
+        if (novelData.Type == CONST.NOVEL_TYPE_GROUP_START)
         {
             _group = novelData.Group;
 
@@ -287,7 +287,7 @@ public class GamePhoneEvent : MonoBehaviour
 
             switch (novelData.Type)
             {
-                case 2: //대화
+                case CONST.NOVEL_TYPE_BALLOON: //대화
                     if (_dialogManager.AddDialog(novelData))
                     {
                         NextIndex(novelData.GotoIndex);
@@ -298,7 +298,7 @@ public class GamePhoneEvent : MonoBehaviour
                     _dialogManager.AddFeedback(novelData);
                     NextIndex(novelData.GotoIndex);
                     break;
-                case 1000:
+                case CONST.NOVEL_TYPE_EPISODE_END:
                     int moveEpisode;
 
                     bool isSucces = int.TryParse(novelData.Param1, out moveEpisode);
