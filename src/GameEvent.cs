@@ -55,12 +55,12 @@ public class GameEvent : MonoBehaviour
     /// Walks forward inside the group until _jumpIndex, taking the stored choice on branch lines
     /// (types 101 to 899); it stops at the first unanswered one.
     /// </summary>
-    void JumpIndex(int Index)
+    void JumpIndex(int targetIndex)
     {
         var novelIndex = _index;
         var user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex());
 
-        while (novelIndex < Index)
+        while (novelIndex < targetIndex)
         {
             var data = Singleton<NovelTable>.Instance.Get(novelIndex);
 

@@ -134,9 +134,9 @@ public class GameMonologueEvent : MonoBehaviour
     /// jump target. For example, from 100 with GotoIndex 140 and a target of 120, it stops at 140
     /// and not at 120.
     /// </summary>
-    private void JumpIndex(int Index)
+    private void JumpIndex(int targetIndex)
     {
-        if (Index == 0) return;
+        if (targetIndex == 0) return;
         var tIndex = _index;
         while (true)
         {

@@ -138,10 +138,10 @@ public class GameMsgEvent : MonoBehaviour
     }
 
     /// <summary>
-    /// Replays history up to Index, following saved branch choices; stops at the first branch not
+    /// Replays history up to targetIndex, following saved branch choices; stops at the first branch not
     /// yet chosen so play resumes there.
     /// </summary>
-    IEnumerator JumpIndex(int Index)
+    IEnumerator JumpIndex(int targetIndex)
     {
         int loopIndex = _index;
 

@@ -144,9 +144,9 @@ public class GamePhoneEvent : MonoBehaviour
     /// unanswered branch, at the end of the table, or on reaching _jumpIndex. _index only moves if
     /// at least one stored choice was followed.
     /// </summary>
-    void JumpIndex(int Index)
+    void JumpIndex(int targetIndex)
     {
-        if (Index == 0) return;
+        if (targetIndex == 0) return;
 
         var novelIndex = _index;
         var user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex());
