@@ -330,7 +330,7 @@ public class GameMsgEvent : MonoBehaviour
 
         GameObject dialogObj = null;
         UIWidget dialogWidget = null;
-        GameMsgCell branchScript = null;
+        GameMsgCell cell = null;
 
         // Prefab order must be TIME, LEFT, RIGHT; any other box value adds no object.
         switch (data.MsgBox.ToUpper())
@@ -367,7 +367,7 @@ public class GameMsgEvent : MonoBehaviour
 
         if(dialogObj != null)
         {
-            branchScript = dialogObj.GetComponent<GameMsgCell>();
+            cell = dialogObj.GetComponent<GameMsgCell>();
         }
 
         var userNovel = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex(), false);
@@ -379,16 +379,16 @@ public class GameMsgEvent : MonoBehaviour
             case "TIME":
                 if (dialogObj != null)
                 {
-                    if (branchScript != null)
+                    if (cell != null)
                     {
-                        branchScript.Show(0, null, chatString);
+                        cell.Show(0, null, chatString);
                     }
                 }
                 break;
             case "LEFT":
                 if (dialogObj != null)
                 {
-                    if (branchScript != null)
+                    if (cell != null)
                     {
                         // A reply from the left marks every pending right-hand message as read,
                         // then empties the list.
@@ -416,7 +416,7 @@ public class GameMsgEvent : MonoBehaviour
 
                             if (parsed)
                             {
-                                branchScript.TypingEffect(parsedValue, chatString, fClose, TypingEnd);
+                                cell.TypingEffect(parsedValue, chatString, fClose, TypingEnd);
                                 _typing = true;
                             }
                             else
@@ -439,21 +439,21 @@ public class GameMsgEvent : MonoBehaviour
                             fileName = data.Asset;
                         }
 
-                        branchScript.Show(1, fileName, chatString);
+                        cell.Show(1, fileName, chatString);
 
 						// Bubbles are kept 500 units narrower than the table.
-						branchScript.SetMaxWidth(_tableWidth - 500);
+						cell.SetMaxWidth(_tableWidth - 500);
                     }
                 }
                 break;
             case "RIGHT":
                 if (dialogObj != null)
                 {
-                    if (branchScript != null)
+                    if (cell != null)
                     {
-                        _rightMsg.Add(branchScript);
-                        branchScript.Show(2, null, chatString);
-						branchScript.SetMaxWidth(_tableWidth - 500);
+                        _rightMsg.Add(cell);
+                        cell.Show(2, null, chatString);
+						cell.SetMaxWidth(_tableWidth - 500);
                     }
                 }
                 break;
@@ -466,7 +466,7 @@ public class GameMsgEvent : MonoBehaviour
         // TIME rows keep their prefab height.
         if (data.MsgBox.ToUpper() != "TIME")
         {
-            if (branchScript != null) branchScript.UpdateWidgetHeight();
+            if (cell != null) cell.UpdateWidgetHeight();
         }
 
         if (dialogObj != null)
