@@ -151,11 +151,11 @@ public class EpisodeEndPopup : MonoBehaviour
         _titleTexture.mainTexture = null;
         _bgTexture.mainTexture = null;
 
-        var task1 = Singleton<NovelLoader>.Instance.LoadTitle(_novelListData);
-        var task2 = Singleton<NovelLoader>.Instance.LoadTitleBg(_novelListData);
+        var titleTask = Singleton<NovelLoader>.Instance.LoadTitle(_novelListData);
+        var titleBgTask = Singleton<NovelLoader>.Instance.LoadTitleBg(_novelListData);
         // Both loads run together; result[0] is the title and result[1] the background, matching
         // the argument order.
-        var result = await UniTask.WhenAll(new[] { task1, task2 });
+        var result = await UniTask.WhenAll(new[] { titleTask, titleBgTask });
         if (result[0] != null)
         {
             _titleTexture.mainTexture = result[0];
@@ -223,12 +223,11 @@ public class EpisodeEndPopup : MonoBehaviour
             {
                 _gamemenu = menu.GetComponent<GameMenu>();
                 var obj = NGUITools.AddChild(gameObject, _rewardPrefab);
-                var branchScript = obj.GetComponent<GetRewardEffect>();
-                Vector3 rewardpos = _rewardObj.transform.position;
+                var rewardEffect = obj.GetComponent<GetRewardEffect>();
                 Vector3 diapos = _gamemenu._rewardDiamondObj.transform.position;
                 // The diamond effect flies from the reward icon to the menu's diamond counter, and
                 // _gamemenu.RewardAdd is handed over as its callback.
-                branchScript.ShowDiamond(_rewardObj.transform.position, diapos, ConfigTable.EpisodeEndReward, _gamemenu.RewardAdd);
+                rewardEffect.ShowDiamond(_rewardObj.transform.position, diapos, ConfigTable.EpisodeEndReward, _gamemenu.RewardAdd);
                 // The menu's reward display is closed 2000 ms later, a fixed delay independent of
                 // the effect's actual length.
                 await UniTask.Delay(2000);
