@@ -157,7 +157,7 @@ public class DialogManager : MonoBehaviour
 
         GameObject go = null;
 
-        int _monologuePos = 0;
+        int monologuePos = 0;
 
         switch (type)
         {
@@ -272,7 +272,7 @@ public class DialogManager : MonoBehaviour
                     {
                         if (pos > 0 && pos < 10)
                         {
-                            _monologuePos = pos;
+                            monologuePos = pos;
                             
                             go = _dialogCreator.CreateDialog(_MonologueNode[pos], _lastData.Cmd);
                         }
@@ -301,10 +301,10 @@ public class DialogManager : MonoBehaviour
 
         if (dw)
         {
-            // _monologuePos stays 0 unless Param1 picked a node, so position updates happen only
+            // monologuePos stays 0 unless Param1 picked a node, so position updates happen only
             // for numbered monologues.
-            if (_monologuePos > 0)
-                dw.MonologuePosUpdate(_monologuePos);
+            if (monologuePos > 0)
+                dw.MonologuePosUpdate(monologuePos);
 
             dw.Show(this, type, _lastData, _characterManager);
 
@@ -326,7 +326,7 @@ public class DialogManager : MonoBehaviour
         {
             int idx = _characterManager.GetIndex(_lastData.CharacterIndex);
 
-            int Count = _characterManager.GetSeatCount();
+            int seatCount = _characterManager.GetSeatCount();
 
             SeatPosition pos = SeatPosition.None;
 
@@ -349,7 +349,7 @@ public class DialogManager : MonoBehaviour
                     {
                         if(pos == SeatPosition.Center)
                         {
-                            if (Count <= 1)
+                            if (seatCount <= 1)
                             {
                                 return DialogType.Normal;
                             }
@@ -369,7 +369,7 @@ public class DialogManager : MonoBehaviour
                     {
                         if (pos == SeatPosition.Center)
                         {
-                            if (Count <= 1)
+                            if (seatCount <= 1)
                             {
                                 return DialogType.NormalHeart;
                             }
