@@ -427,8 +427,8 @@ public class DialogWindow : MonoBehaviour
 
 		_textSizeLabel.gameObject.transform.localPosition = Vector2.zero;
 
-		var uiWidget2 = _textLabel.gameObject.GetComponent<UIWidget>();
-		uiWidget2.pivot = UIWidget.Pivot.Top;
+		var textWidget = _textLabel.gameObject.GetComponent<UIWidget>();
+		textWidget.pivot = UIWidget.Pivot.Top;
 	}
 
 	public int GetIdx()
