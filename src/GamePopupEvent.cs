@@ -14,12 +14,12 @@ public class GamePopupEvent : MonoBehaviour
     [SerializeField] UITexture _imageTexture;
 
     bool _play = false;
-    bool _eventType = false;
+    bool _prefabPopup = false;
     public event System.Action OnTurnEnd;
 
     /// <summary>
     /// Param1 equal to "CHARACTER" in any case loads a texture into this object's own animator.
-    /// Anything else instantiates a loaded prefab. _eventType records which outro EndPopup plays.
+    /// Anything else instantiates a loaded prefab. _prefabPopup records which outro EndPopup plays.
     /// Param1 must not be null.
     /// </summary>
     public void Show(NovelData data, System.Action onTurnEnd)
@@ -30,12 +30,12 @@ public class GamePopupEvent : MonoBehaviour
         if (data.Param1.ToUpper() == "CHARACTER")
         {    
             LoadPopupEventCharacter(data.Asset);
-            _eventType = false;
+            _prefabPopup = false;
         }
         else
         {
             LoadPopupEvent(data.Asset);
-            _eventType = true;
+            _prefabPopup = true;
         }        
 
     }
@@ -96,7 +96,7 @@ public class GamePopupEvent : MonoBehaviour
         // calls no-ops.
         if (_play)
         {
-            if (_eventType)
+            if (_prefabPopup)
             {
                 StartCoroutine(EndPopupEffect());
             }
