@@ -1524,10 +1524,10 @@ public class ViewerScene : MonoBehaviour
                             else
                             {
                                 int moveEpisode;
-                                bool megChk = int.TryParse(cData.Param1, out moveEpisode);
+                                bool episodeChk = int.TryParse(cData.Param1, out moveEpisode);
                                 int gotoLine;
                                 bool lineChk = int.TryParse(cData.Param2, out gotoLine);
-                                if (megChk && lineChk)
+                                if (episodeChk && lineChk)
                                 {
                                     EndEpisode(moveEpisode, gotoLine);
                                 }
