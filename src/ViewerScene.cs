@@ -842,8 +842,8 @@ public class ViewerScene : MonoBehaviour
 			}
 			else
 			{
-                int ec = EpisodeTable.Instance.GetEpisodeCount();
-                if (_userNovel.ReadEpisode + 1 <= ec)
+                int episodeCount = EpisodeTable.Instance.GetEpisodeCount();
+                if (_userNovel.ReadEpisode + 1 <= episodeCount)
                 {
                     _debugEpisodeNum = _userNovel.ReadEpisode + 1;
                     _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
@@ -862,12 +862,10 @@ public class ViewerScene : MonoBehaviour
 		if(_userNovel.LastReadSecretEpisode > 0)
 			return;
 		
-        int ec = EpisodeTable.Instance.GetEpisodeCount();
         // The left button cannot go back to or below the episode being read; only later episodes
         // can be chosen.
         if (_debugEpisodeNum - 1 > _userNovel.ReadEpisode)
         {
-            int idx = GetEpisodeStartIndex(_debugEpisodeNum - 1);
             _debugEpisodeNum--;
             _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
         }
@@ -878,10 +876,9 @@ public class ViewerScene : MonoBehaviour
         if (_userNovel.LastReadSecretEpisode > 0)
             return;
 
-        int ec = EpisodeTable.Instance.GetEpisodeCount();
-        if (_debugEpisodeNum + 1 <= ec)
+        int episodeCount = EpisodeTable.Instance.GetEpisodeCount();
+        if (_debugEpisodeNum + 1 <= episodeCount)
         {
-            int idx = GetEpisodeStartIndex(_debugEpisodeNum + 1);
             _debugEpisodeNum++;
             _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
         }
