@@ -355,9 +355,9 @@ public class ViewerScene : MonoBehaviour
 						// Each character prefab is instantiated once under the load seat and
 						// placed far back on z, apparently to warm it up; the copies are destroyed
 						// right after.
-						GameObject gameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
-						gameObject.transform.SetParent(_characterManager._loadSeatNode.transform);
-						gameObject.transform.localPosition = new Vector3(0, 0, 100.0f);
+						GameObject warmCopy = UnityEngine.Object.Instantiate(prefab);
+						warmCopy.transform.SetParent(_characterManager._loadSeatNode.transform);
+						warmCopy.transform.localPosition = new Vector3(0, 0, 100.0f);
 					}
 					_preloadReadyTasksCount++;
 				}
