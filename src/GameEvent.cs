@@ -55,12 +55,12 @@ public class GameEvent : MonoBehaviour
     /// Walks forward inside the group until _jumpIndex, taking the stored choice on branch lines
     /// (types 101 to 899); it stops at the first unanswered one.
     /// </summary>
-    void JumpIndex(int Index)
+    void JumpIndex(int targetIndex)
     {
         var novelIndex = _index;
         var user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex());
 
-        while (novelIndex < Index)
+        while (novelIndex < targetIndex)
         {
             var data = Singleton<NovelTable>.Instance.Get(novelIndex);
 
@@ -146,7 +146,7 @@ public class GameEvent : MonoBehaviour
 
         switch (novelData.Type)
         {
-            case 2:
+            case CONST.NOVEL_TYPE_BALLOON:
                 if (_dialogManager.AddDialog(novelData))
                 {
                     NextIndex(novelData.GotoIndex);
@@ -158,13 +158,13 @@ public class GameEvent : MonoBehaviour
                 NextIndex(novelData.GotoIndex);
                 break;
 
-            case 1000:
-                int replayIndex;
-                int episodeTermination;
+            case CONST.NOVEL_TYPE_EPISODE_END:
+                int moveEpisode;
+                int moveLine;
 
                 _play = false;
-                if (int.TryParse(novelData.Param1, out replayIndex) && int.TryParse(novelData.Param2, out episodeTermination))
-                    OnEpisodeEnd(replayIndex, episodeTermination);
+                if (int.TryParse(novelData.Param1, out moveEpisode) && int.TryParse(novelData.Param2, out moveLine))
+                    OnEpisodeEnd(moveEpisode, moveLine);
                 else
                     OnEpisodeEnd(-1, 0);
                 break;

@@ -134,9 +134,9 @@ public class GameMonologueEvent : MonoBehaviour
     /// jump target. For example, from 100 with GotoIndex 140 and a target of 120, it stops at 140
     /// and not at 120.
     /// </summary>
-    private void JumpIndex(int Index)
+    private void JumpIndex(int targetIndex)
     {
-        if (Index == 0) return;
+        if (targetIndex == 0) return;
         var tIndex = _index;
         while (true)
         {
@@ -226,12 +226,12 @@ public class GameMonologueEvent : MonoBehaviour
                         // Param1 holds the episode and Param2 the stage, both as integers. If
                         // either fails to parse, -1 with stage 0 is reported to mean the next
                         // episode.
-                        var flagGetStage = int.TryParse(data.Param1, out episodeIndex);
+                        var episodeParsed = int.TryParse(data.Param1, out episodeIndex);
 
                         int stageIndex;
-                        var flagGetSceneIndex = int.TryParse(data.Param2, out stageIndex);
+                        var stageParsed = int.TryParse(data.Param2, out stageIndex);
 
-                        if (flagGetStage && flagGetSceneIndex)
+                        if (episodeParsed && stageParsed)
                         {
                             OnEpisodeEnd(episodeIndex, stageIndex);
                             // Clearing _play stops further touches. It also means a later Close

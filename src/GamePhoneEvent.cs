@@ -50,7 +50,7 @@ public class GamePhoneEvent : MonoBehaviour
 
         var novelData = Singleton<NovelTable>.Instance.Get(_index);
 
-        if (novelData.Type == 902)
+        if (novelData.Type == CONST.NOVEL_TYPE_GROUP_START)
         {
             _group = novelData.Group;
 
@@ -144,9 +144,9 @@ public class GamePhoneEvent : MonoBehaviour
     /// unanswered branch, at the end of the table, or on reaching _jumpIndex. _index only moves if
     /// at least one stored choice was followed.
     /// </summary>
-    void JumpIndex(int Index)
+    void JumpIndex(int targetIndex)
     {
-        if (Index == 0) return;
+        if (targetIndex == 0) return;
 
         var novelIndex = _index;
         var user = Singleton<UserManager>.Instance.GetNovel(Singleton<NovelLoader>.Instance.GetNovelIndex());
@@ -287,7 +287,7 @@ public class GamePhoneEvent : MonoBehaviour
 
             switch (novelData.Type)
             {
-                case 2: //대화
+                case CONST.NOVEL_TYPE_BALLOON: //대화
                     if (_dialogManager.AddDialog(novelData))
                     {
                         NextIndex(novelData.GotoIndex);
@@ -298,19 +298,19 @@ public class GamePhoneEvent : MonoBehaviour
                     _dialogManager.AddFeedback(novelData);
                     NextIndex(novelData.GotoIndex);
                     break;
-                case 1000:
-                    int replayIndex;
+                case CONST.NOVEL_TYPE_EPISODE_END:
+                    int moveEpisode;
 
-                    bool isSucces = int.TryParse(novelData.Param1, out replayIndex);
+                    bool isSucces = int.TryParse(novelData.Param1, out moveEpisode);
 
-                    int episodeTermination;
-                    bool isSuccessEpisodeTermination = int.TryParse(novelData.Param2, out episodeTermination);
+                    int moveLine;
+                    bool isSuccessMoveLine = int.TryParse(novelData.Param2, out moveLine);
 
                     // Both parses have already run. If either fails, the episode ends with (-1,
                     // 0), which moves to the next episode.
-                    if (isSucces & isSuccessEpisodeTermination)
+                    if (isSucces & isSuccessMoveLine)
                     {
-                        OnEpisodeEnd(replayIndex, episodeTermination);
+                        OnEpisodeEnd(moveEpisode, moveLine);
                         _play = false;
                     }
                     else

@@ -355,9 +355,9 @@ public class ViewerScene : MonoBehaviour
 						// Each character prefab is instantiated once under the load seat and
 						// placed far back on z, apparently to warm it up; the copies are destroyed
 						// right after.
-						GameObject gameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
-						gameObject.transform.SetParent(_characterManager._loadSeatNode.transform);
-						gameObject.transform.localPosition = new Vector3(0, 0, 100.0f);
+						GameObject warmCopy = UnityEngine.Object.Instantiate(prefab);
+						warmCopy.transform.SetParent(_characterManager._loadSeatNode.transform);
+						warmCopy.transform.localPosition = new Vector3(0, 0, 100.0f);
 					}
 					_preloadReadyTasksCount++;
 				}
@@ -842,8 +842,8 @@ public class ViewerScene : MonoBehaviour
 			}
 			else
 			{
-                int ec = EpisodeTable.Instance.GetEpisodeCount();
-                if (_userNovel.ReadEpisode + 1 <= ec)
+                int episodeCount = EpisodeTable.Instance.GetEpisodeCount();
+                if (_userNovel.ReadEpisode + 1 <= episodeCount)
                 {
                     _debugEpisodeNum = _userNovel.ReadEpisode + 1;
                     _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
@@ -862,12 +862,10 @@ public class ViewerScene : MonoBehaviour
 		if(_userNovel.LastReadSecretEpisode > 0)
 			return;
 		
-        int ec = EpisodeTable.Instance.GetEpisodeCount();
         // The left button cannot go back to or below the episode being read; only later episodes
         // can be chosen.
         if (_debugEpisodeNum - 1 > _userNovel.ReadEpisode)
         {
-            int idx = GetEpisodeStartIndex(_debugEpisodeNum - 1);
             _debugEpisodeNum--;
             _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
         }
@@ -878,10 +876,9 @@ public class ViewerScene : MonoBehaviour
         if (_userNovel.LastReadSecretEpisode > 0)
             return;
 
-        int ec = EpisodeTable.Instance.GetEpisodeCount();
-        if (_debugEpisodeNum + 1 <= ec)
+        int episodeCount = EpisodeTable.Instance.GetEpisodeCount();
+        if (_debugEpisodeNum + 1 <= episodeCount)
         {
-            int idx = GetEpisodeStartIndex(_debugEpisodeNum + 1);
             _debugEpisodeNum++;
             _debugEpisodeLabel.text = _debugEpisodeNum.ToString();
         }
@@ -1524,10 +1521,10 @@ public class ViewerScene : MonoBehaviour
                             else
                             {
                                 int moveEpisode;
-                                bool megChk = int.TryParse(cData.Param1, out moveEpisode);
+                                bool episodeChk = int.TryParse(cData.Param1, out moveEpisode);
                                 int gotoLine;
                                 bool lineChk = int.TryParse(cData.Param2, out gotoLine);
-                                if (megChk && lineChk)
+                                if (episodeChk && lineChk)
                                 {
                                     EndEpisode(moveEpisode, gotoLine);
                                 }
