@@ -15,7 +15,7 @@ public class NguiTests
     static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(); }
 
     [Fact]
-    public void J48_WidgetHelpersSetAlphaColourVolumeAndTweenDurations()
+    public void WidgetHelpersSetAlphaColourVolumeAndTweenDurations()
     {
         Engine.Reset();
         var label = Make<UILabel>("label");
@@ -52,7 +52,7 @@ public class NguiTests
     }
 
     [Fact]
-    public void J48_TouchEffectShowsOneOfItsPoolAtEachTap()
+    public void TouchEffectShowsOneOfItsPoolAtEachTap()
     {
         Harness.Fresh("LoadingScene");
         Host.Frame();
@@ -65,7 +65,7 @@ public class NguiTests
     }
 
     [Fact]
-    public void J48_PanWithMouseTiltsTowardTheLastPointer()
+    public void PanWithMouseTiltsTowardTheLastPointer()
     {
         Engine.Reset();
         var pan = Make<PanWithMouse>("panel");
@@ -77,7 +77,7 @@ public class NguiTests
     }
 
     [Fact]
-    public void J48_ControlSchemeAndDragDropRootsFollowWhatIsEnabled()
+    public void ControlSchemeAndDragDropRootsFollowWhatIsEnabled()
     {
         Engine.Reset();
         UICamera.currentScheme = UICamera.ControlScheme.Touch;
@@ -111,7 +111,7 @@ public class NguiTests
     }
 
     [Fact]
-    public void J48_ClickedItemIsCentredInItsScrollView()
+    public void ClickedItemIsCentredInItsScrollView()
     {
         Engine.Reset();
         var view = Make<UIScrollView>("scroll");
@@ -139,7 +139,7 @@ public class NguiTests
     }
 
     [Fact]
-    public void J48_SafeAreaShrinksTheWidgetsByTheNotchInsets()
+    public void SafeAreaShrinksTheWidgetsByTheNotchInsets()
     {
         Engine.Reset();
         int width = Screen.width, height = Screen.height;

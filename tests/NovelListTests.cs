@@ -10,7 +10,7 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// The novel list scene and the screens it opens (J6-J21), driven by the player's steps after the
+/// The novel list scene and the screens it opens, driven by the player's steps after the
 /// guest's first login, against the server stand-in.
 /// </summary>
 public class NovelListTests : IDisposable
@@ -51,7 +51,7 @@ public class NovelListTests : IDisposable
     static T Shown<T>() where T : Component { return (T)Host.Find(typeof(T).Name); }
 
     [Fact]
-    public void J8_ListShowsBannerRecentRowAndGenreRowsWithMarksAndProgress()
+    public void ListShowsBannerRecentRowAndGenreRowsWithMarksAndProgress()
     {
         Start();
         var covers = UnityEngine.Object.FindObjectsOfType<NovelCoverSlot>().Where(s => s.isActiveAndEnabled).ToArray();
@@ -73,7 +73,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J8_CategoryListForAGenreBuildsWithoutRecentNovels()
+    public void CategoryListForAGenreBuildsWithoutRecentNovels()
     {
         Start();
         var list = Harness.Private<CategoryList>(Host.Find("NovelListPanel"), "recentCategoryList");
@@ -82,7 +82,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J9_StartOpensEpisodeOneAndTheViewerOnAFirstReadElseTheLobby()
+    public void StartOpensEpisodeOneAndTheViewerOnAFirstReadElseTheLobby()
     {
         Start();
         Do("tap:NovelCoverSlot.OnSlotClick");
@@ -100,7 +100,7 @@ public class NovelListTests : IDisposable
 
     /// <summary>A scene change whose preparation throws (a failed request) leaves the next one free to run.</summary>
     [Fact]
-    public void J9_StartStillOpensTheViewerAfterAChangeWhosePreparationThrew()
+    public void StartStillOpensTheViewerAfterAChangeWhosePreparationThrew()
     {
         Start();
         var changer = Harness.Private<SceneChanger>(Shown<NovelListScene>(), "sceneChanger");
@@ -126,7 +126,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J10_ResetPopupSpendsHeartsAndRefusesWhenShort()
+    public void ResetPopupSpendsHeartsAndRefusesWhenShort()
     {
         Start();
         Harness.Run(UserManager.Instance.OpenNovel(1));
@@ -146,7 +146,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J11_RunningRewardEventIsClaimedOnCloseThenTheNextShows()
+    public void RunningRewardEventIsClaimedOnCloseThenTheNextShows()
     {
         Start();
         Assert.True(Shows("환영 선물") && Shows("동그란 안경"));
@@ -161,7 +161,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J12_TopBarFollowsTheWalletAndCountsDownToTheNextHeart()
+    public void TopBarFollowsTheWalletAndCountsDownToTheNextHeart()
     {
         Start();
         var top = Shown<TopPanel>();
@@ -177,7 +177,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J7_ChangedHashReloadsTheListInThisScene()
+    public void ChangedHashReloadsTheListInThisScene()
     {
         var data = Harness.ServerOnCopy();
         Start();
@@ -194,7 +194,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J13_MusicAndSoundSwitchesActAtOnceAndHoldAfterARestart()
+    public void MusicAndSoundSwitchesActAtOnceAndHoldAfterARestart()
     {
         Start();
         Do("tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnMusicToggle/musicToggle", "tap:ConfigPopup.OnSoundToggle/soundToggle");
@@ -211,7 +211,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J14_PushAndNightPushSwitchesReachThePushStandInAndTheServerOnClose()
+    public void PushAndNightPushSwitchesReachThePushStandInAndTheServerOnClose()
     {
         Start();
         Do("tap:TopPanel.OnMenuClick", "wait:1", "tap:ConfigPopup.OnPushToggle/pushToggle");
@@ -229,7 +229,7 @@ public class NovelListTests : IDisposable
     [InlineData("tap:AccountSelectPopup.OnHardLink", "u1002", true)]
     [InlineData("tap:AccountSelectPopup.OnLoginAs", "u1001", true)]
     [InlineData("key:Escape", "u1002", false)]
-    public void J15_LinkingAnAccountLinkedElsewhereOffersTheChoice(string step, string uid, bool linked)
+    public void LinkingAnAccountLinkedElsewhereOffersTheChoice(string step, string uid, bool linked)
     {
         Start();
         Do("tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnFbLoginClick");
@@ -246,7 +246,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J16_LogoutAndWithdrawReturnToTheTitle()
+    public void LogoutAndWithdrawReturnToTheTitle()
     {
         Start();
         Do("tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnLogout");
@@ -263,7 +263,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J17_TermsPrivacyAndSupportPagesOpenWithTheirUrls()
+    public void TermsPrivacyAndSupportPagesOpenWithTheirUrls()
     {
         Start();
         Do("tap:TopPanel.OnMenuClick", "tap:ConfigPopup.OnTermsClick");
@@ -279,7 +279,7 @@ public class NovelListTests : IDisposable
     [InlineData("MOONLIGHT")]
     [InlineData("   ")]
     [InlineData("NOSUCHCODE")]
-    public void J18_CouponGivesItsRewardOrANotice(string code)
+    public void CouponGivesItsRewardOrANotice(string code)
     {
         Start();
         Do("tap:RewardPopup.Close", "wait:2", "tap:RewardPopup.Close", "wait:2");
@@ -301,9 +301,9 @@ public class NovelListTests : IDisposable
         Assert.True(Host.Until(() => GameObject.Find("Popup_Coupon") == null));
     }
 
-    /// <summary>A coupon with items of two novels other than the loaded one gives that novel back on close (J18).</summary>
+    /// <summary>A coupon with items of two novels other than the loaded one gives that novel back on close.</summary>
     [Fact]
-    public void J18_CouponOfTwoOtherNovelsRestoresTheLoadedNovelOnClose()
+    public void CouponOfTwoOtherNovelsRestoresTheLoadedNovelOnClose()
     {
         var data = Harness.ServerOnCopy();
         foreach (var novel in new[] { 2, 3 }) File.Copy(Path.Combine(data, "Item_1.json"), Path.Combine(data, "Item_" + novel + ".json"));
@@ -319,7 +319,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J19_RestoreOnIosConfirmsAPurchaseLeftPending()
+    public void RestoreOnIosConfirmsAPurchaseLeftPending()
     {
         Start(RuntimePlatform.IPhonePlayer);
         Do("tap:TopPanel.OnHeartClick", "server:stop");
@@ -332,7 +332,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J20_ShopListsPacksInOrderAndTheEventGroupsPacksWithTimeLeft()
+    public void ShopListsPacksInOrderAndTheEventGroupsPacksWithTimeLeft()
     {
         Start(RuntimePlatform.Android);
         Do("tap:TopPanel.OnDiaClick");
@@ -349,7 +349,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J21_UnpaidPurchaseFailsAndALetThroughOneGrowsTheWallet()
+    public void UnpaidPurchaseFailsAndALetThroughOneGrowsTheWallet()
     {
         Start(RuntimePlatform.Android);
         Do("tap:TopPanel.OnHeartClick", "tap:ShopItem.OnShopClick", "wait:1");
@@ -363,9 +363,9 @@ public class NovelListTests : IDisposable
         Assert.True(Logged("[Store] purchase finished, GPA.stand-in.1"));
     }
 
-    /// <summary>A shop closed while a purchase is pending closes its loading panel and takes a purchase when shown again (J21).</summary>
+    /// <summary>A shop closed while a purchase is pending closes its loading panel and takes a purchase when shown again.</summary>
     [Fact]
-    public void J21_ShopClosedWhileAPurchaseIsPendingTakesOneWhenShownAgain()
+    public void ShopClosedWhileAPurchaseIsPendingTakesOneWhenShownAgain()
     {
         Start(RuntimePlatform.Android);
         Do("tap:TopPanel.OnHeartClick", "server:stop");
@@ -376,9 +376,9 @@ public class NovelListTests : IDisposable
         lock (Host.Log) Assert.Equal(2, Host.Log.Count(l => l.StartsWith("ShopClick ")));
     }
 
-    /// <summary>A confirm shown after a notice with an OK callback, then closed by force, answers the confirm with no (J6).</summary>
+    /// <summary>A confirm shown after a notice with an OK callback, then closed by force, answers the confirm with no.</summary>
     [Fact]
-    public void J6_AConfirmClosedByForceAnswersNoEvenAfterANoticeWithOk()
+    public void AConfirmClosedByForceAnswersNoEvenAfterANoticeWithOk()
     {
         Start();
         bool ok = false, answered = false, answer = true;
@@ -390,7 +390,7 @@ public class NovelListTests : IDisposable
     }
 
     [Fact]
-    public void J6_BackKeyClosesOnePopupAtATimeThenAsksBeforeQuitting()
+    public void BackKeyClosesOnePopupAtATimeThenAsksBeforeQuitting()
     {
         Start();
         Harness.Run(UserManager.Instance.OpenNovel(1));

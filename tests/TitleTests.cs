@@ -9,7 +9,7 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// The title scene from the intro on (J2-J6, J43's UID action), driven by the player's steps
+/// The title scene from the intro on (with the UID console action), driven by the player's steps
 /// against the server stand-in.
 /// </summary>
 public class TitleTests : IDisposable
@@ -52,7 +52,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J2_TablesLoadBehindTheTitleAndADisconnectRetriesOnOk()
+    public void TablesLoadBehindTheTitleAndADisconnectRetriesOnOk()
     {
         GameServer.Stop();
         Run();
@@ -69,14 +69,14 @@ public class TitleTests : IDisposable
     [InlineData(RuntimePlatform.LinuxEditor, new[] { "guestButton" })]
     [InlineData(RuntimePlatform.Android, new[] { "guestButton", "googleButton", "facebookButton", "naverButton" })]
     [InlineData(RuntimePlatform.IPhonePlayer, new[] { "guestButton", "facebookButton", "naverButton" })]
-    public void J3_FirstRunShowsTheLoginButtonsThatThePlatformAllows(RuntimePlatform platform, string[] buttons)
+    public void FirstRunShowsTheLoginButtonsThatThePlatformAllows(RuntimePlatform platform, string[] buttons)
     {
         Run(platform);
         Assert.Equal(buttons, LoginButtons());
     }
 
     [Fact]
-    public void J3_GuestLoginTakesTheTermsAndLetsTheNovelListLoad()
+    public void GuestLoginTakesTheTermsAndLetsTheNovelListLoad()
     {
         FirstLogin();
         Assert.False(UserManager.Instance.IsAgreeNeeded());
@@ -84,7 +84,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J3_CancelledSignInShowsTheLoginErrorAndKeepsTheButtons()
+    public void CancelledSignInShowsTheLoginErrorAndKeepsTheButtons()
     {
         Run(RuntimePlatform.Android);
         LoginButtons();
@@ -96,7 +96,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J4_SecondRunLogsInByItselfAndSkipsTheTerms()
+    public void SecondRunLogsInByItselfAndSkipsTheTerms()
     {
         FirstLogin();
         Run();
@@ -106,7 +106,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J4_FailedAutoLoginFallsBackToTheButtons()
+    public void FailedAutoLoginFallsBackToTheButtons()
     {
         Run(RuntimePlatform.Android);
         LoginButtons();
@@ -121,7 +121,7 @@ public class TitleTests : IDisposable
     [Theory]
     [InlineData(RuntimePlatform.Android, "market://details?id=YOUR_ANDROID_PACKAGE_NAME")]
     [InlineData(RuntimePlatform.IPhonePlayer, "itms-apps://itunes.apple.com/app/idYOUR_APPLE_APP_ID")]
-    public void J5_BuildBelowTheMinimumShowsOnlyTheUpdateAlert(RuntimePlatform platform, string store)
+    public void BuildBelowTheMinimumShowsOnlyTheUpdateAlert(RuntimePlatform platform, string store)
     {
         Run(platform, build: 0);
         Assert.True(Host.Until(() => Alert.shown.Count == 1));
@@ -132,7 +132,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J6_BackKeyClosesThePopupFirstThenAsksBeforeQuitting()
+    public void BackKeyClosesThePopupFirstThenAsksBeforeQuitting()
     {
         Run();
         LoginButtons();
@@ -149,7 +149,7 @@ public class TitleTests : IDisposable
     }
 
     [Fact]
-    public void J43_UidActionLogsTheUidAndDeviceIdWhereTheServerProfileHasTheConsole()
+    public void UidActionLogsTheUidAndDeviceIdWhereTheServerProfileHasTheConsole()
     {
         Run();
         LoginButtons();
