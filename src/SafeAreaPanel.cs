@@ -19,10 +19,10 @@ public class SafeAreaPanel : MonoBehaviour
     /// </summary>
     private void FixedUpdate()
     {
-        float topMargin = Screen.safeArea.y;
+        float bottomMargin = Screen.safeArea.y;
         // Screen space outside the safe area on the far side from safeArea.y. For example, height
         // 2436 with safeArea y 102 and height 2202 gives 2436 - 2202 - 102 = 132.
-        float bottomMargin = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
+        float topMargin = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
 
         if (_uiRoot == null)
         {
@@ -34,24 +34,24 @@ public class SafeAreaPanel : MonoBehaviour
         if (_uiRoot == null)
             return;
 
-        // With no bottom margin, the widget fills the whole root and topMargin is ignored.
-        if (bottomMargin > 0f)
+        // With no top margin, the widget fills the whole root and bottomMargin is ignored.
+        if (topMargin > 0f)
         {
             // Converts screen pixels to UIRoot units. With an adjustment of 0.5, 132 px becomes
             // 66.
-            topMargin *= _uiRootScript.pixelSizeAdjustment;
             bottomMargin *= _uiRootScript.pixelSizeAdjustment;
+            topMargin *= _uiRootScript.pixelSizeAdjustment;
             float rootWidth = Screen.width * _uiRootScript.pixelSizeAdjustment;
             float rootHeight = Screen.height * _uiRootScript.pixelSizeAdjustment;
 
             // SetRect takes the lower-left corner, then width and height, with the root centred on
             // zero. If both flags are false, the widget is left untouched while a margin exists.
             if (_updateTopSize && _updateBottomSize)
-                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + topMargin, rootWidth, rootHeight - (bottomMargin + topMargin));
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + bottomMargin, rootWidth, rootHeight - (topMargin + bottomMargin));
             else if (_updateTopSize)
-                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f, rootWidth, rootHeight - bottomMargin);
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f, rootWidth, rootHeight - topMargin);
             else if (_updateBottomSize)
-                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + topMargin, rootWidth, rootHeight - topMargin);
+                _widget.SetRect((rootWidth / 2f) * -1f, (rootHeight / 2f) * -1f + bottomMargin, rootWidth, rootHeight - bottomMargin);
         }
         else
         {
