@@ -137,8 +137,8 @@ public class RewardPopup : MonoBehaviour
 
         // Three slots per row. For example, 4 slots give 1 + 3/3 = 2 rows, so 2*460+100 = 1020.
         // With 0 slots, (0-1)/3 truncates to 0, which still gives one row of 560.
-        int widgetHeight = (1 + (slotCnt - 1) / 3);
-        _contentsWidget.height = widgetHeight * 460 + 100;
+        int rowCount = (1 + (slotCnt - 1) / 3);
+        _contentsWidget.height = rowCount * 460 + 100;
 
         // The slots need a couple of frames before the grid lays them out. The second wait lets
         // positions settle before RewardEffect reads their world positions.
@@ -216,8 +216,8 @@ public class RewardPopup : MonoBehaviour
         }
 
 
-        int widgetHeight = (1 + (slotCnt - 1) / 3);
-        _contentsWidget.height = widgetHeight * 460 + 100;
+        int rowCount = (1 + (slotCnt - 1) / 3);
+        _contentsWidget.height = rowCount * 460 + 100;
 
 
         // The event reward is claimed from the server only when the popup is closed, not when it
@@ -238,8 +238,8 @@ public class RewardPopup : MonoBehaviour
     {
         // Returns null if the prefab has no RewardSlot. Callers still count the slot toward the
         // height.
-        var o = NGUITools.AddChild(_uIGrid.gameObject, _slotPrefab);
-        return o.GetComponent<RewardSlot>();
+        var slotObj = NGUITools.AddChild(_uIGrid.gameObject, _slotPrefab);
+        return slotObj.GetComponent<RewardSlot>();
     }
 
 
