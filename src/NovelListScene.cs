@@ -445,8 +445,8 @@ public class NovelListScene : MonoBehaviour
         }
 
         // Unreleased stories close the info popup and show the coming-soon notice instead.
-        bool isFree = novelData.IsReleased;
-        if (isFree)
+        bool isReleased = novelData.IsReleased;
+        if (isReleased)
         {
             NovelLoader.Instance.SetNovel(this.novelIndex);
             LobbyScene.useNovelLoading = true;
@@ -543,10 +543,10 @@ public class NovelListScene : MonoBehaviour
         MetaLoader.Instance.SetTableUpdateHandler(null);
         PopupManager.Instance.ClearDefaultNetworkHandler();
 
-        var texTask = NovelLoader.Instance.LoadTitle(novelListData);
-        var texTask2 = NovelLoader.Instance.LoadTitleBg(novelListData);
+        var titleTask = NovelLoader.Instance.LoadTitle(novelListData);
+        var titleBgTask = NovelLoader.Instance.LoadTitleBg(novelListData);
         // The title and background images load together before true is returned.
-        Texture2D[] result = await UniTask.WhenAll(texTask, texTask2);
+        await UniTask.WhenAll(titleTask, titleBgTask);
 
         return true;
     }
