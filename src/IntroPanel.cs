@@ -60,12 +60,12 @@ public class IntroPanel : MonoBehaviour
         bgTexture.mainTexture = null;
 
         // 새 타이틀 텍스처, 배경 텍스처 읽어오기
-        UniTask<Texture2D> task1 = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
-        UniTask<Texture2D> task2 = Singleton<NovelLoader>.Instance.LoadTitleBg(novelListData);
+        UniTask<Texture2D> titleTask = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
+        UniTask<Texture2D> bgTask = Singleton<NovelLoader>.Instance.LoadTitleBg(novelListData);
 
         // WhenAll returns results in array order, so [0] is the title and [1] the background; both
         // loads finish before either is applied.
-        var results = await UniTask.WhenAll(new UniTask<Texture2D>[] { task1, task2 });
+        var results = await UniTask.WhenAll(new UniTask<Texture2D>[] { titleTask, bgTask });
         // A null texture leaves that slot cleared, and its object's active state is left as it
         // was.
         if (results[0] != null)
@@ -209,7 +209,7 @@ public class IntroPanel : MonoBehaviour
         // 진행 표시줄 값 설정
         progress = perc;
         // The slider takes 0–1, e.g. 40 becomes 0.4.
-        progressSlider.value = ((float)perc / 100f);
+        progressSlider.value = perc / 100f;
     }
 
     /// <summary>

@@ -56,11 +56,11 @@ public class NovelLoadingPanel : MonoBehaviour
         // Cleared before loading so a null result leaves no art from a previous novel.
         titleTexture.mainTexture = null;
         bgTexture.mainTexture = null;
-        var task1 = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
-        var task2 = Singleton<NovelLoader>.Instance.LoadTitleBg(novelListData);
+        var titleTask = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
+        var bgTask = Singleton<NovelLoader>.Instance.LoadTitleBg(novelListData);
         // Both loads run at the same time. result[0] is the title art and result[1] is the
         // background.
-        var result = await UniTask.WhenAll(task1, task2);
+        var result = await UniTask.WhenAll(titleTask, bgTask);
         if (result[0] != null)
         {
             titleTexture.mainTexture = result[0];
@@ -111,10 +111,10 @@ public class NovelLoadingPanel : MonoBehaviour
             {
                 charNameLabel.text = LocaleTable.GetString("loading_tmi", new object[] { characterData.LastName + characterData.FirstName });
             }
-            string[] arr = new string[] { characterData.LoadingText1, characterData.LoadingText2, characterData.LoadingText3, characterData.LoadingText4 };
+            string[] loadingTexts = new string[] { characterData.LoadingText1, characterData.LoadingText2, characterData.LoadingText3, characterData.LoadingText4 };
             // The int overload of Random.Range excludes the maximum, so each of the four loading
             // texts is picked with equal chance.
-            charDescLabel.text = arr[UnityEngine.Random.Range(0, arr.Length)];
+            charDescLabel.text = loadingTexts[UnityEngine.Random.Range(0, loadingTexts.Length)];
 
             Color color;
             // This overwrites the novel colour set in SetNovelData on the same widgets. If parsing
@@ -128,11 +128,11 @@ public class NovelLoadingPanel : MonoBehaviour
             }
             if (characterData.LoadingColor != null)
             {
-                Color color2;
-                if (ColorUtility.TryParseHtmlString(characterData.LoadingColor, out color2))
+                Color loadingColor;
+                if (ColorUtility.TryParseHtmlString(characterData.LoadingColor, out loadingColor))
                 {
-                    charBgSprite.color = color2;
-                    charNameLabel.effectColor = color2;
+                    charBgSprite.color = loadingColor;
+                    charNameLabel.effectColor = loadingColor;
                 }
             }
 
@@ -173,8 +173,7 @@ public class NovelLoadingPanel : MonoBehaviour
         if (perc > 100) { perc = 100; }
         // Only values above 100 are capped. For example, 45 gives a slider value of 0.45 and the
         // label "45%", while 130 shows 1.0 and "100%".
-        float per = (float)perc / 100;
-        slider.value = per;
+        slider.value = (float)perc / 100;
         progressPercLabel.text = perc + "%";
     }
 }
