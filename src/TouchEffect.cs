@@ -41,11 +41,11 @@ public class TouchEffect : MonoBehaviour
         anims = new List<TouchAnim>();
         for (int i = 0; i < MaxInstance; i++ )
         {
-            GameObject obj = Instantiate(touchEffectPrefab) as GameObject;
+            GameObject obj = Instantiate(touchEffectPrefab);
             obj.transform.localPosition = Vector3.zero;
             obj.transform.localRotation = Quaternion.identity;
             obj.transform.localScale = Vector3.one;
-            TouchAnim anim = (obj.AddComponent<TouchAnim>()) as TouchAnim;
+            TouchAnim anim = obj.AddComponent<TouchAnim>();
             anim.Init();
             anims.Add(anim);
             obj.SetActive(false);
@@ -80,10 +80,10 @@ public class TouchEffect : MonoBehaviour
         Vector3 pos = UICamera.currentTouch.pos;
         // ScreenToWorldPoint needs a camera distance in z; the effect keeps this object's z.
         pos.z = 10f;
-        Vector3 ppos = UICamera.currentCamera.ScreenToWorldPoint(pos);
+        Vector3 worldPos = UICamera.currentCamera.ScreenToWorldPoint(pos);
         Vector3 posPage = this.transform.position;
-        posPage.x = ppos.x;
-        posPage.y = ppos.y;
+        posPage.x = worldPos.x;
+        posPage.y = worldPos.y;
         Spawn(posPage);
     }
 
