@@ -198,7 +198,7 @@ public class NovelListBanner : MonoBehaviour
             Color col;
             if (ColorUtility.TryParseHtmlString(this.slotList[idx].Data.BannerColor1, out col))
             {
-                var sh = DOTween.To(() => { return this.bgSprite1.color; }, 
+                DOTween.To(() => { return this.bgSprite1.color; }, 
                     (Color c) => { bgSprite1.color = c; }, 
                     col, colorTweenDuration);
             }
@@ -208,7 +208,7 @@ public class NovelListBanner : MonoBehaviour
             Color col;
             if (ColorUtility.TryParseHtmlString(this.slotList[idx].Data.BannerColor2, out col))
             {              
-                var sh = DOTween.To(() => { return this.bgSprite2.color; }, 
+                DOTween.To(() => { return this.bgSprite2.color; }, 
                     (Color c) => { bgSprite2.color = c; }, 
                     col, colorTweenDuration);
             }
@@ -218,7 +218,7 @@ public class NovelListBanner : MonoBehaviour
             Color col;
             if (ColorUtility.TryParseHtmlString(this.slotList[idx].Data.BannerColor3, out col))
             {
-                var sh = DOTween.To(() => { return this.bgSprite3.color; }, 
+                DOTween.To(() => { return this.bgSprite3.color; }, 
                     (Color c) => { bgSprite3.color = c; }, 
                     col, colorTweenDuration);
             }
