@@ -44,11 +44,11 @@ public class NovelListPanel : MonoBehaviour
             var obj = NGUITools.AddChild(categoryRoot, categoryListPrefab);
             obj.name = "category_" + i.ToString();
             obj.SetActive(true);
-            var slot = obj.GetComponent<CategoryList2>();
-            if (slot != null)
+            var categoryList = obj.GetComponent<CategoryList2>();
+            if (categoryList != null)
             {
-                slot.Init(i, atlas, onNovelSelect);
-                categoryLists.Add(slot);
+                categoryList.Init(i, atlas, onNovelSelect);
+                categoryLists.Add(categoryList);
             }
         }
         // Hiding the template after cloning keeps it out of the table; the clones were activated
@@ -70,14 +70,12 @@ public class NovelListPanel : MonoBehaviour
 
     private async UniTask<UIAtlas> LoadCoverResources()
     {
-        var prefabs = await ResourceLoader.LoadResourceAync<GameObject>("lobby/atlas", "UI_NovelBookImg_prefab");
-        if(prefabs == null)
+        var prefab = await ResourceLoader.LoadResourceAync<GameObject>("lobby/atlas", "UI_NovelBookImg_prefab");
+        if(prefab == null)
         {
             return null;
         }
-        var atlas = prefabs.GetComponent<UIAtlas>();
-
-        return atlas;
+        return prefab.GetComponent<UIAtlas>();
     }
 
     /// <summary>
