@@ -207,8 +207,7 @@ public class LoadingScene : MonoBehaviour
 
         // The three tables load together. If any one of them fails, the whole load reports
         // failure.
-        var tableSuccess = results.All(x => TableResultHelper.IsSuccess(x));
-        return tableSuccess;
+        return results.All(x => TableResultHelper.IsSuccess(x));
     }
 
     // 로고 이미지 표시
