@@ -60,8 +60,8 @@ public class CouponPopup : MonoBehaviour
             if(_sendBtn.activeSelf == false)
             {
                 // Input made only of spaces is cleared when the keyboard closes.
-                var blankSpace = _inputLabel.text.Replace(" ", ""); 
-                if(blankSpace.Length == 0)
+                var textWithoutSpaces = _inputLabel.text.Replace(" ", ""); 
+                if(textWithoutSpaces.Length == 0)
                 {
                     _uiInput.value = "";
                 }
