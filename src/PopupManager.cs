@@ -232,7 +232,7 @@ public class PopupManager : MonoBehaviour
 					System.DateTime dateTime;
 					if (!string.IsNullOrEmpty(dateString) && System.DateTime.TryParse(dateString, out dateTime))
 					{
-						string ret = LocaleTable.GetString("suspend_user", dateTime.ToString("yyyy.MM.dd HH:mm:ss"));
+						string suspendText = LocaleTable.GetString("suspend_user", dateTime.ToString("yyyy.MM.dd HH:mm:ss"));
 						string reasonString = "";
 						string reason = UserManager.Instance.LastResponseData["reason"];
 						if(!string.IsNullOrEmpty(reason))
@@ -242,7 +242,7 @@ public class PopupManager : MonoBehaviour
 
 						// With no reason sent, reasonString is empty and the text ends in a
 						// newline.
-						textMessage = $"{ret}\n{reasonString}";
+						textMessage = $"{suspendText}\n{reasonString}";
 					}
 				}
 
