@@ -88,7 +88,7 @@ public class NovelLoadingPanel : MonoBehaviour
         if (episodeData != null)
         {
             // Only type 1 is numbered. Every other type is shown as a secret episode.
-            if (episodeData.Type == 1)
+            if (episodeData.Type == (int) EpisodeType.Episode)
             {
                 titleLabel.text = string.Format("EPISODE {0}. {1}", episodeData.Index, episodeData.Name);
             }
