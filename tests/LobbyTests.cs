@@ -12,7 +12,7 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// The lobby scene and its panels (J23-J29, J6) as a reader reaches it: the novel list's start on
+/// The lobby scene and its panels as a reader reaches it: the novel list's start on
 /// novel 1 already read, then the player's steps, against the server stand-in.
 /// </summary>
 public class LobbyTests : IDisposable
@@ -54,7 +54,7 @@ public class LobbyTests : IDisposable
     static T[] Shown<T>() where T : Behaviour { return UnityEngine.Object.FindObjectsOfType<T>().Where(c => c.isActiveAndEnabled).ToArray(); }
 
     [Fact]
-    public void J23_LobbyShowsTheNovelAndItsCharactersWearingTheirItems_BrowseAndZoom()
+    public void LobbyShowsTheNovelAndItsCharactersWearingTheirItems_BrowseAndZoom()
     {
         var lobby = Lobby();
         var panel = Shown<LobbyPanel>().Single();
@@ -86,7 +86,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J24_CurrentEpisodeShowsItsPrice_StartSpendsOrSaysWhyNotAndOpensTheViewer()
+    public void CurrentEpisodeShowsItsPrice_StartSpendsOrSaysWhyNotAndOpensTheViewer()
     {
         Lobby();
         var panel = Shown<LobbyPanel>().Single();
@@ -110,7 +110,7 @@ public class LobbyTests : IDisposable
     [Theory]
     [InlineData(3, "secretstory_lock_text", "1")]
     [InlineData(5, "secretstory_update_text", "2099.12.31")]
-    public void J24_EpisodeThatCannotOpenSaysWhy(int episode, string key, string arg)
+    public void EpisodeThatCannotOpenSaysWhy(int episode, string key, string arg)
     {
         int diamonds;
         if (episode == 3)
@@ -136,7 +136,7 @@ public class LobbyTests : IDisposable
     /// <summary>The server holds episode 2, already opened, as the next one while the reading is still on
     /// episode 1: start enters episode 2.</summary>
     [Fact]
-    public void J24_StartEntersTheNextEpisodeThatTheServerHolds()
+    public void StartEntersTheNextEpisodeThatTheServerHolds()
     {
         Lobby(true, () => Users.OpenEpisode(1, 2), () =>
         {
@@ -157,7 +157,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J25_DecoListsByCategory_PreviewsBuysWithTheLoveToast_EquipsAndUnequips()
+    public void DecoListsByCategory_PreviewsBuysWithTheLoveToast_EquipsAndUnequips()
     {
         Lobby(true, Coupon);
         Do("tap:LobbyPanel.OnDecoClick", "wait:1");
@@ -196,7 +196,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J26_GalleryShowsThePicturesThatReadingOpened_OneFullScreen()
+    public void GalleryShowsThePicturesThatReadingOpened_OneFullScreen()
     {
         // The reading's reward draw (group 21) gives its picture when the other prize is left out.
         var branches = Path.Combine(ServerOnCopy(), "Branch_1.json");
@@ -224,7 +224,7 @@ public class LobbyTests : IDisposable
     /// <summary>A picture whose art fails to load leaves the full view closed, and another picture still
     /// opens in it; slots keep the table's shape when it is wider than tall.</summary>
     [Fact]
-    public void J26_APictureThatFailsToLoadLeavesTheFullViewUsable_SlotsKeepTheTablesShape()
+    public void APictureThatFailsToLoadLeavesTheFullViewUsable_SlotsKeepTheTablesShape()
     {
         var gallery = Path.Combine(ServerOnCopy(), "Gallery_1.json");
         File.WriteAllText(gallery, File.ReadAllText(gallery).Replace("\"gallery_1_1\"", "\"\""));
@@ -240,7 +240,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J27_SecretStoriesListWithTheirStates_BuyOpensOne_StartOpensTheViewer()
+    public void SecretStoriesListWithTheirStates_BuyOpensOne_StartOpensTheViewer()
     {
         Lobby(true, Coupon);
         Do("tap:LobbyPanel.OnSecretClick");
@@ -259,7 +259,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J28_VoicePanelOpensAndCloses_J29_BackReturnsToTheNovelList()
+    public void VoicePanelOpensAndCloses_BackReturnsToTheNovelList()
     {
         Lobby();
         Do("tap:LobbyPanel.OnVoiceClick");
@@ -273,7 +273,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public void J6_BackKeyClosesThePopupThenThePanelThenLeavesForTheNovelList()
+    public void BackKeyClosesThePopupThenThePanelThenLeavesForTheNovelList()
     {
         Lobby();
         Do("tap:LobbyPanel.OnSecretClick", "tap:TopPanel.OnMenuClick", "wait:1");
