@@ -60,13 +60,13 @@ public class DecoPanel : MonoBehaviour, IPanel
 		this.onCharSkinUpdate(this.itemList);
 		this.selectedItemData = null;
 		this.isVisible = false;
-		string text = "Popup_Deco_out";
-		this.decoAnim.Play(text);
+		string clipName = "Popup_Deco_out";
+		this.decoAnim.Play(clipName);
 		// First throws if the controller has no clip with this name; the fallback to zero covers
 		// only a null clip.
-		AnimationClip animationClip = this.decoAnim.runtimeAnimatorController.animationClips.First((AnimationClip x) => x.name == text);
-		float num = (animationClip) ? animationClip.length : 0f;
-		base.StartCoroutine(this._Hide(num));
+		AnimationClip animationClip = this.decoAnim.runtimeAnimatorController.animationClips.First((AnimationClip x) => x.name == clipName);
+		float duration = (animationClip) ? animationClip.length : 0f;
+		base.StartCoroutine(this._Hide(duration));
 	}
 
 	private IEnumerator _Hide(float duration)
@@ -87,22 +87,22 @@ public class DecoPanel : MonoBehaviour, IPanel
 		{
 			return;
 		}
-		IEnumerable<ItemData> enumerable = from item in Singleton<ItemTable>.Instance.Data
+		IEnumerable<ItemData> items = from item in Singleton<ItemTable>.Instance.Data
 		where item.Type >= 0 && (this.userNovel.HasItem(item.Index) || item.Shop == 0)
 		select item;
-		enumerable = (from x in enumerable
+		items = (from x in items
 		orderby x.Order
 		select x).ToArray<ItemData>();
-		foreach (ItemData itemData in enumerable)
+		foreach (ItemData itemData in items)
 		{
-			GameObject gameObject = NGUITools.AddChild(this.itemTable.gameObject, this.itemSlotPrefab);
-			ItemSlot component = gameObject.GetComponent<ItemSlot>();
-			if (component != null)
+			GameObject slotObj = NGUITools.AddChild(this.itemTable.gameObject, this.itemSlotPrefab);
+			ItemSlot slot = slotObj.GetComponent<ItemSlot>();
+			if (slot != null)
 			{
-				component.SetData(itemData);
-				component.LoadResourcesAsync();
-				component.onSelect = new ItemSlot.OnButtonClick(this.OnItemSelect);
-				this.itemSlots.Add(component);
+				slot.SetData(itemData);
+				slot.LoadResourcesAsync();
+				slot.onSelect = new ItemSlot.OnButtonClick(this.OnItemSelect);
+				this.itemSlots.Add(slot);
 			}
 		}
 		this.itemSlotPrefab.SetActive(false);
@@ -266,18 +266,18 @@ public class DecoPanel : MonoBehaviour, IPanel
 	/// </summary>
 	private void UnEquipItemData(ItemData itemData)
 	{
-		bool flag = false;
+		bool removed = false;
 		if (itemData.IsSet)
 		{
 			for (int i = 0; i < itemData.indexList.Length; i++)
 			{
-				ItemData itemData2 = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
-				if (itemData2 != null && this.itemList.IndexOf(itemData2.Index) >= 0)
+				ItemData piece = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
+				if (piece != null && this.itemList.IndexOf(piece.Index) >= 0)
 				{
-					if (itemData2.SlotType != SlotType.Hair)
+					if (piece.SlotType != SlotType.Hair)
 					{
-						this.itemList.Remove(itemData2.Index);
-						flag = true;
+						this.itemList.Remove(piece.Index);
+						removed = true;
 					}
 				}
 			}
@@ -285,9 +285,9 @@ public class DecoPanel : MonoBehaviour, IPanel
 		else if (this.itemList.IndexOf(itemData.Index) >= 0 && itemData.SlotType != SlotType.Hair)
 		{
 			this.itemList.Remove(itemData.Index);
-			flag = true;
+			removed = true;
 		}
-		if (flag)
+		if (removed)
 		{
 			this.onCharSkinUpdate(this.itemList);
 		}
@@ -300,70 +300,70 @@ public class DecoPanel : MonoBehaviour, IPanel
 	/// </summary>
 	private void EquipItemData(ItemData itemData)
 	{
-		List<ItemData> list = new List<ItemData>();
+		List<ItemData> newItems = new List<ItemData>();
 		if (itemData.IsSet)
 		{
 			for (int i = 0; i < itemData.indexList.Length; i++)
 			{
-				ItemData itemData2 = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
-				if (itemData2 != null && this.itemList.IndexOf(itemData2.Index) < 0)
+				ItemData piece = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
+				if (piece != null && this.itemList.IndexOf(piece.Index) < 0)
 				{
-					list.Add(itemData2);
+					newItems.Add(piece);
 				}
 			}
 		}
 		else if (this.itemList.IndexOf(itemData.Index) < 0)
 		{
-			list.Add(itemData);
+			newItems.Add(itemData);
 		}
-		if (list.Count == 0)
+		if (newItems.Count == 0)
 		{
 			return;
 		}
 		// Snapshot of the currently previewed items, taken before any removal, so the loops below
-		// can remove from itemList while walking list2 instead of the list being changed.
-		List<ItemData> list2 = new List<ItemData>();
+		// can remove from itemList while walking previewItems instead of the list being changed.
+		List<ItemData> previewItems = new List<ItemData>();
 		int j = 0;
 		while (j < this.itemList.Count)
 		{
 			int index = this.itemList[j];
-			ItemData itemData3 = Singleton<ItemTable>.Instance.Get(index);
-			if (itemData3 != null)
+			ItemData previewItem = Singleton<ItemTable>.Instance.Get(index);
+			if (previewItem != null)
 			{
-				list2.Add(itemData3);
+				previewItems.Add(previewItem);
 			}
 			j++;
 		}
 		// Wear and Hair are single slots: if any incoming piece is of that type, the first
 		// previewed piece of the same type is dropped. Only one is removed, so itemList is
 		// expected to hold at most one of each.
-		int num = list.Count((ItemData d) => d.SlotType == SlotType.Wear);
-		if (num >= 1)
+		int count = newItems.Count((ItemData d) => d.SlotType == SlotType.Wear);
+		if (count >= 1)
 		{
-			using (List<ItemData>.Enumerator enumerator = list2.GetEnumerator())
+			using (List<ItemData>.Enumerator enumerator = previewItems.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					ItemData itemData4 = enumerator.Current;
-					if (itemData4.SlotType == SlotType.Wear)
+					ItemData previewItem = enumerator.Current;
+					if (previewItem.SlotType == SlotType.Wear)
 					{
-						this.itemList.Remove(itemData4.Index);
+						this.itemList.Remove(previewItem.Index);
 						break;
 					}
 				}
 			}
 		}
-		num = list.Count((ItemData d) => d.SlotType == SlotType.Hair);
-		if (num >= 1)
+		count = newItems.Count((ItemData d) => d.SlotType == SlotType.Hair);
+		if (count >= 1)
 		{
-			using (List<ItemData>.Enumerator enumerator = list2.GetEnumerator())
+			using (List<ItemData>.Enumerator enumerator = previewItems.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					ItemData itemData5 = enumerator.Current;
-					if (itemData5.SlotType == SlotType.Hair)
+					ItemData previewItem = enumerator.Current;
+					if (previewItem.SlotType == SlotType.Hair)
 					{
-						this.itemList.Remove(itemData5.Index);
+						this.itemList.Remove(previewItem.Index);
 						break;
 					}
 				}
@@ -373,7 +373,7 @@ public class DecoPanel : MonoBehaviour, IPanel
 		// the same Slot, so accessories in other slots stay on. A previewed accessory that is not
 		// equipped on this character is always dropped, so at most one unowned accessory is
 		// previewed at a time.
-		using (List<ItemData>.Enumerator enumerator = list2.GetEnumerator())
+		using (List<ItemData>.Enumerator enumerator = previewItems.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
@@ -382,8 +382,8 @@ public class DecoPanel : MonoBehaviour, IPanel
 				{
 					if (this.charIndex == this.userNovel.GetItemEquipCharacter(curItem))
 					{
-						ItemData itemData6 = list.Find((ItemData d) => d.Slot == curItem.Slot);
-						if (itemData6 != null)
+						ItemData sameSlotItem = newItems.Find((ItemData d) => d.Slot == curItem.Slot);
+						if (sameSlotItem != null)
 						{
 							this.itemList.Remove(curItem.Index);
 						}
@@ -395,9 +395,9 @@ public class DecoPanel : MonoBehaviour, IPanel
 				}
 			}
 		}
-		foreach (ItemData itemData7 in list)
+		foreach (ItemData newItem in newItems)
 		{
-			this.itemList.Add(itemData7.Index);
+			this.itemList.Add(newItem.Index);
 		}
 		this.onCharSkinUpdate(this.itemList);
 	}
@@ -544,17 +544,17 @@ public class DecoPanel : MonoBehaviour, IPanel
 			}
 			if (itemData.IsSet)
 			{
-				bool flag = false;
+				bool isBuy = false;
 				for (int i = 0; i < itemData.indexList.Length; i++)
 				{
-					ItemData itemData2 = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
-					if (!this.userNovel.HasItem(itemData2.Index))
+					ItemData piece = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
+					if (!this.userNovel.HasItem(piece.Index))
 					{
-						flag = true;
+						isBuy = true;
 						break;
 					}
 				}
-				itemSlot.SetAvailState(flag);
+				itemSlot.SetAvailState(isBuy);
 				return;
 			}
 			int itemEquipCharacter = this.userNovel.GetItemEquipCharacter(itemData);
@@ -583,35 +583,35 @@ public class DecoPanel : MonoBehaviour, IPanel
 		this.infoLoveLabel.text = itemData.AbilityValue.ToString();
 		this.priceLabel.text = itemData.Price.ToString();
 		this.shareObj.SetActive(itemData.CharacterIndex == 0);
-		bool flag = false;
-		bool flag2 = false;
+		bool isBuy = false;
+		bool isEquip = false;
 		if (itemData.IsSet)
 		{
 			for (int i = 0; i < itemData.indexList.Length; i++)
 			{
-				ItemData itemData2 = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
-				if (this.userNovel.HasItem(itemData2.Index))
+				ItemData piece = Singleton<ItemTable>.Instance.Get(itemData.indexList[i]);
+				if (this.userNovel.HasItem(piece.Index))
 				{
-					int itemEquipCharacter = this.userNovel.GetItemEquipCharacter(itemData2);
+					int itemEquipCharacter = this.userNovel.GetItemEquipCharacter(piece);
 					if (itemEquipCharacter != this.charIndex)
 					{
-						flag2 = true;
+						isEquip = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					isBuy = true;
 					break;
 				}
 			}
-			if (flag)
+			if (isBuy)
 			{
 				for (int j = 0; j < this.buttons.Length; j++)
 				{
 					this.buttons[j].SetActive(j == 0);
 				}
 			}
-			else if (flag2)
+			else if (isEquip)
 			{
 				for (int k = 0; k < this.buttons.Length; k++)
 				{
@@ -625,19 +625,19 @@ public class DecoPanel : MonoBehaviour, IPanel
 					this.buttons[l].SetActive(l == 2);
 				}
 			}
-			this.infoLoveLabel.gameObject.SetActive(flag);
+			this.infoLoveLabel.gameObject.SetActive(isBuy);
 		}
 		else if (this.userNovel.HasItem(itemData.Index))
 		{
-			int itemEquipCharacter2 = this.userNovel.GetItemEquipCharacter(itemData);
-			if (itemEquipCharacter2 == 0)
+			int itemEquipCharacter = this.userNovel.GetItemEquipCharacter(itemData);
+			if (itemEquipCharacter == 0)
 			{
 				for (int m = 0; m < this.buttons.Length; m++)
 				{
 					this.buttons[m].SetActive(m == 1);
 				}
 			}
-			else if (itemEquipCharacter2 == this.charIndex)
+			else if (itemEquipCharacter == this.charIndex)
 			{
 				for (int n = 0; n < this.buttons.Length; n++)
 				{
@@ -646,12 +646,12 @@ public class DecoPanel : MonoBehaviour, IPanel
 			}
 			else
 			{
-				for (int num = 0; num < this.buttons.Length; num++)
+				for (int i = 0; i < this.buttons.Length; i++)
 				{
-					this.buttons[num].SetActive(num == 3);
+					this.buttons[i].SetActive(i == 3);
 				}
 			}
-			flag = false;
+			isBuy = false;
 		}
 		else
 		{
@@ -659,16 +659,16 @@ public class DecoPanel : MonoBehaviour, IPanel
 			// is shown instead, with voice taking priority over gallery.
 			if (itemData.Type == 1)
 			{
-				for (int num2 = 0; num2 < this.buttons.Length; num2++)
+				for (int i = 0; i < this.buttons.Length; i++)
 				{
-					this.buttons[num2].SetActive(num2 == 0);
+					this.buttons[i].SetActive(i == 0);
 				}
 			}
 			else
 			{
-				for (int num3 = 0; num3 < this.buttons.Length; num3++)
+				for (int i = 0; i < this.buttons.Length; i++)
 				{
-					this.buttons[num3].SetActive(num3 == 4);
+					this.buttons[i].SetActive(i == 4);
 				}
 				if (itemData.VoicePercent > 0)
 				{
@@ -683,13 +683,13 @@ public class DecoPanel : MonoBehaviour, IPanel
 					this.lockLabel.text = "";
 				}
 			}
-			// Here flag means the item is not owned, and only then are the price, sale and share
+			// Here isBuy means the item is not owned, and only then are the price, sale and share
 			// text shown.
-			flag = true;
+			isBuy = true;
 		}
-		this.infoLoveLabel.gameObject.SetActive(flag);
-		this.saleObj.SetActive(flag && itemData.Sale > 0);
-		if (flag && itemData.Sale > 0)
+		this.infoLoveLabel.gameObject.SetActive(isBuy);
+		this.saleObj.SetActive(isBuy && itemData.Sale > 0);
+		if (isBuy && itemData.Sale > 0)
 		{
 			this.saleLabel.text = LocaleTable.GetString("shop_sale_text1", new object[]
 			{
@@ -698,7 +698,7 @@ public class DecoPanel : MonoBehaviour, IPanel
 		}
 		// Items with a CharacterIndex of 0 are shared. For these the owner's full name is added,
 		// with the text key chosen by the character Type.
-		if (flag && itemData.CharacterIndex == 0)
+		if (isBuy && itemData.CharacterIndex == 0)
 		{
 			CharacterData characterData = Singleton<CharacterTable>.Instance.Get(itemData.AbilityType);
 			this.infoDescLabel.text = string.Concat(new string[]
