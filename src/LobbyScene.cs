@@ -198,7 +198,7 @@ public class LobbyScene : MonoBehaviour
 	// 캐릭터간 x 위치 차이, 줌 인/아웃시 캐릭터 y포지션은 스파인 FocusPoint 값
 	private float charGridWidth;
 	// 줌인 상태의 캐릭터 간 x 위치 차이
-	private float charGridWidth2;
+	private float zoomedCharGridWidth;
 
 	// 정주행 리셋 가능한지
 	private bool resetAvail = false;
@@ -217,8 +217,8 @@ public class LobbyScene : MonoBehaviour
 	{
 		// A nonzero value means part of the screen height lies above the safe area, and such
 		// devices get the slightly smaller character scale.
-		var U = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
-		if (U > 0) {
+		var topInset = Screen.height - Screen.safeArea.height - Screen.safeArea.y;
+		if (topInset > 0) {
 			charScale = new Vector3(52f, 52f, 52f);
 		}
 		else {
@@ -230,7 +230,7 @@ public class LobbyScene : MonoBehaviour
 		// 캐릭터 그룹 간 적당한 간격, 마지막 캐릭터 뒤에 추가적인 공간 필요하여 400추가
 		charGridWidth = (cameraWidth / 2f) + 400f;
 		// 줌인 상태에서는 800
-		charGridWidth2 = (cameraWidth / 2f) + 800f;
+		zoomedCharGridWidth = (cameraWidth / 2f) + 800f;
 
 		// 패널 스택 초기화
 		panelStack = new Stack<IPanel>();
@@ -393,7 +393,7 @@ public class LobbyScene : MonoBehaviour
 			ShowPanel(decoPanel, LocaleTable.GetString("lobby_deco_button"));
 			Zoom(false);
 			// 꾸미기 화면에서는 캐릭터 위치 약간 이동
-			charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? charGridWidth2 : charGridWidth) + decoMoveX, charInitY + decoMoveY, 0f), zoomDuration);
+			charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? zoomedCharGridWidth : charGridWidth) + decoMoveX, charInitY + decoMoveY, 0f), zoomDuration);
 			BranchManager.Instance.SendSelectEvent("Select_Lobby_Deco", novelIndex.ToString());
 		};
 		// 헤더 캐릭터 클릭
@@ -688,7 +688,7 @@ public class LobbyScene : MonoBehaviour
 		Debug.Log("LobbyScene.Init");
 
 		topPanel.SetTitle("");
-		topPanel.SetType(1, false, false, false);
+		topPanel.SetType(TopPanel.Type.Simple, false, false, false);
 		topPanel.ChangeSize(false);
 
 		charDic = new Dictionary<int, GameObject>();
@@ -967,7 +967,7 @@ public class LobbyScene : MonoBehaviour
 			
 			await UniTask.DelayFrame(1);
 
-			GameObject obj = Instantiate(prefab) as GameObject;
+			GameObject obj = Instantiate(prefab);
 
 			await UniTask.DelayFrame(1);
 
@@ -1033,9 +1033,9 @@ public class LobbyScene : MonoBehaviour
 			var charCont = kvPair.Value;
 			var anchorTr = charCont.transform.Find("skeleton/FocusPoint");
 			// Keys of charContDic are load orders, not character indexes, so slot spacing depends
-			// only on load order. Zoomed-in spacing uses charGridWidth2, which is 400 wider than
+			// only on load order. Zoomed-in spacing uses zoomedCharGridWidth, which is 400 wider than
 			// charGridWidth.
-			float offSetX = kvPair.Key * (isZoomIn ? charGridWidth2 : charGridWidth);
+			float offSetX = kvPair.Key * (isZoomIn ? zoomedCharGridWidth : charGridWidth);
 			
 			if (anchorTr != null) {
 				charCont.transform.localPosition = new Vector3(anchorTr.localPosition.x * charScale.x + offSetX, anchorTr.localPosition.y * charScale.y, 0);
@@ -1045,7 +1045,7 @@ public class LobbyScene : MonoBehaviour
 		// Root x is the negated grid offset of the current slot, so the selected character lands
 		// at the root origin. Example: slot 2 with charGridWidth 940 gives x = -1880, or -1980
 		// while the deco panel is visible (decoMoveX is -100).
-		charRoot.transform.localPosition = new Vector3(-curCharIdx * (isZoomIn ? charGridWidth2 : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f));
+		charRoot.transform.localPosition = new Vector3(-curCharIdx * (isZoomIn ? zoomedCharGridWidth : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f));
 	}
 
 	// 캐릭터에 적용된 아이템 인덱스로 스킨 변경
@@ -1129,7 +1129,7 @@ public class LobbyScene : MonoBehaviour
 			// Leaving the shop restores the top bar type that InitAsync set, apart from the last
 			// flag.
 			if (lastPanel == shopPanel) {
-				topPanel.SetType(1, false, false, true);
+				topPanel.SetType(TopPanel.Type.Simple, false, false, true);
 			}
 			
 			if (panelStack.Count > 0) {
@@ -1167,7 +1167,7 @@ public class LobbyScene : MonoBehaviour
 			}
 			
 			// 캐릭터 이동
-			charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? charGridWidth2 : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f), 0f), moveDuration).SetEase(Ease.OutCubic);
+			charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? zoomedCharGridWidth : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f), 0f), moveDuration).SetEase(Ease.OutCubic);
 		}
 		else {
 			// Back with no panel open leaves the lobby for the novel list.
@@ -1283,8 +1283,8 @@ public class LobbyScene : MonoBehaviour
 					curSkeletonAnimation.skeleton.SetToSetupPose();
 					string motion2IdleAnimName = "motion2_idle_nor";
 					// motion2 대기 애니메이션이 있으면 재생
-					var animation1 = curSkeletonAnimation.skeleton.Data.FindAnimation(motion2IdleAnimName);
-					if (animation1 != null) {
+					var idleAnimation = curSkeletonAnimation.skeleton.Data.FindAnimation(motion2IdleAnimName);
+					if (idleAnimation != null) {
 						_debugAction = CharacterAction.Motion2;
 						if (curSkeletonAnimation.AnimationState != null) {
 							curSkeletonAnimation.AnimationState.SetAnimation(0, motion2IdleAnimName, true);
@@ -1298,7 +1298,7 @@ public class LobbyScene : MonoBehaviour
 					StopCoroutine(changeAnimCoroutine);
 				}
 
-				changeAnimCoroutine = StartCoroutine(ChangeAnimation1());
+				changeAnimCoroutine = StartCoroutine(PlayIntroAction());
 
 				curSkeletonAnimation.transform.parent.gameObject.SetActive(true);
 				// 스파인 캐릭터 보이기
@@ -1313,7 +1313,7 @@ public class LobbyScene : MonoBehaviour
 		// isCharMoving stays true until this tween completes, so NextChar and PrevChar ignore
 		// input for moveDuration seconds; the previous character is hidden only then, so it stays
 		// visible while sliding out.
-		charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? charGridWidth2 : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f), 0f), moveDuration).SetEase(Ease.OutCubic)
+		charRoot.transform.DOLocalMove(new Vector3(-curCharIdx * (isZoomIn ? zoomedCharGridWidth : charGridWidth) + (decoPanel.IsVisible() ? decoMoveX : 0f), charInitY + (decoPanel.IsVisible() ? decoMoveY : 0f), 0f), moveDuration).SetEase(Ease.OutCubic)
 			.OnComplete(() => {
 				if (prevObj != null) {
 					prevObj.SetActive(false);
@@ -1329,7 +1329,7 @@ public class LobbyScene : MonoBehaviour
 		lobbyPanel.SetCharacter(index);
 	}
 
-	private IEnumerator ChangeAnimation1()
+	private IEnumerator PlayIntroAction()
 	{
 		if (curSkeletonAnimation != null) {
 			// Waiting zero seconds defers the action by one frame, after the idle animation set

@@ -511,10 +511,10 @@ public class ShopPanel : MonoBehaviour, IPanel
         // A positive scroll Y means the list has moved up, which switches the top panel to type 1.
         if (scrollY > 0)
         {
-            topPanel?.SetType(1);
+            topPanel?.SetType(TopPanel.Type.Simple);
         } else
         {
-            topPanel?.SetType(0);
+            topPanel?.SetType(TopPanel.Type.Default);
         }
     }
 
