@@ -28,12 +28,12 @@ public class CharIconSlot : MonoBehaviour
         {
             loveSlider.foregroundWidget.color = color;
         }
-        // With LoveMax 100 and Index 2, val is 30; with LoveStart 0 the slider shows 0.3. If
+        // With LoveMax 100 and Index 2, love is 30; with LoveStart 0 the slider shows 0.3. If
         // LoveMax does not exceed LoveStart, the slider keeps its old value.
-        float val = (characterData.LoveMax * (characterData.Index + 1)) * 0.1f;
+        float love = (characterData.LoveMax * (characterData.Index + 1)) * 0.1f;
         if (characterData.LoveMax - characterData.LoveStart > 0)
         {
-            loveSlider.value = (float)val / (characterData.LoveMax - characterData.LoveStart);
+            loveSlider.value = love / (characterData.LoveMax - characterData.LoveStart);
         }
 
         LoadResourceAsync();
