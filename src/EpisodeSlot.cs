@@ -19,11 +19,11 @@ public class EpisodeSlot : MonoBehaviour
         // Only the root matching isOpen gets its labels filled, and the hidden root keeps its old
         // text. A missing "lb_num" or "lb_name" child, or one without a UILabel, is skipped.
         var root = isOpen ? activeObj : inactiveObj;
-        var obj = root.transform.Find("lb_num");
+        var child = root.transform.Find("lb_num");
 
-        if (obj != null)
+        if (child != null)
         {
-            var label = obj.GetComponent<UILabel>();
+            var label = child.GetComponent<UILabel>();
 
             if(label != null)
             {
@@ -31,11 +31,11 @@ public class EpisodeSlot : MonoBehaviour
             }
         }
 
-        obj = root.transform.Find("lb_name");
+        child = root.transform.Find("lb_name");
 
-        if (obj != null)
+        if (child != null)
         {
-            var label = obj.GetComponent<UILabel>();
+            var label = child.GetComponent<UILabel>();
 
             if (label != null)
             {

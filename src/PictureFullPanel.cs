@@ -40,14 +40,14 @@ public class PictureFullPanel : MonoBehaviour
 
     async UniTask<bool> LoadResourceAsync()
     {
-        GameObject obj = await Singleton<NovelLoader>.Instance.LoadEventObject(galleryData.GalleryImage);
-        if (obj != null)
+        GameObject prefab = await Singleton<NovelLoader>.Instance.LoadEventObject(galleryData.GalleryImage);
+        if (prefab != null)
         {
             closeButton.SetActive(true);
             SetCloseButtonTween();
 
             contentRoot.SetActive(true);
-            galleryObj = NGUITools.AddChild(contentRoot, obj);
+            galleryObj = NGUITools.AddChild(contentRoot, prefab);
             if (galleryObj != null)
             {
                 gameObject.SetActive(true);
