@@ -798,11 +798,7 @@ public class DecoPanel : MonoBehaviour, IPanel
 
 	public void OnCloseClick()
 	{
-		DecoPanel.OnButtonClick onButtonClick = this.onClose;
-		if (onButtonClick != null)
-		{
-			onButtonClick();
-		}
+		this.onClose?.Invoke();
 	}
 
 	public void OnInfoCancel()
