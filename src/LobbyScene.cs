@@ -697,7 +697,7 @@ public class LobbyScene : MonoBehaviour
 		
 		novelIndex = NovelLoader.Instance.GetNovelIndex();
 		
-		float t1 = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		bool isSuccess = await LoadResourcesAsync();
 		if (!isSuccess) {
 			Debug.LogError("LobbyScene.InitAsync Fail");
@@ -706,7 +706,7 @@ public class LobbyScene : MonoBehaviour
 			});
 			return;
 		}
-		Debug.Log("LoadResourcesAsync " + (Time.realtimeSinceStartup - t1));
+		Debug.Log("LoadResourcesAsync " + (Time.realtimeSinceStartup - startTime));
 
 		lobbyPanel.InitUI();
 
@@ -963,7 +963,7 @@ public class LobbyScene : MonoBehaviour
 		}
 		
 		try {
-			float t1 = Time.realtimeSinceStartup;
+			float startTime = Time.realtimeSinceStartup;
 			
 			await UniTask.DelayFrame(1);
 
@@ -1017,7 +1017,7 @@ public class LobbyScene : MonoBehaviour
 
 			AddProgress(5);
 			
-			Debug.Log($"Load2 {charIndex} " + (Time.realtimeSinceStartup - t1));
+			Debug.Log($"Load2 {charIndex} " + (Time.realtimeSinceStartup - startTime));
 			
 			return obj;
 		}
