@@ -107,12 +107,12 @@ public class EventShopItem : MonoBehaviour
         int cnt = eventGroupData.shopIndexList.Length;
         // Texture names end in the number of shops in the group, so ItembgImage1 "x" in a group of
         // 3 shops loads "x_3" from "lobby/shopevent/{group Index}".
-        var task1 = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage1, cnt));
-        var task2 = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage2, cnt));
+        var beforeTask = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage1, cnt));
+        var afterTask = ResourceLoader.LoadResourceAync<Texture2D>(string.Format("lobby/shopevent/{0}", eventGroupData.Index), string.Format("{0}_{1}", shopData.ItembgImage2, cnt));
 
         var data = shopData;
         var group = eventGroupData;
-        var result = await UniTask.WhenAll<Texture2D>(new [] { task1 , task2 });
+        var result = await UniTask.WhenAll<Texture2D>(new [] { beforeTask , afterTask });
         // A load overtaken by a newer SetData leaves the newer pictures alone.
         if (data != shopData || group != eventGroupData)
         {

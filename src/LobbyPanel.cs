@@ -182,9 +182,9 @@ public class LobbyPanel : MonoBehaviour
 		titleImage.mainTexture = null;
 		buttonImage.mainTexture = null;
 
-		var task1 = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
-		var task2 = Singleton<NovelLoader>.Instance.LoadTextureAsync("ui_texture", episodeData.ButtonImage);
-		Texture2D[] result = await UniTask.WhenAll(task1, task2);
+		var titleTask = Singleton<NovelLoader>.Instance.LoadTitle(novelListData);
+		var buttonTask = Singleton<NovelLoader>.Instance.LoadTextureAsync("ui_texture", episodeData.ButtonImage);
+		Texture2D[] result = await UniTask.WhenAll(titleTask, buttonTask);
 
 		if (result[0] != null)
 		{
