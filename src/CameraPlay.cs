@@ -126,7 +126,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_MangaFlash CamMangaFlash;
-        CamMangaFlash = (CameraPlay_MangaFlash)CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
+        CamMangaFlash = CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
         CamMangaFlash.Duration = Time;
     }
 
@@ -135,7 +135,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_MangaFlash CamMangaFlash;
-        CamMangaFlash = (CameraPlay_MangaFlash)CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
+        CamMangaFlash = CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
         CamMangaFlash.PosX = 0.5f;
         CamMangaFlash.PosY = 0.5f;
         CamMangaFlash.Duration = 4;
@@ -150,7 +150,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_MangaFlash CamMangaFlash;
-        CamMangaFlash = (CameraPlay_MangaFlash)CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
+        CamMangaFlash = CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
         CamMangaFlash.Duration = Time;
         CamMangaFlash.PosX = sx;
         CamMangaFlash.PosY = sy;
@@ -163,7 +163,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_MangaFlash CamMangaFlash;
-        CamMangaFlash = (CameraPlay_MangaFlash)CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
+        CamMangaFlash = CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
         CamMangaFlash.Duration = Time;
         CamMangaFlash.PosX = sx;
         CamMangaFlash.PosY = sy;
@@ -174,7 +174,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_MangaFlash CamMangaFlash;
-        CamMangaFlash = (CameraPlay_MangaFlash)CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
+        CamMangaFlash = CurrentCamera.gameObject.AddComponent<CameraPlay_MangaFlash>();
         CamMangaFlash.Duration = 4;
         CamMangaFlash.PosX = sx;
         CamMangaFlash.PosY = sy;
@@ -195,7 +195,7 @@ public class CameraPlay : MonoBehaviour
 
         // Adding a component runs its Awake before AddComponent returns. CamTurnOff is read only
         // after that.
-        CamInverse = (CameraPlay_Inverse)CurrentCamera.gameObject.AddComponent<CameraPlay_Inverse>();
+        CamInverse = CurrentCamera.gameObject.AddComponent<CameraPlay_Inverse>();
 
 
         // If the new component already reports CamTurnOff, the method leaves the switch false and
@@ -214,7 +214,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Inverse_Switch) { return; }
 
-        CamInverse = (CameraPlay_Inverse)CurrentCamera.gameObject.AddComponent<CameraPlay_Inverse>();
+        CamInverse = CurrentCamera.gameObject.AddComponent<CameraPlay_Inverse>();
 
         if (CamInverse.CamTurnOff) { return; }
 
@@ -254,7 +254,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Drunk_Switch) { return; }
 
-        CamDrunk = (CameraPlay_Drunk)CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
+        CamDrunk = CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
         if (CamDrunk.CamTurnOff) { return; }
 
         Drunk_Switch = true;
@@ -295,7 +295,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Drunk_Switch) { return; }
 
-        CamDrunk = (CameraPlay_Drunk)CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
+        CamDrunk = CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
         if (CamDrunk.CamTurnOff) { return; }
 
         Drunk_Switch = true;
@@ -313,7 +313,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Drunk_Switch) { return; }
 
-        CamDrunk = (CameraPlay_Drunk)CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
+        CamDrunk = CurrentCamera.gameObject.AddComponent<CameraPlay_Drunk>();
         if (CamDrunk.CamTurnOff) { return; }
 
         Drunk_Switch = true;
@@ -329,7 +329,7 @@ public class CameraPlay : MonoBehaviour
 
         if (BlackWhite_Switch) { return; }
 
-        CamBlackWhite = (CameraPlay_BlackWhite)CurrentCamera.gameObject.AddComponent<CameraPlay_BlackWhite>();
+        CamBlackWhite = CurrentCamera.gameObject.AddComponent<CameraPlay_BlackWhite>();
         if (CamBlackWhite.CamTurnOff) { return; }
 
         BlackWhite_Switch = true;
@@ -345,7 +345,7 @@ public class CameraPlay : MonoBehaviour
 
         if (BlackWhite_Switch) { return; }
 
-        CamBlackWhite = (CameraPlay_BlackWhite)CurrentCamera.gameObject.AddComponent<CameraPlay_BlackWhite>();
+        CamBlackWhite = CurrentCamera.gameObject.AddComponent<CameraPlay_BlackWhite>();
         if (CamBlackWhite.CamTurnOff) { return; }
 
         BlackWhite_Switch = true;
@@ -402,8 +402,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
         // WorldToScreenPoint returns pixels, with the origin at the bottom-left of the screen.
         Pos = CurrentCamera.WorldToScreenPoint(Pos);
-        float sx = Pos.x / Screen.width;
-        return sx;
+        return Pos.x / Screen.width;
     }
 
     /// <summary>
@@ -413,8 +412,7 @@ public class CameraPlay : MonoBehaviour
     {
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
         Pos = CurrentCamera.WorldToScreenPoint(Pos);
-        float sy = Pos.y / Screen.height;
-        return sy;
+        return Pos.y / Screen.height;
     }
 
 
@@ -423,7 +421,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Blur CamBlur;
-        CamBlur = (CameraPlay_Blur)CurrentCamera.gameObject.AddComponent<CameraPlay_Blur>();
+        CamBlur = CurrentCamera.gameObject.AddComponent<CameraPlay_Blur>();
         CamBlur.Duration = Time;
     }
 
@@ -432,7 +430,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Blur CamBlur;
-        CamBlur = (CameraPlay_Blur)CurrentCamera.gameObject.AddComponent<CameraPlay_Blur>();
+        CamBlur = CurrentCamera.gameObject.AddComponent<CameraPlay_Blur>();
         CamBlur.Duration = 3;
     }
 
@@ -447,7 +445,7 @@ public class CameraPlay : MonoBehaviour
 
         if (RainDrop_Switch) { return; }
 
-        CamRainDrop = (CameraPlay_RainDrop)CurrentCamera.gameObject.AddComponent<CameraPlay_RainDrop>();
+        CamRainDrop = CurrentCamera.gameObject.AddComponent<CameraPlay_RainDrop>();
         if (CamRainDrop.CamTurnOff) { return; }
 
         RainDrop_Switch = true;
@@ -464,7 +462,7 @@ public class CameraPlay : MonoBehaviour
 
         if (RainDrop_Switch) { return; }
 
-        CamRainDrop = (CameraPlay_RainDrop)CurrentCamera.gameObject.AddComponent<CameraPlay_RainDrop>();
+        CamRainDrop = CurrentCamera.gameObject.AddComponent<CameraPlay_RainDrop>();
         if (CamRainDrop.CamTurnOff) { return; }
 
         RainDrop_Switch = true;
@@ -504,7 +502,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pitch CamPitch;
-        CamPitch = (CameraPlay_Pitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
+        CamPitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
         CamPitch.Duration = Time;
         CamPitch.PosX = 0.5f;
         CamPitch.PosY = 0.5f;
@@ -516,7 +514,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pitch CamPitch;
-        CamPitch = (CameraPlay_Pitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
+        CamPitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
         CamPitch.Duration = 4;
         CamPitch.PosX = 0.5f;
         CamPitch.PosY = 0.5f;
@@ -528,7 +526,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pitch CamPitch;
-        CamPitch = (CameraPlay_Pitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
+        CamPitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
         CamPitch.Duration = Time;
         CamPitch.PosX = 0.5f;
         CamPitch.PosY = 0.5f;
@@ -540,7 +538,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pitch CamPitch;
-        CamPitch = (CameraPlay_Pitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
+        CamPitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
         CamPitch.Duration = Time;
         CamPitch.PosX = sx;
         CamPitch.PosY = sy;
@@ -552,7 +550,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pitch CamPitch;
-        CamPitch = (CameraPlay_Pitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
+        CamPitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pitch>();
         CamPitch.Duration = Time;
         CamPitch.PosX = sx;
         CamPitch.PosY = sy;
@@ -564,7 +562,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Hit CamHit;
-        CamHit = (CameraPlay_Hit)CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
+        CamHit = CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
         CamHit.Duration = Time;
     }
 
@@ -574,7 +572,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Hit CamHit;
-        CamHit = (CameraPlay_Hit)CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
+        CamHit = CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
         CamHit.Duration = 3;
     }
 
@@ -583,7 +581,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Hit CamHit;
-        CamHit = (CameraPlay_Hit)CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
+        CamHit = CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
         CamHit.Duration = Time;
         CamHit.HitColor = col;
     }
@@ -594,7 +592,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Hit CamHit;
-        CamHit = (CameraPlay_Hit)CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
+        CamHit = CurrentCamera.gameObject.AddComponent<CameraPlay_Hit>();
         CamHit.Duration = 1;
         CamHit.HitColor = col;
     }
@@ -604,7 +602,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Radial CamRadial;
-        CamRadial = (CameraPlay_Radial)CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
+        CamRadial = CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
         CamRadial.Duration = Time;
     }
 
@@ -613,7 +611,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Radial CamRadial;
-        CamRadial = (CameraPlay_Radial)CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
+        CamRadial = CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
         CamRadial.Duration = 4;
     }
 
@@ -622,7 +620,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Radial CamRadial;
-        CamRadial = (CameraPlay_Radial)CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
+        CamRadial = CurrentCamera.gameObject.AddComponent<CameraPlay_Radial>();
         CamRadial.Duration = Time;
         CamRadial.MovX = sx;
         CamRadial.MovY = sy;
@@ -634,7 +632,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch2 CamGlitch2;
-        CamGlitch2 = (CameraPlay_Glitch2)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch2>();
+        CamGlitch2 = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch2>();
         CamGlitch2.Duration = Time;
     }
 
@@ -643,7 +641,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch2 CamGlitch2;
-        CamGlitch2 = (CameraPlay_Glitch2)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch2>();
+        CamGlitch2 = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch2>();
         CamGlitch2.Duration = 3;
     }
     /// <summary>
@@ -656,7 +654,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Colored_Switch) { return; }
 
-        CamColored = (CameraPlay_Colored)CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
+        CamColored = CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
         if (CamColored.CamTurnOff) { return; }
 
         Colored_Switch = true;
@@ -673,7 +671,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Colored_Switch) { return; }
 
-        CamColored = (CameraPlay_Colored)CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
+        CamColored = CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
         if (CamColored.CamTurnOff) { return; }
 
         Colored_Switch = true;
@@ -688,7 +686,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Colored_Switch) { return; }
 
-        CamColored = (CameraPlay_Colored)CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
+        CamColored = CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
         if (CamColored.CamTurnOff) { return; }
 
         Colored_Switch = true;
@@ -703,7 +701,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Colored_Switch) { return; }
 
-        CamColored = (CameraPlay_Colored)CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
+        CamColored = CurrentCamera.gameObject.AddComponent<CameraPlay_Colored>();
         if (CamColored.CamTurnOff) { return; }
 
 
@@ -757,7 +755,7 @@ public class CameraPlay : MonoBehaviour
 
         if (NightVision_Switch) { return; }
 
-        CamNightVision = (CameraPlay_NightVision)CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
+        CamNightVision = CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
         if (CamNightVision.CamTurnOff) { return; }
 
         NightVision_Switch = true;
@@ -773,7 +771,7 @@ public class CameraPlay : MonoBehaviour
 
         if (NightVision_Switch) { return; }
 
-        CamNightVision = (CameraPlay_NightVision)CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
+        CamNightVision = CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
         if (CamNightVision.CamTurnOff) { return; }
 
         NightVision_Switch = true;
@@ -787,7 +785,7 @@ public class CameraPlay : MonoBehaviour
 
         if (NightVision_Switch) { return; }
 
-        CamNightVision = (CameraPlay_NightVision)CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
+        CamNightVision = CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
         if (CamNightVision.CamTurnOff) { return; }
 
         NightVision_Switch = true;
@@ -802,7 +800,7 @@ public class CameraPlay : MonoBehaviour
 
         if (NightVision_Switch) { return; }
 
-        CamNightVision = (CameraPlay_NightVision)CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
+        CamNightVision = CurrentCamera.gameObject.AddComponent<CameraPlay_NightVision>();
         if (CamNightVision.CamTurnOff) { return; }
 
         NightVision_Switch = true;
@@ -839,7 +837,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shake cShake;
-        cShake = (CameraPlay_Shake)CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
+        cShake = CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
         cShake.Duration = duration;
         cShake.Speed = Speed;
         cShake.Size = Size;
@@ -849,7 +847,7 @@ public class CameraPlay : MonoBehaviour
     {
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
         CameraPlay_Shake cShake;
-        cShake = (CameraPlay_Shake)CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
+        cShake = CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
         cShake.Duration = duration;
         cShake.Speed = Speed;
         cShake.Size = 2;
@@ -860,7 +858,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shake cShake;
-        cShake = (CameraPlay_Shake)CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
+        cShake = CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
         cShake.Duration = duration;
         cShake.Speed = 15;
         cShake.Size = 2;
@@ -871,7 +869,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shake cShake;
-        cShake = (CameraPlay_Shake)CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
+        cShake = CurrentCamera.gameObject.AddComponent<CameraPlay_Shake>();
         cShake.Duration = 1;
         cShake.Speed = 15;
         cShake.Size = 2;
@@ -882,7 +880,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pinch CamPinch;
-        CamPinch = (CameraPlay_Pinch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
+        CamPinch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
         // Random.Range with floats includes both ends, so the centre lands between 0.1 and 0.9 on
         // each axis. This keeps a 10% margin from every edge.
         CamPinch.PosX = Random.Range(0.1f, 0.9f);
@@ -895,7 +893,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pinch CamPinch;
-        CamPinch = (CameraPlay_Pinch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
+        CamPinch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
         CamPinch.PosX = x;
         CamPinch.PosY = y;
         CamPinch.Duration = 1;
@@ -906,7 +904,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pinch CamPinch;
-        CamPinch = (CameraPlay_Pinch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
+        CamPinch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
         CamPinch.PosX = x;
         CamPinch.PosY = y;
         CamPinch.Duration = time;
@@ -917,7 +915,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Pinch CamPinch;
-        CamPinch = (CameraPlay_Pinch)CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
+        CamPinch = CurrentCamera.gameObject.AddComponent<CameraPlay_Pinch>();
         CamPinch.PosX = x;
         CamPinch.PosY = y;
         CamPinch.Duration = time;
@@ -931,7 +929,7 @@ public class CameraPlay : MonoBehaviour
 
         if (WidescreenH_Switch) { return; }
 
-        CamWidescreenH = (CameraPlay_WidescreenH)CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
+        CamWidescreenH = CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
         if (CamWidescreenH.CamTurnOff) { return; }
 
         WidescreenH_Switch = true;
@@ -946,7 +944,7 @@ public class CameraPlay : MonoBehaviour
 
         if (WidescreenH_Switch) { return; }
 
-        CamWidescreenH = (CameraPlay_WidescreenH)CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
+        CamWidescreenH = CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
         if (CamWidescreenH.CamTurnOff) { return; }
 
         WidescreenH_Switch = true;
@@ -964,7 +962,7 @@ public class CameraPlay : MonoBehaviour
 
         if (WidescreenH_Switch) { return; }
 
-        CamWidescreenH = (CameraPlay_WidescreenH)CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
+        CamWidescreenH = CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
         if (CamWidescreenH.CamTurnOff) { return; }
 
         WidescreenH_Switch = true;
@@ -979,7 +977,7 @@ public class CameraPlay : MonoBehaviour
 
         if (WidescreenH_Switch) { return; }
 
-        CamWidescreenH = (CameraPlay_WidescreenH)CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
+        CamWidescreenH = CurrentCamera.gameObject.AddComponent<CameraPlay_WidescreenH>();
         if (CamWidescreenH.CamTurnOff) { return; }
 
         WidescreenH_Switch = true;
@@ -1037,7 +1035,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Fade_Switch) { return; }
 
-        CamFade = (CameraPlay_Fade)CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
         if (CamFade.CamTurnOff) { return; }
 
         Fade_Switch = true;
@@ -1053,7 +1051,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Fade_Switch) { return; }
 
-        CamFade = (CameraPlay_Fade)CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
         if (CamFade.CamTurnOff) { return; }
 
         Fade_Switch = true;
@@ -1071,7 +1069,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Fade_Switch) { return; }
 
-        CamFade = (CameraPlay_Fade)CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
         if (CamFade.CamTurnOff) { return; }
 
         Fade_Switch = true;
@@ -1086,7 +1084,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Fade_Switch) { return; }
 
-        CamFade = (CameraPlay_Fade)CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_Fade>();
         if (CamFade.CamTurnOff) { return; }
 
         Fade_Switch = true;
@@ -1119,7 +1117,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch3 CamGlitch3;
-        CamGlitch3 = (CameraPlay_Glitch3)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch3>();
+        CamGlitch3 = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch3>();
         CamGlitch3.Duration = Time;
     }
 
@@ -1128,7 +1126,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch3 CamGlitch3;
-        CamGlitch3 = (CameraPlay_Glitch3)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch3>();
+        CamGlitch3 = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch3>();
         CamGlitch3.Duration = 1;
     }
 
@@ -1137,7 +1135,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch CamGlitch;
-        CamGlitch = (CameraPlay_Glitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch>();
+        CamGlitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch>();
         CamGlitch.Duration = Time;
     }
 
@@ -1146,7 +1144,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Glitch CamGlitch;
-        CamGlitch = (CameraPlay_Glitch)CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch>();
+        CamGlitch = CurrentCamera.gameObject.AddComponent<CameraPlay_Glitch>();
         CamGlitch.Duration = 3;
     }
 
@@ -1158,7 +1156,7 @@ public class CameraPlay : MonoBehaviour
         if (Thermavision_Switch) { return; }
 
 
-        CamThermavision = (CameraPlay_Thermavision)CurrentCamera.gameObject.AddComponent<CameraPlay_Thermavision>();
+        CamThermavision = CurrentCamera.gameObject.AddComponent<CameraPlay_Thermavision>();
         if (CamThermavision.CamTurnOff) { return; }
 
         Thermavision_Switch = true;
@@ -1175,7 +1173,7 @@ public class CameraPlay : MonoBehaviour
         if (Thermavision_Switch) { return; }
 
 
-        CamThermavision = (CameraPlay_Thermavision)CurrentCamera.gameObject.AddComponent<CameraPlay_Thermavision>();
+        CamThermavision = CurrentCamera.gameObject.AddComponent<CameraPlay_Thermavision>();
         if (CamThermavision.CamTurnOff) { return; }
 
         Thermavision_Switch = true;
@@ -1211,7 +1209,7 @@ public class CameraPlay : MonoBehaviour
 
         if (SniperScope_Switch) { return; }
 
-        CamSniperScope = (CameraPlay_SniperScope)CurrentCamera.gameObject.AddComponent<CameraPlay_SniperScope>();
+        CamSniperScope = CurrentCamera.gameObject.AddComponent<CameraPlay_SniperScope>();
         if (CamSniperScope.CamTurnOff) { return; }
 
 
@@ -1226,7 +1224,7 @@ public class CameraPlay : MonoBehaviour
 
         if (SniperScope_Switch) { return; }
 
-        CamSniperScope = (CameraPlay_SniperScope)CurrentCamera.gameObject.AddComponent<CameraPlay_SniperScope>();
+        CamSniperScope = CurrentCamera.gameObject.AddComponent<CameraPlay_SniperScope>();
         if (CamSniperScope.CamTurnOff) { return; }
 
         SniperScope_Switch = true;
@@ -1258,7 +1256,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Noise CamNoise;
-        CamNoise = (CameraPlay_Noise)CurrentCamera.gameObject.AddComponent<CameraPlay_Noise>();
+        CamNoise = CurrentCamera.gameObject.AddComponent<CameraPlay_Noise>();
         CamNoise.Duration = Time;
     }
 
@@ -1267,7 +1265,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Noise CamNoise;
-        CamNoise = (CameraPlay_Noise)CurrentCamera.gameObject.AddComponent<CameraPlay_Noise>();
+        CamNoise = CurrentCamera.gameObject.AddComponent<CameraPlay_Noise>();
         CamNoise.Duration = 3;
     }
 
@@ -1276,7 +1274,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.Duration = Time;
         // All XRay overloads set Number to 16 except the one that takes number.
         CamXRay.Number = 16;
@@ -1287,7 +1285,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.PosX = 0.5f;
         CamXRay.PosY = 0.5f;
         CamXRay.Duration = 4;
@@ -1299,7 +1297,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.Duration = Time;
         CamXRay.PosX = sx;
         CamXRay.PosY = sy;
@@ -1316,7 +1314,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.Duration = Time;
         CamXRay.PosX = sx;
         CamXRay.PosY = sy;
@@ -1330,7 +1328,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.Duration = Time;
         CamXRay.PosX = sx;
         CamXRay.PosY = sy;
@@ -1345,7 +1343,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_XRay CamXRay;
-        CamXRay = (CameraPlay_XRay)CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
+        CamXRay = CurrentCamera.gameObject.AddComponent<CameraPlay_XRay>();
         CamXRay.Duration = 4;
         CamXRay.PosX = sx;
         CamXRay.PosY = sy;
@@ -1359,7 +1357,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FlashLight CamFlashLight;
-        CamFlashLight = (CameraPlay_FlashLight)CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
+        CamFlashLight = CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
         CamFlashLight.Duration = Time;
     }
 
@@ -1368,7 +1366,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FlashLight CamFlashLight;
-        CamFlashLight = (CameraPlay_FlashLight)CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
+        CamFlashLight = CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
         CamFlashLight.Duration = 1;
     }
 
@@ -1377,7 +1375,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FlashLight CamFlashLight;
-        CamFlashLight = (CameraPlay_FlashLight)CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
+        CamFlashLight = CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
         CamFlashLight.Duration = Time;
         // FlashLight stores its colour in _ColorFade, unlike the ColorFade field used by Fade and
         // WidescreenH.
@@ -1389,7 +1387,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FlashLight CamFlashLight;
-        CamFlashLight = (CameraPlay_FlashLight)CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
+        CamFlashLight = CurrentCamera.gameObject.AddComponent<CameraPlay_FlashLight>();
         CamFlashLight.Duration = 1;
         CamFlashLight._ColorFade = color;
     }
@@ -1399,7 +1397,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_DropWater CamDropWater;
-        CamDropWater = (CameraPlay_DropWater)CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
+        CamDropWater = CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
         // Random position with the same 0.1–0.9 margin as Pinch.
         CamDropWater.PosX = Random.Range(0.1f, 0.9f);
         CamDropWater.PosY = Random.Range(0.1f, 0.9f);
@@ -1411,7 +1409,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_DropWater CamDropWater;
-        CamDropWater = (CameraPlay_DropWater)CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
+        CamDropWater = CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
         CamDropWater.PosX = x;
         CamDropWater.PosY = y;
         CamDropWater.Duration = 1;
@@ -1422,7 +1420,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_DropWater CamDropWater;
-        CamDropWater = (CameraPlay_DropWater)CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
+        CamDropWater = CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
         CamDropWater.PosX = x;
         CamDropWater.PosY = y;
         CamDropWater.Duration = time;
@@ -1433,7 +1431,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_DropWater CamDropWater;
-        CamDropWater = (CameraPlay_DropWater)CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
+        CamDropWater = CurrentCamera.gameObject.AddComponent<CameraPlay_DropWater>();
         CamDropWater.PosX = x;
         CamDropWater.PosY = y;
         CamDropWater.Duration = time;
@@ -1445,7 +1443,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Chromatical CamChromatical;
-        CamChromatical = (CameraPlay_Chromatical)CurrentCamera.gameObject.AddComponent<CameraPlay_Chromatical>();
+        CamChromatical = CurrentCamera.gameObject.AddComponent<CameraPlay_Chromatical>();
         CamChromatical.Duration = Time;
     }
 
@@ -1454,7 +1452,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Chromatical CamChromatical;
-        CamChromatical = (CameraPlay_Chromatical)CurrentCamera.gameObject.AddComponent<CameraPlay_Chromatical>();
+        CamChromatical = CurrentCamera.gameObject.AddComponent<CameraPlay_Chromatical>();
         CamChromatical.Duration = 3;
     }
 
@@ -1466,7 +1464,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FishEye CamFishEye;
-        CamFishEye = (CameraPlay_FishEye)CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
+        CamFishEye = CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
         CamFishEye.Duration = Time;
         CamFishEye.PosX = 0.5f;
         CamFishEye.PosY = 0.5f;
@@ -1478,7 +1476,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FishEye CamFishEye;
-        CamFishEye = (CameraPlay_FishEye)CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
+        CamFishEye = CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
         CamFishEye.Duration = 4;
         CamFishEye.PosX = 0.5f;
         CamFishEye.PosY = 0.5f;
@@ -1490,7 +1488,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FishEye CamFishEye;
-        CamFishEye = (CameraPlay_FishEye)CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
+        CamFishEye = CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
         CamFishEye.Duration = Time;
         CamFishEye.PosX = 0.5f;
         CamFishEye.PosY = 0.5f;
@@ -1502,7 +1500,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FishEye CamFishEye;
-        CamFishEye = (CameraPlay_FishEye)CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
+        CamFishEye = CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
         CamFishEye.Duration = Time;
         CamFishEye.PosX = sx;
         CamFishEye.PosY = sy;
@@ -1513,7 +1511,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FishEye CamFishEye;
-        CamFishEye = (CameraPlay_FishEye)CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
+        CamFishEye = CurrentCamera.gameObject.AddComponent<CameraPlay_FishEye>();
         CamFishEye.Duration = Time;
         CamFishEye.PosX = sx;
         CamFishEye.PosY = sy;
@@ -1525,7 +1523,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BulletHole CamBulletHole;
-        CamBulletHole = (CameraPlay_BulletHole)CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
+        CamBulletHole = CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
         CamBulletHole.Duration = Time;
         // With no position given, the hole is placed at random within 0.1–0.9 of the screen on
         // each axis.
@@ -1539,7 +1537,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BulletHole CamBulletHole;
-        CamBulletHole = (CameraPlay_BulletHole)CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
+        CamBulletHole = CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
         CamBulletHole.Duration = 4;
         CamBulletHole.PosX = Random.Range(0.1f, 0.9f);
         CamBulletHole.PosY = Random.Range(0.1f, 0.9f);
@@ -1551,7 +1549,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BulletHole CamBulletHole;
-        CamBulletHole = (CameraPlay_BulletHole)CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
+        CamBulletHole = CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
         CamBulletHole.Duration = Time;
         CamBulletHole.PosX = Random.Range(0.1f, 0.9f);
         CamBulletHole.PosY = Random.Range(0.1f, 0.9f);
@@ -1564,7 +1562,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BulletHole CamBulletHole;
-        CamBulletHole = (CameraPlay_BulletHole)CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
+        CamBulletHole = CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
         CamBulletHole.Duration = Time;
         CamBulletHole.PosX = sx;
         CamBulletHole.PosY = sy;
@@ -1575,7 +1573,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BulletHole CamBulletHole;
-        CamBulletHole = (CameraPlay_BulletHole)CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
+        CamBulletHole = CurrentCamera.gameObject.AddComponent<CameraPlay_BulletHole>();
         CamBulletHole.Duration = Time;
         CamBulletHole.PosX = sx;
         CamBulletHole.PosY = sy;
@@ -1590,7 +1588,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Zoom CamZoom;
-        CamZoom = (CameraPlay_Zoom)CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
+        CamZoom = CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
         CamZoom.Duration = Time;
         CamZoom.PosX = 0.5f;
         CamZoom.PosY = 0.5f;
@@ -1602,7 +1600,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Zoom CamZoom;
-        CamZoom = (CameraPlay_Zoom)CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
+        CamZoom = CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
         CamZoom.Duration = 4;
         CamZoom.PosX = 0.5f;
         CamZoom.PosY = 0.5f;
@@ -1614,7 +1612,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Zoom CamZoom;
-        CamZoom = (CameraPlay_Zoom)CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
+        CamZoom = CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
         CamZoom.Duration = Time;
         CamZoom.PosX = 0.5f;
         CamZoom.PosY = 0.5f;
@@ -1625,7 +1623,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Zoom CamZoom;
-        CamZoom = (CameraPlay_Zoom)CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
+        CamZoom = CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
         CamZoom.Duration = Time;
         CamZoom.PosX = sx;
         CamZoom.PosY = sy;
@@ -1637,7 +1635,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Zoom CamZoom;
-        CamZoom = (CameraPlay_Zoom)CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
+        CamZoom = CurrentCamera.gameObject.AddComponent<CameraPlay_Zoom>();
         CamZoom.Duration = Time;
         CamZoom.PosX = sx;
         CamZoom.PosY = sy;
@@ -1652,7 +1650,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BloodHit CamBloodHit;
-        CamBloodHit = (CameraPlay_BloodHit)CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
+        CamBloodHit = CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
         CamBloodHit.Duration = Time;
         CamBloodHit.Distortion = 1;
         CamBloodHit.color = Color.red;
@@ -1663,7 +1661,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BloodHit CamBloodHit;
-        CamBloodHit = (CameraPlay_BloodHit)CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
+        CamBloodHit = CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
         CamBloodHit.Duration = 4;
         CamBloodHit.Distortion = 1;
         CamBloodHit.color = Color.red;
@@ -1674,7 +1672,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BloodHit CamBloodHit;
-        CamBloodHit = (CameraPlay_BloodHit)CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
+        CamBloodHit = CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
         CamBloodHit.Duration = Time;
         CamBloodHit.Distortion = dist;
         CamBloodHit.color = Color.red;
@@ -1685,7 +1683,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_BloodHit CamBloodHit;
-        CamBloodHit = (CameraPlay_BloodHit)CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
+        CamBloodHit = CurrentCamera.gameObject.AddComponent<CameraPlay_BloodHit>();
         CamBloodHit.Duration = Time;
         CamBloodHit.Distortion = dist;
         CamBloodHit.color = color;
@@ -1701,7 +1699,7 @@ public class CameraPlay : MonoBehaviour
 
         if (FlyVision_Switch) { return; }
 
-        CamFlyVision = (CameraPlay_FlyVision)CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
+        CamFlyVision = CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
 
         if (CamFlyVision.CamTurnOff) { return; }
 
@@ -1718,7 +1716,7 @@ public class CameraPlay : MonoBehaviour
 
         if (FlyVision_Switch) { return; }
 
-        CamFlyVision = (CameraPlay_FlyVision)CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
+        CamFlyVision = CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
 
         if (CamFlyVision.CamTurnOff) { return; }
 
@@ -1735,7 +1733,7 @@ public class CameraPlay : MonoBehaviour
 
         if (FlyVision_Switch) { return; }
 
-        CamFlyVision = (CameraPlay_FlyVision)CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
+        CamFlyVision = CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
         if (CamFlyVision.CamTurnOff) { return; }
 
         FlyVision_Switch = true;
@@ -1752,7 +1750,7 @@ public class CameraPlay : MonoBehaviour
 
         if (FlyVision_Switch) { return; }
 
-        CamFlyVision = (CameraPlay_FlyVision)CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
+        CamFlyVision = CurrentCamera.gameObject.AddComponent<CameraPlay_FlyVision>();
         if (CamFlyVision.CamTurnOff) { return; }
 
         FlyVision_Switch = true;
@@ -1809,7 +1807,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FadeInOut CamFade;
-        CamFade = (CameraPlay_FadeInOut)CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
         CamFade.Duration = time;
     }
 
@@ -1818,7 +1816,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FadeInOut CamFade;
-        CamFade = (CameraPlay_FadeInOut)CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
         CamFade.Duration = time;
         CamFade.ColorFade = color;
     }
@@ -1828,7 +1826,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FadeInOut CamFade;
-        CamFade = (CameraPlay_FadeInOut)CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
         CamFade.Duration = 3;
         CamFade.ColorFade = color;
     }
@@ -1838,7 +1836,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_FadeInOut CamFade;
-        CamFade = (CameraPlay_FadeInOut)CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
+        CamFade = CurrentCamera.gameObject.AddComponent<CameraPlay_FadeInOut>();
         CamFade.ColorFade = Color.black;
         CamFade.Duration = 3;
     }
@@ -1851,7 +1849,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shockwave CamShockwave;
-        CamShockwave = (CameraPlay_Shockwave)CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
+        CamShockwave = CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
         CamShockwave.PosX = Random.Range(0.1f, 0.9f);
         CamShockwave.PosY = Random.Range(0.1f, 0.9f);
         CamShockwave.Duration = 1;
@@ -1862,7 +1860,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shockwave CamShockwave;
-        CamShockwave = (CameraPlay_Shockwave)CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
+        CamShockwave = CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
         CamShockwave.PosX = x;
         CamShockwave.PosY = y;
         CamShockwave.Duration = 1;
@@ -1873,7 +1871,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shockwave CamShockwave;
-        CamShockwave = (CameraPlay_Shockwave)CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
+        CamShockwave = CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
         CamShockwave.PosX = x;
         CamShockwave.PosY = y;
         CamShockwave.Duration = time;
@@ -1884,7 +1882,7 @@ public class CameraPlay : MonoBehaviour
         if (CurrentCamera == null) { CurrentCamera = Camera.main; }
 
         CameraPlay_Shockwave CamShockwave;
-        CamShockwave = (CameraPlay_Shockwave)CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
+        CamShockwave = CurrentCamera.gameObject.AddComponent<CameraPlay_Shockwave>();
         CamShockwave.PosX = x;
         CamShockwave.PosY = y;
         CamShockwave.Duration = time;
@@ -1898,7 +1896,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Infrared_Switch) { return; }
 
-        CamInfrared = (CameraPlay_Infrared)CurrentCamera.gameObject.AddComponent<CameraPlay_Infrared>();
+        CamInfrared = CurrentCamera.gameObject.AddComponent<CameraPlay_Infrared>();
         if (CamInfrared.CamTurnOff) { return; }
 
         Infrared_Switch = true;
@@ -1914,7 +1912,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Infrared_Switch) { return; }
 
-        CamInfrared = (CameraPlay_Infrared)CurrentCamera.gameObject.AddComponent<CameraPlay_Infrared>();
+        CamInfrared = CurrentCamera.gameObject.AddComponent<CameraPlay_Infrared>();
         if (CamInfrared.CamTurnOff) { return; }
 
         Infrared_Switch = true;
@@ -1948,7 +1946,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Pixel_Switch) { return; }
 
-        CamPixel = (CameraPlay_Pixel)CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
+        CamPixel = CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
         if (CamPixel.CamTurnOff) { return; }
 
         Pixel_Switch = true;
@@ -1966,7 +1964,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Pixel_Switch) { return; }
 
-        CamPixel = (CameraPlay_Pixel)CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
+        CamPixel = CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
         if (CamPixel.CamTurnOff) { return; }
 
         Pixel_Switch = true;
@@ -1981,7 +1979,7 @@ public class CameraPlay : MonoBehaviour
 
         if (Pixel_Switch) { return; }
 
-        CamPixel = (CameraPlay_Pixel)CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
+        CamPixel = CurrentCamera.gameObject.AddComponent<CameraPlay_Pixel>();
         if (CamPixel.CamTurnOff) { return; }
 
         Pixel_Switch = true;
