@@ -79,10 +79,10 @@ public class CameraPlay_FlashLight : MonoBehaviour
             Curve.AddKey(0.5f, 1f);
             Curve.AddKey(0.75f, 0.75f);
             Curve.AddKey(1f, 0f);
-            float R = Curve.Evaluate(_Fade);
+            float fade = Curve.Evaluate(_Fade);
 
             material.SetFloat("_TimeX", TimeX);
-            material.SetFloat("_Fade", R);
+            material.SetFloat("_Fade", fade);
             material.SetColor("_ColorFade", _ColorFade);
             material.SetVector("_ScreenResolution", new Vector2(Screen.width, Screen.height));
             Graphics.Blit(sourceTexture, destTexture, material);

@@ -83,10 +83,10 @@ public class CameraPlay_Pixel : MonoBehaviour
             VFXAnimationCurve.AddKey(.75f, 1);
             VFXAnimationCurve.AddKey(.88f, 1);
             VFXAnimationCurve.AddKey(1, 1);
-            float xx = VFXAnimationCurve.Evaluate(flashy);
+            float fade = VFXAnimationCurve.Evaluate(flashy);
 
             material.SetFloat("_TimeX", TimeX);
-            material.SetFloat("_Fade", xx);
+            material.SetFloat("_Fade", fade);
 
             material.SetFloat("_PixelSize", PixelSize);
 

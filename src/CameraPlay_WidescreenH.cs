@@ -68,10 +68,10 @@ public class CameraPlay_WidescreenH : MonoBehaviour
             FadeCurve.AddKey(0.5f, 0.5f);
             FadeCurve.AddKey(1.0f, 1.0f);
             
-            float flashy = FadeCurve.Evaluate(this.flashy);
+            float fade = FadeCurve.Evaluate(flashy);
 
             material.SetFloat("_TimeX", TimeX);
-            material.SetFloat("_Fade", flashy);
+            material.SetFloat("_Fade", fade);
             material.SetColor("_ColorFade", ColorFade);
             
             material.SetVector("_ScreenResolution", new Vector4(sourceTexture.width, sourceTexture.height, 0.0f, 0.0f));
