@@ -68,7 +68,6 @@ public class BackgroundManager : MonoBehaviour
 
     /// <summary>
     /// This is the horizontal offset, in local units, for the off-centre start and end positions.
-    /// The code below repeats 560f and 10 literally instead of using these constants.
     /// </summary>
     public const float BackgroundX = 560f;
     public const float BackgroundZ = 10f;
@@ -173,10 +172,9 @@ public class BackgroundManager : MonoBehaviour
         {
             if (obj != null)
             {
-                GameObject gameObject = Instantiate<GameObject>(obj);
-                _bg = gameObject;
+                _bg = Instantiate<GameObject>(obj);
 
-                _bg.transform.SetParent(base.gameObject.transform);
+                _bg.transform.SetParent(gameObject.transform);
                 
                 // _bgImg is only replaced when the load succeeds. On failure it still points at
                 // the previous image, which may already be destroyed.
@@ -189,17 +187,17 @@ public class BackgroundManager : MonoBehaviour
             // If the load failed but an old _bgImg survived, _bg here can be the destroyed
             // previous instance.
             _bg.transform.localScale = new Vector3(1, 1, 1);
-            _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+            _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
             switch (data.Cmd.ToUpper())
             {
                 case "INMOVE":
                     switch (data.Param1.ToUpper())
                     {
                         case "LEFTTORIGHT":
-                            _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
                             break;
                         case "RIGHTTOLEFT":
-                            _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
                             break;
                         default:
                             Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + data.Param1);
@@ -210,16 +208,16 @@ public class BackgroundManager : MonoBehaviour
                     switch (data.Param1.ToUpper())
                     {
                         case "LEFT":
-                            _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
                             break;
                         case "RIGHT":
-                            _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
                             break;
                         case "CENTER":
-                            _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
                             break;
                         default:
-                            _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+                            _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
                             Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + data.Param1);
                             break;
                     }
@@ -353,10 +351,9 @@ public class BackgroundManager : MonoBehaviour
         {
             if (obj != null)
             {
-                GameObject gameObject = Instantiate<GameObject>(obj);
-                _bg = gameObject;
+                _bg = Instantiate<GameObject>(obj);
 
-                _bg.transform.SetParent(base.gameObject.transform); 
+                _bg.transform.SetParent(gameObject.transform); 
                 _bgImg = GameObject.Find("backgroundImage");
             }
         }));
@@ -364,19 +361,19 @@ public class BackgroundManager : MonoBehaviour
         if (_bgImg != null)
         {
             _bg.transform.localScale = new Vector3(1, 1, 1);
-            _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+            _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
             switch (move.ToUpper())
             {
                 case "LEFTTORIGHT":
                     // LEFTTORIGHT starts at +560 and tweens to -560. This is the reverse of the
                     // sign LoadBackground uses for the same name, so the snap there matches this
                     // end point.
-                    _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(-560f, 3f).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(-BackgroundX, 3f).SetEase(Ease.OutCubic);
                     break;
                 case "RIGHTTOLEFT":
-                    _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(560f, 3f).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(BackgroundX, 3f).SetEase(Ease.OutCubic);
                     break;
                 default:
                     Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + move);
@@ -452,10 +449,9 @@ public class BackgroundManager : MonoBehaviour
         {
             if (obj != null)
             {
-                GameObject gameObject = Instantiate<GameObject>(obj);
-                _bg = gameObject;
+                _bg = Instantiate<GameObject>(obj);
 
-                _bg.transform.SetParent(base.gameObject.transform);
+                _bg.transform.SetParent(gameObject.transform);
                 
                 _bgImg = GameObject.Find("backgroundImage");
             }
@@ -464,13 +460,13 @@ public class BackgroundManager : MonoBehaviour
         if (_bgImg != null)
         {
             _bg.transform.localScale = new Vector3(1, 1, 1);
-            _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+            _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
             switch (pos.ToUpper())
             {
-                case "LEFT":  _bgImg.transform.localPosition = new Vector3(560f, 0, 10); break;
-                case "RIGHT":  _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10); break;
-                case "CENTER":  _bgImg.transform.localPosition = new Vector3(0, 0, 10); break;
-                default: _bgImg.transform.localPosition = new Vector3(0, 0, 10);
+                case "LEFT":  _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ); break;
+                case "RIGHT":  _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ); break;
+                case "CENTER":  _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ); break;
+                default: _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
                     Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + pos); break;
             }
         }
@@ -507,33 +503,33 @@ public class BackgroundManager : MonoBehaviour
             {
                 case "LEFTTORIGHT":
                     moveTime = 3f;
-                    _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(-560f, moveTime).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(-BackgroundX, moveTime).SetEase(Ease.OutCubic);
                     break;
                 case "RIGHTTOLEFT":
                     moveTime = 3f;
-                    _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(560f, moveTime).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(BackgroundX, moveTime).SetEase(Ease.OutCubic);
                     break;
                 case "LEFTTOCENTER":
                     moveTime = 1.5f;
-                    _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
                     _bgImg.transform.DOLocalMoveX(0, moveTime).SetEase(Ease.OutCubic);
                     break;
                 case "RIGHTTOCENTER":
                     moveTime = 1.5f;
-                    _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
                     _bgImg.transform.DOLocalMoveX(0, moveTime).SetEase(Ease.OutCubic);
                     break;
                 case "CENTERTOLEFT":
                     moveTime = 1.5f;
-                    _bgImg.transform.localPosition = new Vector3(0, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(560f, moveTime).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(BackgroundX, moveTime).SetEase(Ease.OutCubic);
                     break;
                 case "CENTERTORIGHT":
                     moveTime = 1.5f;
-                    _bgImg.transform.localPosition = new Vector3(0, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(560f * -1, moveTime).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(0, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(BackgroundX * -1, moveTime).SetEase(Ease.OutCubic);
                     break;
                 default:
                     Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + move);
@@ -569,12 +565,12 @@ public class BackgroundManager : MonoBehaviour
             switch (move.ToUpper())
             {
                 case "LEFTTORIGHT":
-                    _bgImg.transform.localPosition = new Vector3(560f, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(-560f, 3f).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(-BackgroundX, 3f).SetEase(Ease.OutCubic);
                     break;
                 case "RIGHTTOLEFT":
-                    _bgImg.transform.localPosition = new Vector3(560f * -1, 0, 10);
-                    _bgImg.transform.DOLocalMoveX(560f, 3f).SetEase(Ease.OutCubic);
+                    _bgImg.transform.localPosition = new Vector3(BackgroundX * -1, 0, BackgroundZ);
+                    _bgImg.transform.DOLocalMoveX(BackgroundX, 3f).SetEase(Ease.OutCubic);
                     break;
                 default:
                     Debug.LogError("BackgroundCmd() Param1 에러 : data.Param1 = " + move);
