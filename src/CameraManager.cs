@@ -91,17 +91,17 @@ public class CameraManager : MonoBehaviour
         }
     }
 
-    void LayerCullingShow(int layerMask)
+    void LayerCullingShow(int layer)
     {
         // The argument is a layer index, not a mask. For example, 8 sets bit 1 << 8 = 256 in the
         // culling mask.
-        _mainCamera.cullingMask |= 1 << layerMask;
+        _mainCamera.cullingMask |= 1 << layer;
     }
 
-    void LayerCullingHide(int layerMask)
+    void LayerCullingHide(int layer)
     {
         // This clears only that layer's bit and leaves the other culling layers as they are.
-        _mainCamera.cullingMask &= ~(1 << layerMask);
+        _mainCamera.cullingMask &= ~(1 << layer);
     }    
 
     public void SetBlur(bool flag)
@@ -607,11 +607,11 @@ public class CameraManager : MonoBehaviour
     /// </summary>
     public void CameraMoveCmd(NovelData data)
     {
-        int _num = _characterManager.GetIndex(data.CharacterIndex);
+        int _seatIndex = _characterManager.GetIndex(data.CharacterIndex);
 
-        if (_num >= 0)
+        if (_seatIndex >= 0)
         {
-            Vector2 _pos = _characterManager.GetCharacterFacePosition(_num);
+            Vector2 _pos = _characterManager.GetCharacterFacePosition(_seatIndex);
             switch (data.Cmd.ToUpper())
             {
                 case "ZOOMSTAY":
