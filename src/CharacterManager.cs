@@ -369,12 +369,10 @@ public class CharacterManager : MonoBehaviour
 									DramaSpine.UpdateDress(novel, _lastData.CharacterIndex, skeletonAnimation, _accSA);
 									break;
 								case "INBASIC":
-									int inBasicDress;
 									// Asset holds the dress number; if it does not parse the entry
 									// falls back to the novel's saved dress and logs an error
 									// instead of failing.
-									bool inBasicResult = int.TryParse(_lastData.Asset, out inBasicDress);
-									if (inBasicResult) {
+									if (int.TryParse(_lastData.Asset, out int inBasicDress)) {
 										DramaSpine.BasicAddDress(cdata, _lastData.CharacterIndex, inBasicDress, skeletonAnimation, _accSA);
 									} else {
 										Debug.LogError("Param2 가 숫자가 아니여서 소설 데이터 캐릭터를 추가하였습니다.");
@@ -382,9 +380,7 @@ public class CharacterManager : MonoBehaviour
 									}
 									break;
 								case "INSPECIAL":
-									int inSpecialDress;
-									bool inSpecialResult = int.TryParse(_lastData.Asset, out inSpecialDress);
-									if (inSpecialResult) {
+									if (int.TryParse(_lastData.Asset, out int inSpecialDress)) {
 										DramaSpine.ShopDress(novel, _lastData.CharacterIndex, inSpecialDress, skeletonAnimation, _accSA);
 									} else {
 										Debug.LogError("Param2 가 숫자가 아니여서 소설 데이터 캐릭터를 추가하였습니다.");
