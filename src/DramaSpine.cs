@@ -662,24 +662,24 @@ public static class DramaSpine
         CharacterAction action   = (CharacterAction)(act / 10);
         CharacterEmotion emotion = (CharacterEmotion)(act % 10);
 
-        StringBuilder temp = new StringBuilder("");
+        StringBuilder animationName = new StringBuilder("");
 
         switch (action)
         {
             case CharacterAction.Base:
-                temp.Append("base_idle_");
+                animationName.Append("base_idle_");
                 break;
             case CharacterAction.Armrest:
-                temp.Append("armrest_idle_");
+                animationName.Append("armrest_idle_");
                 break;
             case CharacterAction.Think:
-                temp.Append("think_idle_");
+                animationName.Append("think_idle_");
                 break;
             case CharacterAction.Shy:
-                temp.Append("shy_idle_");
+                animationName.Append("shy_idle_");
                 break;
             case CharacterAction.Motion2:
-                temp.Append("motion2_idle_");
+                animationName.Append("motion2_idle_");
                 break;
         }
 
@@ -687,27 +687,27 @@ public static class DramaSpine
         {
 
             case CharacterEmotion.Nor:
-                temp.Append("nor");
+                animationName.Append("nor");
                 break;
             case CharacterEmotion.Smile:
-                temp.Append("smile");
+                animationName.Append("smile");
                 break;
             case CharacterEmotion.Sad:
-                temp.Append("sad");
+                animationName.Append("sad");
                 break;
             case CharacterEmotion.Angry:
-                temp.Append("angry");
+                animationName.Append("angry");
                 break;
             case CharacterEmotion.Panic:
-                temp.Append("panic");
+                animationName.Append("panic");
                 break;
             case CharacterEmotion.Shy:
-                temp.Append("shy");
+                animationName.Append("shy");
                 break;
         }
 
-        if (skeletonAnimation.skeleton.Data.FindAnimation(temp.ToString()) != null) {
-            skeletonAnimation.AnimationState.SetAnimation(0, temp.ToString(), true);
+        if (skeletonAnimation.skeleton.Data.FindAnimation(animationName.ToString()) != null) {
+            skeletonAnimation.AnimationState.SetAnimation(0, animationName.ToString(), true);
         }
     }
 
@@ -716,8 +716,8 @@ public static class DramaSpine
     /// </summary>
     public static void RunCharacterAction(SkeletonAnimation skeletonAnimation, CharacterAction nowAction, int nextAct)
     {
-        int action    = (int)(nextAct / 10);
-        int emotion   = (int)(nextAct % 10);
+        int action    = nextAct / 10;
+        int emotion   = nextAct % 10;
 
         RunCharacterAction(skeletonAnimation, nowAction, (CharacterAction)action, (CharacterEmotion)emotion);
     }
