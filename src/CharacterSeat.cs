@@ -16,10 +16,6 @@ public class CharacterSeat : MonoBehaviour
     public CharacterAction _action = CharacterAction.None;
     public bool _load = false;
 
-    public CharacterSeat()
-    {
-    }
-
     public void Init()
     {
         _Idx = 0;
@@ -35,8 +31,6 @@ public class CharacterSeat : MonoBehaviour
 
     public IEnumerator CharacterFadeIn(float speed)
     {
-        float fadeSpeed = speed;
-
         _outFlag = false;
         _inFlag = true;
 
@@ -45,7 +39,7 @@ public class CharacterSeat : MonoBehaviour
         _fadeValue = 0.0f;
         while (_fadeValue < 1.0f && _inFlag == true)
         {
-            _fadeValue += fadeSpeed;
+            _fadeValue += speed;
 
             if (_fadeValue > 1.0f)
                 _fadeValue = 1.0f;
@@ -58,8 +52,6 @@ public class CharacterSeat : MonoBehaviour
 
     public IEnumerator CharacterFadeOut(float speed)
     {
-        float fadeSpeed = speed;
-
         // Setting the opposite flag stops the other fade coroutine at its next frame, so only the
         // most recent fade keeps running.
         _outFlag = true;
@@ -67,7 +59,7 @@ public class CharacterSeat : MonoBehaviour
 
         while (_fadeValue > 0f && _outFlag == true)
         {
-            _fadeValue -= fadeSpeed;
+            _fadeValue -= speed;
 
             if (_fadeValue < 0.0f)
                 _fadeValue = 0f;
