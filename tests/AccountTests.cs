@@ -10,8 +10,8 @@ using static Harness;
 
 /// <summary>
 /// The account through UserManager as the game calls it, against the server stand-in: social
-/// login (J3, J4), analytics (J45), hearts and their notification (J46), local mode (J47) and an
-/// event pack bought through the store (J21).
+/// login, analytics, hearts and their notification, local mode and an event pack bought through the
+/// store.
 /// </summary>
 public class AccountTests : IDisposable
 {
@@ -59,7 +59,7 @@ public class AccountTests : IDisposable
     [InlineData(LoginMethod.Facebook)]
     [InlineData(LoginMethod.Google)]
     [InlineData(LoginMethod.Naver)]
-    public void J3_J4_SocialLoginThenReloginWithTheLastMethod(LoginMethod method)
+    public void SocialLoginThenReloginWithTheLastMethod(LoginMethod method)
     {
         Application.platform = RuntimePlatform.Android;
         FB.CancelLogin = GooglePlayGames.PlayGamesPlatform.CancelSignIn = NaverLoginPlugin.CancelLogin = true;
@@ -80,7 +80,7 @@ public class AccountTests : IDisposable
     }
 
     [Fact]
-    public void J3_NaverTokenKeptFromAnEarlierLoginIsNotLogged()
+    public void NaverTokenKeptFromAnEarlierLoginIsNotLogged()
     {
         Application.platform = RuntimePlatform.Android;
         Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Naver)));
@@ -90,7 +90,7 @@ public class AccountTests : IDisposable
 
     /// <summary>Before the novel is opened at the server the user has no record of it: its first episode can open.</summary>
     [Fact]
-    public void J24_EpisodeOfANovelNotYetOpenedCanOpen()
+    public void EpisodeOfANovelNotYetOpenedCanOpen()
     {
         Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
         int reason = 0;
@@ -98,7 +98,7 @@ public class AccountTests : IDisposable
     }
 
     [Fact]
-    public void J45_EventsReachBranchAmplitudeAndFirebase()
+    public void EventsReachBranchAmplitudeAndFirebase()
     {
         Harness.Restart("LoadingScene");
         Do("wait:1", "tap:IntroPanel.OnGuestClick");
@@ -118,7 +118,7 @@ public class AccountTests : IDisposable
     }
 
     [Fact]
-    public void J46_HeartComesBackOnTimeAndTheFullNotificationFollows()
+    public void HeartComesBackOnTimeAndTheFullNotificationFollows()
     {
         GuestWithNovel();
         Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, true)));
@@ -143,7 +143,7 @@ public class AccountTests : IDisposable
     [InlineData(3, false, false)]
     [InlineData(3, true, true)]
     [InlineData(22, false, false)]
-    public void J46_FullNotificationKeepsOutOfNightHoursUnlessAgreed(int hour, bool nightPush, bool scheduled)
+    public void FullNotificationKeepsOutOfNightHoursUnlessAgreed(int hour, bool nightPush, bool scheduled)
     {
         GuestWithNovel();
         Assert.Equal(ErrorCode.Success, Run(Users.AgreeToPolicies(true, true, true, nightPush)));
@@ -156,7 +156,7 @@ public class AccountTests : IDisposable
     /// <summary>Without the API server: a coupon shows an empty reward, a novel starts from the list into
     /// the viewer with its characters, buying spends and gives locally, and the next run reads it all back.</summary>
     [Fact]
-    public void J47_LocalModeSavesUserAndNovelsAndReadsThemBack()
+    public void LocalModeSavesUserAndNovelsAndReadsThemBack()
     {
         TestVars.useApiServer.BoolValue = false;
         Harness.Restart("IntroScene");
@@ -194,7 +194,7 @@ public class AccountTests : IDisposable
     /// has not issued; one that the test lets through carries its event group in the payload, is
     /// confirmed by the server, and the wallet grows.</summary>
     [Fact]
-    public void J21_StorePurchaseUnpaidFailsPaidIsConfirmedByTheServer()
+    public void StorePurchaseUnpaidFailsPaidIsConfirmedByTheServer()
     {
         Application.platform = RuntimePlatform.Android;
         Assert.Equal(ErrorCode.Success, Run(Users.Login(LoginMethod.Guest)));
@@ -225,7 +225,7 @@ public class AccountTests : IDisposable
 
     /// <summary>A store set up before the shop table loaded registers the products at its next Init.</summary>
     [Fact]
-    public void J21_StoreInitBeforeTheShopTableRegistersTheProductsAtTheNextInit()
+    public void StoreInitBeforeTheShopTableRegistersTheProductsAtTheNextInit()
     {
         Application.platform = RuntimePlatform.Android;
         ShopTable.Instance.CleanUp(true);

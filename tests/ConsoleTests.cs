@@ -7,7 +7,7 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// J43: each Lunar Console switch (TestVars), set by the player's console step, changes what its
+/// Each Lunar Console switch (TestVars), set by the player's console step, changes what its
 /// readers do; the lobby's two console actions.
 /// </summary>
 public class ConsoleTests : IDisposable
@@ -27,8 +27,6 @@ public class ConsoleTests : IDisposable
         Do("console:강제 에러코드=0", "console:강제 이벤트그룹=0", "console:갤러리=0", "console:시크릿=0", "console:캐릭터=0", "console:릴리즈=1", "console:서버=real");
     }
 
-
-
     static string On(bool on) { return on ? "1" : "0"; }
 
     /// <summary>Novel 1's lobby, entered from the novel list once its first episode is open.</summary>
@@ -42,7 +40,7 @@ public class ConsoleTests : IDisposable
     }
 
     [Fact]
-    public void J43_ForcedErrorCodeIsShownAsThatErrorUntilTheTitleClearsIt()
+    public void ForcedErrorCodeIsShownAsThatErrorUntilTheTitleClearsIt()
     {
         NovelListTests.Start();
         Do("console:강제 에러코드=401", "tap:NovelCoverSlot.OnSlotClick", "tap:NovelInfoPopup.OnEnterClick", "wait:1");
@@ -54,7 +52,7 @@ public class ConsoleTests : IDisposable
     }
 
     [Fact]
-    public void J43_ForcedEventGroupIsTheOneTheShopShowsAndItsClickOnlyPlaysTheEffect()
+    public void ForcedEventGroupIsTheOneTheShopShowsAndItsClickOnlyPlaysTheEffect()
     {
         NovelListTests.Start(RuntimePlatform.Android);
         Do("console:강제 이벤트그룹=2", "tap:TopPanel.OnDiaClick");
@@ -69,7 +67,7 @@ public class ConsoleTests : IDisposable
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J43_OpenSwitchesOpenEveryPictureSecretStoryAndCharacter(bool open)
+    public void OpenSwitchesOpenEveryPictureSecretStoryAndCharacter(bool open)
     {
         Do("console:갤러리=" + On(open), "console:시크릿=" + On(open), "console:캐릭터=" + On(open));
         Lobby();
@@ -92,7 +90,7 @@ public class ConsoleTests : IDisposable
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void J43_WithReleaseDatesIgnoredUnreleasedNovelsAndEpisodesAreListed(bool use)
+    public void WithReleaseDatesIgnoredUnreleasedNovelsAndEpisodesAreListed(bool use)
     {
         var novels = Path.Combine(ServerOnCopy(), "NovelList.json");
         File.WriteAllText(novels, File.ReadAllText(novels).Replace("\"2020-01-01\",\"Day\":\"\",\"Order\":1,\"Mark\":2", "\"2099-12-31\",\"Day\":\"\",\"Order\":1,\"Mark\":2"));
@@ -107,7 +105,7 @@ public class ConsoleTests : IDisposable
     [Theory]
     [InlineData("게임 리셋", "userdata")]
     [InlineData("캐시(번들, 테이블) 삭제 후 종료", "tables/NovelList")]
-    public void J43_LobbyActionsClearTheSavesOrTheTablesAndQuit(string action, string saved)
+    public void LobbyActionsClearTheSavesOrTheTablesAndQuit(string action, string saved)
     {
         Lobby();
         Do("console:" + action);

@@ -7,7 +7,7 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// NovelLoader and ResourceLoader: the novel's tables for the lobby (J23) wait for OK while the server
+/// NovelLoader and ResourceLoader: the novel's tables for the lobby wait for OK while the server
 /// stand-in is down; asset bundles kept until unloaded.
 /// </summary>
 public class LoaderTests : IDisposable
@@ -21,7 +21,7 @@ public class LoaderTests : IDisposable
     public void Dispose() { GameServer.Stop(); }
 
     [Fact]
-    public void J23_LobbyTablesWaitForOkWhenTheServerIsDown()
+    public void LobbyTablesWaitForOkWhenTheServerIsDown()
     {
         MetaLoader.Instance.Init();
         Run(MetaLoader.Instance.Load(false));

@@ -14,7 +14,7 @@ public class SignInAndStoreTests
         public void OnPurchaseFailed(Product product, PurchaseFailureReason reason) { }
     }
 
-    /// <summary>On Android an event group in the purchase's payload that is no number comes out of the receipt as none (J21).</summary>
+    /// <summary>On Android an event group in the purchase's payload that is no number comes out of the receipt as none.</summary>
     [Fact]
     public void AnEventGroupThatIsNoNumberComesOutOfTheAndroidPayloadAsNone()
     {

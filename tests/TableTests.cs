@@ -9,8 +9,8 @@ using Xunit;
 using static Harness;
 
 /// <summary>
-/// J2 (tables at start), J7 (table refresh), J41 (TableBuild), J42 (Google-sheet mode): the game's
-/// table classes against the server stand-in on a free port.
+/// Tables at start, table refresh, TableBuild and Google-sheet mode: the game's table classes against
+/// the server stand-in on a free port.
 /// </summary>
 public class TableTests : IDisposable
 {
@@ -41,7 +41,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J2_TablesLoadFromServerThenFromCacheWhenHashUnchanged()
+    public void TablesLoadFromServerThenFromCacheWhenHashUnchanged()
     {
         Assert.All(LoadStartTables(), r => Assert.Equal(TableResult.SuccessRemote, r));
         Assert.Equal("달빛 서점", NovelListTable.Instance.Get(1).Title);
@@ -62,7 +62,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J2_TableCleanedUpWithoutItsHashIsReadAgain()
+    public void TableCleanedUpWithoutItsHashIsReadAgain()
     {
         LoadStartTables();
         LocaleTable.Instance.CleanUp();
@@ -71,7 +71,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J2_ServerNotAnsweringGivesNetworkErrorAfterTries()
+    public void ServerNotAnsweringGivesNetworkErrorAfterTries()
     {
         GameServer.Stop();
         MetaLoader.Instance.Init();
@@ -81,7 +81,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J7_ChangedHashIsSeenAndOnlyThatTableReloads()
+    public void ChangedHashIsSeenAndOnlyThatTableReloads()
     {
         var data = Harness.ServerOnCopy();
         LoadStartTables();
@@ -99,7 +99,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J41_TableBuildWritesEachDocListSheet()
+    public void TableBuildWritesEachDocListSheet()
     {
         Harness.Fresh("TableBuild");
         var tables = Path.Combine(Application.streamingAssetsPath, "tables");
@@ -111,7 +111,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void J42_GoogleSheetModeLoadsTablesByDocId()
+    public void GoogleSheetModeLoadsTablesByDocId()
     {
         TestVars.readFromGoogleSheet.BoolValue = true;
         MetaLoader.Instance.Init();

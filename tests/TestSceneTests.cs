@@ -3,13 +3,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The makers' test scenes (J44): background viewer, loading, reward effect.</summary>
+/// <summary>The makers' test scenes: background viewer, loading, reward effect.</summary>
 public class TestSceneTests
 {
     static string[] Labels() { return Host.Screen().Split(Environment.NewLine).Skip(1).ToArray(); }
 
     [Fact]
-    public void J44_BgTestStepsBothListsBothWaysAndWraps()
+    public void BgTestStepsBothListsBothWaysAndWraps()
     {
         Harness.Fresh("BgTest");
         var scene = Host.Find("BgTest");
@@ -34,7 +34,7 @@ public class TestSceneTests
     }
 
     [Fact]
-    public void J44_LoadingTestLoadsCharacter111OfNovel1UnderItsRoot()
+    public void LoadingTestLoadsCharacter111OfNovel1UnderItsRoot()
     {
         Harness.Fresh("LoadingTest");
         var root = Harness.Private<GameObject>(Host.Find("LoadingTest"), "charRoot").transform;
@@ -45,7 +45,7 @@ public class TestSceneTests
     }
 
     [Fact]
-    public void J44_RewardTestClickFliesDiamondsToItsLabel()
+    public void RewardTestClickFliesDiamondsToItsLabel()
     {
         Harness.Fresh("RewardTest");
         var label = Harness.Private<GameObject>(Host.Find("RewardTest"), "_testLabel");
