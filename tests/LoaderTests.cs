@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NovelServer;
-using UniRx.Async;
 using UnityEngine;
 using Xunit;
 using static Harness;
