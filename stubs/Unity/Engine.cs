@@ -239,8 +239,7 @@ namespace UnityEngine
             {
                 if (parts.TryGetValue(type, out var part) && part != null && !part.destroyed && !parent.gameObject.asset) return part;
                 var go = Blank(name, parent);
-                var c = AddComponent(go, type, parts.ContainsKey(type) ? PlaceholderDepth : depth);
-                return c;
+                return AddComponent(go, type, parts.ContainsKey(type) ? PlaceholderDepth : depth);
             }
             return BlankAsset(type, name);
         }
@@ -264,8 +263,7 @@ namespace UnityEngine
             if (type == typeof(Object) || type == typeof(GameObject)) return BlankPrefab(name);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                var prefab = BlankPrefab(name);
-                return AddComponent(prefab, type, PlaceholderDepth);
+                return AddComponent(BlankPrefab(name), type, PlaceholderDepth);
             }
             if (type.IsAbstract) return null;
             var asset = (Object)Activator.CreateInstance(type, true);
@@ -275,8 +273,7 @@ namespace UnityEngine
 
         static GameObject BlankPrefab(string name)
         {
-            var go = new GameObject(name) { blank = true, asset = true };
-            return go;
+            return new GameObject(name) { blank = true, asset = true };
         }
 
         // ---- destroy ----

@@ -169,8 +169,7 @@ namespace UnityEngine
             if (found != null) return found;
             var name = AskedName(predicate);
             if (name == null) return clips.First(match);
-            var clip = Named(name);
-            return clip;
+            return Named(name);
         }
 
         internal AnimationClip Named(string name)
@@ -219,7 +218,6 @@ namespace UnityEngine
         int startedFrame;
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
             currentState = stateName;
