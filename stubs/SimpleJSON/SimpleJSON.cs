@@ -1,6 +1,6 @@
 // Stand-in for SimpleJSON: a JSON parser and writer with the node members that the game calls
-// (JSON.Parse; indexers by key and position, Keys, Count, Value, AsInt, AsLong, AsFloat, AsBool,
-// AsArray, enumeration of key/value pairs, the implicit conversions, ToString). As in SimpleJSON, a
+// (JSON.Parse; indexers by key and position, Keys, Count, Value, AsInt, AsBool, AsArray,
+// enumeration of key/value pairs, the implicit conversions, ToString). As in SimpleJSON, a
 // missing key gives a placeholder that compares equal to null and, when assigned through, creates
 // the object it stands for.
 using System;
@@ -57,9 +57,9 @@ namespace SimpleJSON
         public override bool Equals(object obj) { return ReferenceEquals(this, obj); }
         public override int GetHashCode() { return base.GetHashCode(); }
 
-        public static implicit operator JSONNode(string s) { return s == null ? (JSONNode)JSONNull.Instance : new JSONString(s); }
+        public static implicit operator JSONNode(string s) { return s == null ? JSONNull.Instance : new JSONString(s); }
         public static implicit operator string(JSONNode d) { return d == null ? null : d.Value; }
-        public static implicit operator JSONNode(int n) { return new JSONNumber((long)n); }
+        public static implicit operator JSONNode(int n) { return new JSONNumber(n); }
         public static implicit operator int(JSONNode d) { return d == null ? 0 : d.AsInt; }
         public static implicit operator JSONNode(long n) { return new JSONNumber(n); }
         public static implicit operator long(JSONNode d) { return d == null ? 0L : d.AsLong; }
@@ -220,7 +220,7 @@ namespace SimpleJSON
         }
         internal override void Add(string k, JSONNode item)
         {
-            JSONNode made = k == null ? (JSONNode)new JSONArray() : new JSONObject();
+            JSONNode made = k == null ? new JSONArray() : new JSONObject();
             made.Add(k, item);
             Set(made);
         }
