@@ -27,8 +27,8 @@ namespace NovelServer
         sealed class Refused : Exception
         {
             public readonly Code Code;
-            public readonly JObject Data;
-            public Refused(Code code, JObject data = null) { Code = code; Data = data; }
+            public readonly JObject AnswerData;
+            public Refused(Code code, JObject data = null) { Code = code; AnswerData = data; }
         }
 
         sealed class Account
@@ -116,7 +116,7 @@ namespace NovelServer
                     refused = new Refused(Code.Fail);
                 }
                 var answer = new JObject { ["result"] = false, ["code"] = (int)refused.Code };
-                if (refused.Data != null) answer["data"] = refused.Data;
+                if (refused.AnswerData != null) answer["data"] = refused.AnswerData;
                 return answer;
             }
         }
