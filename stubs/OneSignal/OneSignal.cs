@@ -53,10 +53,10 @@ public class OneSignal
         public readonly Dictionary<string, object> tags = new Dictionary<string, object>();
     }
     static readonly PerRun<State> run = new PerRun<State>();
-    static State S { get { return run.Value; } }
+    static State Current { get { return run.Value; } }
 
     /// <summary>The tags sent and not deleted in this run.</summary>
-    public static Dictionary<string, object> Tags { get { return S.tags; } }
+    public static Dictionary<string, object> Tags { get { return Current.tags; } }
 
     public class UnityBuilder
     {
@@ -64,9 +64,9 @@ public class OneSignal
         public UnityBuilder HandleNotificationOpened(Action<OSNotificationOpenedResult> handler) { return this; }
         public void EndInit()
         {
-            S.subscribed.userId = Guid.NewGuid().ToString();
-            S.subscribed.pushToken = Guid.NewGuid().ToString("N");
-            record.Add("init " + appId + ", player " + S.subscribed.userId);
+            Current.subscribed.userId = Guid.NewGuid().ToString();
+            Current.subscribed.pushToken = Guid.NewGuid().ToString("N");
+            record.Add("init " + appId + ", player " + Current.subscribed.userId);
         }
     }
 
@@ -74,19 +74,19 @@ public class OneSignal
 
     public static OSInFocusDisplayOption inFocusDisplayType
     {
-        get { return S.display; }
-        set { S.display = value; record.Add("in focus display " + value); }
+        get { return Current.display; }
+        set { Current.display = value; record.Add("in focus display " + value); }
     }
 
-    public static event Action<OSPermissionStateChanges> permissionObserver { add { S.permission += value; } remove { S.permission -= value; } }
-    public static event Action<OSSubscriptionStateChanges> subscriptionObserver { add { S.subscription += value; } remove { S.subscription -= value; } }
+    public static event Action<OSPermissionStateChanges> permissionObserver { add { Current.permission += value; } remove { Current.permission -= value; } }
+    public static event Action<OSSubscriptionStateChanges> subscriptionObserver { add { Current.subscription += value; } remove { Current.subscription -= value; } }
 
     public static OSPermissionSubscriptionState GetPermissionSubscriptionState()
     {
         return new OSPermissionSubscriptionState
         {
             permissionStatus = new OSPermissionState { status = OSNotificationPermission.Authorized },
-            subscriptionStatus = Copy(S.subscribed),
+            subscriptionStatus = Copy(Current.subscribed),
         };
     }
 
@@ -95,29 +95,29 @@ public class OneSignal
     public static void SetSubscription(bool enable)
     {
         record.Add("subscription " + enable);
-        if (S.subscribed.subscribed == enable) return;
-        var changes = new OSSubscriptionStateChanges { from = Copy(S.subscribed) };
-        S.subscribed.subscribed = enable;
-        changes.to = Copy(S.subscribed);
-        var observers = S.subscription;
+        if (Current.subscribed.subscribed == enable) return;
+        var changes = new OSSubscriptionStateChanges { from = Copy(Current.subscribed) };
+        Current.subscribed.subscribed = enable;
+        changes.to = Copy(Current.subscribed);
+        var observers = Current.subscription;
         Engine.Post(() => observers?.Invoke(changes));
     }
 
     public static void SendTag(string key, string value)
     {
-        S.tags[key] = value;
+        Current.tags[key] = value;
         record.Add("send tag " + key + " = " + value);
     }
 
     public static void DeleteTag(string key)
     {
-        S.tags.Remove(key);
+        Current.tags.Remove(key);
         record.Add("delete tag " + key);
     }
 
     public static void GetTags(Action<Dictionary<string, object>> tagsReceived)
     {
-        var tags = new Dictionary<string, object>(S.tags);
+        var tags = new Dictionary<string, object>(Current.tags);
         Engine.Post(() => tagsReceived(tags));
     }
 
