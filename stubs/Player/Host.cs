@@ -90,7 +90,7 @@ public static class Host
         switch (verb)
         {
             case "tap": Tap(arg); break;
-            case "type": Type(arg); break;
+            case "type": TypeText(arg); break;
             case "key":
                 var key = (KeyCode)Enum.Parse(typeof(KeyCode), arg);
                 Input.Press(key);
@@ -158,7 +158,7 @@ public static class Host
         return t.GetComponent<UIToggle>() ?? t.gameObject.AddComponent<UIToggle>();
     }
 
-    static void Type(string target)
+    static void TypeText(string target)
     {
         var eq = target.IndexOf('=');
         var path = target.Substring(0, eq);
