@@ -3,7 +3,6 @@
 // (GameConfig.json beside the program); NOVEL_SERVER_PORT overrides the port. A request to a host
 // that is neither this machine nor mapped to it fails as a network error: no request leaves here.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
