@@ -66,7 +66,6 @@ public class SceneChanger : MonoBehaviour
                     UnloadAssets();
                 }
 
-                isStarted = false;
                 return true;
             }
             else
@@ -76,13 +75,11 @@ public class SceneChanger : MonoBehaviour
                     commonLoadingPanel.Hide(false);
                 }
             }
-            isStarted = false;
             return false;
         }
-        catch
+        finally
         {
             isStarted = false;
-            throw;
         }
     }
 
